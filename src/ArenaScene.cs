@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using OBJBOSS;
 
 /// <summary>
 /// Arena menu scene. It loads arena info, shows pending win and rank rewards, then searches rivals

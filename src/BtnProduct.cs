@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameData;
 
 /// <summary>
 /// Product button in the shop list; setData lays out one product by productID, then applies event

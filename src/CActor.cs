@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using TORNERIA.Net;
-using ThinksquirrelSoftware.Utilities;
 
 public class CActor : MonoBehaviour {
     protected DummObjects dummys;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using CharMoveNet;
 
 public class CHero : CActor
 {
@@ -146,7 +145,7 @@ public class CHero : CActor
 	{
 		if(PlayerControlManager.IsTouchMove)
 		{
-			if(GameSetting.MoveSyncType == eUserMovePkt.ALL 
+			if(GameSetting.MoveSyncType == MoveSyncType.ALL 
 			&& ClientNet.webSocket.LobbyIsCompleteEntry)
 				ClientNet.webSocket.REQ_MoveToTarget(PlayerHeros.Player.Status.CHARID, this.CurPosition, targetPosition);
 
@@ -382,7 +381,7 @@ public class CHero : CActor
 	{
 		// Tells the server the hero has stopped so that other clients see it halt before the
 		// dialog opens.
-		if(GameSetting.MoveSyncType == eUserMovePkt.ALL 
+		if(GameSetting.MoveSyncType == MoveSyncType.ALL 
 		&& ClientNet.webSocket.LobbyIsCompleteEntry)
 			ClientNet.webSocket.REQ_MoveByJoystick(PlayerHeros.Player.Status.CHARID, this.CurPosition, false, Vector3.zero);
 		
@@ -760,7 +759,7 @@ public class CHero : CActor
 		
 		// Only the local player reports the first leg to the server. Remote heroes driven by
 		// packets must not echo a move back.
-		if(GameSetting.MoveSyncType == eUserMovePkt.ALL 
+		if(GameSetting.MoveSyncType == MoveSyncType.ALL 
 		&& ClientNet.webSocket.LobbyIsCompleteEntry
 		&& this == PlayerHeros.Player)
 		{
@@ -1998,7 +1997,7 @@ public class CHero : CActor
 			else
 			{
 				if(this == PlayerHeros.Player
-				&& GameSetting.MoveSyncType == eUserMovePkt.ALL 
+				&& GameSetting.MoveSyncType == MoveSyncType.ALL 
 				&& ClientNet.webSocket.LobbyIsCompleteEntry)
 					ClientNet.webSocket.REQ_MoveToTarget(PlayerHeros.Player.Status.CHARID, this.CurPosition, targetPosition);
 				
@@ -2176,7 +2175,7 @@ public class CHero : CActor
 			}
 			else
 			{
-				if(GameSetting.MoveSyncType == eUserMovePkt.ALL 
+				if(GameSetting.MoveSyncType == MoveSyncType.ALL 
 				&& ClientNet.webSocket.LobbyIsCompleteEntry
 				&& this == PlayerHeros.Player)
 				{

@@ -1,5 +1,3 @@
-using Common;
-using A2Common;
 
 /// <summary>
 /// Display data for one hero class; text fields are translated once, at construction, while Class

@@ -27,11 +27,11 @@ public class CrusadeBattle : BattleManager
 	{
 		if( DungeonPanel.IsBattlePause == false )
 		{
-			if( battleTimeCheck )
+			if( isTimeCounting )
 			{
 				// Unscaled delta is used so the limit keeps counting when battle speed changes
 				// time scale. The limit counts only while DungeonPanel is not paused and
-				// battleTimeCheck is set.
+				// isTimeCounting is set.
 				BattleTimeCount -= Utils.UnscaledDeltaTime();	// 일시정지 상태가 정지숙일때 이 기능이 구현되어있지 않아 TimeScale이 아닌 DeltaTIme을 사용
 				
 				// On expiry the flag is raised once and the counter is clamped at zero, so the
@@ -40,7 +40,7 @@ public class CrusadeBattle : BattleManager
 				{
 					BattleGroup.BattleTimeOut = true;
 					BattleTimeCount = 0f;
-					battleTimeCheck = false;
+					isTimeCounting = false;
 				}
 			}
 		}
@@ -358,7 +358,7 @@ public class CrusadeBattle : BattleManager
 			partyPanel.ActivateSlots();
 		}
 		
-		battleTimeCheck = true;
+		isTimeCounting = true;
 
 		StartCoroutine( AutoStartPlayerTurn() );
 	}
@@ -376,7 +376,7 @@ public class CrusadeBattle : BattleManager
 		autoBattle = false;
 		battleSpeed = 1f;
 
-		battleTimeCheck = false;
+		isTimeCounting = false;
 		
 		DungeonParty partyPanel = UI_Utill.GetComponentFromRoot<DungeonParty>( false );
 		if( partyPanel != null )

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using A2Command;
 
 public class CrusadeGroup : MonoBehaviour 
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ClientSocket;
 
 /// <summary>
 /// Dungeon detail popup: grade stars, monsters, drops, daily entry limit, limit reset and sweep

@@ -1,5 +1,4 @@
 using UnityEngine;
-using EasyMobile;
 using System.Collections.Generic;
 using System.IO;
 using fastJSON;

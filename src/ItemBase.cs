@@ -1,5 +1,4 @@
 using UnityEngine;
-using EasyMobile;
 
 public class ItemBase {
     public int JsonIndex;

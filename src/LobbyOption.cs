@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using UnityEngine.SceneManagement;
 public class LobbyOption : Panel {
     
     public void OnClick_Option_Continue(){

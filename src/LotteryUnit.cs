@@ -38,6 +38,7 @@ public class LotteryUnit : MonoBehaviour
     InvenItem _itm = null;
 
     GachaEffect m_GachaEff;
+    string gachaColor = string.Empty;
 
     UILabel freeSummonTime;
 

@@ -1,7 +1,4 @@
 using UnityEngine;
-using BestHTTP;
-using BestHTTP.SocketIO;
-using ZenroLor;
 
 public class MemberSupport : MonoBehaviour
 {

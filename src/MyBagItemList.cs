@@ -1,9 +1,7 @@
-using AppUtil;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UObject = UnityEngine.Object;
-using UGH = UGUIHELPERV2;
 
 public class MyBagItemList : MonoBehaviour
 {

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using BestHTTP;
 using LitJson;
-using BestHTTP.SocketIO;
-using ZenroLor;
 
 /// <summary>
 /// Guild tab screen: a menu of slots on the left and one content panel on the right.

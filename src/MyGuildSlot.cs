@@ -1,8 +1,5 @@
 using UnityEngine;
-using BestHTTP;
 using LitJson;
-using BestHTTP.SocketIO;
-using ZenroLor;
 
 /// <summary>
 /// One tab button in the guild menu; clicking it asks the MyGuild under the same UI root to select

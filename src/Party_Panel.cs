@@ -69,7 +69,7 @@ public class Party_Panel : MonoBehaviour
             // In a normal party the player's own character cannot be removed.
             if (_actor == PlayerHeros.Player) // first actor is player at new party
             {
-                if(PopParty.CurPartyType == PartyType.Party)
+                if(PopParty.CurPartyType == PopParty.PartyType.Dungeon)
                 {
                 	return;
                 }

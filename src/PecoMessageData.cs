@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using Game;
-using A2Network;
-using A2;
 
 public class PecoMessageData : GameData
 {

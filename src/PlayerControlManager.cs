@@ -209,7 +209,7 @@ public class PlayerControlManager : MonoSingleton<PlayerControlManager> {
 				// value of 1 lets the first change go out at once.
 				dtime += Time.deltaTime;
 				
-				if(GameSetting.MoveSyncType == GameSetting.MoveType.Normal && ClientNet.webSocket.LobbyIsCompleteEntry && dtime > ServerValueListData.MoveSyncRate)
+				if(GameSetting.MoveSyncType == MoveSyncType.Normal && ClientNet.webSocket.LobbyIsCompleteEntry && dtime > ServerValueListData.MoveSyncRate)
 				{
 					// ltime is only ever set here. The difference on this line is overwritten two
 					// lines below before anything reads it.
@@ -238,7 +238,7 @@ public class PlayerControlManager : MonoSingleton<PlayerControlManager> {
 		{
 			// The stop report is sent without the MoveSyncRate throttle, so the server always
 			// hears the final position when the stick is released.
-			if(GameSetting.MoveSyncType == GameSetting.MoveType.Normal && ClientNet.webSocket.LobbyIsCompleteEntry)
+			if(GameSetting.MoveSyncType == MoveSyncType.Normal && ClientNet.webSocket.LobbyIsCompleteEntry)
 				ClientNet.webSocket.REQ_MoveByJoystick(PlayerHeros.Player.Status.CHARID, target.CurPosition, false, Vector3.zero);
 			// A zero direction is what stops the hero. It is applied even when no server report
 			// was sent.

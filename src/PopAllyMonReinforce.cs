@@ -1,5 +1,3 @@
-using Mod;
-using Mod.A2Type;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -251,7 +251,7 @@ public class PopAllyParty : MonoBehaviour
 			}
 			else
 			{
-				if(PopParty.CurPartyType == PopParty.PartyType.Stage)	group_type = "Stage";
+				if(PopParty.CurPartyType == PopParty.PartyType.Dungeon)	group_type = "Stage";
 				else if(PopParty.CurPartyType == PopParty.PartyType.Labyrinth)	group_type = "Labyrinth";				
 
 				PartyGroup pg = PlayerPartyManager.GetPartyGroup();

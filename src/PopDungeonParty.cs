@@ -115,7 +115,7 @@ public class PopDungeonParty : PopParty
 
 		GameObject spriteBtn; 
 		// Stage hides the world map UI under the popup; OnExitFade turns the same objects back on.
-		if (CurPartyType == PartyType.Stage)
+		if (CurPartyType == PartyType.Dungeon)
 		{
 			spriteBtn = UI_Utill.findGameObjectRecursivelyFromRoot("Concepts");
 			if (spriteBtn)
@@ -181,7 +181,7 @@ public class PopDungeonParty : PopParty
 	{
 		GameObject go;
 
-		if (CurPartyType == PartyType.Stage)
+		if (CurPartyType == PartyType.Dungeon)
 		{
 			go = UI_Utill.findGameObjectRecursivelyFromRoot("Concepts");
 			if (go)

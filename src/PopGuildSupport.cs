@@ -1,7 +1,5 @@
 using System;
-using Json;
 using UnityEngine;
-using ZenroLor;
 
 /// <summary>
 /// Cheer dialog for one target member, with free, gold and crystal choices.

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Game;
-using A2Network;
-using A2;
 
 public class ProductCountInfo
 {

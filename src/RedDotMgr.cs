@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using GameDataEnum;
 
 /// <summary>
 /// Singleton that decides which red badges show; the static flags below cache each check until

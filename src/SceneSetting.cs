@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameDataEnum;
 
 public class SceneSetting : MonoBehaviour {
     public float idealRelativeHorizontalPos;

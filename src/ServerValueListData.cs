@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using fastJSON;
-using Game;
-using A2Network;
-using A2;
 
 public class HotTimeData
 {

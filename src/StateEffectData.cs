@@ -1,8 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Game;
-using A2Network;
-using A2;
 using System.Security.Cryptography;
 
 public class StateEffectInfo

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using Game;
-using A2Network;
-using A2;
 
 public class TimeReward
 {

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
-using Game;
-using A2Network;
-using A2;
 using System.Security.Cryptography;
 
 public class VipInfo

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Game;
-using A2Network;
-using A2;
 
 public class VipLoginExpRewardInfo
 {

@@ -3,8 +3,6 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
-using Facebook.MiniJSON;
-using SimpleJSON;
 using System.Threading;
 using System.Net;
 

@@ -1,11 +1,17 @@
 // Stand-in for the game server: not the real server, a plain loopback program that lets the game's code run.
+// Usage: dotnet run --project stubs/GameServer [port]   (web API and patch files on 127.0.0.1:port, lobby socket on a free port)
 namespace GameServer;
 
 public static class Program
 {
     public static void Main(string[] args)
     {
-        int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
-        Console.WriteLine($"game server stand-in on 127.0.0.1:{port}");
+        int port = args.Length > 0 ? int.Parse(args[0]) : 18080;
+        using var server = new Server(port, Path.Combine(AppContext.BaseDirectory, "patch"));
+        server.Start();
+        Console.WriteLine($"game server stand-in: web http://127.0.0.1:{server.Port}/  lobby 127.0.0.1:{server.LobbyPort}  (Ctrl+C quits)");
+        var quit = new ManualResetEventSlim();
+        Console.CancelKeyPress += (_, e) => { e.Cancel = true; quit.Set(); };
+        quit.Wait();
     }
 }

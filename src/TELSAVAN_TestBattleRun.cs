@@ -1,0 +1,132 @@
+using UnityEngine;
+
+/// <summary>
+/// Test run driven by chat cheat commands. It plays world dungeons by itself: enters a stage
+/// through the world map's retry path, turns on auto battle and the boss auto-move, and from the
+/// win panel retries into the next stage (or the same one, for a repeat count) until the last
+/// stage, a loss or StopRun. It also holds the cheat super powers while they are switched on.
+/// </summary>
+public class TELSAVAN_TestBattleRun : MonoSingleton<TELSAVAN_TestBattleRun>
+{
+    /// <summary>Time scale while the Speed power is on.</summary>
+    public static float superSpeed = 2f;
+    static int superPowers;
+
+    bool isRun;
+    bool inStage;
+    bool isSpeedUp;
+    bool isLeaving;
+    int group, field, grade, repeat;
+
+    /// <summary>Returns whether the power is on after the switch.</summary>
+    public static bool SwitchSuperPower(SuperPower power)
+    {
+        superPowers ^= 1 << (int)power;
+        instance.enabled = true;
+        return IsSuperPower(power);
+    }
+
+    public static bool IsSuperPower(SuperPower power)
+    {
+        return (superPowers & (1 << (int)power)) != 0;
+    }
+
+    /// <summary>
+    /// stage is "group_field_grade". count 0 runs on through the following stages; a count above
+    /// 0 plays this stage that many times.
+    /// </summary>
+    public void RuntoEndStart(string stage, int count)
+    {
+        string[] ids = stage.Split('_');
+        group = int.Parse(ids[0]);
+        field = ids.Length > 1 ? int.Parse(ids[1]) : 1;
+        grade = ids.Length > 2 ? int.Parse(ids[2]) : 1;
+        repeat = count;
+        isRun = true;
+        isLeaving = true;
+        SetStage();
+        AutoFade.LoadLevelAdditive("Worldmap", Color.black);
+    }
+
+    /// <summary>Runs on from the stage last played.</summary>
+    public void AutoRun()
+    {
+        RuntoEndStart(ExtendPlayerPrefs.GetString("stage", "1_1_1"), 0);
+    }
+
+    public void StopRun()
+    {
+        isRun = false;
+        if (DungeonPanel.g_Inst != null) DungeonPanel.g_Inst.AutoMoveOff();
+    }
+
+    void SetStage()
+    {
+        DungeonScene.ms_DungeonGroupID = group;
+        DungeonScene.ms_DungeonSubID = field;
+        DungeonScene.ms_DungeonGradeID = grade;
+        WorldmapScene.ms_strDungeonType = "World";
+        WorldmapScene.ms_retry = true;
+        GameSetting.Battle_Auto = true;
+    }
+
+    /// <summary>False when the run is over.</summary>
+    bool NextStage()
+    {
+        if (repeat > 0) return --repeat > 0;
+        if (++field > WorldmapScene.maxField)
+        {
+            field = 1;
+            group++;
+        }
+        return group <= WorldmapScene.maxGroup;
+    }
+
+    void Update()
+    {
+        if (IsSuperPower(SuperPower.HP) && PlayerHeros.PlayMember != null)
+        {
+            foreach (CActor member in PlayerHeros.PlayMember)
+            {
+                if (member != null && !member.Status.IsDie) member.Status.HP = member.Status.HP_t = member.Status.MaxHP;
+            }
+        }
+        if (IsSuperPower(SuperPower.Speed))
+        {
+            if (!DungeonPanel.IsBattlePause) Time.timeScale = superSpeed;
+            isSpeedUp = true;
+        }
+        else if (isSpeedUp)
+        {
+            Time.timeScale = BattleManager.IsBattle ? GameSetting.Battle_Speed : 1f;
+            isSpeedUp = false;
+        }
+
+        if (!isRun) return;
+        if (DungeonScene.ms_Instance == null || DungeonPanel.g_Inst == null)
+        {
+            inStage = false;
+            isLeaving = false;
+            return;
+        }
+        if (isLeaving) return;
+        if (!inStage)
+        {
+            if (BattleManager.IsBattle || PlayerHeros.Player == null) return;
+            inStage = true;
+            if (!DungeonPanel.IsBossAutoMove) DungeonPanel.g_Inst.OnClick_AutoMove();
+            return;
+        }
+        RewardPanel result = GameObject.FindObjectOfType<RewardPanel>();
+        if (result == null || !result.IsOpen) return;
+        if (result is LoseRewardPanel || !NextStage())
+        {
+            StopRun();
+            return;
+        }
+        SetStage();
+        // Leaving the stage through retry makes the world map enter the stage set above.
+        isLeaving = true;
+        result.OnRetry();
+    }
+}

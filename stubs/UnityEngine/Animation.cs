@@ -1,0 +1,105 @@
+// Part of the Unity engine stand-in: legacy Animation with its clips and states, and Animator. Plain: nothing
+// is sampled; a playing state's time runs with Time.time at its speed, and a clip that plays once stops
+// (and rewinds) when its time passes the clip's length.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
+    public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
+
+    public class AnimationClip : Object
+    {
+        public float length;
+        public WrapMode wrapMode;
+    }
+
+    [Serializable]
+    public class AnimationState
+    {
+        float t0, clock0;
+        bool run;
+        public AnimationClip clip;
+        public string name;
+        public WrapMode wrapMode;
+        public float speed = 1f;
+        public int layer;
+        public bool enabled;
+        AnimationState() { }
+        internal AnimationState(AnimationClip clip, string name) { this.clip = clip; this.name = name; wrapMode = clip != null ? clip.wrapMode : WrapMode.Default; }
+        public float length => clip != null ? clip.length : 0f;
+        float Now => run ? t0 + speed * (Time.time - clock0) : t0;
+        public float time { get { Settle(); return Now; } set { t0 = value; clock0 = Time.time; } }
+        internal bool playing { get { Settle(); return run; } }
+        internal void Start() { if (!run) { clock0 = Time.time; run = enabled = true; } }
+        internal void Stop() { run = enabled = false; t0 = 0f; }
+        // A clip that plays once ends at its end (or at its start when played backwards).
+        void Settle()
+        {
+            if (!run || (wrapMode != WrapMode.Once && wrapMode != WrapMode.Default)) return;
+            float t = Now;
+            if (speed >= 0f ? t >= length : t <= 0f) Stop();
+        }
+    }
+
+    public class Animation : Behaviour, IEnumerable
+    {
+        readonly List<AnimationState> states = new List<AnimationState>();
+        readonly Queue<string> queued = new Queue<string>();
+        public AnimationClip clip { get; set; }
+        public AnimationCullingType cullingType;
+
+        // On a placeholder (an object standing for a missing asset) a state asked for by name is
+        // there: it is made on first asking, with a blank clip.
+        AnimationState Find(string name)
+        {
+            AnimationState s = states.Find(x => x.name == name);
+            if (s == null && gameObject != null && gameObject.placeholder >= 0) states.Add(s = new AnimationState(new AnimationClip { name = name }, name));
+            return s;
+        }
+        public AnimationState this[string name] => Find(name);
+        public int GetClipCount() => states.Count;
+        public AnimationClip GetClip(string name) => Find(name)?.clip;
+        public void AddClip(AnimationClip clip, string newName) { RemoveClip(newName); states.Add(new AnimationState(clip, newName)); }
+        public void RemoveClip(string clipName) => states.RemoveAll(s => s.name == clipName);
+        public bool isPlaying { get { Tick(); return states.Exists(s => s.playing); } }
+        public bool IsPlaying(string name) { Tick(); AnimationState s = states.Find(x => x.name == name); return s != null && s.playing; }
+
+        public bool Play() => clip != null && Play(clip.name);
+        public bool Play(string name, PlayMode mode = PlayMode.StopSameLayer)
+        {
+            AnimationState s = this[name];
+            if (s == null) { Debug.LogWarning("The animation state " + name + " could not be played because it couldn't be found!"); return false; }
+            foreach (AnimationState o in states)
+                if (o != s && (mode == PlayMode.StopAll || o.layer == s.layer)) o.Stop();
+            s.Start();
+            return true;
+        }
+        public void CrossFade(string name, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) => Play(name, mode);
+        // Queued clips start once the playing ones have ended.
+        public AnimationState CrossFadeQueued(string name, float fadeLength = 0.3f, QueueMode queue = QueueMode.CompleteOthers, PlayMode mode = PlayMode.StopSameLayer)
+        {
+            AnimationState s = this[name];
+            if (s == null) return null;
+            if (queue == QueueMode.PlayNow || !isPlaying) Play(name, mode); else queued.Enqueue(name);
+            return s;
+        }
+        void Tick()
+        {
+            while (queued.Count > 0 && !states.Exists(s => s.playing)) Play(queued.Dequeue());
+        }
+        public void Stop() { queued.Clear(); foreach (AnimationState s in states) s.Stop(); }
+        public void Rewind() { foreach (AnimationState s in states) s.time = 0f; }
+        public IEnumerator GetEnumerator() => states.ToArray().GetEnumerator();
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly HashSet<string> triggers = new HashSet<string>();
+        public void SetTrigger(string name) => triggers.Add(name);
+    }
+}

@@ -1,0 +1,165 @@
+// Part of the Unity engine stand-in: Resources, TextAsset and the placeholders that stand for missing
+// assets. A TextAsset is read from EngineLoop.ResourcesPath; a prefab is a placeholder object named
+// after the path, carrying the script of that name where one exists; other assets are blank.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        public string text { get; internal set; }
+        public byte[] bytes { get; internal set; }
+        public override string ToString() => text;
+    }
+
+    public static class Resources
+    {
+        internal static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
+        static readonly string[] textExtensions = { "", ".txt", ".json", ".bytes", ".xml", ".csv" };
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path, Type type)
+        {
+            if (cache.TryGetValue((path, type), out Object o) && o) return o;
+            string file = textExtensions.Select(e => Path.Combine(EngineLoop.ResourcesPath, path + e)).FirstOrDefault(File.Exists);
+            if (file != null && type.IsAssignableFrom(typeof(TextAsset))) o = ReadText(file);
+            else if (type == typeof(TextAsset)) return null;
+            else if (type == typeof(GameObject)) o = Placeholders.Prefab(path.Substring(path.LastIndexOf('/') + 1));
+            else if (type == typeof(Object) || typeof(Component).IsAssignableFrom(type))
+            {
+                var prefab = (GameObject)Load(path, typeof(GameObject));
+                return type == typeof(Object) ? prefab : prefab.GetComponent(type);
+            }
+            else o = Blank(type, path.Substring(path.LastIndexOf('/') + 1));
+            if (o) cache[(path, type)] = o;
+            return o;
+        }
+        static TextAsset ReadText(string file) => new TextAsset { name = Path.GetFileNameWithoutExtension(file), text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
+
+        // Only text files can be listed from a folder; other assets of a folder are not known.
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string dir = Path.Combine(EngineLoop.ResourcesPath, path);
+            if (!typeof(T).IsAssignableFrom(typeof(TextAsset)) || !Directory.Exists(dir)) return new T[0];
+            return Directory.GetFiles(dir).Where(f => textExtensions.Contains(Path.GetExtension(f))).OrderBy(f => f).Select(f => (T)(Object)ReadText(f)).ToArray();
+        }
+
+        public static Object[] FindObjectsOfTypeAll(Type type) => EngineLoop.SceneObjects(type, true).Concat(cache.Values.Where(type.IsInstanceOfType)).Distinct().ToArray();
+        // An editor-only call: in a player it finds nothing.
+        public static Object LoadAssetAtPath(string assetPath, Type type) => null;
+        public static void UnloadAsset(Object assetToUnload) { foreach (var k in cache.Where(p => p.Value == (object)assetToUnload).Select(p => p.Key).ToList()) cache.Remove(k); }
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true, progress = 1f };
+
+        // A blank asset of the type: made with the first constructor that takes default arguments.
+        internal static Object Blank(Type type, string name)
+        {
+            if (type.IsAbstract) return null;
+            foreach (ConstructorInfo c in type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length))
+            {
+                try
+                {
+                    var o = (Object)c.Invoke(c.GetParameters().Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray());
+                    o.name = name;
+                    return o;
+                }
+                catch (TargetInvocationException) { }
+            }
+            return null;
+        }
+    }
+
+    // Placeholders stand for prefabs and scene objects that are not here. A placeholder's serialized
+    // fields are filled as the missing asset would fill them: a public or [SerializeField] field of a
+    // component, GameObject or Transform type gets a child object carrying it (named after the field,
+    // to MaxDepth levels); arrays and lists empty, strings empty, other assets blank. What the code asks
+    // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
+    internal static class Placeholders
+    {
+        const int MaxDepth = 3;
+        static Dictionary<string, Type> scripts;
+        static int assemblyCount;
+
+        // The MonoBehaviour class of that name in the loaded assemblies that use the engine, or null.
+        internal static Type Script(string name)
+        {
+            Assembly[] all = AppDomain.CurrentDomain.GetAssemblies();
+            if (scripts == null || all.Length != assemblyCount)
+            {
+                assemblyCount = all.Length;
+                scripts = all.Where(a => a == typeof(Object).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine"))
+                    .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } })
+                    .Where(x => typeof(MonoBehaviour).IsAssignableFrom(x) && !x.IsAbstract && !x.IsGenericTypeDefinition)
+                    .GroupBy(x => x.Name).ToDictionary(g => g.Key, g => g.First());
+            }
+            return name != null && scripts.TryGetValue(name, out Type t) ? t : null;
+        }
+
+        // A loaded prefab: a template outside the scene that Instantiate copies.
+        internal static GameObject Prefab(string name)
+        {
+            GameObject go = Build(name, Script(name), null, 0, out _);
+            go.assetRoot = true;
+            return go;
+        }
+        // A scene root: built whole, then its life cycle runs.
+        internal static GameObject SceneRoot(Type type) => Build(type.Name, type, null, 0, out _);
+
+        internal static Transform Child(Transform parent, string name)
+        {
+            GameObject go = Build(name, null, parent, parent.gameObject.placeholder + 1, out _);
+            EngineLoop.Refresh(go);
+            return go.transform;
+        }
+        internal static Component Make(GameObject go, Type type)
+        {
+            if (!Makeable(type)) return null;
+            Component c = go.AddRaw(type);
+            Fill(c, go.transform, go.placeholder);
+            EngineLoop.Refresh(go);
+            return c;
+        }
+        static bool Makeable(Type t) => t != null && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform)
+            && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour);
+
+        static GameObject Build(string name, Type type, Transform parent, int depth, out Component made)
+        {
+            var go = new GameObject(name) { placeholder = depth };
+            if (parent) go.transform.SetParentRaw(parent);
+            made = Makeable(type) ? go.AddRaw(type) : null;
+            if (made) Fill(made, go.transform, depth);
+            return go;
+        }
+
+        static void Fill(object target, Transform host, int depth)
+        {
+            foreach (FieldInfo f in Fields(target.GetType()))
+            {
+                if (f.GetValue(target) != null) continue;
+                Type t = f.FieldType;
+                object v = null;
+                if (t == typeof(string)) v = "";
+                else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+                else if (t == typeof(GameObject) || t == typeof(Transform) || Makeable(t))
+                {
+                    if (depth >= MaxDepth) continue;
+                    GameObject child = Build(f.Name, t, host, depth + 1, out Component made);
+                    v = t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : made;
+                }
+                else if (typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)) v = Resources.Blank(t, f.Name);
+                else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !t.FullName.StartsWith("System.") && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)
+                    Fill(v = Activator.CreateInstance(t), host, depth + 1);
+                if (v != null) f.SetValue(target, v);
+            }
+        }
+
+        // The fields the editor would show: instance fields, public or [SerializeField], not hidden.
+        static IEnumerable<FieldInfo> Fields(Type type) => Cloner.Declared(type).Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField)))
+            && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && !f.IsDefined(typeof(HideInInspector)));
+    }
+}
