@@ -1,7 +1,85 @@
-// The start: does Unity's part and no more.
+// The start: does Unity's part and no more. It points the engine stand-in at the built Resources folder,
+// registers the scene list (scene name to the root components its scene holds), loads "Login" and runs the
+// frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
+// commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
+//   tap <object> [method]   sends the method (default OnClick) to the object, as a button wired to it would
+//   type <object> <text>    types the text into the object's UIInput
+//   list                    lists the active objects
+//   quit                    quits the game
+// Usage: dotnet run --project host [-- --frames N]
+using System.Collections.Concurrent;
+using UnityEngine;
+
 public static class Program
 {
+    static readonly (string name, Type[] roots)[] Scenes =
+    {
+        ("Login", new[] { typeof(LoginScene) }),
+        ("Loading", new[] { typeof(LoadingScene) }),
+        ("Create", new[] { typeof(NewCreateScene) }),
+        ("Lobby", new[] { typeof(LobbyScene) }),
+        ("Worldmap", new[] { typeof(WorldmapScene) }),
+        ("Arena", new[] { typeof(ArenaScene) }),
+        ("ArenaBattle", new[] { typeof(ArenaBattleScene) }),
+        ("Crusade", new[] { typeof(CrusaderScene) }),
+        ("CrusadeBattle", new[] { typeof(CrusaderBattleScene) }),
+        ("Labyrinth", new[] { typeof(LabyrinthScene) }),
+        ("LabyrinthBattle", new[] { typeof(LabyrinthBattleScene) }),
+        ("GuildRaid", new[] { typeof(GuildRaidScene) }),
+        ("GuildRaidBattle", new[] { typeof(GuildRaidBattleScene) }),
+        ("Tutorial", new[] { typeof(TutorialScene) }),
+        ("Farm", new[] { typeof(FarmScene) }),
+        ("GachaEffect", new[] { typeof(GachaEffectScene) }),
+    };
+
     public static void Main(string[] args)
     {
+        int frames = Array.IndexOf(args, "--frames") is int i && i >= 0 ? int.Parse(args[i + 1]) : -1;
+        EngineLoop.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+        foreach (var s in Scenes) EngineLoop.RegisterScene(s.name, s.roots);
+        var input = new ConcurrentQueue<string>();
+        new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Enqueue(line); }) { IsBackground = true }.Start();
+        Application.LoadLevel("Login");
+        string pending = null;
+        int waited = 0;
+        for (int n = 0; !EngineLoop.QuitRequested && (frames < 0 || n < frames); n++)
+        {
+            if (pending == null && input.TryDequeue(out pending)) waited = 0;
+            if (pending != null && (Command(pending.Trim()) || ++waited > 600))
+            {
+                if (waited > 600) Console.WriteLine("[host] gave up: " + pending);
+                pending = null;
+            }
+            EngineLoop.Run(1);
+        }
     }
+
+    /// <summary>Runs one typed command; false while its object isn't there yet.</summary>
+    static bool Command(string line)
+    {
+        string[] w = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0) return true;
+        GameObject target = w.Length > 1 ? GameObject.Find(w[1]) : null;
+        switch (w[0])
+        {
+            case "tap":
+                if (target == null) return false;
+                target.SendMessage(w.Length > 2 ? w[2] : "OnClick");
+                return true;
+            case "type":
+                if (target == null || target.GetComponent<UIInput>() == null) return false;
+                target.GetComponent<UIInput>().value = w.Length > 2 ? w[2] : "";
+                return true;
+            case "list":
+                foreach (GameObject g in EngineLoop.AllObjects.Where(g => g.activeInHierarchy)) Console.WriteLine("[host] " + PathOf(g.transform));
+                return true;
+            case "quit":
+                Application.Quit();
+                return true;
+        }
+        Console.WriteLine("[host] unknown command: " + line);
+        return true;
+    }
+
+    static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 }

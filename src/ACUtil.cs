@@ -7,6 +7,7 @@ using System.Text;
 /// default struct has a null _value, so it reads as 0.
 /// </summary>
 public struct ACInt {
+    public ACInt(int v) : this() { value = v; }
     int salt;
     string scs;
     string _value;
@@ -32,6 +33,7 @@ public struct ACInt {
 }
 
 public struct ACFloat {
+    public ACFloat(float v) : this() { value = v; }
     float mv;
     int salt;
     string scs;
@@ -61,6 +63,7 @@ public struct ACFloat {
 /// every occurrence of the salt from the decoded text.
 /// </summary>
 public struct ACDouble {
+    public ACDouble(double v) : this() { value = v; }
     string salt;
     string scs;
     string _value;
@@ -83,6 +86,7 @@ public struct ACDouble {
 }
 
 public struct ACBool {
+    public ACBool(bool v) : this() { value = v; }
     string salt;
     string scs;
     string _value;

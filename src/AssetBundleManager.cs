@@ -94,7 +94,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
     }
 
     // 메모리에 올라온 Bundle Data를 제거한다.
-    public void UnloadBundleData(string bundleName, bool option)
+    public void UnloadBundleData(string bundleName, bool option = true)
     {
         AssetBundleContainer bundle = GetAssetBundle(bundleName);
 

@@ -239,7 +239,7 @@ public class AutoFade : MonoBehaviour {
 	/// <param name="onStart">On start.</param>
 	/// <param name="onFade">On fade.</param>
 	/// <param name="onComplete">On complete.</param>
-    public static void StartFade(Color color, Action onStart, Action onFade, Action onComplete) {
+    public static void StartFade(Color color, Action onStart, Action onFade, Action onComplete = null) {
         StartFade(_defaultDelayTime, _defaultFadeOutTime, _defaultFadeInTime, color, onStart, onFade, onComplete);
     }
 
@@ -253,7 +253,7 @@ public class AutoFade : MonoBehaviour {
 	/// <param name="onStart">On start.</param>
 	/// <param name="onFade">On fade.</param>
 	/// <param name="onComplete">On complete.</param>
-    public static void StartFade(float delayTime, float fadeOutTime, float fadeInTime, Color color, Action onStart, Action onFade, Action onComplete) {
+    public static void StartFade(float delayTime, float fadeOutTime, float fadeInTime, Color color, Action onStart, Action onFade, Action onComplete = null) {
 
 		if (instance._isFading)
 			return;

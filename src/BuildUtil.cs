@@ -1,4 +1,3 @@
-using UnityEditor;
 using System.Collections.Generic;
 
 public class BuildUtil

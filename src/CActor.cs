@@ -525,7 +525,7 @@ public class CActor : MonoBehaviour {
         return dummys.GetDummy( dummyName );
     }
 
-    public void HitHealEffect( int hp, bool isCri, bool isField = false ) {
+    public void HitHealEffect( int hp, bool isCri = false, bool isField = false ) {
         hp = StateEffect_OnHealDec( hp );
         HitLabelEffect( "heal", hp, isCri, isField );
         Status.HP += hp;
@@ -536,7 +536,7 @@ public class CActor : MonoBehaviour {
         }
     }
 
-    public void HitDamageEffect( int damage, bool isCri, bool isField = false ) {
+    public void HitDamageEffect( int damage, bool isCri = false, bool isField = false ) {
         StartCoroutine ( HitColorEffect() );
 
         CStateEffect se = null;
@@ -573,7 +573,7 @@ public class CActor : MonoBehaviour {
             lDAMAGE.Effect( type, text, GetHeadPosToScreen( CameraMode.Battle ), size );
         }
     }
-    public void HitLabelEffect( string type, int hp, bool isCri, bool isField = false ) {
+    public void HitLabelEffect( string type, int hp = -1, bool isCri = false, bool isField = false ) {
         string prefab_name = "Label_HIT";
         // Zero damage and immunity use the Label_HITg prefab.
         if ( type == "damage" && hp == 0 ) {
@@ -1825,7 +1825,7 @@ public class CActor : MonoBehaviour {
         }
     }
 
-    public void AttachEffect_SE( KeyInfo keyInfo, List<GameObject> goList, bool forceDestroy = false ) {
+    public void AttachEffect_SE( KeyInfo keyInfo, List<GameObject> goList = null, bool forceDestroy = false ) {
         if ( keyInfo == null ) {
             return;
         }

@@ -426,7 +426,7 @@ public class CHero : CActor
 		if(lobbyMain != null)
 		{
 			lobbyMain.Open();
-			lobbyMain.HideItem((int)LobbyMain.ePanelItem.QuestButton);
+			lobbyMain.HideItem((int)LobbyMain.HideType.LOBBY_HEAD_ONLY);
 		}
 		
 		talkNPC = npc;

@@ -80,7 +80,7 @@ public class CrusaderScene : MonoBehaviour
 		LobbyMain panel = (LobbyMain)NGUIScene.GetPanel("LobbyMain");
 		panel.Open();
 		// Passes a mask with all low 28 bits set, not one named ITEM value.
-		panel.HideItem((LobbyMain.ITEM)0x0FFFFFFF);
+		panel.HideItem(0x0FFFFFFF);
 
 		// Server data is requested only after the map finishes its own init and calls this back.
 		m_CrusadeMap.On_EndInitData = On_EndInitData;

@@ -99,7 +99,7 @@ public class DungeonBattle : BattleManager
         StartCoroutine(SEQ_StartBattle_Step2());
     }
 
-    public void RetryBattle(bool retry)
+    public void RetryBattle(bool retry = true)
     {
         if (retry)
         {

@@ -10,7 +10,7 @@ public class InstantItemInfo : MonoBehaviour
 
 	static InstantItemInfo _inst=null;
 
-	public static InstantItemInfo pop(InvenItemInfo itmUI, string type, JSONObject stat=null) {
+	public static InstantItemInfo pop(InvenItemInfo itmUI=null, string type="", JSONObject stat=null) {
 
 		// A UI slot without item data shows nothing; a null slot still activates the tooltip
 		// without data.

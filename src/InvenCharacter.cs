@@ -337,7 +337,7 @@ public class InvenCharacter : MonoBehaviour {
 			setTopString ("CP ");
 	}
 		
-	public void SetActor(CActor actor, GameObject owner, string subType) {
+	public void SetActor(CActor actor, GameObject owner, string subType = "") {
 		
 		setNewMark (false);
 		_owner = owner;

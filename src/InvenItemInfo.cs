@@ -618,7 +618,7 @@ public class InvenItemInfo : MonoBehaviour {
 	/// Returns false without clearing the icon or background it has already switched on, so a
 	/// failed call may leave a half-filled slot.
 	/// </summary>
-	public bool SetData(InvenItem itemInfo, GameObject owner, string subType) 
+	public bool SetData(InvenItem itemInfo, GameObject owner, string subType = "") 
     {
         if (itemInfo == null) {
             TELSAVAN.Log("Item info is null!!! ");
@@ -659,7 +659,7 @@ public class InvenItemInfo : MonoBehaviour {
     /// Maps the info class to a type string. Unlisted classes return false, but _itemInfo has
     /// already been replaced.
     /// </summary>
-    public bool SetData(ItemBase itemInfo, int count, GameObject owner, string subType) {
+    public bool SetData(ItemBase itemInfo, int count, GameObject owner = null, string subType = "") {
         _itemInfo = itemInfo;
 
         if( itemInfo is WeaponInfo ) {
@@ -718,7 +718,7 @@ public class InvenItemInfo : MonoBehaviour {
     /// A null owner keeps the previous owner, so reused slots keep routing clicks to their earlier
     /// screen.
     /// </summary>
-    public bool SetData(string itemID, string type, int count, GameObject owner, string subType) {
+    public bool SetData(string itemID, string type, int count, GameObject owner = null, string subType = "") {
         if (owner != null)
         {
             _owner = owner;

@@ -67,7 +67,7 @@ public class LevelLimitData : GameData
     /// A tag with no row counts as unlocked. Otherwise it is locked while the player level is below
     /// the row's Level, and the deny message is shown only when raiseMsg is set.
     /// </summary>
-    public static bool IsOpen(string tag, bool raiseMsg)
+    public static bool IsOpen(string tag, bool raiseMsg = true)
     {
         LevelLimitInfo info = GetDataByTag(tag);
         if (info == null) return true;

@@ -213,7 +213,7 @@ public class LobbyMain : Panel {
         }
     }
 
-    public void HideItem(int type)
+    public void HideItem(int type = 0)
     {
         _hideItemFlag = type;
 

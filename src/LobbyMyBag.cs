@@ -43,7 +43,7 @@ public class LobbyMyBag : MonoBehaviour
 
 	        PlayerHeros.Player.ChangeLayerMask("SnapShot");
             LobbyMain lobby = UI_Utill.GetComponentFromRoot<LobbyMain>(false);
-            lobby.HideItem((int)LobbyMain.HideItemIndex.eFarmingGround);
+            lobby.HideItem((int)LobbyMain.HideType.LOBBY_HEAD_ONLY);
 
             Transform comp = NGUIScene.GetUIRoot().transform.Find("NPC_TALK_BTN");
             if (comp != null) comp.gameObject.SetActive(false);
@@ -207,7 +207,7 @@ public class LobbyMyBag : MonoBehaviour
             Transform comp = NGUIScene.GetUIRoot().transform.Find("NPC_TALK_BTN");
             if (comp != null) comp.gameObject.SetActive(true);
             LobbyMain lobby = UI_Utill.GetComponentFromRoot<LobbyMain>(false);
-            lobby.HideItem((int)LobbyMain.HideItemIndex.eNone);
+            lobby.HideItem((int)LobbyMain.HideType.SHOW_ALL);
 
             if (ChatObject.IsOpened)
             {

@@ -121,16 +121,16 @@ public class LoginScene : Scene
 		}
 
 		JSONObject data = json["data"];
-		UserAccount.USN = data["usn"].str;
-		UserAccount.AuthToken = data["auth_token"].str;
-		UserAccount.LobbyIP = data["lobby_ip"].str;
-		UserAccount.LobbyPORT = (int)data["lobby_port"].n;
-		UserAccount.Grade = (int)data["grade"].n;
-		UserAccount.SLogin = (int)data["slogin"].n;
-		UserAccount.DoChatBanned = data["chat_banned"].b;
-		UserAccount.DoFirstBilling = data["first_billing"].b;
-		UserAccount.DoReview = data["review"].b;
-		UserAccount.DoStartPackage = data["start_package"].b;
+		data.GetField(ref UserAccount.USN, "usn");
+		data.GetField(ref UserAccount.AuthToken, "auth_token");
+		data.GetField(ref UserAccount.LobbyIP, "lobby_ip");
+		data.GetField(ref UserAccount.LobbyPORT, "lobby_port");
+		data.GetField(ref UserAccount.Grade, "grade");
+		data.GetField(ref UserAccount.SLogin, "slogin");
+		data.GetField(ref UserAccount.DoChatBanned, "chat_banned");
+		data.GetField(ref UserAccount.DoFirstBilling, "first_billing");
+		data.GetField(ref UserAccount.DoReview, "review");
+		data.GetField(ref UserAccount.DoStartPackage, "start_package");
 		UserAccount.NewUser = false;
 
 		TELSAVAN.Log("USN: " + UserAccount.USN);

@@ -1853,7 +1853,7 @@ public class PlayerHeros : MonoSingleton<PlayerHeros>
     /// members A, B, C in sorted order, the result is [C, B, A, null, null]. The array must have at
     /// least 5 slots.
     /// </summary>
-    public static void SortMemberForBattle(ref CActor[] Members, int limit)
+    public static void SortMemberForBattle(ref CActor[] Members, int limit = 5)
     {
         
         if (Members == null)

@@ -826,6 +826,22 @@ public class PlayerInventory : MonoSingleton<PlayerInventory>
 
         return ls;
     }
+
+    /// <summary>
+    /// Every owned item of the type that the class can wear, equipped or not, at any level.
+    /// </summary>
+    public static List<InvenItem> GetSameEquipItems(string type, string Class)
+    {
+        return InvenItemList.FindAll(item => item.Type == type && isEquip_AbleClass(item.GetStaticInfo(), Class));
+    }
+
+    /// <summary>
+    /// The first owned item of the type that someone has equipped, or null.
+    /// </summary>
+    public static InvenItem GetEquipped(string type)
+    {
+        return InvenItemList.Find(item => item.Type == type && GetEquiper(item) != null);
+    }
     #endregion
 
     #region Sort ltem List
@@ -836,7 +852,7 @@ public class PlayerInventory : MonoSingleton<PlayerInventory>
     /// LocalizeManager.Translate for the current language. Any other value falls back to grade
     /// order.
     /// </summary>
-    public static void Sort(string sortMethod, bool bAccend)
+    public static void Sort(string sortMethod, bool bAccend = true)
     {
         _sortMethodValue = sortMethod;
         _sortAccend = bAccend;

@@ -215,7 +215,7 @@ public class PlayerPartyManager : MonoSingleton<PlayerPartyManager>
 	/// Members are matched by CHARID, not by reference, so another actor object for the same
 	/// character also counts. Current-group mode needs CurParty to be a present key.
 	/// </summary>
-	public static bool IsExist(CActor actor, bool isCurGroup)
+	public static bool IsExist(CActor actor, bool isCurGroup = false)
 	{
 		if(isCurGroup)
 		{

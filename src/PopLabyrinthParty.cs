@@ -81,7 +81,7 @@ public class PopLabyrinthParty : PopParty
 
 		if (main != null)
 		{
-			main.HideItem(LobbyMain.MenuItems.MENU);
+			main.HideItem((int)LobbyMain.HideType.HIDE_ALL);
 		}
 		TELSAVAN.Log(CurPartyType);
 	}
@@ -111,7 +111,7 @@ public class PopLabyrinthParty : PopParty
 		LobbyMain main = (LobbyMain)NGUIScene.GetPanel("LobbyMain");
 		if (main != null)
 		{
-			main.HideItem(LobbyMain.MenuItems.MENU);
+			main.HideItem((int)LobbyMain.HideType.HIDE_ALL);
 		}
 
 		// Clears temporary players and deactivates members so party actors shown on the 3D

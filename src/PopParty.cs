@@ -51,6 +51,7 @@ public class PopParty : MonoBehaviour
     [HideInInspector]
     public Party_Panel[] _partyPanels;
     public static int needStamina = 0;
+    public const int MAX_PARTY_COUNT = 5;
 
     protected GameObject _bg3d;
 
@@ -430,7 +431,7 @@ public class PopParty : MonoBehaviour
         }
         else if (CurPartyType == PartyType.Arena)
         {
-            if (PopArenaParty.ArenaGroupType == PopArenaParty.ArenaGroup.Attack)
+            if (PopArenaParty.ArenaGroupType == PopArenaParty.GroupType.Attack)
             {
                 formation = MonoSingleton<ArenaManager>.instance.MyAttackTeamInfo.formation;
                 pMember = MonoSingleton<ArenaManager>.instance.MyAttackTeamInfo.group;

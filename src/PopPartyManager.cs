@@ -307,7 +307,7 @@ public class PopPartyManager : MonoBehaviour
         MonoSingleton<RedDotMgr>.instance.UpdateRedDot(this.gameObject);
     }
 
-    public void UpdateData(AllyMonster actor)
+    public void UpdateData(AllyMonster actor = null)
     {
         _myHeroInfo.UpdateData(actor);
         _myAllyList.UpdateSelectedSlot(actor);

@@ -32,7 +32,7 @@ public class PopShop : MonoBehaviour {
     /// Reuses an existing shop if one is open; the small variant hides the dimmed background. type
     /// is lowered, so matching ignores case, and unknown types leave the main menu.
     /// </summary>
-    public static void pop(bool small, string type)
+    public static void pop(bool small = false, string type = "")
     {
         GameObject goMenu = null;
         

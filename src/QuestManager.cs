@@ -773,7 +773,7 @@ public class QuestManager
         return resultJson;
     }
 
-    static public void updateQuestEvent(string clearType, int nCount, string subType = "", Action<int, JSONObject> On_RecvCall = null)
+    static public void updateQuestEvent(string clearType, int nCount = 1, string subType = "", Action<int, JSONObject> On_RecvCall = null)
     {
         Dictionary<string, JSONObject> upgrades = new Dictionary<string, JSONObject>();
 

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.UI;
 
 public class RaidRewardUnit : MonoBehaviour {
 	public GameObject _rankDmg;

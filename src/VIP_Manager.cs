@@ -31,7 +31,7 @@ public class VIP_Manager : MonoBehaviour {
     /// While the countdown is positive and isForce is false, the cached values are kept and
     /// callback runs at once. If the server returns a nonzero code, callback never runs.
     /// </summary>
-    public static void GetVipInfo(System.Action callback, bool isForce = false, bool isShowLvUpPop = true) {
+    public static void GetVipInfo(System.Action callback = null, bool isForce = false, bool isShowLvUpPop = true) {
         if (reset_prog_time <= 0 || isForce) {
             ClientNet.webServer.REQ_VipCheck(delegate (int rcode, JSONObject data) {
                 if (rcode != 0) {
@@ -51,7 +51,7 @@ public class VIP_Manager : MonoBehaviour {
         }
     }
 
-    public static void RecvVipData(JSONObject data, bool isShowLvUpPop) {
+    public static void RecvVipData(JSONObject data, bool isShowLvUpPop = true) {
         if (data == null) {
             TELSAVAN.LogError("VIP == null");
             return;

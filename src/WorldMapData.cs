@@ -35,7 +35,7 @@ public class GradeInfo
 /// </summary>
 public class DungeonInfo
 {
-	public string Id;
+	public int Id;
 	public string Name;
 	public string Tag;
 	public string Bgm;
@@ -81,6 +81,13 @@ public class WorldMapData : GameData
 		WorldMapInfo info = WorldMapInfoList.Find(w => w.Group == group);
 		if (info == null) TELSAVAN.Log("WorldMapInfo not found!  = " + group);
 		return info;
+	}
+
+	public static void Load(JsonData json)
+	{
+		WorldMapInfoList.Clear();
+		json.FillObject<WorldMapData>();
+		TELSAVAN.Log("[ WorldMapData ] Loaded!");
 	}
 
 	public static DungeonInfo GetDungeonInfo(int group, int sub)

@@ -59,7 +59,7 @@ public class spriteAnim : MonoBehaviour
         _onLoop = OnLoop;
     }
 
-    public void start(bool isStart)
+    public void start(bool isStart = true)
     {
         _isStart = isStart;
     }

@@ -7,15 +7,22 @@ public sealed class Account
 {
     public string Id, Password, Usn, AuthToken, Platform;
     public List<JsonObject> Chars = new();
-    public JsonObject Selected;
 }
 
 public sealed partial class Server
 {
     readonly Dictionary<string, Account> sessions = new();
     readonly Dictionary<string, Account> accounts = new();
-    int nextUsn = 1000, nextChar = 1;
+    int nextUsn = 1000, nextId = 1;
     public int ClientDataNumber = 1;
+    JsonObject gameData;
+
+    /// <summary>The game data file this server serves as the patch server; new characters take their kit from it.</summary>
+    JsonArray Table(string name)
+    {
+        gameData ??= JsonNode.Parse(File.ReadAllText(Path.Combine(patchDir, "client_game_data.json")))["data"].AsObject();
+        return gameData[name] as JsonArray ?? new JsonArray();
+    }
 
     void AddRoutes()
     {
@@ -29,5 +36,110 @@ public sealed partial class Server
             ["MoveSyncRate"] = 1,
         });
         routes["/client_Log"] = r => Ok();
+        routes["/create"] = Create;
+        routes["/auth"] = Auth;
+        routes["/user_char_info"] = r => Authed(r, a => a.Chars.Count == 0 ? Error(201, "no character")
+            : Ok(new JsonArray(a.Chars.Select(c => c["info"].DeepClone()).ToArray())));
+        routes["/user_char_add"] = r => Authed(r, a => CharAdd(r, a));
+        routes["/user_char_nick_name"] = r => Authed(r, a => NickName(r, a));
+        routes["/user_char_select"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c
+            ? Ok(new JsonObject { ["char_info"] = c["info"].DeepClone(), ["char_data"] = c["data"].DeepClone() }) : Error(202, "no such character"));
+        routes["/farm_info"] = r => Authed(r, a => Ok(new JsonObject
+        {
+            ["farm_info"] = new JsonObject { ["farm_point"] = 0, ["level"] = 1, ["max_farm_point"] = 100 },
+            ["farm_list"] = new JsonArray(),
+        }));
+        routes["/other_char_info"] = r => Authed(r, a => Ok(new JsonObject
+        {
+            ["type"] = r["type"],
+            ["info"] = new JsonArray(r["other_char_id"].Split(',', StringSplitOptions.RemoveEmptyEntries)
+                .Select(id => FindChar(id.Trim(' ', '"', '[', ']'))?["info"].DeepClone()).Where(c => c != null).ToArray()),
+        }));
+    }
+
+    JsonNode Create(Request r)
+    {
+        if (r["account"] == "" || r["pwd"] == "") return Error(101, "account and password are needed");
+        if (accounts.ContainsKey(r["account"])) return Error(102, "the account already exists");
+        accounts[r["account"]] = new Account { Id = r["account"], Password = r["pwd"], Platform = r["platform"], Usn = (nextUsn++).ToString() };
+        return Ok();
+    }
+
+    JsonNode Auth(Request r)
+    {
+        if (!accounts.TryGetValue(r["account"], out var a)) return Error(103, "no such account");
+        if (a.Password != r["pwd"]) return Error(104, "wrong password");
+        a.AuthToken = Guid.NewGuid().ToString("N");
+        sessions[r.Session] = a;
+        return Ok(new JsonObject
+        {
+            ["usn"] = a.Usn, ["auth_token"] = a.AuthToken, ["lobby_ip"] = "127.0.0.1", ["lobby_port"] = LobbyPort,
+            ["grade"] = 0, ["slogin"] = 0, ["chat_banned"] = false, ["first_billing"] = false, ["review"] = false, ["start_package"] = false,
+        });
+    }
+
+    /// <summary>Routes past login need the session's account and the auth token it was given.</summary>
+    static JsonNode Authed(Request r, Func<Account, JsonNode> handler) =>
+        r.Account == null || r["auth_token"] != r.Account.AuthToken ? Error(903, "not logged in") : handler(r.Account);
+
+    static JsonObject Char(Account a, string id) => a.Chars.FirstOrDefault(c => (string)c["info"]["char_id"] == id);
+    JsonObject FindChar(string id) => accounts.Values.Select(a => Char(a, id)).FirstOrDefault(c => c != null);
+
+    JsonNode NickName(Request r, Account a)
+    {
+        string nick = r["nick_name"];
+        if (nick == "") return Error(204, "empty nickname");
+        if (accounts.Values.SelectMany(x => x.Chars).Any(c => (string)c["info"]["nick_name"] == nick)) return Error(203, "nickname in use");
+        if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
+        c["info"]["nick_name"] = nick;
+        return Ok(new JsonObject { ["nick_name"] = nick });
+    }
+
+    /// <summary>A new level-1 character of the asked class, with the class's first weapon and armor and its skills
+    /// from the game data.</summary>
+    JsonNode CharAdd(Request r, Account a)
+    {
+        string cls = r["class"], charId = "c" + nextId++;
+        int level = int.TryParse(r["level"], out int l) && l > 0 ? l : 1;
+        JsonObject weapon = Item(Table("WeaponInfoList"), cls, charId), armor = Item(Table("ArmorInfoList"), cls, charId);
+        var skills = new JsonArray(Table("ActiveSkillInfoList").Where(s => (string)s["UseClass"] == cls || (string)s["Class"] == cls).Take(8)
+            .Select(s => (JsonNode)new JsonObject { ["id"] = (string)s["Id"], ["level"] = 1, ["skill_type"] = "Active", ["action"] = true }).ToArray());
+        var info = new JsonObject
+        {
+            ["char_id"] = charId, ["nick_name"] = "", ["char_class"] = r["char_class"], ["class"] = cls, ["grade"] = 1, ["level"] = level,
+            ["crystal"] = 0, ["exp"] = 0, ["gold"] = 1000, ["friend_point"] = 0, ["gender"] = r["gender"], ["face_type"] = r["face_type"],
+            ["hair_style"] = r["hair_style"], ["hair_color"] = r["hair_color"],
+            ["armor_id"] = (string)armor?["item_id"] ?? "", ["weapon_id"] = (string)weapon?["item_id"] ?? "",
+            ["earring_id"] = "", ["necklace_id"] = "", ["bracelet_id"] = "", ["ring_id"] = "", ["costume_body_id"] = "",
+            ["attack"] = 10 * level + ((int?)weapon?["attack"] ?? 0), ["defence"] = 5 * level + ((int?)armor?["defence"] ?? 0), ["hp"] = 100 * level,
+            ["evade"] = 0, ["cri"] = 0, ["cri_dmg"] = 0, ["battle_point"] = 0, ["leader_skill"] = "",
+            // The tutorial counts as done, so a new character goes from creation to the lobby.
+            ["tutorial"] = 0, ["tutorial_clear"] = 1,
+            ["potion"] = 3, ["max_stamina"] = 30, ["stamina"] = 30, ["max_friend"] = 20, ["max_inven"] = 50, ["max_ally"] = 20,
+            ["guild_force_exit"] = 0, ["labyrinth_clear"] = 0, ["skill_list"] = skills, ["friend_list"] = new JsonArray(),
+        };
+        var data = new JsonObject
+        {
+            ["weapon"] = new JsonArray(weapon == null ? Array.Empty<JsonNode>() : new JsonNode[] { weapon }),
+            ["armor"] = new JsonArray(armor == null ? Array.Empty<JsonNode>() : new JsonNode[] { armor }),
+            ["accessory"] = new JsonArray(), ["material"] = new JsonArray(), ["leader"] = new JsonArray(), ["monster"] = new JsonArray(),
+            ["stage_list"] = new JsonArray(), ["labyrinth_list"] = new JsonArray(),
+        };
+        a.Chars.Add(new JsonObject { ["info"] = info, ["data"] = data });
+        return Ok(new JsonObject { ["char_id"] = charId });
+    }
+
+    /// <summary>An owned item made from the first row of the table that the class may use.</summary>
+    JsonObject Item(JsonArray table, string cls, string charId)
+    {
+        var row = table.FirstOrDefault(t => (string)t["Class"] == cls) ?? table.FirstOrDefault();
+        if (row == null) return null;
+        return new JsonObject
+        {
+            ["item_id"] = "i" + nextId++, ["char_id"] = charId, ["type"] = (string)row["Type"] ?? "", ["id"] = (string)row["Id"],
+            ["item_lv"] = 1, ["item_max_lv"] = 10, ["attack_id"] = (string)row["AttackID"] ?? "", ["upgrade_point"] = 0, ["battle_point"] = 0,
+            ["grade"] = (string)row["Grade"] ?? "Normal", ["attack"] = (int?)row["AttackMin"] ?? 0, ["defence"] = (int?)row["DefenceMin"] ?? 0,
+            ["cri"] = 0, ["sell_price"] = (int?)row["SellPrice"] ?? 0, ["created"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+        };
     }
 }

@@ -11,7 +11,7 @@ public class UIButton : MonoBehaviour
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 	/// The object whose sprite shows the button's state (this object unless set).
 	public GameObject tweenTarget;
-	public Color hover = new Color(0.88f, 0.78f, 0.59f, 1f);
+	public Color hover = Color.white;
 	[SerializeField] string mNormalSprite;
 	bool mHasDefault;
 	Color mDefaultColor = Color.white;

@@ -57,7 +57,7 @@ public abstract class UITweener : MonoBehaviour
 		if (method == Method.EaseIn) v = 1f - System.MathF.Sin(0.5f * pi * (1f - v));
 		else if (method == Method.EaseOut) v = System.MathF.Sin(0.5f * pi * v);
 		else if (method == Method.EaseInOut) v = v - System.MathF.Sin(2f * pi * v) / (2f * pi);
-		if (animationCurve != null) v = animationCurve.Evaluate(v);
+		if (animationCurve != null && animationCurve.keys.Length > 0) v = animationCurve.Evaluate(v);
 		OnUpdate(v, isFinished);
 	}
 

@@ -8,6 +8,20 @@ public class UIRect : MonoBehaviour
 
 	public virtual float alpha { get { return mAlpha; } set { mAlpha = value; } }
 
+	/// The nearest rect above this one in the hierarchy.
+	public UIRect parent
+	{
+		get
+		{
+			for (Transform t = transform.parent; t != null; t = t.parent)
+			{
+				UIRect r = t.GetComponent<UIRect>();
+				if (r != null) return r;
+			}
+			return null;
+		}
+	}
+
 	// The stand-in keeps no anchors, so there is nothing to reset or update.
 	public void ResetAnchors () { }
 	public void UpdateAnchors () { }
