@@ -4,6 +4,7 @@
 // commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
 //   tap <object> [method]   sends the method (default OnClick) to the object, as a button wired to it would
 //   type <object> <text>    types the text into the object's UIInput
+//   wait <text>             waits (up to 20 s) until the game logs a line holding the text
 //   list                    lists the active objects
 //   quit                    quits the game
 // Usage: dotnet run --project host [-- --frames N]
@@ -32,25 +33,36 @@ public static class Program
         ("GachaEffect", new[] { typeof(GachaEffectScene) }),
     };
 
+    static readonly ConcurrentQueue<string> logged = new ConcurrentQueue<string>();
+
     public static void Main(string[] args)
     {
         int frames = Array.IndexOf(args, "--frames") is int i && i >= 0 ? int.Parse(args[i + 1]) : -1;
         EngineLoop.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
         foreach (var s in Scenes) EngineLoop.RegisterScene(s.name, s.roots);
+        EngineLoop.LogHook = (type, text) => logged.Enqueue(text);
         var input = new ConcurrentQueue<string>();
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Enqueue(line); }) { IsBackground = true }.Start();
         Application.LoadLevel("Login");
-        string pending = null;
+        string pending = null, scene = "";
         int waited = 0;
         for (int n = 0; !EngineLoop.QuitRequested && (frames < 0 || n < frames); n++)
         {
             if (pending == null && input.TryDequeue(out pending)) waited = 0;
+            if (pending == null) logged.Clear();
             if (pending != null && (Command(pending.Trim()) || ++waited > 600))
             {
                 if (waited > 600) Console.WriteLine("[host] gave up: " + pending);
                 pending = null;
             }
             EngineLoop.Run(1);
+            // The game's own log queue: its lines go to the console too once the game stops printing them itself.
+            foreach (string text in TELSAVAN.GetLastLog().Split('\n', StringSplitOptions.RemoveEmptyEntries))
+            {
+                logged.Enqueue(text);
+                if (!TELSAVAN.isLog()) Console.WriteLine(text);
+            }
+            if (Application.loadedLevelName != scene) Console.WriteLine("[host] scene " + (scene = Application.loadedLevelName));
         }
     }
 
@@ -70,6 +82,10 @@ public static class Program
                 if (target == null || target.GetComponent<UIInput>() == null) return false;
                 target.GetComponent<UIInput>().value = w.Length > 2 ? w[2] : "";
                 return true;
+            case "wait":
+                bool seen = false;
+                while (logged.TryDequeue(out string text)) seen |= text.Contains(line.Substring(5));
+                return seen;
             case "list":
                 foreach (GameObject g in EngineLoop.AllObjects.Where(g => g.activeInHierarchy)) Console.WriteLine("[host] " + PathOf(g.transform));
                 return true;

@@ -95,15 +95,16 @@ public sealed partial class Server
         return Ok(new JsonObject { ["nick_name"] = nick });
     }
 
-    /// <summary>A new level-1 character of the asked class, with the class's first weapon and armor and its skills
+    /// <summary>A new character of the asked class, with the class's first weapon and armor and the hero's skills
     /// from the game data.</summary>
     JsonNode CharAdd(Request r, Account a)
     {
         string cls = r["class"], charId = "c" + nextId++;
         int level = int.TryParse(r["level"], out int l) && l > 0 ? l : 1;
         JsonObject weapon = Item(Table("WeaponInfoList"), cls, charId), armor = Item(Table("ArmorInfoList"), cls, charId);
-        var skills = new JsonArray(Table("ActiveSkillInfoList").Where(s => (string)s["UseClass"] == cls || (string)s["Class"] == cls).Take(8)
-            .Select(s => (JsonNode)new JsonObject { ["id"] = (string)s["Id"], ["level"] = 1, ["skill_type"] = "Active", ["action"] = true }).ToArray());
+        var hero = Table("HeroStatInfoList").FirstOrDefault(h => (string)h["Id"] == r["char_class"]);
+        var skills = new JsonArray((hero?["SkillList"] as JsonArray ?? new JsonArray()).Select(s => (JsonNode)new JsonObject
+        { ["id"] = (string)s["Id"], ["level"] = (int?)s["Level"] ?? 1, ["skill_type"] = (string)s["SkillType"], ["action"] = (bool?)s["Action"] ?? false, ["weapon_type"] = (string)s["WeaponType"] }).ToArray());
         var info = new JsonObject
         {
             ["char_id"] = charId, ["nick_name"] = "", ["char_class"] = r["char_class"], ["class"] = cls, ["grade"] = 1, ["level"] = level,
