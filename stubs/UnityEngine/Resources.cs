@@ -137,19 +137,28 @@ namespace UnityEngine
 
         static void Fill(object target, Transform host, int depth)
         {
+            // An object-reference slot of the asset: a child object carrying it, named after the slot.
+            object Slot(Type t, string name)
+            {
+                GameObject child = Build(name, t, host, depth + 1, out Component made);
+                return t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : made;
+            }
+            bool IsSlot(Type t) => t == typeof(GameObject) || t == typeof(Transform) || Makeable(t);
             foreach (FieldInfo f in Fields(target.GetType()))
             {
-                if (f.GetValue(target) != null) continue;
                 Type t = f.FieldType;
+                // An array the script gives a length to has that many slots in the editor, each filled.
+                if (f.GetValue(target) is Array slots && IsSlot(t.GetElementType()) && depth < MaxDepth)
+                    for (int i = 0; i < slots.Length; i++) if (slots.GetValue(i) == null) slots.SetValue(Slot(t.GetElementType(), f.Name + i), i);
+                if (f.GetValue(target) != null) continue;
                 object v = null;
                 if (t == typeof(string)) v = "";
                 else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
-                else if (t == typeof(GameObject) || t == typeof(Transform) || Makeable(t))
+                else if (IsSlot(t))
                 {
                     if (depth >= MaxDepth) continue;
-                    GameObject child = Build(f.Name, t, host, depth + 1, out Component made);
-                    v = t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : made;
+                    v = Slot(t, f.Name);
                 }
                 else if (typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)) v = Resources.Blank(t, f.Name);
                 else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !t.FullName.StartsWith("System.") && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)

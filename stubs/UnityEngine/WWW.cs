@@ -26,7 +26,7 @@ namespace UnityEngine
         public string text => Encoding.UTF8.GetString(bytes);
         public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
         public Texture2D texture => (Texture2D)Resources.Blank(typeof(Texture2D), url);
-        public AssetBundle assetBundle => done && error == null ? bundle ??= new AssetBundle { name = url } : null;
+        public AssetBundle assetBundle => done && error == null ? bundle ??= new AssetBundle(url, bytes) : null;
 
         public WWW(string url) : this(url, null, null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, null) { }
@@ -75,10 +75,34 @@ namespace UnityEngine
         public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields));
     }
 
-    // The assets of a downloaded bundle are missing assets: Load gives what Resources.Load gives.
+    // The assets of a downloaded bundle are missing assets: Load gives what Resources.Load gives. The
+    // stand-in's bundle file is JSON naming, for each asset, the child paths its missing model holds
+    // (the bones and meshes the scripts look for, as "rhand_dummy" or "hair:SkinnedMeshRenderer", a
+    // child with an engine component); a prefab loaded from it carries them.
     public class AssetBundle : Object
     {
-        public Object Load(string name, Type type) => Resources.Load(name, type);
+        readonly Dictionary<string, string[]> children;
+
+        public AssetBundle() { }
+        internal AssetBundle(string url, byte[] bytes)
+        {
+            name = url;
+            try { children = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string[]>>(bytes); } catch (System.Text.Json.JsonException) { }
+        }
+
+        public Object Load(string name, Type type)
+        {
+            Object asset = Resources.Load(name, type);
+            if (asset is GameObject go && children != null && children.TryGetValue(name, out string[] paths))
+                foreach (string path in paths)
+                {
+                    string[] part = path.Split(':');
+                    Transform child = go.transform.Find(part[0]);
+                    if (part.Length > 1 && child.GetComponent(part[1]) == null) child.gameObject.AddComponent(Type.GetType("UnityEngine." + part[1]));
+                }
+            return asset;
+        }
+
         public void Unload(bool unloadAllLoadedObjects) => destroyed = true;
     }
 }
