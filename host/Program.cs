@@ -10,28 +10,53 @@
 // Usage: dotnet run --project host [-- --frames N]
 using System.Collections.Concurrent;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 public static class Program
 {
-    static readonly (string name, Type[] roots)[] Scenes =
+    /// <summary>The scene list: each scene with the objects its missing scene file would hold (the cameras, the
+    /// NGUI root and the named roots the scripts look for) and its root components.</summary>
+    public static void RegisterScenes()
     {
-        ("Login", new[] { typeof(LoginScene) }),
-        ("Loading", new[] { typeof(LoadingScene) }),
-        ("Create", new[] { typeof(NewCreateScene) }),
-        ("Lobby", new[] { typeof(LobbyScene) }),
-        ("Worldmap", new[] { typeof(WorldmapScene) }),
-        ("Arena", new[] { typeof(ArenaScene) }),
-        ("ArenaBattle", new[] { typeof(ArenaBattleScene) }),
-        ("Crusade", new[] { typeof(CrusaderScene) }),
-        ("CrusadeBattle", new[] { typeof(CrusaderBattleScene) }),
-        ("Labyrinth", new[] { typeof(LabyrinthScene) }),
-        ("LabyrinthBattle", new[] { typeof(LabyrinthBattleScene) }),
-        ("GuildRaid", new[] { typeof(GuildRaidScene) }),
-        ("GuildRaidBattle", new[] { typeof(GuildRaidBattleScene) }),
-        ("Tutorial", new[] { typeof(TutorialScene) }),
-        ("Farm", new[] { typeof(FarmScene) }),
-        ("GachaEffect", new[] { typeof(GachaEffectScene) }),
-    };
+        EngineLoop.RegisterScene("Login", Cameras, typeof(LoginScene));
+        EngineLoop.RegisterScene("Loading", Cameras, typeof(LoadingScene));
+        EngineLoop.RegisterScene("Create", Cameras, typeof(NewCreateScene));
+        EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
+            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger"); }, typeof(LobbyScene));
+        EngineLoop.RegisterScene("Worldmap", Cameras, typeof(WorldmapScene));
+        EngineLoop.RegisterScene("Arena", Cameras, typeof(ArenaScene));
+        EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));
+        EngineLoop.RegisterScene("Crusade", Cameras, typeof(CrusaderScene));
+        EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); }, typeof(CrusaderBattleScene));
+        EngineLoop.RegisterScene("Labyrinth", Cameras, typeof(LabyrinthScene));
+        EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle"); }, typeof(LabyrinthBattleScene));
+        EngineLoop.RegisterScene("GuildRaid", Cameras, typeof(GuildRaidScene));
+        EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle"); }, typeof(GuildRaidBattleScene));
+        EngineLoop.RegisterScene("Farm", Cameras, typeof(FarmScene));
+        EngineLoop.RegisterScene("GachaEffect", Cameras, typeof(GachaEffectScene));
+        EngineLoop.RegisterScene("Tutorial", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); }, typeof(TutorialScene));
+        // The dungeon scenes that the world map data names.
+        EngineLoop.RegisterScene("Field_Forest", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); Root("Unitparty"); }, typeof(DungeonScene));
+    }
+
+    /// <summary>The main camera and the NGUI root with its camera, which every scene holds.</summary>
+    static void Cameras()
+    {
+        var camera = new GameObject("Camera") { layer = LayerMask.NameToLayer("NGUI") };
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().cullingMask = ~(1 << camera.layer);
+        camera.transform.parent = new GameObject("UI Root").transform;
+        camera.AddComponent<Camera>().cullingMask = 1 << camera.layer;
+        camera.AddComponent<UICamera>();
+    }
+
+    /// <summary>A named scene object whose content is missing: a placeholder, as a missing prefab is, holding the
+    /// named children (spawn points) the scene places in it.</summary>
+    static void Root(string name, params string[] children)
+    {
+        var root = (GameObject)Object.Instantiate(Resources.Load(name));
+        root.name = name;
+        foreach (string child in children) root.transform.Find(child);
+    }
 
     static readonly ConcurrentQueue<string> logged = new ConcurrentQueue<string>();
 
@@ -39,7 +64,7 @@ public static class Program
     {
         int frames = Array.IndexOf(args, "--frames") is int i && i >= 0 ? int.Parse(args[i + 1]) : -1;
         EngineLoop.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-        foreach (var s in Scenes) EngineLoop.RegisterScene(s.name, s.roots);
+        RegisterScenes();
         EngineLoop.LogHook = (type, text) => logged.Enqueue(text);
         var input = new ConcurrentQueue<string>();
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Enqueue(line); }) { IsBackground = true }.Start();

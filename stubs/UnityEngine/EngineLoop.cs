@@ -30,7 +30,7 @@ namespace UnityEngine
         internal static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         static readonly List<Coroutine> routines = new List<Coroutine>();
-        static readonly List<(string name, Type[] roots)> scenes = new List<(string, Type[])>();
+        static readonly List<(string name, Type[] roots, Action build)> scenes = new List<(string, Type[], Action)>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static int tick, pendingLevel = -1;
         static AsyncOperation pendingOp;
@@ -45,7 +45,9 @@ namespace UnityEngine
         internal static IEnumerable<Object> SceneObjects(Type type, bool all) =>
             objects.Where(g => all ? !g.destroyed : g.InScene && g.activeInHierarchy).SelectMany(g => g.components.Prepend<Object>(g)).Where(type.IsInstanceOfType);
 
-        public static void RegisterScene(string name, params Type[] rootComponents) => scenes.Add((name, rootComponents));
+        public static void RegisterScene(string name, params Type[] rootComponents) => scenes.Add((name, rootComponents, null));
+        // A scene whose other objects (cameras, named roots) the build action makes before its root components.
+        public static void RegisterScene(string name, Action build, params Type[] rootComponents) => scenes.Add((name, rootComponents, build));
         internal static int SceneIndex(string name) => scenes.FindIndex(s => s.name == name);
         internal static void RequestLevel(int index, string name, AsyncOperation op)
         {
@@ -128,6 +130,7 @@ namespace UnityEngine
             foreach (GameObject g in Live().Where(g => g.transform.parentT == null && !g.keep).ToArray()) DestroyNow(g);
             Application.loadedLevel = index;
             Application.loadedLevelName = scenes[index].name;
+            scenes[index].build?.Invoke();
             foreach (GameObject root in scenes[index].roots.Select(Placeholders.SceneRoot).ToArray()) Refresh(root);
             foreach (MonoBehaviour mb in behaviours.ToArray()) if (mb.live) Send(mb, "OnLevelWasLoaded", index);
             if (op != null) { op.progress = 1f; op.isDone = true; }
