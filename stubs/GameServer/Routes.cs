@@ -49,6 +49,25 @@ public sealed partial class Server
             ["farm_info"] = new JsonObject { ["farm_point"] = 0, ["level"] = 1, ["max_farm_point"] = 100 },
             ["farm_list"] = new JsonArray(),
         }));
+        // The lobby's first requests: the selected character's timers, notices, quests, guild and attendance.
+        routes["/user_char_stamina"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(new JsonObject
+        {
+            ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["skill_point"] = 0, ["skill_point_prog_time"] = 0,
+        }) : Error(202, "no such character"));
+        routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = 0 }));
+        routes["/quest_list"] = r => Authed(r, a => Ok(new JsonObject { ["quest_list"] = new JsonArray() }));
+        routes["/gacha_free_check"] = r => Authed(r, a => Ok());
+        routes["/guild_info"] = r => Authed(r, a => Ok());
+        routes["/month_data"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(Month(c)) : Error(202, "no such character"));
+        routes["/month_reward"] = r => Authed(r, a =>
+        {
+            if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
+            if ((bool)Month(c)["reward_check"]) return Error(301, "today's reward is already taken");
+            c["month_days"] = ((int?)c["month_days"] ?? 0) + 1;
+            c["month_last"] = DateTime.Today.ToString("yyyy-MM-dd");
+            c["info"]["gold"] = (int)c["info"]["gold"] + MonthGold((int)c["month_days"]);
+            return Ok(new JsonObject { ["gold"] = (int)c["info"]["gold"] });
+        });
         routes["/other_char_info"] = r => Authed(r, a => Ok(new JsonObject
         {
             ["type"] = r["type"],
@@ -56,6 +75,18 @@ public sealed partial class Server
                 .Select(id => FindChar(id.Trim(' ', '"', '[', ']'))?["info"].DeepClone()).Where(c => c != null).ToArray()),
         }));
     }
+
+    /// <summary>The attendance month: a gold reward a day, the days taken so far marked Clear, and whether today's is taken.</summary>
+    static JsonObject Month(JsonObject c) => new()
+    {
+        ["reward_check"] = (string)c["month_last"] == DateTime.Today.ToString("yyyy-MM-dd"),
+        ["month_reward"] = new JsonArray(Enumerable.Range(1, 7).Select(day => (JsonNode)new JsonObject
+        {
+            ["Id"] = day, ["Clear"] = day <= ((int?)c["month_days"] ?? 0),
+            ["Reward"] = new JsonObject { ["Id"] = "Gold", ["RewardType"] = "Gold", ["Count"] = MonthGold(day) },
+        }).ToArray()),
+    };
+    static int MonthGold(int day) => 100 * day;
 
     JsonNode Create(Request r)
     {
