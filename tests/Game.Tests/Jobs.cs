@@ -9,30 +9,38 @@ public class Jobs
     [Fact]
     public void NewAccountMakesACharacterAndReachesTheLobby()
     {
-        using var game = new GameRun();
-        game.NewPlayer("alice", "secret");
-        Assert.NotEqual("", UserAccount.USN);
-        Assert.NotEqual("", PlayerHeros.Player.Status.CHARID);
-        Assert.True(game.WasServed("/user_char_add"));
-        Assert.True(game.Until(() => false, 60) || Application.loadedLevelName == "Lobby", "left the lobby");
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "secret");
+            Assert.NotEqual("", UserAccount.USN);
+            Assert.NotEqual("", PlayerHeros.Player.Status.CHARID);
+            game.Until(() => false, 60);
+            Assert.Equal("Lobby", Application.loadedLevelName);
+        });
+        Assert.True(device.WasServed("/user_char_add"));
     }
 
     [Fact]
     public void SecondStartLogsInWithTheSavedAccountAndGoesStraightToTheLobby()
     {
-        using var game = new GameRun();
-        game.NewPlayer("bob", "pass1");
-        string usn = UserAccount.USN, charId = PlayerHeros.Player.Status.CHARID, cls = PlayerHeros.Player.Status.CLASS;
-
-        game.Start();
-        game.Ready();
-        game.Tap("LoginScene", "OnBtnLogin");
-        Assert.Equal("bob", GameObject.Find("inputID").GetComponent<UIInput>().value);
-        game.Tap("PopIDAndPW", "OnBtnLogin");
-        game.Enter("Lobby");
-        Assert.False(game.Logged("Login -> Create"));
-        Assert.Equal(usn, UserAccount.USN);
-        Assert.Equal(charId, PlayerHeros.Player.Status.CHARID);
-        Assert.Equal(cls, PlayerHeros.Player.Status.CLASS);
+        using var device = new Device();
+        string first = device.Run(game =>
+        {
+            game.NewPlayer("bob", "pass1");
+            return UserAccount.USN + " " + PlayerHeros.Player.Status.CHARID + " " + PlayerHeros.Player.Status.CLASS;
+        });
+        string second = device.Run(game =>
+        {
+            game.Ready();
+            game.Tap("LoginScene", "OnBtnLogin");
+            Assert.Equal("bob", GameObject.Find("inputID").GetComponent<UIInput>().value);
+            game.Tap("PopIDAndPW", "OnBtnLogin");
+            game.Enter("Lobby");
+            Assert.False(game.Logged("Login -> Create"));
+            return UserAccount.USN + " " + PlayerHeros.Player.Status.CHARID + " " + PlayerHeros.Player.Status.CLASS;
+        });
+        Assert.Equal(first, second);
+        Assert.False(device.WasServed("/user_char_add"));
     }
 }
