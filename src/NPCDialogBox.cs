@@ -107,11 +107,11 @@ public class NPCDialogBox : Panel
 			}
 			else if (npc.Status.ID == "Ortar")
 			{
-				speechIndex = Utils.RandomCount(0,talkInfo.SpeechList.Count);
+				speechIndex = Utils.RandomCount(0,talkInfo.SpeechList.Count - 1);
 			}
             else
 			{
-				speechIndex = Utils.RandomCount(0,talkInfo.SpeechList.Count);
+				speechIndex = Utils.RandomCount(0,talkInfo.SpeechList.Count - 1);
 			}
 
 			if(npc.Status.ID == "Toby") {

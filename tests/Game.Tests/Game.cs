@@ -15,10 +15,9 @@ namespace Game.Tests;
 
 public sealed class Device : IDisposable
 {
-    static readonly string[] Fresh = { "Assembly-CSharp", "Plugins", "UnityEngine", "Host", "Game.Tests" };
     public readonly GameServer.Server Server;
     public readonly string Root;
-    public readonly List<string> Served = new();
+    readonly List<string> Served = new();
 
     public Device()
     {
@@ -38,9 +37,6 @@ public sealed class Device : IDisposable
         try { Directory.Delete(Root, true); } catch (IOException) { }
     }
 
-    /// <summary>Whether the server answered the route since the last start.</summary>
-    public bool WasServed(string route) { lock (Served) return Served.Any(l => l.StartsWith("[server] " + route + " ")); }
-
     /// <summary>Starts the game anew and runs the body (a method or a lambda that captures nothing) in that start.</summary>
     public void Run(Action<Game> body) => Start(body);
     public T Run<T>(Func<Game, T> body) => (T)Start(body);
@@ -49,28 +45,33 @@ public sealed class Device : IDisposable
     {
         Assert.True(body.Target == null || body.Target.GetType().Name == "<>c", "a start's body must capture nothing");
         lock (Served) Served.Clear();
-        var context = new AssemblyLoadContext(null);
-        context.Resolving += (c, name) => null;
-        Func<AssemblyName, Assembly> load = name => Fresh.Contains(name.Name) ? context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
-        context.Resolving += (c, name) => load(name);
-        Assembly tests = load(typeof(Device).Assembly.GetName());
+        Assembly tests = new Context().LoadFromAssemblyName(typeof(Device).Assembly.GetName());
         MethodInfo m = body.Method;
         Type type = tests.GetType(m.DeclaringType.FullName, true);
         object target = m.IsStatic ? null : type.GetField("<>9", BindingFlags.Static | BindingFlags.Public).GetValue(null);
-        var game = (IDisposable)Activator.CreateInstance(tests.GetType(typeof(Game).FullName), Server, Root);
+        var game = (IDisposable)Activator.CreateInstance(tests.GetType(typeof(Game).FullName), Root, Served);
         try { return type.GetMethod(m.Name, BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, new object[] { game }); }
         catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
         finally { game.Dispose(); }
+    }
+
+    /// <summary>Loads its own copy of the game, the engine and add-on stand-ins, the host and these tests.</summary>
+    sealed class Context : AssemblyLoadContext
+    {
+        static readonly string[] Fresh = { "Assembly-CSharp", "Plugins", "UnityEngine", "Host", "Game.Tests" };
+        protected override Assembly Load(AssemblyName name) =>
+            Fresh.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
     }
 }
 
 public sealed class Game : IDisposable
 {
-    /// <summary>What the game logged (Debug and its own log queue).</summary>
-    public readonly List<string> Log = new();
+    /// <summary>What the game logged (Debug and its own log queue), and the server's log since the start.</summary>
+    public readonly List<string> Log = new(), Served;
 
-    public Game(GameServer.Server server, string root)
+    public Game(string root, List<string> served)
     {
+        Served = served;
         EngineLoop.PersistentDataPath = Path.Combine(root, "data");
         EngineLoop.ResourcesPath = Path.Combine(root, "Resources");
         EngineLoop.LogHook = (type, text) => Log.Add(text);
@@ -87,12 +88,18 @@ public sealed class Game : IDisposable
         return condition();
     }, frames);
 
+    /// <summary>Runs frames until the condition holds, else fails with what the game logged last.</summary>
+    public void Wait(Func<bool> condition, string what, int frames = 600) =>
+        Assert.True(Until(condition, frames), what + "; the game logged last:\n" + string.Join("\n", Log.TakeLast(25)));
+
     public bool Logged(string text) => Log.Any(l => l.Contains(text));
+    /// <summary>The server's last reply on the route, null if it had none.</summary>
+    public string Reply(string route) { lock (Served) return Served.LastOrDefault(l => l.StartsWith("[server] " + route + " -> "))?.Substring(route.Length + 13); }
 
     GameObject Find(string name)
     {
         GameObject g = null;
-        Assert.True(Until(() => (g = GameObject.Find(name)) != null, 300), name + " never appeared");
+        Wait(() => (g = GameObject.Find(name)) != null, name + " never appeared", 300);
         return g;
     }
     /// <summary>A button wired to the method, pressed; one frame passes.</summary>
@@ -105,7 +112,7 @@ public sealed class Game : IDisposable
     public popMsgBox Popup => Object.FindObjectOfType<popMsgBox>();
 
     /// <summary>Waits for the game data of the Login scene.</summary>
-    public void Ready() => Assert.True(Until(() => ResourceDB.IsLoadedAssets, 900), "game data never loaded");
+    public void Ready() => Wait(() => ResourceDB.IsLoadedAssets, "game data never loaded", 900);
 
     /// <summary>A new account through the login popups, as a player makes one.</summary>
     public void Join(string id, string pw, string again = null)
@@ -124,16 +131,16 @@ public sealed class Game : IDisposable
     {
         Join(id, pw);
         Enter("Create");
-        Assert.True(Until(() => Logged("Selected Class")), "no class selected");
+        Wait(() => Logged("Selected Class"), "no class selected");
         Tap("panelNewCreate", "OnClick_OK");
-        Assert.True(Until(() => Application.loadedLevelName == "Lobby"), "Create never led to the lobby");
+        Wait(() => Application.loadedLevelName == "Lobby", "Create never led to the lobby");
     }
 
     /// <summary>Touches the screen once the login has chosen the next scene, and waits until it is loaded.</summary>
     public void Enter(string scene)
     {
-        Assert.True(Until(() => Logged("Login -> " + scene)), "login never chose " + scene);
+        Wait(() => Logged("Login -> " + scene), "login never chose " + scene);
         Tap("m_LoginPanel", "OnClick_TouchScreen");
-        Assert.True(Until(() => Application.loadedLevelName == scene), scene + " never loaded");
+        Wait(() => Application.loadedLevelName == scene, scene + " never loaded");
     }
 }

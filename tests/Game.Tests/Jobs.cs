@@ -7,18 +7,19 @@ namespace Game.Tests;
 public class Jobs
 {
     [Fact]
-    public void NewAccountMakesACharacterAndReachesTheLobby()
+    public void NewAccountMakesTheChosenCharacterAndReachesTheLobby()
     {
         using var device = new Device();
         device.Run(game =>
         {
             game.NewPlayer("alice", "secret");
             Assert.NotEqual("", UserAccount.USN);
+            Assert.NotNull(game.Reply("/user_char_add"));
+            Assert.Contains("Selected Class = " + PlayerHeros.Player.Status.ID, game.Log);
             Assert.NotEqual("", PlayerHeros.Player.Status.CHARID);
             game.Until(() => false, 60);
             Assert.Equal("Lobby", Application.loadedLevelName);
         });
-        Assert.True(device.WasServed("/user_char_add"));
     }
 
     [Fact]
@@ -28,7 +29,7 @@ public class Jobs
         string first = device.Run(game =>
         {
             game.NewPlayer("bob", "pass1");
-            return UserAccount.USN + " " + PlayerHeros.Player.Status.CHARID + " " + PlayerHeros.Player.Status.CLASS;
+            return UserAccount.USN + " " + PlayerHeros.Player.Status.CHARID + " " + PlayerHeros.Player.Status.ID;
         });
         string second = device.Run(game =>
         {
@@ -38,9 +39,9 @@ public class Jobs
             game.Tap("PopIDAndPW", "OnBtnLogin");
             game.Enter("Lobby");
             Assert.False(game.Logged("Login -> Create"));
-            return UserAccount.USN + " " + PlayerHeros.Player.Status.CHARID + " " + PlayerHeros.Player.Status.CLASS;
+            Assert.Null(game.Reply("/user_char_add"));
+            return UserAccount.USN + " " + PlayerHeros.Player.Status.CHARID + " " + PlayerHeros.Player.Status.ID;
         });
         Assert.Equal(first, second);
-        Assert.False(device.WasServed("/user_char_add"));
     }
 }
