@@ -71,8 +71,9 @@ public sealed partial class Server
         routes["/other_char_info"] = r => Authed(r, a => Ok(new JsonObject
         {
             ["type"] = r["type"],
-            ["info"] = new JsonArray(r["other_char_id"].Split(',', StringSplitOptions.RemoveEmptyEntries)
-                .Select(id => FindChar(id.Trim(' ', '"', '[', ']'))?["info"].DeepClone()).Where(c => c != null).ToArray()),
+            // The ids come as {"data":[char_id, ...]}.
+            ["info"] = new JsonArray(((JsonNode.Parse(r["other_char_id"] == "" ? "{}" : r["other_char_id"])["data"] as JsonArray) ?? new JsonArray())
+                .Select(id => FindChar((string)id)?["info"].DeepClone()).Where(c => c != null).ToArray()),
         }));
     }
 
