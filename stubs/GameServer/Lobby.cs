@@ -134,5 +134,13 @@ public sealed partial class Server
         lobbyRoutes["chat.chatHandler.channelChange"] = (p, b) => Ok(new JsonObject { ["plrs"] = Join(p, (string)b["channel"]), ["channel"] = p.Channel });
         lobbyRoutes["chat.playerHandler.dungeon_enter"] = (p, b) => Ok();
         lobbyRoutes["chat.playerHandler.dungeon_leave"] = (p, b) => Ok(new JsonObject { ["plrs"] = Others(p) });
+        AddTownLobbyRoutes();
+        AddHeroLobbyRoutes();
+        AddGuildLobbyRoutes();
     }
+
+    // Each area's lobby socket routes are registered in that area's file.
+    partial void AddTownLobbyRoutes();
+    partial void AddHeroLobbyRoutes();
+    partial void AddGuildLobbyRoutes();
 }

@@ -75,7 +75,29 @@ public sealed partial class Server
             ["info"] = new JsonArray(((JsonNode.Parse(r["other_char_id"] == "" ? "{}" : r["other_char_id"])["data"] as JsonArray) ?? new JsonArray())
                 .Select(id => FindChar((string)id)?["info"].DeepClone()).Where(c => c != null).ToArray()),
         }));
+        AddTownRoutes();
+        AddHeroRoutes();
+        AddBagRoutes();
+        AddDungeonRoutes();
+        AddShopRoutes();
+        AddQuestArenaRoutes();
+        AddCrusadeLabyrinthRoutes();
+        AddGuildRoutes();
+        AddFarmRoutes();
+        AddOptionRoutes();
     }
+
+    // Each area of the game registers its routes in a file of its own.
+    partial void AddTownRoutes();
+    partial void AddHeroRoutes();
+    partial void AddBagRoutes();
+    partial void AddDungeonRoutes();
+    partial void AddShopRoutes();
+    partial void AddQuestArenaRoutes();
+    partial void AddCrusadeLabyrinthRoutes();
+    partial void AddGuildRoutes();
+    partial void AddFarmRoutes();
+    partial void AddOptionRoutes();
 
     /// <summary>The attendance month: a gold reward a day, the days taken so far marked Clear, and whether today's is taken.</summary>
     static JsonObject Month(JsonObject c) => new()
