@@ -5,7 +5,7 @@
 //   tap <object> [method]   sends the method (default OnClick) to the object, as a button wired to it would
 //   type <object> <text>    types the text into the object's UIInput
 //   wait <text>             waits (up to 20 s) until the game logs a line holding the text
-//   list                    lists the active objects
+//   list                    lists the active objects, each label's or input's text beside it
 //   quit                    quits the game
 // Usage: dotnet run --project host [-- --frames N]
 using System.Collections.Concurrent;
@@ -112,7 +112,7 @@ public static class Program
                 while (logged.TryDequeue(out string text)) seen |= text.Contains(line.Substring(5));
                 return seen;
             case "list":
-                foreach (GameObject g in EngineLoop.AllObjects.Where(g => g.activeInHierarchy)) Console.WriteLine("[host] " + PathOf(g.transform));
+                foreach (GameObject g in EngineLoop.AllObjects.Where(g => g.activeInHierarchy)) Console.WriteLine("[host] " + PathOf(g.transform) + Text(g));
                 return true;
             case "quit":
                 Application.Quit();
@@ -121,6 +121,11 @@ public static class Program
         Console.WriteLine("[host] unknown command: " + line);
         return true;
     }
+
+    /// <summary>What the object's input or label shows, quoted, or nothing (GetComponents makes no placeholder's component).</summary>
+    static string Text(GameObject g) =>
+        g.GetComponents<UIInput>().FirstOrDefault() is UIInput input ? $"  \"{input.value}\""
+        : g.GetComponents<UILabel>().FirstOrDefault() is UILabel label ? $"  \"{label.text}\"" : "";
 
     static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 }
