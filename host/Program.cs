@@ -3,11 +3,12 @@
 // frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
 // commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
 //   tap <object> [method]   sends the method (default OnClick) to the object, as a button wired to it would
-//   type <object> <text>    types the text into the object's UIInput
+//   type <object> <text>    types the text into the object's UIInput ("type keyboard <text>": on the device keyboard the game opened)
 //   wait <text>             waits (up to 20 s) until the game logs a line holding the text
 //   list                    lists the active objects, each label's or input's text beside it
+//   pause / resume          the application goes to the background / comes back (OnApplicationPause)
 //   quit                    quits the game
-// Usage: dotnet run --project host [-- --frames N]
+// Usage: dotnet run --project host [-- --frames N] [--scene <first scene>]
 using System.Collections.Concurrent;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -35,6 +36,9 @@ public static class Program
         EngineLoop.RegisterScene("Farm", Cameras, typeof(FarmScene));
         EngineLoop.RegisterScene("GachaEffect", Cameras, typeof(GachaEffectScene));
         EngineLoop.RegisterScene("Tutorial", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); }, typeof(TutorialScene));
+        // The effect test and effect tool scenes, which a developer opens by themselves (--scene).
+        EngineLoop.RegisterScene("EffectScene", () => { Cameras(); Root("Battle"); Root("F_Camera"); Root("P_Dummy", "A_Dummy/B_Camera"); }, typeof(EffectTestScene));
+        EngineLoop.RegisterScene("EffectTool", Cameras, typeof(EffectToolScene));
         // The dungeon scenes that the world map data names.
         EngineLoop.RegisterScene("Field_Forest", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); Root("Unitparty"); }, typeof(DungeonScene));
     }
@@ -68,7 +72,7 @@ public static class Program
         EngineLoop.LogHook = (type, text) => logged.Enqueue(text);
         var input = new ConcurrentQueue<string>();
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Enqueue(line); }) { IsBackground = true }.Start();
-        Application.LoadLevel("Login");
+        Application.LoadLevel(Array.IndexOf(args, "--scene") is int k && k >= 0 ? args[k + 1] : "Login");
         string pending = null, scene = "";
         int waited = 0;
         for (int n = 0; !EngineLoop.QuitRequested && (frames < 0 || n < frames); n++)
@@ -104,6 +108,7 @@ public static class Program
                 target.SendMessage(w.Length > 2 ? w[2] : "OnClick");
                 return true;
             case "type":
+                if (w.Length > 1 && w[1] == "keyboard") return EngineLoop.TypeOnKeyboard(w.Length > 2 ? w[2] : "");
                 if (target == null || target.GetComponent<UIInput>() == null) return false;
                 target.GetComponent<UIInput>().value = w.Length > 2 ? w[2] : "";
                 return true;
@@ -113,6 +118,10 @@ public static class Program
                 return seen;
             case "list":
                 foreach (GameObject g in EngineLoop.AllObjects.Where(g => g.activeInHierarchy)) Console.WriteLine("[host] " + PathOf(g.transform) + Text(g));
+                return true;
+            case "pause":
+            case "resume":
+                EngineLoop.Pause(w[0] == "pause");
                 return true;
             case "quit":
                 Application.Quit();

@@ -27,9 +27,10 @@ public class EffectTestScene : Scene
         panelDungeon.ShowMiniMap(false);
 
         panelDungeonParty = DungeonParty.Create();
-        // Runs right after panel creation; WaitForAssetDownload is the path that waits for assets
-        // first.
-        InitScene();
+        // A developer opens this scene by itself: the game data is fetched first and InitScene runs
+        // once it is loaded.
+        ResourceDB.TestDownload();
+        StartCoroutine(WaitForAssetDownload());
     }
 
     IEnumerator WaitForAssetDownload()

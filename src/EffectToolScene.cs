@@ -13,7 +13,8 @@ public class EffectToolScene : Scene {
         AutoResolution.ResolutionView();
         NGUIScene.ResetNGUI();
         ClientNet.InitNet();
-        InitScene();
+        ResourceDB.TestDownload();
+        StartCoroutine(WaitForAssetDownload());
     }
     IEnumerator WaitForAssetDownload()
     {

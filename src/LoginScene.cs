@@ -18,6 +18,8 @@ public class LoginScene : Scene
 	{
 		GameSetting.Init();
 		ClientNet.InitNet();
+		PushServiceInst.InitInstance();	// its device token is the push_id that /auth sends
+		LocalPushManager.CreateSingleton(string.Empty);	// reminders scheduled on pause and quit
 
 		AutoResolution.ResolutionView();
 		NGUIScene.ResetNGUI();

@@ -2,8 +2,8 @@ using UnityEngine;
 using System;
 
 /// <summary>
-/// No-op platform service: every call does nothing and every getter returns an empty string or
-/// default value.
+/// Platform service of no device: local reminders are only logged, every other call does nothing and
+/// every getter returns an empty string or default value.
 /// </summary>
 public class PlatformService_Dummy : MonoBehaviour, IPlatformService
 {
@@ -75,10 +75,12 @@ public class PlatformService_Dummy : MonoBehaviour, IPlatformService
 
     public void ClearLocalPush()
     {
+        TELSAVAN.Log("LocalPush cleared");
     }
+    // There is no device notification centre here: a reminder is only logged.
     public void RegisterLocalPush(string title, string message, float fSec, int eventID)
     {
-
+        TELSAVAN.Log(string.Format("LocalPush {0} in {1}s : {2} - {3}", eventID, fSec, title, message));
     }
 
     public void OnHackDetect(object obj)

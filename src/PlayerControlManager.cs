@@ -265,7 +265,7 @@ public class PlayerControlManager : MonoSingleton<PlayerControlManager> {
 		string loadLevelName = Application.loadedLevelName;
 		
 		// "Tutorial" matches here first, so the second branch's Tutorial check is never reached.
-		if(loadLevelName.Contains("Dungeon") || loadLevelName.Contains("EffectTool") || loadLevelName.Contains("Tutorial"))
+		if(loadLevelName.Contains("Dungeon") || loadLevelName.Contains("EffectTool") || loadLevelName.Contains("EffectScene") || loadLevelName.Contains("Tutorial"))
 		{
 			fieldCamera = GameObject.Find("F_Camera");
 			if(fieldCamera == null)

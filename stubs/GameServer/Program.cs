@@ -1,13 +1,15 @@
 // Stand-in for the game server: not the real server, a plain loopback program that lets the game's code run.
-// Usage: dotnet run --project stubs/GameServer [port]   (web API and patch files on 127.0.0.1:port, lobby socket on a free port)
+// Usage: dotnet run --project stubs/GameServer [port] [--gm account]...   (web API and patch files on 127.0.0.1:port, lobby
+// socket on a free port; each --gm account is an operator account, answered with grade 1 at /auth)
 namespace GameServer;
 
 public static class Program
 {
     public static void Main(string[] args)
     {
-        int port = args.Length > 0 ? int.Parse(args[0]) : 18080;
+        int port = args.Length > 0 && int.TryParse(args[0], out int p) ? p : 18080;
         using var server = new Server(port, Path.Combine(AppContext.BaseDirectory, "patch"));
+        for (int i = 0; i < args.Length - 1; i++) if (args[i] == "--gm") server.GameMasters.Add(args[i + 1]);
         server.Start();
         Console.WriteLine($"game server stand-in: web http://127.0.0.1:{server.Port}/  lobby 127.0.0.1:{server.LobbyPort}  (Ctrl+C quits)");
         var quit = new ManualResetEventSlim();

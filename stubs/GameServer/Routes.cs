@@ -128,7 +128,7 @@ public sealed partial class Server
         return Ok(new JsonObject
         {
             ["usn"] = a.Usn, ["auth_token"] = a.AuthToken, ["lobby_ip"] = "127.0.0.1", ["lobby_port"] = LobbyPort,
-            ["grade"] = 0, ["slogin"] = 0, ["chat_banned"] = false, ["first_billing"] = false, ["review"] = false, ["start_package"] = false,
+            ["grade"] = GameMasters.Contains(a.Id) ? 1 : 0, ["slogin"] = 0, ["chat_banned"] = false, ["first_billing"] = false, ["review"] = false, ["start_package"] = false,
         });
     }
 

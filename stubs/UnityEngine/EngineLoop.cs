@@ -102,12 +102,28 @@ namespace UnityEngine
             if (QuitRequested) foreach (MonoBehaviour mb in behaviours.ToArray()) if (mb.live) Send(mb, "OnApplicationQuit");
         }
 
+        // The user types the text on the device keyboard opened last and closes it; false if none is open.
+        public static bool TypeOnKeyboard(string text)
+        {
+            if (TouchScreenKeyboard.last == null || TouchScreenKeyboard.last.done) return false;
+            TouchScreenKeyboard.last.text = text;
+            TouchScreenKeyboard.last.done = true;
+            return true;
+        }
+
+        // The application goes to the background (true) or comes back (false): every live script is told.
+        public static void Pause(bool paused)
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray()) if (mb.live) Send(mb, "OnApplicationPause", paused);
+        }
+
         // Destroys every object and forgets scenes, time, invokes and the quit request.
         public static void Reset()
         {
             foreach (GameObject g in objects.Where(g => g.transform.parentT == null).ToArray()) DestroyNow(g);
             objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroyQueue.Clear(); scenes.Clear(); Resources.cache.Clear();
             QuitRequested = false;
+            TouchScreenKeyboard.last = null;
             Frame = tick = 0;
             pendingLevel = -1;
             pendingOp = null;
@@ -160,6 +176,8 @@ namespace UnityEngine
             if (o is GameObject go)
             {
                 Transform[] tree = go.transform.Tree().ToArray();
+                // The scripts are told first, while the tree's transforms and other components are still there.
+                foreach (Transform t in tree) foreach (Component c in t.gameObject.components.OfType<MonoBehaviour>().ToArray()) Retire(c);
                 foreach (Transform t in tree) foreach (Component c in t.gameObject.components.ToArray()) Retire(c);
                 foreach (Transform t in tree) t.gameObject.destroyed = true;
                 objects.RemoveAll(g => g.destroyed);

@@ -29,11 +29,12 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => false;
     }
 
-    // No user types on it: it keeps the text it was opened with and is never done.
+    // It keeps the text it was opened with until the host types on the last one opened (EngineLoop.TypeOnKeyboard).
     public class TouchScreenKeyboard
     {
         public string text;
         public bool done, active = true;
-        public static TouchScreenKeyboard Open(string text) => new TouchScreenKeyboard { text = text };
+        internal static TouchScreenKeyboard last;
+        public static TouchScreenKeyboard Open(string text) => last = new TouchScreenKeyboard { text = text };
     }
 }

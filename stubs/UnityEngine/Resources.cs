@@ -76,7 +76,8 @@ namespace UnityEngine
     // Placeholders stand for prefabs and scene objects that are not here. A placeholder's serialized
     // fields are filled as the missing asset would fill them: a public or [SerializeField] field of a
     // component, GameObject or Transform type gets a child object carrying it (named after the field,
-    // to MaxDepth levels); arrays and lists empty, strings empty, other assets blank. What the code asks
+    // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt gives their length, lists
+    // empty, strings empty, other assets blank. What the code asks
     // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
     internal static class Placeholders
     {
@@ -147,13 +148,13 @@ namespace UnityEngine
             foreach (FieldInfo f in Fields(target.GetType()))
             {
                 Type t = f.FieldType;
-                // An array the script gives a length to has that many slots in the editor, each filled.
+                // An array the script gives a length to (or PrefabSlots.txt sizes) has that many slots in the editor, each filled.
+                if (f.GetValue(target) == null && t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), SlotCount(target.GetType().Name + "." + f.Name)));
                 if (f.GetValue(target) is Array slots && IsSlot(t.GetElementType()) && depth < MaxDepth)
                     for (int i = 0; i < slots.Length; i++) if (slots.GetValue(i) == null) slots.SetValue(Slot(t.GetElementType(), f.Name + i), i);
                 if (f.GetValue(target) != null) continue;
                 object v = null;
                 if (t == typeof(string)) v = "";
-                else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
                 else if (IsSlot(t))
                 {
@@ -165,6 +166,14 @@ namespace UnityEngine
                     Fill(v = Activator.CreateInstance(t), host, depth + 1);
                 if (v != null) f.SetValue(target, v);
             }
+        }
+
+        // The length of a missing asset's array field ("Script.field count" lines of Resources/PrefabSlots.txt), else 0.
+        static int SlotCount(string field)
+        {
+            string file = Path.Combine(EngineLoop.ResourcesPath, "PrefabSlots.txt");
+            string line = File.Exists(file) ? File.ReadLines(file).FirstOrDefault(l => l.StartsWith(field + " ")) : null;
+            return line == null ? 0 : int.Parse(line.Substring(field.Length + 1));
         }
 
         // The fields the editor would show: instance fields, public or [SerializeField], not hidden.
