@@ -76,7 +76,7 @@ namespace UnityEngine
     // Placeholders stand for prefabs and scene objects that are not here. A placeholder's serialized
     // fields are filled as the missing asset would fill them: a public or [SerializeField] field of a
     // component, GameObject or Transform type gets a child object carrying it (named after the field,
-    // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt gives their length, lists
+    // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt names what they hold, lists
     // empty, strings empty, other assets blank. What the code asks
     // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
     internal static class Placeholders
@@ -148,10 +148,13 @@ namespace UnityEngine
             foreach (FieldInfo f in Fields(target.GetType()))
             {
                 Type t = f.FieldType;
-                // An array the script gives a length to (or PrefabSlots.txt sizes) has that many slots in the editor, each filled.
-                if (f.GetValue(target) == null && t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), SlotCount(target.GetType().Name + "." + f.Name)));
+                // An array the script gives a length to has that many slots in the editor, each filled; PrefabSlots.txt
+                // names what a missing asset's array holds.
+                string[] names = SlotNames(target.GetType().Name + "." + f.Name);
+                if (f.GetValue(target) == null && t.IsArray) f.SetValue(target, Array.CreateInstance(t.GetElementType(), names?.Length ?? 0));
                 if (f.GetValue(target) is Array slots && IsSlot(t.GetElementType()) && depth < MaxDepth)
-                    for (int i = 0; i < slots.Length; i++) if (slots.GetValue(i) == null) slots.SetValue(Slot(t.GetElementType(), f.Name + i), i);
+                    for (int i = 0; i < slots.Length && (names == null || i < names.Length); i++)
+                        if (slots.GetValue(i) == null) slots.SetValue(Slot(t.GetElementType(), names?[i] ?? f.Name + i), i);
                 if (f.GetValue(target) != null) continue;
                 object v = null;
                 if (t == typeof(string)) v = "";
@@ -168,12 +171,12 @@ namespace UnityEngine
             }
         }
 
-        // The length of a missing asset's array field ("Script.field count" lines of Resources/PrefabSlots.txt), else 0.
-        static int SlotCount(string field)
+        // The objects a missing asset's array field holds ("Script.field name name ..." lines of Resources/PrefabSlots.txt), else null.
+        static string[] SlotNames(string field)
         {
             string file = Path.Combine(EngineLoop.ResourcesPath, "PrefabSlots.txt");
             string line = File.Exists(file) ? File.ReadLines(file).FirstOrDefault(l => l.StartsWith(field + " ")) : null;
-            return line == null ? 0 : int.Parse(line.Substring(field.Length + 1));
+            return line?.Substring(field.Length + 1).Split(' ', StringSplitOptions.RemoveEmptyEntries);
         }
 
         // The fields the editor would show: instance fields, public or [SerializeField], not hidden.
