@@ -22,7 +22,8 @@ public static class Program
         EngineLoop.RegisterScene("Loading", Cameras, typeof(LoadingScene));
         EngineLoop.RegisterScene("Create", Cameras, typeof(NewCreateScene));
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
-            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger"); }, typeof(LobbyScene));
+            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger");
+            Root("ChatObject").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene));
         EngineLoop.RegisterScene("Worldmap", Cameras, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", Cameras, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));
@@ -50,12 +51,13 @@ public static class Program
     }
 
     /// <summary>A named scene object whose content is missing: a placeholder, as a missing prefab is, holding the
-    /// named children (spawn points) the scene places in it.</summary>
-    static void Root(string name, params string[] children)
+    /// named children (spawn points) the scene places in it. The lobby also holds its chat panel under the NGUI root.</summary>
+    static GameObject Root(string name, params string[] children)
     {
         var root = (GameObject)Object.Instantiate(Resources.Load(name));
         root.name = name;
         foreach (string child in children) root.transform.Find(child);
+        return root;
     }
 
     static readonly ConcurrentQueue<string> logged = new ConcurrentQueue<string>();

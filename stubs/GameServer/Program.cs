@@ -1,5 +1,6 @@
 // Stand-in for the game server: not the real server, a plain loopback program that lets the game's code run.
 // Usage: dotnet run --project stubs/GameServer [port]   (web API and patch files on 127.0.0.1:port, lobby socket on a free port)
+// Typed lines are the operator's commands: notice <text>, mail <nick> <gold>.
 namespace GameServer;
 
 public static class Program
@@ -12,6 +13,7 @@ public static class Program
         Console.WriteLine($"game server stand-in: web http://127.0.0.1:{server.Port}/  lobby 127.0.0.1:{server.LobbyPort}  (Ctrl+C quits)");
         var quit = new ManualResetEventSlim();
         Console.CancelKeyPress += (_, e) => { e.Cancel = true; quit.Set(); };
+        new Thread(() => { string line; while ((line = Console.ReadLine()) != null) Console.WriteLine(server.Command(line)); }) { IsBackground = true }.Start();
         quit.Wait();
     }
 }
