@@ -99,4 +99,138 @@ public class Town
             Assert.Null(LobbyManager.FindOtherPlayer(carol.CharId));
         });
     }
+
+    /// <summary>The saved account's second start, into the lobby.</summary>
+    static void Again(Game game)
+    {
+        game.Ready();
+        game.Tap("LoginScene", "OnBtnLogin");
+        game.Tap("PopIDAndPW", "OnBtnLogin");
+        game.Enter("Lobby");
+    }
+
+    static PostPop Post(Game game)
+    {
+        game.Tap("LobbyMain", "OnClick_Post");
+        PostPop post = null;
+        game.Wait(() => (post = Object.FindObjectOfType<PostPop>()) != null, "the mail box never opened");
+        return post;
+    }
+
+    [Fact]
+    public void GiftMailIsTakenOnceAndTheNoticesShow()
+    {
+        using var device = new Device();
+        Player(device, "erin");
+        device.Server.Command("mail erin 500");
+        device.Server.Command("notice Maintenance at six");
+        device.Run(game =>
+        {
+            Again(game);
+            game.Wait(() => PlayerHeros._newNotification == 1 && game.Reply("/month_reward") != null, "the lobby never told of the new mail");
+            var post = Post(game);
+            Assert.Equal(1, NotificationManager.notification.Count);
+            game.Wait(() => game.Reply("/notification_read") == "{\"rcode\":0,\"data\":{}}", "the mail was never marked read");
+            int gold = PlayerHeros.Gold;
+            post.OnClickReward();
+            game.Wait(() => PlayerHeros.Gold == gold + 500, "the gold never came");
+            Assert.Equal(0, NotificationManager.notification.Count);
+
+            // Taken once only: the mail is gone from the list and a second take is refused.
+            ClientNet.webServer.REQ_NotificationReward("n1");
+            game.Wait(() => game.Popup != null, "no message box");
+            Assert.Equal("no such mail", game.Popup._msg.text);
+            game.Popup.OnOK();
+            Assert.Equal(gold + 500, PlayerHeros.Gold);
+
+            post.OnClickNoticeMail();
+            game.Wait(() => post._noticeTitle.text == "Maintenance at six", "the notice never showed");
+        });
+    }
+
+    /// <summary>A start that logs in to the account by the login popup, into the lobby.</summary>
+    static void LogIn(Game game)
+    {
+        game.Ready();
+        game.Tap("LoginScene", "OnBtnLogin");
+        game.Type("inputID", (string)AppContext.GetData("account"));
+        game.Type("inputPW", "pw");
+        game.Tap("PopIDAndPW", "OnBtnLogin");
+        game.Enter("Lobby");
+    }
+
+    static PopFriends Friends(Game game)
+    {
+        game.Tap("LobbyMain", "OnClick_Friends");
+        PopFriends pop = null;
+        game.Wait(() => (pop = Object.FindObjectOfType<PopFriends>()) != null, "the friends never opened");
+        return pop;
+    }
+
+    static bool Refused(Game game, string route, string rcode) => game.Reply(route)?.Contains("\"rcode\":" + rcode) == true;
+
+    [Fact]
+    public void FriendRequestArrivesAsMailAndOnceAcceptedBothHoldEachOtherForLettersUntilDeleted()
+    {
+        using var device = new Device();
+        AppContext.SetData("carol", Player(device, "carol"));
+        AppContext.SetData("dave", Player(device, "dave"));
+        device.Run(game =>
+        {
+            LogIn(game);
+            var pop = Friends(game);
+            pop.OnClickRecommend();
+            Friend_Slot slot = null;
+            game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "no recommendation");
+            slot.OnClickInvite();
+            game.Wait(() => game.Reply("/friend_request") == "{\"rcode\":0,\"data\":{}}", "dave's request was refused");
+            ClientNet.webServer.REQ_FriendRequest((string)AppContext.GetData("carol"));
+            game.Wait(() => Refused(game, "/friend_request", "504"), "a second request was not refused");
+            ClientNet.webServer.REQ_CrystalUse("Friend", (string)AppContext.GetData("carol"));
+            game.Wait(() => Refused(game, "/crystal_use", "505"), "a crystal use on someone not a friend was not refused");
+        });
+        AppContext.SetData("account", "carol");
+        device.Run(game =>
+        {
+            LogIn(game);
+            var post = Post(game);
+            Assert.Equal("Friend", NotificationManager.notification.Single().type);
+            post.OnClickReward();
+            string dave = (string)AppContext.GetData("dave");
+            game.Wait(() => PlayerFriends.GetFriend(dave) != null, "dave never became carol's friend");
+            post.OnClickWrite();
+            post._input.value = "see you at the fountain";
+            post.SendMessage("OnSubmitText");
+            post.OnWriteSend();
+            game.Wait(() => game.Reply("/notification_write") == "{\"rcode\":0,\"data\":{}}", "the letter was refused");
+        });
+        AppContext.SetData("account", "dave");
+        device.Run(game =>
+        {
+            LogIn(game);
+            string carol = (string)AppContext.GetData("carol");
+            var post = Post(game);
+            Assert.Equal("see you at the fountain", NotificationManager.notification.Single().message);
+            post.OnClickDel();
+            game.Wait(() => NotificationManager.notification.Count == 0, "the letter was never deleted");
+            post.OnClickClose();
+
+            var pop = Friends(game);
+            Assert.NotNull(PlayerFriends.GetFriend(carol));
+            ClientNet.webServer.REQ_CrystalUse("Friend", carol);
+            game.Wait(() => Refused(game, "/crystal_use", "302"), "a crystal use without crystals was not refused");
+            Assert.Equal(0, PlayerHeros.Crystal);
+            game.Wait(() => game.Popup != null, "no message box");
+            game.Popup.OnOK();
+            game.Wait(() => game.Popup == null, "the message box stayed");
+            pop.SetData();
+            Friend_Slot slot = null;
+            game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "carol is not in the list");
+            slot.OnClickDel();
+            game.Popup.OnOK();
+            game.Wait(() => PlayerFriends.GetFriend(carol) == null, "carol was never deleted");
+            ClientNet.webServer.REQ_FriendList();
+            game.Wait(() => game.Reply("/friend_list") == "{\"rcode\":0,\"data\":{\"friend_list\":[]}}", "the server still holds carol");
+        });
+    }
 }
