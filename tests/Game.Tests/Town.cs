@@ -233,4 +233,42 @@ public class Town
             game.Wait(() => game.Reply("/friend_list") == "{\"rcode\":0,\"data\":{\"friend_list\":[]}}", "the server still holds carol");
         });
     }
+
+    /// <summary>The NPC's talk button pressed, as the player standing near it would; the dialog box that opens.</summary>
+    static NPCDialogBox Talk(Game game, string npc)
+    {
+        LobbyScene.GetNpc(npc).TalkButton.GetComponentInChildren<UIButton>(true).onClick.ForEach(d => d.Execute());
+        NPCDialogBox box = null;
+        game.Until(() => (box = Object.FindObjectOfType<NPCDialogBox>()) != null && box.lalDialog.text != "" && !AutoFade.isFading, 150);
+        return box;
+    }
+
+    [Fact]
+    public void LobbyNpcsTalkTheirLinesAndTheirButtonsLeadOnOrRefuseBelowTheLevel()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("fay", "pw");
+            game.Wait(() => LobbyScene.GetNpc("Roadwin") != null && game.Popup == null, "no NPCs in the lobby");
+            var box = Talk(game, "Toby");
+            Assert.Equal("Toby", box.lalName.text);
+            Assert.Equal("Feeling lucky today?", box.lalDialog.text);
+            box.OnClick_OK();
+            game.Wait(() => Object.FindObjectOfType<NPCDialogBox>() == null && LobbyMain.instance.gameObject.activeSelf, "the dialog never closed to the lobby");
+
+            // Ortar's farm opens at level 5: a new character is told so and no dialog opens.
+            LobbyScene.GetNpc("Ortar").TalkButton.GetComponentInChildren<UIButton>(true).onClick.ForEach(d => d.Execute());
+            game.Wait(() => Object.FindObjectOfType<popSmallNotice>()?._msg.text == "Reach level 5 first.", "no word of the farm's level");
+            Assert.False(game.Until(() => Object.FindObjectOfType<NPCDialogBox>() != null, 60));
+
+            // At level 5 Ortar talks, and his farm button takes the hero to the farm.
+            PlayerHeros.Player.Status.LV = 5;
+            box = Talk(game, "Ortar");
+            Assert.Equal("Seeds grow best with care.", box.lalDialog.text);
+            Assert.Equal("Farm", box.FuncBtn1.GetComponentInChildren<UILabel>().text);
+            box.OnClick_Func1();
+            game.Wait(() => Application.loadedLevelName == "Farm", "the farm button never led to the farm");
+        });
+    }
 }
