@@ -1,0 +1,274 @@
+// The lobby town (issue 10): channels, chat, whispers and notices, friends, mail and notices, NPCs. The other
+// player is a second account of the same server: made by an earlier start, then in the lobby socket by hand.
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests;
+
+public class Town
+{
+    /// <summary>Another player's device on the lobby socket: its pushes are read on a thread of its own.</summary>
+    sealed class Other : IDisposable
+    {
+        readonly TcpClient lobby;
+        readonly StreamWriter io;
+        readonly List<string> pushes = new();
+        int id = 1;
+        public readonly string CharId;
+
+        public Other(string web, string account, string charId, string channel = "1")
+        {
+            CharId = charId;
+            using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+            var auth = JsonNode.Parse(http.PostAsync(web + "/auth", new FormUrlEncodedContent(new Dictionary<string, string> { ["account"] = account, ["pwd"] = "pw" }))
+                .Result.Content.ReadAsStringAsync().Result)["data"];
+            lobby = new TcpClient("127.0.0.1", (int)auth["lobby_port"]);
+            io = new StreamWriter(lobby.GetStream()) { AutoFlush = true };
+            var reader = new StreamReader(lobby.GetStream());
+            new Thread(() => { try { string l; while ((l = reader.ReadLine()) != null) lock (pushes) pushes.Add(l); } catch (IOException) { } }) { IsBackground = true }.Start();
+            Send("connector.entryHandler.enter", new JsonObject { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["char_id"] = charId, ["nick_name"] = account, ["lobby_channel"] = channel });
+        }
+        public void Send(string route, JsonObject body) => io.WriteLine(new JsonObject { ["id"] = id++, ["route"] = route, ["body"] = body }.ToJsonString());
+        public bool Got(string text) { lock (pushes) return pushes.Any(p => p.Contains(text)); }
+        public void Dispose() => lobby.Close();
+    }
+
+    /// <summary>A player made in a start of its own; returns its char id.</summary>
+    static string Player(Device device, string account)
+    {
+        AppContext.SetData("account", account);
+        return device.Run(game =>
+        {
+            game.NewPlayer((string)AppContext.GetData("account"), "pw");
+            return PlayerHeros.Player.Status.CHARID;
+        });
+    }
+
+    static void Say(Game game, string text)
+    {
+        game.Type("mInput", text);
+        game.Tap("ChatObject", "OnClick_SendBtn");
+    }
+
+    [Fact]
+    public void ChatReachesTheChannelWhispersAndNoticesComeInAndTheChannelChanges()
+    {
+        using var device = new Device();
+        AppContext.SetData("other", Player(device, "carol"));
+        AppContext.SetData("server", device.Server);
+        device.Run(game =>
+        {
+            game.NewPlayer("dave", "pw");
+            game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry, "the lobby socket's entry never completed");
+            using var carol = new Other(GameSetting.ConnectWebURL, "carol", (string)AppContext.GetData("other"));
+            game.Wait(() => LobbyManager.FindOtherPlayer(carol.CharId) != null, "carol never appeared");
+            var chat = ChatObject._instance;
+
+            Say(game, "hello carol");
+            game.Wait(() => carol.Got("\"onChatTo\"") && carol.Got("hello carol"), "carol never saw the line");
+            carol.Send("chat.chatHandler.chatTo", new JsonObject { ["message"] = "hi dave", ["type"] = "1" });
+            game.Wait(() => chat._oneLineChatLable.text == "carol : hi dave", "dave never saw carol's line");
+
+            carol.Send("chat.chatHandler.whisper", new JsonObject { ["target"] = PlayerHeros.Player.Status.CHARID, ["message"] = "psst" });
+            game.Wait(() => chat._oneLineChatLable.text == "carol : psst", "dave never got carol's whisper");
+            chat.OnClick_Whisper(carol.CharId, "carol");
+            Assert.Equal("/w carol ", chat.mInput.value);
+            Say(game, chat.mInput.value + "back at you");
+            game.Wait(() => carol.Got("onChatWhisperTo") && carol.Got("back at you"), "carol never got dave's whisper");
+
+            ((GameServer.Server)AppContext.GetData("server")).Command("notice the server restarts at noon");
+            game.Wait(() => chat._oneLineChatLable.text == "GM : the server restarts at noon", "the notice never came to the chat");
+            Assert.Equal("the server restarts at noon", Object.FindObjectOfType<systemNotice>().m_lblMsg.text);
+
+            Say(game, "/s");
+            Assert.False(LobbyManager.FindOtherPlayer(carol.CharId).Hero.gameObject.activeSelf);
+
+            chat.On_BtnChannel();
+            ChannelListPop pop = null;
+            game.Wait(() => (pop = Object.FindObjectOfType<ChannelListPop>()) != null && pop.GetComponentsInChildren<ChannelSlot>().Length == 3, "no channel list");
+            Assert.Equal(2, (int)pop.GetComponentsInChildren<ChannelSlot>().First(s => s._info["channel"].str == "1")._info["num_of_count"].n);
+            pop.GetComponentsInChildren<ChannelSlot>().First(s => s._info["channel"].str == "2").onClick();
+            pop.OnClickChange();
+            game.Popup.OnOK();
+            game.Wait(() => WebSocket.channelName == "2" && LobbyMain.instance.channelName.text == "2", "the channel never changed");
+            game.Wait(() => carol.Got("\"onLeave\""), "carol was never told dave left the channel");
+            Assert.Null(LobbyManager.FindOtherPlayer(carol.CharId));
+        });
+    }
+
+    /// <summary>The saved account's second start, into the lobby.</summary>
+    static void Again(Game game)
+    {
+        game.Ready();
+        game.Tap("LoginScene", "OnBtnLogin");
+        game.Tap("PopIDAndPW", "OnBtnLogin");
+        game.Enter("Lobby");
+    }
+
+    static PostPop Post(Game game)
+    {
+        game.Tap("LobbyMain", "OnClick_Post");
+        PostPop post = null;
+        game.Wait(() => (post = Object.FindObjectOfType<PostPop>()) != null, "the mail box never opened");
+        return post;
+    }
+
+    [Fact]
+    public void GiftMailIsTakenOnceAndTheNoticesShow()
+    {
+        using var device = new Device();
+        Player(device, "erin");
+        device.Server.Command("mail erin 500");
+        device.Server.Command("notice Maintenance at six");
+        device.Run(game =>
+        {
+            Again(game);
+            game.Wait(() => PlayerHeros._newNotification == 1 && game.Reply("/month_reward") != null, "the lobby never told of the new mail");
+            var post = Post(game);
+            Assert.Equal(1, NotificationManager.notification.Count);
+            game.Wait(() => game.Reply("/notification_read") == "{\"rcode\":0,\"data\":{}}", "the mail was never marked read");
+            int gold = PlayerHeros.Gold;
+            post.OnClickReward();
+            game.Wait(() => PlayerHeros.Gold == gold + 500, "the gold never came");
+            Assert.Equal(0, NotificationManager.notification.Count);
+
+            // Taken once only: the mail is gone from the list and a second take is refused.
+            ClientNet.webServer.REQ_NotificationReward("n1");
+            game.Wait(() => game.Popup != null, "no message box");
+            Assert.Equal("no such mail", game.Popup._msg.text);
+            game.Popup.OnOK();
+            Assert.Equal(gold + 500, PlayerHeros.Gold);
+
+            post.OnClickNoticeMail();
+            game.Wait(() => post._noticeTitle.text == "Maintenance at six", "the notice never showed");
+        });
+    }
+
+    /// <summary>A start that logs in to the account by the login popup, into the lobby.</summary>
+    static void LogIn(Game game)
+    {
+        game.Ready();
+        game.Tap("LoginScene", "OnBtnLogin");
+        game.Type("inputID", (string)AppContext.GetData("account"));
+        game.Type("inputPW", "pw");
+        game.Tap("PopIDAndPW", "OnBtnLogin");
+        game.Enter("Lobby");
+    }
+
+    static PopFriends Friends(Game game)
+    {
+        game.Tap("LobbyMain", "OnClick_Friends");
+        PopFriends pop = null;
+        game.Wait(() => (pop = Object.FindObjectOfType<PopFriends>()) != null, "the friends never opened");
+        return pop;
+    }
+
+    static bool Refused(Game game, string route, string rcode) => game.Reply(route)?.Contains("\"rcode\":" + rcode) == true;
+
+    [Fact]
+    public void FriendRequestArrivesAsMailAndOnceAcceptedBothHoldEachOtherForLettersUntilDeleted()
+    {
+        using var device = new Device();
+        AppContext.SetData("carol", Player(device, "carol"));
+        AppContext.SetData("dave", Player(device, "dave"));
+        device.Run(game =>
+        {
+            LogIn(game);
+            var pop = Friends(game);
+            pop.OnClickRecommend();
+            Friend_Slot slot = null;
+            game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "no recommendation");
+            slot.OnClickInvite();
+            game.Wait(() => game.Reply("/friend_request") == "{\"rcode\":0,\"data\":{}}", "dave's request was refused");
+            ClientNet.webServer.REQ_FriendRequest((string)AppContext.GetData("carol"));
+            game.Wait(() => Refused(game, "/friend_request", "504"), "a second request was not refused");
+            ClientNet.webServer.REQ_CrystalUse("Friend", (string)AppContext.GetData("carol"));
+            game.Wait(() => Refused(game, "/crystal_use", "505"), "a crystal use on someone not a friend was not refused");
+        });
+        AppContext.SetData("account", "carol");
+        device.Run(game =>
+        {
+            LogIn(game);
+            var post = Post(game);
+            Assert.Equal("Friend", NotificationManager.notification.Single().type);
+            post.OnClickReward();
+            string dave = (string)AppContext.GetData("dave");
+            game.Wait(() => PlayerFriends.GetFriend(dave) != null, "dave never became carol's friend");
+            post.OnClickWrite();
+            post._input.value = "see you at the fountain";
+            post.SendMessage("OnSubmitText");
+            post.OnWriteSend();
+            game.Wait(() => game.Reply("/notification_write") == "{\"rcode\":0,\"data\":{}}", "the letter was refused");
+        });
+        AppContext.SetData("account", "dave");
+        device.Run(game =>
+        {
+            LogIn(game);
+            string carol = (string)AppContext.GetData("carol");
+            var post = Post(game);
+            Assert.Equal("see you at the fountain", NotificationManager.notification.Single().message);
+            post.OnClickDel();
+            game.Wait(() => NotificationManager.notification.Count == 0, "the letter was never deleted");
+            post.OnClickClose();
+
+            var pop = Friends(game);
+            Assert.NotNull(PlayerFriends.GetFriend(carol));
+            ClientNet.webServer.REQ_CrystalUse("Friend", carol);
+            game.Wait(() => Refused(game, "/crystal_use", "302"), "a crystal use without crystals was not refused");
+            Assert.Equal(0, PlayerHeros.Crystal);
+            game.Wait(() => game.Popup != null, "no message box");
+            game.Popup.OnOK();
+            game.Wait(() => game.Popup == null, "the message box stayed");
+            pop.SetData();
+            Friend_Slot slot = null;
+            game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "carol is not in the list");
+            slot.OnClickDel();
+            game.Popup.OnOK();
+            game.Wait(() => PlayerFriends.GetFriend(carol) == null, "carol was never deleted");
+            ClientNet.webServer.REQ_FriendList();
+            game.Wait(() => game.Reply("/friend_list") == "{\"rcode\":0,\"data\":{\"friend_list\":[]}}", "the server still holds carol");
+        });
+    }
+
+    /// <summary>The NPC's talk button pressed, as the player standing near it would; the dialog box that opens.</summary>
+    static NPCDialogBox Talk(Game game, string npc)
+    {
+        LobbyScene.GetNpc(npc).TalkButton.GetComponentInChildren<UIButton>(true).onClick.ForEach(d => d.Execute());
+        NPCDialogBox box = null;
+        game.Until(() => (box = Object.FindObjectOfType<NPCDialogBox>()) != null && box.lalDialog.text != "" && !AutoFade.isFading, 150);
+        return box;
+    }
+
+    [Fact]
+    public void LobbyNpcsTalkTheirLinesAndTheirButtonsLeadOnOrRefuseBelowTheLevel()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("fay", "pw");
+            game.Wait(() => LobbyScene.GetNpc("Roadwin") != null && game.Popup == null, "no NPCs in the lobby");
+            var box = Talk(game, "Toby");
+            Assert.Equal("Toby", box.lalName.text);
+            Assert.Equal("Feeling lucky today?", box.lalDialog.text);
+            box.OnClick_OK();
+            game.Wait(() => Object.FindObjectOfType<NPCDialogBox>() == null && LobbyMain.instance.gameObject.activeSelf, "the dialog never closed to the lobby");
+
+            // Ortar's farm opens at level 5: a new character is told so and no dialog opens.
+            LobbyScene.GetNpc("Ortar").TalkButton.GetComponentInChildren<UIButton>(true).onClick.ForEach(d => d.Execute());
+            game.Wait(() => Object.FindObjectOfType<popSmallNotice>()?._msg.text == "Reach level 5 first.", "no word of the farm's level");
+            Assert.False(game.Until(() => Object.FindObjectOfType<NPCDialogBox>() != null, 60));
+
+            // At level 5 Ortar talks, and his farm button takes the hero to the farm.
+            PlayerHeros.Player.Status.LV = 5;
+            box = Talk(game, "Ortar");
+            Assert.Equal("Seeds grow best with care.", box.lalDialog.text);
+            Assert.Equal("Farm", box.FuncBtn1.GetComponentInChildren<UILabel>().text);
+            box.OnClick_Func1();
+            game.Wait(() => Application.loadedLevelName == "Farm", "the farm button never led to the farm");
+        });
+    }
+}
