@@ -52,7 +52,7 @@ public sealed partial class Server
         // The lobby's first requests: the selected character's timers, notices, quests, guild and attendance.
         routes["/user_char_stamina"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(new JsonObject
         {
-            ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["skill_point"] = 0, ["skill_point_prog_time"] = 0,
+            ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["skill_point"] = (int?)c["info"]["skill_point"] ?? 0, ["skill_point_prog_time"] = 0,
         }) : Error(202, "no such character"));
         routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = 0 }));
         routes["/quest_list"] = r => Authed(r, a => Ok(new JsonObject { ["quest_list"] = new JsonArray() }));
@@ -73,7 +73,7 @@ public sealed partial class Server
             ["type"] = r["type"],
             // The ids come as {"data":[char_id, ...]}.
             ["info"] = new JsonArray(((JsonNode.Parse(r["other_char_id"] == "" ? "{}" : r["other_char_id"])["data"] as JsonArray) ?? new JsonArray())
-                .Select(id => FindChar((string)id)?["info"].DeepClone()).Where(c => c != null).ToArray()),
+                .Select(id => FindChar((string)id) is JsonObject c ? Looks(c) : null).Where(c => c != null).ToArray()),
         }));
         AddTownRoutes();
         AddHeroRoutes();
@@ -156,6 +156,7 @@ public sealed partial class Server
         string cls = r["class"], charId = "c" + nextId++;
         int level = int.TryParse(r["level"], out int l) && l > 0 ? l : 1;
         JsonObject weapon = Item(Table("WeaponInfoList"), cls, charId), armor = Item(Table("ArmorInfoList"), cls, charId);
+        JsonObject weapon2 = Item(Table("WeaponInfoList"), cls, charId, 1), accessory = Item(Table("AccessoryInfoList"), cls, charId);
         var hero = Table("HeroStatInfoList").FirstOrDefault(h => (string)h["Id"] == r["char_class"]);
         var skills = new JsonArray((hero?["SkillList"] as JsonArray ?? new JsonArray()).Select(s => (JsonNode)new JsonObject
         { ["id"] = (string)s["Id"], ["level"] = (int?)s["Level"] ?? 1, ["skill_type"] = (string)s["SkillType"], ["action"] = (bool?)s["Action"] ?? false, ["weapon_type"] = (string)s["WeaponType"] }).ToArray());
@@ -171,30 +172,30 @@ public sealed partial class Server
             // The tutorial counts as done, so a new character goes from creation to the lobby.
             ["tutorial"] = 0, ["tutorial_clear"] = 1,
             ["potion"] = 3, ["max_stamina"] = 30, ["stamina"] = 30, ["max_friend"] = 20, ["max_inven"] = 50, ["max_ally"] = 20,
-            ["guild_force_exit"] = 0, ["labyrinth_clear"] = 0, ["skill_list"] = skills, ["friend_list"] = new JsonArray(),
+            ["guild_force_exit"] = 0, ["labyrinth_clear"] = 0, ["skill_list"] = skills, ["skill_point"] = 10, ["skill_point_max"] = 10, ["head_view"] = true, ["friend_list"] = new JsonArray(),
         };
         var data = new JsonObject
         {
-            ["weapon"] = new JsonArray(weapon == null ? Array.Empty<JsonNode>() : new JsonNode[] { weapon }),
+            ["weapon"] = new JsonArray(new[] { weapon, weapon2 }.Where(i => i != null).ToArray()),
             ["armor"] = new JsonArray(armor == null ? Array.Empty<JsonNode>() : new JsonNode[] { armor }),
-            ["accessory"] = new JsonArray(), ["material"] = new JsonArray(), ["leader"] = new JsonArray(), ["monster"] = new JsonArray(),
+            ["accessory"] = new JsonArray(accessory == null ? Array.Empty<JsonNode>() : new JsonNode[] { accessory }), ["costume_list"] = new JsonArray(), ["material"] = new JsonArray(), ["leader"] = new JsonArray(), ["monster"] = new JsonArray(),
             ["stage_list"] = new JsonArray(), ["labyrinth_list"] = new JsonArray(),
         };
         a.Chars.Add(new JsonObject { ["info"] = info, ["data"] = data });
         return Ok(new JsonObject { ["char_id"] = charId });
     }
 
-    /// <summary>An owned item made from the first row of the table that the class may use.</summary>
-    JsonObject Item(JsonArray table, string cls, string charId)
+    /// <summary>An owned item made from the first (or nth) row of the table that the class may use.</summary>
+    JsonObject Item(JsonArray table, string cls, string charId, int nth = 0)
     {
-        var row = table.FirstOrDefault(t => (string)t["Class"] == cls) ?? table.FirstOrDefault();
+        var row = table.Where(t => (string)t["Class"] == cls).Skip(nth).FirstOrDefault() ?? (nth == 0 ? table.FirstOrDefault() : null);
         if (row == null) return null;
         return new JsonObject
         {
             ["item_id"] = "i" + nextId++, ["char_id"] = charId, ["type"] = (string)row["Type"] ?? "", ["id"] = (string)row["Id"],
             ["item_lv"] = 1, ["item_max_lv"] = 10, ["attack_id"] = (string)row["AttackID"] ?? "", ["upgrade_point"] = 0, ["battle_point"] = 0,
             ["grade"] = (string)row["Grade"] ?? "Normal", ["attack"] = (int?)row["AttackMin"] ?? 0, ["defence"] = (int?)row["DefenceMin"] ?? 0,
-            ["cri"] = 0, ["sell_price"] = (int?)row["SellPrice"] ?? 0, ["created"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+            ["cri"] = 0, ["hp"] = 0, ["evade"] = 0, ["cri_dmg"] = 0, ["sell_price"] = (int?)row["SellPrice"] ?? 0, ["created"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
         };
     }
 }
