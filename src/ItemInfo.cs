@@ -345,6 +345,12 @@ public class ItemInfo : MonoBehaviour
                     delta["EVADE_DELTA"] = delta["EVADE"];
                 }
             }
+            // The hero's info beside the bag shows the new item and stats, as after an unequip.
+            LobbyMyBag lobbyMyBag = UI_Utill.GetComponentFromRoot<LobbyMyBag>(false);
+            if (lobbyMyBag != null)
+            {
+                lobbyMyBag.SetData();
+            }
 
             UIButton btnEquip = GetButton("btnEquip");
             if (btnEquip != null)

@@ -1,0 +1,99 @@
+// The hero's jobs from the lobby: info, equipment, costumes, the helmet and skills, through the game's own screens.
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests;
+
+public class Hero
+{
+    /// <summary>A new player in the lobby, its entry fade over and the lobby socket entered.</summary>
+    static void InLobby(Game game, string id)
+    {
+        game.NewPlayer(id, "pw");
+        game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
+    }
+
+    /// <summary>Calls the web route through the game's own request method and waits for its reply code.</summary>
+    static int Rcode(Game game, Action<Action<int, JSONObject>> request)
+    {
+        int rcode = int.MinValue;
+        request((rc, data) => rcode = rc);
+        game.Wait(() => rcode != int.MinValue, "no reply");
+        return rcode;
+    }
+
+    [Fact]
+    public void MyInfoShowsTheHerosStatsLevelAndEquippedItemsAndEquippingAnotherWeaponRaisesTheAttack()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "erin");
+            CHero hero = PlayerHeros.Player;
+            game.Tap("LobbyMain", "OnClick_MyInfo");
+            LobbyMyBag bag = null;
+            game.Wait(() => (bag = Object.FindObjectOfType<LobbyMyBag>()) != null, "the hero's info never opened");
+            ActorInfo info = bag._myHeroInfo;
+            Assert.Equal(" Lv.1 " + UI_Utill.translateClass(hero.Status.CLASS), info._labelClassLevel.text);
+            Assert.Contains(" " + hero.Status.ATK, info._attr[0].text);
+            Assert.True(info._attachedItems[(int)UI_Utill.Slot.Weapon].gameObject.activeSelf);
+            Assert.False(info._attachedItems[(int)UI_Utill.Slot.Ring].gameObject.activeSelf);
+            Assert.Equal(PlayerHeros.Gold.ToString(), Object.FindObjectOfType<UserProperty>().Unit_Gold.Value);
+
+            // The bag's weapon list shows the better, unequipped weapon first.
+            InvenItem old = hero.GetEquipedItem(EquipSlot.Weapon);
+            int atk = hero.Status.ATK;
+            game.Tap("invenItem(Clone)", "onClick");
+            game.Tap("_itemInfo", "OnClickEquip");
+            game.Wait(() => hero.GetEquipedItem(EquipSlot.Weapon) != old, "the weapon was never equipped");
+            InvenItem now = hero.GetEquipedItem(EquipSlot.Weapon);
+            Assert.Equal(atk - ((EquipItem)old).ATK + ((EquipItem)now).ATK, hero.Status.ATK);
+            Assert.Contains("\"item_id\":\"" + now.UID + "\"", game.Reply("/user_char_equip"));
+            game.Wait(() => bag._myHeroInfo._attr[0].text.Contains(" " + hero.Status.ATK), "the info's attack never followed");
+        });
+    }
+
+    [Fact]
+    public void AnotherPlayerChangingItsEquipmentIsShownWithItsNewLooks()
+    {
+        using var device = new Device();
+        AppContext.SetData("other", device.Run(game =>
+        {
+            InLobby(game, "fred");
+            // The hero keeps its weapon and armor on; an accessory comes off.
+            InvenItem acc = PlayerInventory.InvenItemList.First(i => i is AccessoryItem);
+            Assert.Equal(0, Rcode(game, cb => ClientNet.webServer.REQ_UserCharEquip(PlayerHeros.Player, acc.Type, acc.UID, cb)));
+            return PlayerHeros.Player.Status.CHARID + " " + acc.UID;
+        }));
+        device.Run(game =>
+        {
+            InLobby(game, "gina");
+            string[] other = ((string)AppContext.GetData("other")).Split(' ');
+            using var lobby = Enter(GameSetting.ConnectWebURL, "fred", "pw", other[0]);
+            game.Wait(() => LobbyManager.FindOtherPlayer(other[0]) != null, "the other player never appeared");
+            var io = new StreamWriter(lobby.GetStream()) { AutoFlush = true };
+            io.WriteLine(new JsonObject { ["id"] = 2, ["route"] = "chat.charEquipHandler.charEquip", ["body"] = new JsonObject { ["char_id"] = other[0] } }.ToJsonString());
+            game.Wait(() => game.Served.Any(l => l.StartsWith("[server] /other_char_info -> ") && l.Contains("on_edit")), "the game never asked for the new looks");
+            game.Wait(() => LobbyManager.FindOtherPlayer(other[0]).Hero?.GetEquipedItem(EquipSlot.Earring)?.UID == other[1], "the other player's new earring never showed");
+        });
+    }
+
+    /// <summary>Another device: logs in over the web API and enters the lobby's first channel by the socket.</summary>
+    static TcpClient Enter(string web, string account, string pwd, string charId)
+    {
+        using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        var auth = JsonNode.Parse(http.PostAsync(web + "/auth", new FormUrlEncodedContent(new Dictionary<string, string> { ["account"] = account, ["pwd"] = pwd }))
+            .Result.Content.ReadAsStringAsync().Result)["data"];
+        var lobby = new TcpClient("127.0.0.1", (int)auth["lobby_port"]);
+        new StreamWriter(lobby.GetStream()) { AutoFlush = true }.WriteLine(new JsonObject
+        {
+            ["id"] = 1, ["route"] = "connector.entryHandler.enter",
+            ["body"] = new JsonObject { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["char_id"] = charId, ["nick_name"] = account, ["lobby_channel"] = "1" },
+        }.ToJsonString());
+        return lobby;
+    }
+}
