@@ -82,6 +82,56 @@ public class Hero
         });
     }
 
+    [Fact]
+    public void ACostumeBoughtForItsPriceIsWornUntilItsTimeEnds()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "hana");
+            game.Tap("LobbyMain", "OnClick_Costume");
+            game.Wait(() => game.Reply("/user_char_costume_list") != null && LobbyCostume.instance != null, "the costume list never came");
+            // The first costume's first price: a free trial of an hour.
+            game.Tap("selectCostumeInfo", "OnSelectPrice");
+            game.Tap("selectCostumeInfo", "OnBtnBuy");
+            game.Wait(() => PlayerHeros.Player.GetDecorationItem(DecorationSlot.Costume) != null, "the costume was never worn");
+            var worn = (CostumeItem)PlayerHeros.Player.GetDecorationItem(DecorationSlot.Costume);
+            Assert.Equal(CostumeData.CostumeInfoList[0].Id, worn.Id);
+            Assert.False(worn.isUnlimited);
+            Assert.InRange(worn.ExtraTime, 3500, 3600);
+            Assert.Contains("\"costume_body_id\":\"" + worn.UID + "\"", game.Reply("/user_char_costume"));
+
+            // Its hour passes: the lobby takes it off, and the server agrees.
+            worn.ExtraTime = 0.01;
+            game.Wait(() => PlayerHeros.Player.GetDecorationItem(DecorationSlot.Costume) == null, "the ended costume was never taken off");
+            Assert.Contains("\"costume_body_id\":\"\"", game.Reply("/user_char_costume"));
+        });
+    }
+
+    [Fact]
+    public void TheHelmetHiddenInThePartyScreenStaysHiddenAtTheNextStart()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "ivan");
+            Assert.True(PlayerHeros.Player.Feature.IsHelmet);
+            game.Tap("LobbyMain", "OnClick_MyBag");
+            game.Tap("PopPartyManager", "OnClickHelmet");
+            game.Wait(() => !PlayerHeros.Player.Feature.IsHelmet, "the helmet was never hidden");
+            Assert.Contains("\"head_view\":false", game.Reply("/user_char_head"));
+        });
+        device.Run(game =>
+        {
+            game.Ready();
+            game.Tap("LoginScene", "OnBtnLogin");
+            game.Tap("PopIDAndPW", "OnBtnLogin");
+            game.Enter("Lobby");
+            game.Wait(() => PlayerHeros.Player != null, "no hero");
+            Assert.False(PlayerHeros.Player.Feature.IsHelmet);
+        });
+    }
+
     /// <summary>Another device: logs in over the web API and enters the lobby's first channel by the socket.</summary>
     static TcpClient Enter(string web, string account, string pwd, string charId)
     {
