@@ -132,6 +132,56 @@ public class Hero
         });
     }
 
+    [Fact]
+    public void ALevelFiveHeroOpensItsSecondSkillAndRaisesItsFirstForASkillPointAndGold()
+    {
+        using var device = new Device();
+        Veteran(device.Server.WebURL, "jack", 5);
+        device.Run(game =>
+        {
+            game.Ready();
+            game.Tap("LoginScene", "OnBtnLogin");
+            game.Type("inputID", "jack");
+            game.Type("inputPW", "pw");
+            game.Tap("PopIDAndPW", "OnBtnLogin");
+            game.Enter("Lobby");
+            game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
+            game.Tap("LobbyMain", "OnClick_MyBag");
+            game.Tap("PopPartyManager", "OnClick_TabSkills");
+            SkillSlot[] slots = null;
+            game.Wait(() => (slots = Object.FindObjectsOfType<SkillSlot>().Where(s => s._itm != null && s._icon != null).ToArray()).Length == 3, "the skill list never showed");
+            SkillSlot first = slots.Single(s => s._itm.Id == "Gunner_Skill_01"), second = slots.Single(s => s._itm.Id == "Gunner_Skill_02");
+            Assert.Equal(0, second._itm.SkillLv);
+
+            second.OnClickPlus();
+            game.Wait(() => second._itm.SkillLv == 1, "the second skill never opened");
+            Assert.Equal(10, PlayerHeros.SkillPoint);
+            Assert.Equal(1000, PlayerHeros.Gold);
+
+            first.OnClickPlus();
+            game.Wait(() => first._itm.SkillLv == 2, "the first skill never rose");
+            Assert.Equal(9, PlayerHeros.SkillPoint);
+            Assert.Equal(900, PlayerHeros.Gold);
+            Assert.Contains("\"gold\":900,\"skill_point\":9", game.Reply("/skill_up"));
+            Assert.Equal("900", Object.FindObjectOfType<UserProperty>().Unit_Gold.Value);
+        });
+    }
+
+    /// <summary>An account with a Gunner of the level, made over the web API as another device would.</summary>
+    static void Veteran(string web, string account, int level)
+    {
+        using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        JsonNode Post(string route, Dictionary<string, string> form) =>
+            JsonNode.Parse(http.PostAsync(web + route, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
+        Post("/create", new() { ["account"] = account, ["pwd"] = "pw" });
+        var auth = Post("/auth", new() { ["account"] = account, ["pwd"] = "pw" })["data"];
+        Post("/user_char_add", new()
+        {
+            ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["level"] = level.ToString(), ["char_class"] = "Gunner", ["class"] = "Attack",
+            ["gender"] = "Man", ["face_type"] = "Face_01", ["hair_style"] = "Hair_01", ["hair_color"] = "Black",
+        });
+    }
+
     /// <summary>Another device: logs in over the web API and enters the lobby's first channel by the socket.</summary>
     static TcpClient Enter(string web, string account, string pwd, string charId)
     {
