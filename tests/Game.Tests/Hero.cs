@@ -109,6 +109,58 @@ public class Hero
     }
 
     [Fact]
+    public void CostumesAreRefusedWhenTheCrystalsAreTooFewOrTheCostumeIsNotOwned()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "kate");
+            game.Tap("LobbyMain", "OnClick_Costume");
+            game.Wait(() => game.Reply("/user_char_costume_list") != null && LobbyCostume.instance != null, "the costume list never came");
+            // The thirty days' price is 100 crystals, and the hero has none: the game says so and asks nothing.
+            SelectCostumeInfo select = LobbyCostume.instance.selectCostumeInfo;
+            select.priceList.value = select.priceList.items[1];
+            game.Tap("selectCostumeInfo", "OnSelectPrice");
+            game.Tap("selectCostumeInfo", "OnBtnBuy");
+            Assert.Equal(LocalizeManager.Translate("크리스탈이 부족합니다."), game.Popup._msg.text);
+            Assert.Null(game.Reply("/costume_buy"));
+
+            // The server refuses the same, and a costume that isn't owned can't be worn.
+            Assert.Equal(302, Rcode(game, cb => ClientNet.webServer.REQ_CostumeBuy("Costume_Summer", "Costume_Summer", cb)));
+            Assert.Equal(0, PlayerHeros.Crystal);
+            Assert.Equal(404, Rcode(game, cb => ClientNet.webServer.REQ_CostumeEquip("u1", "Body", cb)));
+            Assert.Null(PlayerHeros.Player.GetDecorationItem(DecorationSlot.Costume));
+        });
+    }
+
+    [Fact]
+    public void TheServerRefusesTakingOffTheWeaponWrongSlotsUnknownItemsAndSkillsAboveTheHerosLevel()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "liam");
+            CHero hero = PlayerHeros.Player;
+            InvenItem weapon = hero.GetEquipedItem(EquipSlot.Weapon);
+            int rcode = int.MinValue;
+            ItemInfo.UnEquip(hero, weapon, rc => rcode = rc);
+            game.Wait(() => rcode != int.MinValue, "no reply");
+            Assert.Equal(403, rcode);
+            Assert.Same(weapon, hero.GetEquipedItem(EquipSlot.Weapon));
+            Assert.Equal(402, Rcode(game, cb => ClientNet.webServer.REQ_UserCharEquip(hero, "Armor", weapon.UID, cb)));
+            Assert.Equal(404, Rcode(game, cb => ClientNet.webServer.REQ_UserCharEquip(hero, "Weapon", "i999", cb)));
+
+            // At level 1 the first skill can't rise, and the second isn't open to a level below 3.
+            SkillItem first = hero.SkillItems.First(s => s.SkillType == "Active" && s.SkillLv == 1);
+            SkillItem second = hero.SkillItems.First(s => s.SkillType == "Active" && s.SkillLv == 0);
+            Assert.Equal(406, Rcode(game, cb => ClientNet.webServer.REQ_SkillUp(hero, first.Id, cb)));
+            Assert.Equal(406, Rcode(game, cb => ClientNet.webServer.REQ_SkillOpen(hero, second.Id, cb)));
+            Assert.Equal(408, Rcode(game, cb => ClientNet.webServer.REQ_SkillOpen(hero, first.Id, cb)));
+            Assert.Equal(10, PlayerHeros.SkillPoint);
+        });
+    }
+
+    [Fact]
     public void TheHelmetHiddenInThePartyScreenStaysHiddenAtTheNextStart()
     {
         using var device = new Device();
@@ -152,18 +204,20 @@ public class Hero
             game.Wait(() => (slots = Object.FindObjectsOfType<SkillSlot>().Where(s => s._itm != null && s._icon != null).ToArray()).Length == 3, "the skill list never showed");
             SkillSlot first = slots.Single(s => s._itm.Id == "Gunner_Skill_01"), second = slots.Single(s => s._itm.Id == "Gunner_Skill_02");
             Assert.Equal(0, second._itm.SkillLv);
+            game.Wait(() => game.Reply("/month_reward")?.Contains("\"gold\":" + PlayerHeros.Gold + "}") == true, "the day's reward never came");
+            int gold = PlayerHeros.Gold;
 
             second.OnClickPlus();
             game.Wait(() => second._itm.SkillLv == 1, "the second skill never opened");
             Assert.Equal(10, PlayerHeros.SkillPoint);
-            Assert.Equal(1000, PlayerHeros.Gold);
+            Assert.Equal(gold, PlayerHeros.Gold);
 
             first.OnClickPlus();
             game.Wait(() => first._itm.SkillLv == 2, "the first skill never rose");
             Assert.Equal(9, PlayerHeros.SkillPoint);
-            Assert.Equal(900, PlayerHeros.Gold);
-            Assert.Contains("\"gold\":900,\"skill_point\":9", game.Reply("/skill_up"));
-            Assert.Equal("900", Object.FindObjectOfType<UserProperty>().Unit_Gold.Value);
+            Assert.Equal(gold - 100, PlayerHeros.Gold);
+            Assert.Contains("\"gold\":" + (gold - 100) + ",\"skill_point\":9", game.Reply("/skill_up"));
+            Assert.Equal((gold - 100).ToString(), Object.FindObjectOfType<UserProperty>().Unit_Gold.Value);
         });
     }
 
