@@ -43,6 +43,19 @@ public sealed partial class Server
         };
     }
 
+    /// <summary>A new hero's cores: enough of each leader skill's element to open it, and to raise the first once.</summary>
+    JsonArray StarterCores(string charId)
+    {
+        var cores = new JsonArray();
+        foreach (string id in Table("LeaderSkillInfoList").Select(l => (string)l["Attr"] + "Core").Distinct())
+            if (Row("MaterialInfoList", id) is JsonObject row && Item(new JsonArray(row.DeepClone()), "", charId) is JsonObject core)
+            {
+                core["count"] = cores.Count == 0 ? 40 : 10; core["exp"] = 0;
+                cores.Add(core);
+            }
+        return cores;
+    }
+
     JsonNode Hero(Request r, Func<JsonObject, JsonNode> handler) =>
         Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? handler(c) : Error(202, "no such character"));
 

@@ -178,7 +178,7 @@ public sealed partial class Server
         {
             ["weapon"] = new JsonArray(new[] { weapon, weapon2 }.Where(i => i != null).ToArray()),
             ["armor"] = new JsonArray(armor == null ? Array.Empty<JsonNode>() : new JsonNode[] { armor }),
-            ["accessory"] = new JsonArray(accessory == null ? Array.Empty<JsonNode>() : new JsonNode[] { accessory }), ["costume_list"] = new JsonArray(), ["material"] = new JsonArray(), ["leader"] = new JsonArray(), ["monster"] = new JsonArray(),
+            ["accessory"] = new JsonArray(accessory == null ? Array.Empty<JsonNode>() : new JsonNode[] { accessory }), ["costume_list"] = new JsonArray(), ["material"] = StarterCores(charId), ["leader"] = new JsonArray(), ["monster"] = new JsonArray(),
             ["stage_list"] = new JsonArray(), ["labyrinth_list"] = new JsonArray(),
         };
         a.Chars.Add(new JsonObject { ["info"] = info, ["data"] = data });

@@ -221,6 +221,46 @@ public class Hero
         });
     }
 
+    [Fact]
+    public void LeaderSkillsAreOpenedAndRaisedWithTheirElementsCoresAndOneIsSetAsTheLeaders()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "nina");
+            // As the party screen's leader skill button opens it.
+            NGUIScene.AddChild("Prefabs/UI/Party/PopLeaderSkill", false);
+            LeaderSkillSlot Slot(string id) => Object.FindObjectsOfType<LeaderSkillSlot>().FirstOrDefault(s => s._itmInfo?.Id == id && s._icon != null && s._btnSkillUp.gameObject.activeSelf);
+            int Cores(string id) => PlayerInventory.GetItemByID(id).Count;
+            game.Tap("PopLeaderSkill", "OnClick_Fire");
+            game.Wait(() => Slot("Leader_Fire_Attack") != null, "the fire tab never showed its leader skill");
+            Slot("Leader_Fire_Attack").On_ClickSkillUpgrade();
+            game.Wait(() => PlayerInventory.GetLeaderSkillByID("Leader_Fire_Attack") != null, "the fire leader skill never opened");
+            Assert.Equal(30, Cores("FireCore"));
+            string fireCores = PlayerInventory.GetItemByID("FireCore").UID;
+            Assert.Equal("Leader_Fire_Attack", PlayerHeros.Player.Status.LeaderSkillId);
+
+            game.Wait(() => Slot("Leader_Fire_Attack")?._itm != null, "the opened skill's slot never showed");
+            Slot("Leader_Fire_Attack").On_ClickSkillUpgrade();
+            game.Wait(() => PlayerHeros.Player.Status.LeaderSkillLV == 2, "the fire leader skill never rose");
+            Assert.Null(PlayerInventory.GetItemByID("FireCore"));
+
+            game.Tap("PopLeaderSkill", "OnClick_Earth");
+            game.Wait(() => Slot("Leader_All_Hp") != null, "the earth tab never showed its leader skill");
+            Slot("Leader_All_Hp").On_ClickSkillUpgrade();
+            game.Wait(() => PlayerHeros.Player.Status.LeaderSkillId == "Leader_All_Hp", "the earth leader skill never opened");
+
+            // The fire one, picked again in the total tab, is the leader's again.
+            game.Tap("PopLeaderSkill", "OnClick_Total");
+            LeaderSkillSlot fire = null;
+            game.Wait(() => (fire = Object.FindObjectsOfType<LeaderSkillSlot>().FirstOrDefault(s => s._itm?.Id == "Leader_Fire_Attack" && s._icon != null)) != null, "the total tab never showed the fire skill");
+            fire.On_Click();
+            game.Wait(() => PlayerHeros.Player.Status.LeaderSkillId == "Leader_Fire_Attack", "the fire leader skill was never set");
+            Assert.Contains("\"leader_skill\":\"Leader_Fire_Attack\",\"level\":2", game.Reply("/leader_skill"));
+            Assert.Equal(304, Rcode(game, cb => ClientNet.webServer.REQ_LeaderSkillUp(fire._itm.UID, fireCores, cb)));
+        });
+    }
+
     /// <summary>An account with a Gunner of the level, made over the web API as another device would.</summary>
     static void Veteran(string web, string account, int level)
     {
