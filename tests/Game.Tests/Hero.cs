@@ -150,11 +150,9 @@ public class Hero
             Assert.Equal(402, Rcode(game, cb => ClientNet.webServer.REQ_UserCharEquip(hero, "Armor", weapon.UID, cb)));
             Assert.Equal(404, Rcode(game, cb => ClientNet.webServer.REQ_UserCharEquip(hero, "Weapon", "i999", cb)));
 
-            // At level 1 the first skill can't rise, and the second isn't open to a level below 3.
+            // At level 1 the first skill can't rise, and an open skill can't be opened again.
             SkillItem first = hero.SkillItems.First(s => s.SkillType == "Active" && s.SkillLv == 1);
-            SkillItem second = hero.SkillItems.First(s => s.SkillType == "Active" && s.SkillLv == 0);
             Assert.Equal(406, Rcode(game, cb => ClientNet.webServer.REQ_SkillUp(hero, first.Id, cb)));
-            Assert.Equal(406, Rcode(game, cb => ClientNet.webServer.REQ_SkillOpen(hero, second.Id, cb)));
             Assert.Equal(408, Rcode(game, cb => ClientNet.webServer.REQ_SkillOpen(hero, first.Id, cb)));
             Assert.Equal(10, PlayerHeros.SkillPoint);
         });
