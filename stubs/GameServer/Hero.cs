@@ -84,17 +84,18 @@ public sealed partial class Server
         info["defence"] = 5 * level + worn.Sum(i => (int)i["defence"]);
     }
 
-    /// <summary>Puts an owned item that the hero may wear in its slot, or empties an accessory slot (the hero keeps
-    /// a weapon and armor on).</summary>
+    /// <summary>Puts an owned item that the hero (or the ally monster named) may wear in its slot, taking it off
+    /// whoever wore it, or empties the slot (the hero keeps a weapon and armor on).</summary>
     JsonNode Equip(Request r, JsonObject c)
     {
-        if (r["monster_id"] != "") return Error(404, "no such hero");
-        string type = r["type"];
+        var wearers = new[] { c["info"].AsObject() }.Concat((c["data"]["monster"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()).ToList();
+        var wearer = r["monster_id"] == "" ? wearers[0] : wearers.Skip(1).FirstOrDefault(m => (string)m["item_id"] == r["monster_id"]);
+        if (wearer == null) return Error(404, "no such monster");
+        string type = r["type"], slot = type.ToLower() + "_id";
         if (!Slots.Contains(type)) return Error(402, "unknown equipment slot " + type);
-        var info = c["info"];
         if (r["item_id"] == "")
         {
-            if (type == "Weapon" || type == "Armor") return Error(403, "the hero must keep a weapon and armor on");
+            if (wearer == wearers[0] && (type == "Weapon" || type == "Armor")) return Error(403, "the hero must keep a weapon and armor on");
         }
         else
         {
@@ -102,10 +103,15 @@ public sealed partial class Server
             if (item == null) return Error(404, "no such item");
             if ((string)item["type"] != type) return Error(402, "the item does not go in that slot");
             var row = Row(type == "Weapon" ? "WeaponInfoList" : type == "Armor" ? "ArmorInfoList" : "AccessoryInfoList", (string)item["id"]);
-            if (row != null && (string)row["Class"] is string cls && cls != "" && cls != (string)info["class"]) return Error(405, "another class's item");
-            if (row != null && (int?)row["EquipLv"] > (int)info["level"]) return Error(406, "the hero's level is too low");
+            if (row != null && (string)row["Class"] is string cls && cls != "" && cls != (string)wearer["class"]) return Error(405, "another class's item");
+            if (row != null && (int?)row["EquipLv"] > (int)wearer["level"]) return Error(406, "the level is too low");
+            if (wearers.FirstOrDefault(w => w != wearer && (string)w[slot] == r["item_id"]) is JsonObject other)
+            {
+                if (other == wearers[0] && (type == "Weapon" || type == "Armor")) return Error(403, "the hero must keep a weapon and armor on");
+                other[slot] = "";
+            }
         }
-        info[type.ToLower() + "_id"] = r["item_id"];
+        wearer[slot] = r["item_id"];
         Stats(c);
         return Ok(new JsonObject { ["type"] = type, ["item_id"] = r["item_id"] });
     }

@@ -167,6 +167,12 @@ public class Hero
             InLobby(game, "ivan");
             Assert.True(PlayerHeros.Player.Feature.IsHelmet);
             game.Tap("LobbyMain", "OnClick_MyBag");
+            // The party screen shows the hero's gold, crystals and exp too.
+            PopPartyManager party = Object.FindObjectOfType<PopPartyManager>();
+            game.Wait(() => party._actor == PlayerHeros.Player, "the party screen never showed the hero");
+            Assert.Equal(PlayerHeros.Gold.ToString(), party.Unit_Gold.Value);
+            Assert.Equal(PlayerHeros.Crystal.ToString(), party.Unit_Crystal.Value);
+            Assert.Equal("0/" + (LevelExpData.GetData(1).Req_Exp + 1), party._lblExpPrgsBar.text);
             game.Tap("PopPartyManager", "OnClickHelmet");
             game.Wait(() => !PlayerHeros.Player.Feature.IsHelmet, "the helmet was never hidden");
             Assert.Contains("\"head_view\":false", game.Reply("/user_char_head"));
