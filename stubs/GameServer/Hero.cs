@@ -139,9 +139,9 @@ public sealed partial class Server
         string id = (string)(product["ItemId"] as JsonArray)[0];
         if (Row("CostumeInfoList", id) == null) return Error(404, "no such costume");
         if (CostumeList(c).Any(o => (string)o["id"] == id)) return Error(407, "the costume is owned already");
-        int cost = (int)Math.Round((double)price["Price"] * (1 - (double)price["Sale"] / 100));
         if ((string)price["PriceType"] != "Crystal") return Error(404, "no such costume");
-        if ((int)c["info"]["crystal"] < cost) return Error(302, "크리스탈이 부족합니다.");
+        int cost = (int)Math.Round((double)price["Price"] * (1 - (double)price["Sale"] / 100));
+        if ((int)c["info"]["crystal"] < cost) return Error(302, "not enough crystals");
         c["info"]["crystal"] = (int)c["info"]["crystal"] - cost;
         int hours = (int)price["ExpireHour"];
         ((JsonArray)c["data"]["costume_list"]).Add(new JsonObject
