@@ -1,0 +1,297 @@
+// The hero's jobs from the lobby: info, equipment, costumes, the helmet and skills, through the game's own screens.
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests;
+
+public class Hero
+{
+    /// <summary>A new player in the lobby, its entry fade over and the lobby socket entered.</summary>
+    static void InLobby(Game game, string id)
+    {
+        game.NewPlayer(id, "pw");
+        game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
+    }
+
+    /// <summary>Calls the web route through the game's own request method and waits for its reply code.</summary>
+    static int Rcode(Game game, Action<Action<int, JSONObject>> request)
+    {
+        int rcode = int.MinValue;
+        request((rc, data) => rcode = rc);
+        game.Wait(() => rcode != int.MinValue, "no reply");
+        return rcode;
+    }
+
+    [Fact]
+    public void MyInfoShowsTheHerosStatsLevelAndEquippedItemsAndEquippingAnotherWeaponRaisesTheAttack()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "erin");
+            CHero hero = PlayerHeros.Player;
+            game.Tap("LobbyMain", "OnClick_MyInfo");
+            LobbyMyBag bag = null;
+            game.Wait(() => (bag = Object.FindObjectOfType<LobbyMyBag>()) != null, "the hero's info never opened");
+            ActorInfo info = bag._myHeroInfo;
+            Assert.Equal(" Lv.1 " + UI_Utill.translateClass(hero.Status.CLASS), info._labelClassLevel.text);
+            Assert.Contains(" " + hero.Status.ATK, info._attr[0].text);
+            Assert.True(info._attachedItems[(int)UI_Utill.Slot.Weapon].gameObject.activeSelf);
+            Assert.False(info._attachedItems[(int)UI_Utill.Slot.Ring].gameObject.activeSelf);
+            Assert.Equal(PlayerHeros.Gold.ToString(), Object.FindObjectOfType<UserProperty>().Unit_Gold.Value);
+
+            // The bag's weapon list shows the better, unequipped weapon first.
+            InvenItem old = hero.GetEquipedItem(EquipSlot.Weapon);
+            int atk = hero.Status.ATK;
+            game.Tap("invenItem(Clone)", "onClick");
+            game.Tap("_itemInfo", "OnClickEquip");
+            game.Wait(() => hero.GetEquipedItem(EquipSlot.Weapon) != old, "the weapon was never equipped");
+            InvenItem now = hero.GetEquipedItem(EquipSlot.Weapon);
+            Assert.Equal(atk - ((EquipItem)old).ATK + ((EquipItem)now).ATK, hero.Status.ATK);
+            Assert.Contains("\"item_id\":\"" + now.UID + "\"", game.Reply("/user_char_equip"));
+            game.Wait(() => bag._myHeroInfo._attr[0].text.Contains(" " + hero.Status.ATK), "the info's attack never followed");
+        });
+    }
+
+    [Fact]
+    public void AnotherPlayerChangingItsEquipmentIsShownWithItsNewLooks()
+    {
+        using var device = new Device();
+        AppContext.SetData("other", device.Run(game =>
+        {
+            InLobby(game, "fred");
+            // The hero keeps its weapon and armor on; an accessory comes off.
+            InvenItem acc = PlayerInventory.InvenItemList.First(i => i is AccessoryItem);
+            Assert.Equal(0, Rcode(game, cb => ClientNet.webServer.REQ_UserCharEquip(PlayerHeros.Player, acc.Type, acc.UID, cb)));
+            return PlayerHeros.Player.Status.CHARID + " " + acc.UID;
+        }));
+        device.Run(game =>
+        {
+            InLobby(game, "gina");
+            string[] other = ((string)AppContext.GetData("other")).Split(' ');
+            using var lobby = Enter(GameSetting.ConnectWebURL, "fred", "pw", other[0]);
+            game.Wait(() => LobbyManager.FindOtherPlayer(other[0]) != null, "the other player never appeared");
+            var io = new StreamWriter(lobby.GetStream()) { AutoFlush = true };
+            io.WriteLine(new JsonObject { ["id"] = 2, ["route"] = "chat.charEquipHandler.charEquip", ["body"] = new JsonObject { ["char_id"] = other[0] } }.ToJsonString());
+            game.Wait(() => game.Served.Any(l => l.StartsWith("[server] /other_char_info -> ") && l.Contains("on_edit")), "the game never asked for the new looks");
+            game.Wait(() => LobbyManager.FindOtherPlayer(other[0]).Hero?.GetEquipedItem(EquipSlot.Earring)?.UID == other[1], "the other player's new earring never showed");
+        });
+    }
+
+    [Fact]
+    public void ACostumeBoughtForItsPriceIsWornUntilItsTimeEnds()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "hana");
+            game.Tap("LobbyMain", "OnClick_Costume");
+            game.Wait(() => game.Reply("/user_char_costume_list") != null && LobbyCostume.instance != null, "the costume list never came");
+            // The first costume's first price: a free trial of an hour.
+            game.Tap("selectCostumeInfo", "OnSelectPrice");
+            game.Tap("selectCostumeInfo", "OnBtnBuy");
+            game.Wait(() => PlayerHeros.Player.GetDecorationItem(DecorationSlot.Costume) != null, "the costume was never worn");
+            var worn = (CostumeItem)PlayerHeros.Player.GetDecorationItem(DecorationSlot.Costume);
+            Assert.Equal(CostumeData.CostumeInfoList[0].Id, worn.Id);
+            Assert.False(worn.isUnlimited);
+            Assert.InRange(worn.ExtraTime, 3500, 3600);
+            Assert.Contains("\"costume_body_id\":\"" + worn.UID + "\"", game.Reply("/user_char_costume"));
+
+            // Its hour passes: the lobby takes it off, and the server agrees.
+            worn.ExtraTime = 0.01;
+            game.Wait(() => PlayerHeros.Player.GetDecorationItem(DecorationSlot.Costume) == null, "the ended costume was never taken off");
+            Assert.Contains("\"costume_body_id\":\"\"", game.Reply("/user_char_costume"));
+        });
+    }
+
+    [Fact]
+    public void CostumesAreRefusedWhenTheCrystalsAreTooFewOrTheCostumeIsNotOwned()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "kate");
+            game.Tap("LobbyMain", "OnClick_Costume");
+            game.Wait(() => game.Reply("/user_char_costume_list") != null && LobbyCostume.instance != null, "the costume list never came");
+            // The thirty days' price is 100 crystals, and the hero has none: the game says so and asks nothing.
+            SelectCostumeInfo select = LobbyCostume.instance.selectCostumeInfo;
+            select.priceList.value = select.priceList.items[1];
+            game.Tap("selectCostumeInfo", "OnSelectPrice");
+            game.Tap("selectCostumeInfo", "OnBtnBuy");
+            Assert.Equal(LocalizeManager.Translate("크리스탈이 부족합니다."), game.Popup._msg.text);
+            Assert.Null(game.Reply("/costume_buy"));
+
+            // The server refuses the same, and a costume that isn't owned can't be worn.
+            Assert.Equal(302, Rcode(game, cb => ClientNet.webServer.REQ_CostumeBuy("Costume_Summer", "Costume_Summer", cb)));
+            Assert.Equal(0, PlayerHeros.Crystal);
+            Assert.Equal(404, Rcode(game, cb => ClientNet.webServer.REQ_CostumeEquip("u1", "Body", cb)));
+            Assert.Null(PlayerHeros.Player.GetDecorationItem(DecorationSlot.Costume));
+        });
+    }
+
+    [Fact]
+    public void TheServerRefusesTakingOffTheWeaponWrongSlotsUnknownItemsAndSkillsAboveTheHerosLevel()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "liam");
+            CHero hero = PlayerHeros.Player;
+            InvenItem weapon = hero.GetEquipedItem(EquipSlot.Weapon);
+            int rcode = int.MinValue;
+            ItemInfo.UnEquip(hero, weapon, rc => rcode = rc);
+            game.Wait(() => rcode != int.MinValue, "no reply");
+            Assert.Equal(403, rcode);
+            Assert.Same(weapon, hero.GetEquipedItem(EquipSlot.Weapon));
+            Assert.Equal(402, Rcode(game, cb => ClientNet.webServer.REQ_UserCharEquip(hero, "Armor", weapon.UID, cb)));
+            Assert.Equal(404, Rcode(game, cb => ClientNet.webServer.REQ_UserCharEquip(hero, "Weapon", "i999", cb)));
+
+            // At level 1 the first skill can't rise, and an open skill can't be opened again.
+            SkillItem first = hero.SkillItems.First(s => s.SkillType == "Active" && s.SkillLv == 1);
+            Assert.Equal(406, Rcode(game, cb => ClientNet.webServer.REQ_SkillUp(hero, first.Id, cb)));
+            Assert.Equal(408, Rcode(game, cb => ClientNet.webServer.REQ_SkillOpen(hero, first.Id, cb)));
+            Assert.Equal(10, PlayerHeros.SkillPoint);
+        });
+    }
+
+    [Fact]
+    public void TheHelmetHiddenInThePartyScreenStaysHiddenAtTheNextStart()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "ivan");
+            Assert.True(PlayerHeros.Player.Feature.IsHelmet);
+            game.Tap("LobbyMain", "OnClick_MyBag");
+            // The party screen shows the hero's gold, crystals and exp too.
+            PopPartyManager party = Object.FindObjectOfType<PopPartyManager>();
+            game.Wait(() => party._actor == PlayerHeros.Player, "the party screen never showed the hero");
+            Assert.Equal(PlayerHeros.Gold.ToString(), party.Unit_Gold.Value);
+            Assert.Equal(PlayerHeros.Crystal.ToString(), party.Unit_Crystal.Value);
+            Assert.Equal("0/" + (LevelExpData.GetData(1).Req_Exp + 1), party._lblExpPrgsBar.text);
+            game.Tap("PopPartyManager", "OnClickHelmet");
+            game.Wait(() => !PlayerHeros.Player.Feature.IsHelmet, "the helmet was never hidden");
+            Assert.Contains("\"head_view\":false", game.Reply("/user_char_head"));
+        });
+        device.Run(game =>
+        {
+            game.Ready();
+            game.Tap("LoginScene", "OnBtnLogin");
+            game.Tap("PopIDAndPW", "OnBtnLogin");
+            game.Enter("Lobby");
+            game.Wait(() => PlayerHeros.Player != null, "no hero");
+            Assert.False(PlayerHeros.Player.Feature.IsHelmet);
+        });
+    }
+
+    [Fact]
+    public void ALevelFiveHeroOpensItsSecondSkillAndRaisesItsFirstForASkillPointAndGold()
+    {
+        using var device = new Device();
+        Veteran(device.Server.WebURL, "jack", 5);
+        device.Run(game =>
+        {
+            game.Ready();
+            game.Tap("LoginScene", "OnBtnLogin");
+            game.Type("inputID", "jack");
+            game.Type("inputPW", "pw");
+            game.Tap("PopIDAndPW", "OnBtnLogin");
+            game.Enter("Lobby");
+            game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
+            game.Tap("LobbyMain", "OnClick_MyBag");
+            game.Tap("PopPartyManager", "OnClick_TabSkills");
+            SkillSlot[] slots = null;
+            game.Wait(() => (slots = Object.FindObjectsOfType<SkillSlot>().Where(s => s._itm != null && s._icon != null).ToArray()).Length == 3, "the skill list never showed");
+            SkillSlot first = slots.Single(s => s._itm.Id == "Gunner_Skill_01"), second = slots.Single(s => s._itm.Id == "Gunner_Skill_02");
+            Assert.Equal(0, second._itm.SkillLv);
+            game.Wait(() => game.Reply("/month_reward")?.Contains("\"gold\":" + PlayerHeros.Gold + "}") == true, "the day's reward never came");
+            int gold = PlayerHeros.Gold;
+
+            second.OnClickPlus();
+            game.Wait(() => second._itm.SkillLv == 1, "the second skill never opened");
+            Assert.Equal(10, PlayerHeros.SkillPoint);
+            Assert.Equal(gold, PlayerHeros.Gold);
+
+            first.OnClickPlus();
+            game.Wait(() => first._itm.SkillLv == 2, "the first skill never rose");
+            Assert.Equal(9, PlayerHeros.SkillPoint);
+            Assert.Equal(gold - 100, PlayerHeros.Gold);
+            Assert.Contains("\"gold\":" + (gold - 100) + ",\"skill_point\":9", game.Reply("/skill_up"));
+            Assert.Equal((gold - 100).ToString(), Object.FindObjectOfType<UserProperty>().Unit_Gold.Value);
+        });
+    }
+
+    [Fact]
+    public void LeaderSkillsAreOpenedAndRaisedWithTheirElementsCoresAndOneIsSetAsTheLeaders()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "nina");
+            // As the party screen's leader skill button opens it.
+            NGUIScene.AddChild("Prefabs/UI/Party/PopLeaderSkill", false);
+            LeaderSkillSlot Slot(string id) => Object.FindObjectsOfType<LeaderSkillSlot>().FirstOrDefault(s => s._itmInfo?.Id == id && s._icon != null && s._btnSkillUp.gameObject.activeSelf);
+            int Cores(string id) => PlayerInventory.GetItemByID(id).Count;
+            game.Tap("PopLeaderSkill", "OnClick_Fire");
+            game.Wait(() => Slot("Leader_Fire_Attack") != null, "the fire tab never showed its leader skill");
+            Slot("Leader_Fire_Attack").On_ClickSkillUpgrade();
+            game.Wait(() => PlayerInventory.GetLeaderSkillByID("Leader_Fire_Attack") != null, "the fire leader skill never opened");
+            Assert.Equal(30, Cores("FireCore"));
+            string fireCores = PlayerInventory.GetItemByID("FireCore").UID;
+            Assert.Equal("Leader_Fire_Attack", PlayerHeros.Player.Status.LeaderSkillId);
+
+            game.Wait(() => Slot("Leader_Fire_Attack")?._itm != null, "the opened skill's slot never showed");
+            Slot("Leader_Fire_Attack").On_ClickSkillUpgrade();
+            game.Wait(() => PlayerHeros.Player.Status.LeaderSkillLV == 2, "the fire leader skill never rose");
+            Assert.Null(PlayerInventory.GetItemByID("FireCore"));
+
+            game.Tap("PopLeaderSkill", "OnClick_Earth");
+            game.Wait(() => Slot("Leader_All_Hp") != null, "the earth tab never showed its leader skill");
+            Slot("Leader_All_Hp").On_ClickSkillUpgrade();
+            game.Wait(() => PlayerHeros.Player.Status.LeaderSkillId == "Leader_All_Hp", "the earth leader skill never opened");
+
+            // The fire one, picked again in the total tab, is the leader's again.
+            game.Tap("PopLeaderSkill", "OnClick_Total");
+            LeaderSkillSlot fire = null;
+            game.Wait(() => (fire = Object.FindObjectsOfType<LeaderSkillSlot>().FirstOrDefault(s => s._itm?.Id == "Leader_Fire_Attack" && s._icon != null)) != null, "the total tab never showed the fire skill");
+            fire.On_Click();
+            game.Wait(() => PlayerHeros.Player.Status.LeaderSkillId == "Leader_Fire_Attack", "the fire leader skill was never set");
+            Assert.Contains("\"leader_skill\":\"Leader_Fire_Attack\",\"level\":2", game.Reply("/leader_skill"));
+            Assert.Equal(304, Rcode(game, cb => ClientNet.webServer.REQ_LeaderSkillUp(fire._itm.UID, fireCores, cb)));
+        });
+    }
+
+    /// <summary>An account with a Gunner of the level, made over the web API as another device would.</summary>
+    static void Veteran(string web, string account, int level)
+    {
+        using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        JsonNode Post(string route, Dictionary<string, string> form) =>
+            JsonNode.Parse(http.PostAsync(web + route, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
+        Post("/create", new() { ["account"] = account, ["pwd"] = "pw" });
+        var auth = Post("/auth", new() { ["account"] = account, ["pwd"] = "pw" })["data"];
+        Post("/user_char_add", new()
+        {
+            ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["level"] = level.ToString(), ["char_class"] = "Gunner", ["class"] = "Attack",
+            ["gender"] = "Man", ["face_type"] = "Face_01", ["hair_style"] = "Hair_01", ["hair_color"] = "Black",
+        });
+    }
+
+    /// <summary>Another device: logs in over the web API and enters the lobby's first channel by the socket.</summary>
+    static TcpClient Enter(string web, string account, string pwd, string charId)
+    {
+        using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        var auth = JsonNode.Parse(http.PostAsync(web + "/auth", new FormUrlEncodedContent(new Dictionary<string, string> { ["account"] = account, ["pwd"] = pwd }))
+            .Result.Content.ReadAsStringAsync().Result)["data"];
+        var lobby = new TcpClient("127.0.0.1", (int)auth["lobby_port"]);
+        new StreamWriter(lobby.GetStream()) { AutoFlush = true }.WriteLine(new JsonObject
+        {
+            ["id"] = 1, ["route"] = "connector.entryHandler.enter",
+            ["body"] = new JsonObject { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["char_id"] = charId, ["nick_name"] = account, ["lobby_channel"] = "1" },
+        }.ToJsonString());
+        return lobby;
+    }
+}
