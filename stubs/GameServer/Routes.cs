@@ -177,7 +177,8 @@ public sealed partial class Server
         {
             ["weapon"] = new JsonArray(weapon == null ? Array.Empty<JsonNode>() : new JsonNode[] { weapon }),
             ["armor"] = new JsonArray(armor == null ? Array.Empty<JsonNode>() : new JsonNode[] { armor }),
-            ["accessory"] = new JsonArray(), ["material"] = new JsonArray(), ["leader"] = new JsonArray(), ["monster"] = new JsonArray(),
+            ["accessory"] = new JsonArray(), ["material"] = new JsonArray { Material("Reinforce_Stone", 5, charId) }, ["leader"] = new JsonArray(),
+            ["monster"] = new JsonArray(Table("MonsterAllyInfoList").Take(3).Select(m => (JsonNode)Monster(m, charId)).ToArray()),
             ["stage_list"] = new JsonArray(), ["labyrinth_list"] = new JsonArray(),
         };
         a.Chars.Add(new JsonObject { ["info"] = info, ["data"] = data });
