@@ -197,7 +197,9 @@ public sealed partial class Server
         {
             int price = InstantPrice(item);
             if ((int)c["info"]["crystal"] < price) return Error(441, "not enough crystal");
-            c["info"]["crystal"] = reply["crystal"] = (int)c["info"]["crystal"] - price;
+            int crystal = (int)c["info"]["crystal"] - price;
+            c["info"]["crystal"] = crystal;
+            reply["crystal"] = crystal;
             c["instant_ups"] = ((int?)c["instant_ups"] ?? 0) + 1;
         }
         else
@@ -207,7 +209,9 @@ public sealed partial class Server
             if (need.Any(n => List(c, "material").OfType<JsonObject>().Where(i => (string)i["id"] == n.Id).Sum(i => (int)i["count"]) < n.Count))
                 return Error(443, "not enough materials");
             foreach (var n in need) TakeMaterial(c, n.Id, n.Count);
-            c["info"]["gold"] = reply["gold"] = Gold(c) - (int)row["Price"];
+            int gold = Gold(c) - (int)row["Price"];
+            c["info"]["gold"] = gold;
+            reply["gold"] = gold;
         }
         if (Random.Shared.Next(100) < ((int?)row["Rate"] ?? 100))
             foreach (var p in Raised(item).ToList()) item[p.Key] = p.Value?.DeepClone();

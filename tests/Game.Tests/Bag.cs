@@ -66,4 +66,70 @@ public class Bag
             Assert.NotNull(PlayerInventory.GetItem(weapon._invenItem));
         });
     }
+
+    [Fact]
+    public void WeaponIsReinforcedWithGoldAndAStoneButNotBelowTheLevelLimitNorWithoutCrystals()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("gina", "pw");
+            game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
+            var weapon = (WeaponItem)PlayerInventory.InvenItemList.First(i => i is WeaponItem);
+            int gold = PlayerHeros.Gold, atk = weapon.ATK;
+
+            // From the item's details: the next level's stats are asked for, but reinforcing opens at level 3.
+            game.Tap("LobbyMain", "OnClick_Item");
+            Object.FindObjectOfType<PopMyBag>().SetData("CheckEquip");
+            PopItemInfo.pop(weapon, "MyBag", PlayerHeros.Player);
+            game.Tap("_itemInfo", "OnClickReinforce");
+            game.Wait(() => game.Reply("/user_item_up_check")?.Contains("\"item_lv\":2") == true, "the next level was never shown");
+            game.Tap("PopItemReinforce", "OnClickConfirm");
+            game.Until(() => false, 10);
+            Assert.Null(game.Reply("/user_item_up"));
+
+            // The instant reinforce asks its crystal price, and is refused with no crystal.
+            var pop = PopItemUpgrade.popUpgrade(weapon);
+            pop._itemUpgrade.OnClickPayedReinforce();
+            game.Wait(() => Object.FindObjectOfType<popPayMsgBox>() != null, "the instant price was never shown");
+            Object.FindObjectOfType<popPayMsgBox>().OnOK();
+            game.Wait(() => game.Reply("/user_item_up")?.Contains("441") == true, "the crystal reinforce was not refused");
+            Assert.Equal(1, weapon.ItemLv);
+
+            // Past its checks, the reinforce takes the gold and the stone, and the level and attack rise.
+            pop.ReinforceItem(weapon);
+            game.Wait(() => weapon.ItemLv == 2, "the weapon was never reinforced");
+            Assert.True(weapon.ATK > atk);
+            Assert.Equal(gold - 1000, PlayerHeros.Gold);
+            Assert.Equal(4, PlayerInventory.GetItemByID("Reinforce_Stone").Count);
+        });
+    }
+
+    [Fact]
+    public void ServerRefusesAMonsterTwiceInTheParty_AnUnknownSale_AndAReinforceShortOfGold()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("hank", "pw");
+            game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
+            string a = PlayerAllyMonList.AllyMonList[0].UID, b = PlayerAllyMonList.AllyMonList[1].UID;
+            var codes = new List<int>();
+            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, a, "", "", "Attack", (rcode, data) => codes.Add(rcode));
+            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, "m999", "", "", "Attack", (rcode, data) => codes.Add(rcode));
+            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, b, "", "", "Defence", (rcode, data) => codes.Add(rcode));
+            ClientNet.webServer.REQ_UserSell("{\"data\":[{\"type\":\"Material\",\"item_id\":\"i999\",\"count\":1}]}", true, false, (rcode, data) => codes.Add(rcode));
+            game.Wait(() => codes.Count == 4, "the server never answered", 300);
+            Assert.Equal(new[] { 421, 404, 0, 404 }, codes);
+            Assert.Contains("\"monster_three\":\"" + b, game.Reply("/ally_change"));
+
+            var weapon = PlayerInventory.InvenItemList.First(i => i is WeaponItem);
+            var pop = PopItemUpgrade.popUpgrade(weapon);
+            pop.ReinforceItem(weapon);
+            game.Wait(() => ((WeaponItem)weapon).ItemLv == 2, "the weapon was never reinforced");
+            pop.ReinforceItem(weapon);
+            game.Wait(() => game.Reply("/user_item_up")?.Contains("442") == true, "a reinforce short of gold was not refused");
+            Assert.Equal(2, ((WeaponItem)weapon).ItemLv);
+        });
+    }
 }
