@@ -177,9 +177,12 @@ public sealed partial class Server
         {
             ["weapon"] = new JsonArray(new[] { weapon, weapon2 }.Where(i => i != null).ToArray()),
             ["armor"] = new JsonArray(armor == null ? Array.Empty<JsonNode>() : new JsonNode[] { armor }),
-            ["accessory"] = new JsonArray(accessory == null ? Array.Empty<JsonNode>() : new JsonNode[] { accessory }), ["costume_list"] = new JsonArray(), ["material"] = StarterCores(charId), ["leader"] = new JsonArray(), ["monster"] = new JsonArray(),
+            ["accessory"] = new JsonArray(accessory == null ? Array.Empty<JsonNode>() : new JsonNode[] { accessory }), ["costume_list"] = new JsonArray(),
+            ["material"] = StarterCores(charId), ["leader"] = new JsonArray(),
+            ["monster"] = new JsonArray(Table("MonsterAllyInfoList").Take(3).Select(m => (JsonNode)Monster(m, charId)).ToArray()),
             ["stage_list"] = new JsonArray(), ["labyrinth_list"] = new JsonArray(),
         };
+        if (Material("Reinforce_Stone", 5, charId) is JsonObject stone) data["material"].AsArray().Add(stone);
         a.Chars.Add(new JsonObject { ["info"] = info, ["data"] = data });
         return Ok(new JsonObject { ["char_id"] = charId });
     }

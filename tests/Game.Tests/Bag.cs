@@ -1,0 +1,135 @@
+// The bag, the party manager and the ally monsters (issue 12), each through the game's own screens from the lobby.
+// Where a list's slot would hand its tap to its owner, the test calls the owner's method that the tap reaches:
+// asked by the slot for other owner kinds, a placeholder prefab makes them, and the tap would go astray.
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests;
+
+public class Bag
+{
+    [Fact]
+    public void PartyManagerListsTheAllyMonstersAndGrowsOneWithAReinforceStone()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("erin", "pw");
+            Assert.Equal(3, PlayerAllyMonList.AllyMonList.Count);
+            game.Tap("LobbyMain", "OnClick_MyBag");
+            game.Wait(() => GameObject.Find("_myAllyList/_scrollView/000000002") != null, "the ally monsters were never listed");
+            var slot = GameObject.Find("_myAllyList/_scrollView/000000000").GetComponent<InvenCharacter>();
+            Object.FindObjectOfType<CharList>().OnClickInven(slot);
+            AllyMonster mon = slot._allyActor;
+            Assert.Same(mon.Actor, PopPartyManager.g_Inst._actor);
+            game.Tap("PopPartyManager", "OnClick_Reinforce");
+            var pop = Object.FindObjectOfType<PopAllyMonReinforce>();
+            game.Wait(() => pop._InvenItemUIList.Count == 1, "the reinforce stones were never listed");
+            pop.AddItem(pop._InvenItemUIList[0]);
+            game.Tap("PopAllyMonReinforce", "OnClickReinforce");
+            game.Wait(() => PlayerAllyMonList.GetMon(mon.UID).EXP == 50, "the monster never grew");
+            Assert.Equal(4, PlayerInventory.GetItemByID("Reinforce_Stone").Count);
+        });
+    }
+
+    [Fact]
+    public void BagListsTheItemsByCategoryAndSellsOneForItsPrice()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("fred", "pw");
+            game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
+            game.Tap("LobbyMain", "OnClick_Item");
+            var bag = Object.FindObjectOfType<PopMyBag>();
+            bag.SetData("CheckEquip");
+            game.Wait(() => bag._InvenItemUIList.Count == 2, "the weapon and armor were never listed");
+            bag.SetData("CheckEtc");
+            game.Wait(() => bag._InvenItemUIList.Count == 1 && bag._InvenItemUIList[0]._invenItem.Id == "Reinforce_Stone", "the stones were never listed");
+            int gold = PlayerHeros.Gold;
+            bag._InvenItemUIList[0].onClick();
+            game.Tap("_itemInfo", "OnClickSell");
+            game.Popup.OnOK();
+            game.Wait(() => PlayerHeros.Gold == gold + 10, "the stone was never sold");
+            Assert.Equal(4, PlayerInventory.GetItemByID("Reinforce_Stone").Count);
+
+            // The hero's only weapon can't be sold: there is nothing to put in its place, and nothing is asked.
+            bag.SetData("CheckEquip");
+            game.Wait(() => bag._InvenItemUIList.Count == 2, "the equipment was never listed again");
+            var weapon = bag._InvenItemUIList.First(i => i._invenItem is WeaponItem);
+            bag.OnClickInven(weapon);
+            game.Tap("_itemInfo", "OnClickSell");
+            game.Popup.OnOK();
+            game.Until(() => false, 30);
+            Assert.Single(game.Served, l => l.StartsWith("[server] /user_sell"));
+            Assert.NotNull(PlayerInventory.GetItem(weapon._invenItem));
+        });
+    }
+
+    [Fact]
+    public void WeaponIsReinforcedWithGoldAndAStoneButNotBelowTheLevelLimitNorWithoutCrystals()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("gina", "pw");
+            game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
+            var weapon = (WeaponItem)PlayerInventory.InvenItemList.First(i => i is WeaponItem);
+            int gold = PlayerHeros.Gold, atk = weapon.ATK;
+
+            // From the item's details: the next level's stats are asked for, but reinforcing opens at level 3.
+            game.Tap("LobbyMain", "OnClick_Item");
+            Object.FindObjectOfType<PopMyBag>().SetData("CheckEquip");
+            PopItemInfo.pop(weapon, "MyBag", PlayerHeros.Player);
+            game.Tap("_itemInfo", "OnClickReinforce");
+            game.Wait(() => game.Reply("/user_item_up_check")?.Contains("\"item_lv\":2") == true, "the next level was never shown");
+            game.Tap("PopItemReinforce", "OnClickConfirm");
+            game.Until(() => false, 10);
+            Assert.Null(game.Reply("/user_item_up"));
+
+            // The instant reinforce asks its crystal price, and is refused with no crystal.
+            var pop = PopItemUpgrade.popUpgrade(weapon);
+            pop._itemUpgrade.OnClickPayedReinforce();
+            game.Wait(() => Object.FindObjectOfType<popPayMsgBox>() != null, "the instant price was never shown");
+            Object.FindObjectOfType<popPayMsgBox>().OnOK();
+            game.Wait(() => game.Reply("/user_item_up")?.Contains("441") == true, "the crystal reinforce was not refused");
+            Assert.Equal(1, weapon.ItemLv);
+
+            // Past its checks, the reinforce takes the gold and the stone, and the level and attack rise.
+            pop.ReinforceItem(weapon);
+            game.Wait(() => weapon.ItemLv == 2, "the weapon was never reinforced");
+            Assert.True(weapon.ATK > atk);
+            Assert.Equal(gold - 1000, PlayerHeros.Gold);
+            Assert.Equal(4, PlayerInventory.GetItemByID("Reinforce_Stone").Count);
+        });
+    }
+
+    [Fact]
+    public void ServerRefusesAMonsterTwiceInTheParty_AnUnknownSale_AndAReinforceShortOfGold()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("hank", "pw");
+            game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
+            string a = PlayerAllyMonList.AllyMonList[0].UID, b = PlayerAllyMonList.AllyMonList[1].UID;
+            var codes = new List<int>();
+            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, a, "", "", "Attack", (rcode, data) => codes.Add(rcode));
+            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, "m999", "", "", "Attack", (rcode, data) => codes.Add(rcode));
+            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, b, "", "", "Defence", (rcode, data) => codes.Add(rcode));
+            ClientNet.webServer.REQ_UserSell("{\"data\":[{\"type\":\"Material\",\"item_id\":\"i999\",\"count\":1}]}", true, false, (rcode, data) => codes.Add(rcode));
+            game.Wait(() => codes.Count == 4, "the server never answered", 300);
+            Assert.Equal(new[] { 421, 404, 0, 404 }, codes);
+            Assert.Contains("\"monster_three\":\"" + b, game.Reply("/ally_change"));
+
+            var weapon = PlayerInventory.InvenItemList.First(i => i is WeaponItem);
+            var pop = PopItemUpgrade.popUpgrade(weapon);
+            pop.ReinforceItem(weapon);
+            game.Wait(() => ((WeaponItem)weapon).ItemLv == 2, "the weapon was never reinforced");
+            pop.ReinforceItem(weapon);
+            game.Wait(() => game.Reply("/user_item_up")?.Contains("442") == true, "a reinforce short of gold was not refused");
+            Assert.Equal(2, ((WeaponItem)weapon).ItemLv);
+        });
+    }
+}
