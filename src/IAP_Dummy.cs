@@ -4,8 +4,8 @@ using UnityEngine;
 using System;
 
 /// <summary>
-/// IAPInterface implementation whose members do nothing; callbacks such as onResult are never
-/// invoked, so callers waiting on them never resume.
+/// IAPInterface implementation with no store behind it: nothing can be paid, so a payment request
+/// answers at once as failed (1); the other members do nothing.
 /// </summary>
 public class IAP_Dummy : MonoBehaviour, IAPInterface
 {
@@ -44,6 +44,9 @@ public class IAP_Dummy : MonoBehaviour, IAPInterface
 
     public void RequestPayment(object info, string productCode, int niapRequestCode, Action<int, object> onResult)
     {
+        TELSAVAN.Log("IAP_Dummy : no store to pay " + productCode);
+        if (onResult != null)
+            onResult(1, null);
     }
 
     public void GetPurchases(Action<int, object> onResult)

@@ -37,7 +37,7 @@ public class PlatformServiceInst
 
 	/// <summary>
 	/// Called once the game data is loaded. No store is linked into this build, so purchases go
-	/// to the dummy store, which never reports a payment.
+	/// to the dummy store, which answers every payment as failed.
 	/// </summary>
 	public static void InitIAP_Instance()
 	{

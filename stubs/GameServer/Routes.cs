@@ -56,7 +56,6 @@ public sealed partial class Server
         }) : Error(202, "no such character"));
         routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = 0 }));
         routes["/quest_list"] = r => Authed(r, a => Ok(new JsonObject { ["quest_list"] = new JsonArray() }));
-        routes["/gacha_free_check"] = r => Authed(r, a => Ok());
         routes["/guild_info"] = r => Authed(r, a => Ok());
         routes["/month_data"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(Month(c)) : Error(202, "no such character"));
         routes["/month_reward"] = r => Authed(r, a =>
@@ -170,7 +169,7 @@ public sealed partial class Server
             ["evade"] = 0, ["cri"] = 0, ["cri_dmg"] = 0, ["battle_point"] = 0, ["leader_skill"] = "",
             // The tutorial counts as done, so a new character goes from creation to the lobby.
             ["tutorial"] = 0, ["tutorial_clear"] = 1,
-            ["potion"] = 3, ["max_stamina"] = 30, ["stamina"] = 30, ["max_friend"] = 20, ["max_inven"] = 50, ["max_ally"] = 20,
+            ["potion"] = 3, ["roulette_coin"] = 1, ["max_stamina"] = 30, ["stamina"] = 30, ["max_friend"] = 20, ["max_inven"] = 50, ["max_ally"] = 20,
             ["guild_force_exit"] = 0, ["labyrinth_clear"] = 0, ["skill_list"] = skills, ["friend_list"] = new JsonArray(),
         };
         var data = new JsonObject
