@@ -1,0 +1,251 @@
+// The shop, summons, roulette, events and rewards (issue 14), each from the lobby through the game's own screens.
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests;
+
+public class Shop
+{
+    /// <summary>A new player in the lobby with the day's attendance popup closed.</summary>
+    static void InLobby(Game game, string id)
+    {
+        game.NewPlayer(id, "pw");
+        game.Wait(() => game.Reply("/month_reward") != null && GameObject.Find("PopAttendance") != null, "no attendance popup");
+        game.Tap("PopAttendance", "OnBtnClose");
+        game.Wait(() => AutoFade.isFading == false && game.Reply("/vip_slogin") != null, "the lobby never settled");
+        game.Until(() => false, 10);
+    }
+
+    /// <summary>Waits until no fade runs, as the player's touches wait while the screen is covered.</summary>
+    static void Settle(Game game) { game.Until(() => false, 5); game.Wait(() => !AutoFade.isFading, "a fade never ended", 900); game.Until(() => false, 5); }
+
+    static int Replies(Game game, string route) { lock (game.Served) return game.Served.Count(l => l.StartsWith("[server] " + route + " -> ")); }
+
+    /// <summary>Presses OK on the message box and waits for the route's next reply.</summary>
+    static string Confirm(Game game, string route)
+    {
+        int before = Replies(game, route);
+        game.Wait(() => game.Popup != null, "no message box");
+        game.Popup.gameObject.SendMessage("OnOK");
+        game.Wait(() => Replies(game, route) > before, "no reply on " + route);
+        return game.Reply(route);
+    }
+
+    /// <summary>Opens the event popup's tab, as its toggle does when the player picks it.</summary>
+    static PopEvent EventTab(Game game, string method)
+    {
+        if (Object.FindObjectOfType<PopEvent>() == null) PopEvent.Pop();
+        game.Wait(() => Object.FindObjectOfType<PopEvent>() != null, "no event popup");
+        var pop = Object.FindObjectOfType<PopEvent>();
+        var toggle = new GameObject("tab " + method).AddComponent<UIToggle>();
+        toggle.onChange.Add(new EventDelegate(pop, method));
+        game.Until(() => false, 2);
+        toggle.value = true;
+        return pop;
+    }
+
+    /// <summary>The level 1 reward from the event popup's level tab: 100 crystals and 1000 gold.</summary>
+    static void LevelOneReward(Game game)
+    {
+        EventTab(game, "OnClickLevelUp");
+        game.Wait(() => Object.FindObjectOfType<LevelUpSlot>() is LevelUpSlot s && s._info != null && s._info.Level == 1, "no level 1 slot");
+        Object.FindObjectOfType<LevelUpSlot>().onClickReward();
+        game.Wait(() => PlayerHeros.Crystal == 100, "the level reward never came");
+    }
+
+    [Fact]
+    public void ShopSellsTheVipBuffForCrystalsRefusesStaminaWhenShortAndCrystalsNeedTheStore()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "shopper");
+            LevelOneReward(game);
+            Object.Destroy(Object.FindObjectOfType<PopEvent>().gameObject);
+            game.Tap("LobbyMain", "OnClick_Shop");
+            game.Wait(() => GameObject.Find("BtnMain(Clone)") != null, "no shop main menu");
+
+            game.Tap("PopShop_b", "OnClickCrystal");
+            game.Wait(() => Object.FindObjectOfType<BtnProduct>() != null, "no crystal products");
+            game.Tap("BtnProduct(Clone)", "OnClickBuy");
+            game.Popup.gameObject.SendMessage("OnOK");
+            game.Wait(() => game.Popup != null && game.Popup._msg.text == LocalizeManager.Translate("결제 실패"), "no payment failure");
+            Assert.Equal(100, PlayerHeros.Crystal);
+            game.Popup.gameObject.SendMessage("OnOK");
+
+            game.Tap("PopShop_b", "OnClickVIP");
+            game.Until(() => false, 3);
+            game.Tap("BtnProduct(Clone)", "OnClickBuy");
+            Assert.Contains("\"rcode\":0", Confirm(game, "/product_buy"));
+            game.Wait(() => PlayerHeros.Crystal == 0, "the buff's price was not taken");
+            game.Wait(() => BuffManager.GetBuffinfo("VIPBuff")?.prog_time == 24 * 3600, "no VIP buff held");
+            Assert.True(VIP_Manager.stamina_buy_count > 0);
+
+            game.Popup.gameObject.SendMessage("OnOK");
+            game.Tap("PopShop_b", "OnClickStamina");
+            game.Until(() => false, 3);
+            int stamina = PlayerHeros.CurStamina;
+            game.Tap("BtnProduct(Clone)", "OnClickBuy");
+            Assert.Contains("\"rcode\":401", Confirm(game, "/product_buy"));
+            game.Wait(() => game.Popup?._msg.text == "크리스탈이 부족합니다.", "no shortage message");
+            Assert.Equal(stamina, PlayerHeros.CurStamina);
+        });
+    }
+
+    [Fact]
+    public void ItemStoreSellsASlotOnceAndRefreshesForCrystalsOnly()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "trader");
+            PopShopItem.pop("YunaStore");
+            game.Wait(() => Object.FindObjectsOfType<BtnItem>().Count(b => b._json != null) == 6, "no store slots");
+            var slot = Object.FindObjectsOfType<BtnItem>().First(b => b._json != null && b._json["PriceType"].str == "Gold" && b._json["Price"].n <= 1000);
+            int gold = PlayerHeros.Gold, items = PlayerInventory.InvenItemList.Count;
+            slot.OnClickBuy();
+            Assert.Contains("\"rcode\":0", Confirm(game, "/store_buy"));
+            game.Wait(() => PlayerHeros.Gold == gold - (int)slot._json["Price"].n, "the price was not taken");
+            Assert.True(PlayerInventory.InvenItemList.Count > items);
+            Assert.True(slot._sprSoldOut.gameObject.activeSelf);
+
+            // The same slot again, past the button: the server refuses what is sold.
+            int rcode = -1;
+            ClientNet.webServer.REQ_StoreBuy("YunaStore", (int)slot._json["slot_num"].n, slot._json["Id"].str, (r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(403, rcode);
+
+            Object.FindObjectOfType<PopShopItem>().OnClickRefresh();
+            game.Wait(() => Object.FindObjectOfType<popShopRefresh>() != null, "no refresh popup");
+            Object.FindObjectOfType<popShopRefresh>().OnOK();
+            game.Wait(() => game.Reply("/store_reset") != null, "no refresh reply");
+            Assert.Contains("\"rcode\":401", game.Reply("/store_reset"));
+        });
+    }
+
+    [Fact]
+    public void FreeSummonDrawsEquipmentShownInTheEffectSceneThenTheTimerRuns()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "summoner");
+            int items = PlayerInventory.InvenItemList.Count;
+            game.Tap("LobbyMain", "OnClick_SummonItem");
+            game.Wait(() => Object.FindObjectOfType<LotteryItem>() != null, "no item summon popup");
+            Settle(game);
+            game.Tap("LotteryItem", "OnClickFree");
+            game.Wait(() => Application.loadedLevelName == "GachaEffect", "no summon effect scene");
+            Assert.Single(GachaEffectScene.GachaResult.m_ListData);
+            Settle(game);
+            game.Tap("GachaEffectScene", "OnBtnSkip");
+            game.Wait(() => Application.loadedLevelName == "Lobby" && Object.FindObjectOfType<popItemGetList>() != null, "no result in the lobby", 900);
+            Assert.Equal(items + 1, PlayerInventory.InvenItemList.Count);
+            Assert.True(PopSummon.free_equip_gacha_reset > 0);
+
+            // The free draw is the day's one; a rare draw needs crystals the player doesn't have.
+            int rcode = -1;
+            ClientNet.webServer.REQ_GachaItem("ProductGachaEquipFree", "GachaEquipFree", (r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(403, rcode);
+            rcode = -1;
+            ClientNet.webServer.REQ_GachaItem("ProductGachaMonsterRare", "GachaMonsterRare", (r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(401, rcode);
+            Assert.Equal(items + 1, PlayerInventory.InvenItemList.Count);
+        });
+    }
+
+    [Fact]
+    public void FreeMonsterSummonJoinsTheAllyList()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "tamer");
+            int allies = PlayerAllyMonList.AllyMonList.Count;
+            game.Tap("LobbyMain", "OnClick_SummonMonster");
+            game.Wait(() => Object.FindObjectOfType<LotteryUnit>() != null, "no monster summon popup");
+            Settle(game);
+            game.Tap("LotteryUnit", "OnClickFree");
+            game.Wait(() => Application.loadedLevelName == "GachaEffect", "no summon effect scene");
+            Settle(game);
+            game.Tap("GachaEffectScene", "OnBtnSkip");
+            game.Wait(() => Application.loadedLevelName == "Lobby" && PlayerAllyMonList.AllyMonList.Count == allies + 1, "no new monster", 900);
+        });
+    }
+
+    [Fact]
+    public void RouletteSpinGivesTheServersSlotOnceForTheCoin()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "spinner");
+            Assert.Equal(1, PlayerHeros.RouletteCoin);
+            game.Tap("LobbyMain", "OnClick_Roulette");
+            game.Wait(() => Object.FindObjectOfType<PopAttendanceEvent>() != null, "no roulette");
+            game.Until(() => false, 2);
+            game.Tap("PopAttendanceEvent", "On_BtnSpin");
+            game.Wait(() => Object.FindObjectOfType<PopSelectedAttendanceEventItem>() != null, "the wheel never stopped", 1200);
+            string start = game.Reply("/roulette_start");
+            Assert.Equal(0, PlayerHeros.RouletteCoin);
+            game.Tap("PopSelectedAttendanceEventItem", "On_BtnClose");
+            game.Wait(() => game.Reply("/roulette_reward") != null, "no reward");
+            string token = System.Text.Json.Nodes.JsonNode.Parse(start)["data"]["random_str"].ToString();
+            Assert.Contains(System.Text.Json.Nodes.JsonNode.Parse(start)["data"]["reward_id"].ToString(), game.Reply("/roulette_reward"));
+
+            int rcode = -1;
+            ClientNet.webServer.REQ_RouletteReward(token, (r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(405, rcode);
+            rcode = -1;
+            ClientNet.webServer.REQ_RouletteStart((r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(403, rcode);
+        });
+    }
+
+    [Fact]
+    public void RewardsAreGivenOnceAndRefusedBelowTheirLevelOrTheSecondTime()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "collector");
+            Assert.Equal(10, VIP_Manager.exp_crystal);
+            LevelOneReward(game);
+            Assert.Equal(2100, PlayerHeros.Gold);
+
+            int rcode = -1;
+            ClientNet.webServer.REQ_LevelUpReward("1", (r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(405, rcode);
+            game.Wait(() => game.Popup?._msg.text == "the reward is already taken", "no refusal message");
+            rcode = -1;
+            ClientNet.webServer.REQ_LevelUpReward("5", (r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(406, rcode);
+
+            EventTab(game, "OnClickDailyReward");
+            game.Wait(() => Object.FindObjectsOfType<DailyRewardSlot>().Any(s => s._dailyRewardInfo?.Id == "Reward_3"), "no all-day time reward");
+            Object.FindObjectsOfType<DailyRewardSlot>().First(s => s._dailyRewardInfo?.Id == "Reward_3").onClickReward();
+            game.Wait(() => PlayerHeros.Gold == 2600, "no time reward");
+            rcode = -1;
+            ClientNet.webServer.REQ_TimeReward("Reward_3", (r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(405, rcode);
+
+            // The day's attendance reward once more, then no more.
+            rcode = -1;
+            ClientNet.webServer.REQ_MonthRewardMore((r, d) => { rcode = r; UI_Utill.RecvReward(d); });
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(2700, PlayerHeros.Gold);
+            rcode = -1;
+            ClientNet.webServer.REQ_MonthRewardMore((r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(405, rcode);
+        });
+    }
+}
