@@ -97,12 +97,12 @@ public class FarmBubble : MonoBehaviour
         btn.hover = btn.defaultColor;
         m_eType = BUBBLE_TYPE.BT_TIME_BUBBLE;
         name = Field_Num.ToString();
+        m_SeedInfo = seedInfo;
 
         // A harvestable plot hides the plain bubble and shows the crop name instead. seedInfo must
         // be non-null here, or reading Name throws.
         if (isHarvest)
         {
-            m_SeedInfo = seedInfo;
             m_sprBubble.enabled = false;
             m_HarvestObj.SetActive(true);
             m_lblName.text = m_SeedInfo.Name;

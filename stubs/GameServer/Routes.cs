@@ -44,11 +44,6 @@ public sealed partial class Server
         routes["/user_char_nick_name"] = r => Authed(r, a => NickName(r, a));
         routes["/user_char_select"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c
             ? Ok(new JsonObject { ["char_info"] = c["info"].DeepClone(), ["char_data"] = c["data"].DeepClone() }) : Error(202, "no such character"));
-        routes["/farm_info"] = r => Authed(r, a => Ok(new JsonObject
-        {
-            ["farm_info"] = new JsonObject { ["farm_point"] = 0, ["level"] = 1, ["max_farm_point"] = 100 },
-            ["farm_list"] = new JsonArray(),
-        }));
         // The lobby's first requests: the selected character's timers, notices, quests, guild and attendance.
         routes["/user_char_stamina"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(new JsonObject
         {
@@ -162,7 +157,7 @@ public sealed partial class Server
         var info = new JsonObject
         {
             ["char_id"] = charId, ["nick_name"] = "", ["char_class"] = r["char_class"], ["class"] = cls, ["grade"] = 1, ["level"] = level,
-            ["crystal"] = 0, ["exp"] = 0, ["gold"] = 1000, ["friend_point"] = 0, ["gender"] = r["gender"], ["face_type"] = r["face_type"],
+            ["crystal"] = 20, ["exp"] = 0, ["gold"] = 1000, ["friend_point"] = 0, ["gender"] = r["gender"], ["face_type"] = r["face_type"],
             ["hair_style"] = r["hair_style"], ["hair_color"] = r["hair_color"],
             ["armor_id"] = (string)armor?["item_id"] ?? "", ["weapon_id"] = (string)weapon?["item_id"] ?? "",
             ["earring_id"] = "", ["necklace_id"] = "", ["bracelet_id"] = "", ["ring_id"] = "", ["costume_body_id"] = "",
