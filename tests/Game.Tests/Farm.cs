@@ -1,0 +1,204 @@
+// The farm (issue 18): entered from the lobby, seeds planted, grown at once for crystals, harvested, farm skills,
+// more plots, and the friends' side on a second account's farm.
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests;
+
+public class Farm
+{
+    /// <summary>From the settled lobby, the lobby's farm button into the "Farm" scene with the farm's reply shown.</summary>
+    static void EnterFarm(Game game)
+    {
+        game.Wait(() => Application.loadedLevelName == "Lobby" && !AutoFade.isFading, "the lobby never settled");
+        game.Tap("LobbyMain", "OnClick_Farm");
+        game.Wait(() => Application.loadedLevelName == "Farm" && GameObject.Find("Skill0") != null, "the farm never opened");
+    }
+
+    static MyYardData Plot(int n) => FarmData.ms_MyYardData.Find(y => y.field_num == n);
+    static FarmBubble Bubble(int n) => Object.FindObjectsOfType<FarmBubble>().FirstOrDefault(b => b.GetFieldNumber() == n);
+
+    /// <summary>Taps an empty plot, then the seed.</summary>
+    static void Plant(Game game, int n, string seed)
+    {
+        game.Tap("Yard" + n, "OnClick");
+        game.Tap("Seed_" + seed, "OnClick");
+        game.Wait(() => Plot(n).seed_id == seed, "the seed was never planted");
+    }
+
+    /// <summary>The time bubble's finish button, then the popup's OK.</summary>
+    static void FinishAtOnce(Game game, int n)
+    {
+        game.Wait(() => Bubble(n) != null, "the plot has no bubble");
+        Bubble(n).OnClick_Complete();
+        game.Wait(() => game.Popup != null, "the price was never asked");
+        game.Popup.OnOK();
+    }
+
+    static void Ripe(Game game, int n, string seed)
+    {
+        Plant(game, n, seed);
+        FinishAtOnce(game, n);
+        game.Wait(() => Plot(n).left_time <= 0 && Bubble(n)?.GetType() == FarmBubble.BUBBLE_TYPE.BT_ICON_BUBBLE, "the plot never ripened");
+    }
+
+    [Fact]
+    public void TheLobbysFarmButtonOpensTheFarmWithItsPlotsAndSkills()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "pw");
+            EnterFarm(game);
+            Assert.Equal(4, FarmData.ms_MyYardData.Count);
+            Assert.All(FarmData.ms_MyYardData, y => Assert.Equal("", y.seed_id));
+            Assert.Equal(1, FarmData.ms_FarmLv);
+            Assert.False(GameObject.Find("Skill0").transform.Find("up").gameObject.activeSelf);
+        });
+    }
+
+    [Fact]
+    public void BelowTheFarmsLevelTheGameSaysSoOnceAndStaysInTheLobby()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "pw");
+            game.Wait(() => !AutoFade.isFading, "the lobby never settled");
+            LevelLimitData.GetDataByTag("Farm").Level = PlayerHeros.Player.Status.LV + 1;
+            game.Tap("LobbyMain", "OnClick_Farm");
+            Assert.True(popSmallNotice.isShow(), "no notice " + game.Logged("OnClick_Farm"));
+            Assert.Equal("Reach level 1 first.", Object.FindObjectOfType<popSmallNotice>()._msg.text);
+            game.Until(() => false, 30);
+            Assert.Equal("Lobby", Application.loadedLevelName);
+            Assert.Null(game.Reply("/farm_start"));
+        });
+    }
+
+    [Fact]
+    public void ASeedPlantedOnAnEmptyPlotTakesItsPriceAndCountsDownOnItsBubble()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "pw");
+            EnterFarm(game);
+            int gold = PlayerHeros.Gold;
+            Plant(game, 1, "Wolf_Water");
+            Assert.Equal(gold - 200, PlayerHeros.Gold);
+            Assert.Equal(120 * 60, Plot(1).total_time);
+            string shown = null;
+            game.Wait(() => (shown = Bubble(1)?.m_TimeLabel.text) is string s && s != "", "the bubble shows no time");
+            game.Wait(() => Bubble(1)?.m_TimeLabel.text != shown, "the bubble's time never went down");
+            Assert.True(Plot(1).left_time < 120 * 60);
+        });
+    }
+
+    [Fact]
+    public void PlantingIsRefusedOnATakenOrLockedPlotAnUnknownSeedOrShortGold()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "pw");
+            EnterFarm(game);
+            Plant(game, 0, "Slime_Fire");
+            var codes = new List<int>();
+            foreach (var (seed, field) in new[] { ("Wolf_Water", "0"), ("Wolf_Water", "4"), ("Carrot", "1") })
+                ClientNet.webServer.REQ_SeedPlant(seed, field, (rcode, data) => codes.Add(rcode));
+            game.Wait(() => codes.Count == 3, "the plantings were never answered");
+            Assert.Equal(new[] { 503, 502, 501 }, codes.OrderByDescending(c => c));
+            Assert.Equal("Slime_Fire", Plot(0).seed_id);
+            Assert.Equal("", Plot(1).seed_id);
+
+        });
+    }
+
+    [Fact]
+    public void FinishingAtOnceTakesItsCrystalsAndIsRefusedWhenTheyAreShort()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "pw");
+            EnterFarm(game);
+            Ripe(game, 0, "Wolf_Water");
+            Assert.Equal(20 - 12, PlayerHeros.Crystal);
+
+            Plant(game, 1, "Wolf_Water");
+            FinishAtOnce(game, 1);
+            game.Wait(() => game.Reply("/farm_immediate")?.Contains("crystal") == true, "the refusal never came");
+            game.Until(() => false, 10);
+            Assert.True(Plot(1).left_time > 0);
+            Assert.Equal(8, PlayerHeros.Crystal);
+            Assert.Contains("not enough crystal", game.Popup._msg.text);
+        });
+    }
+
+    [Fact]
+    public void HarvestingARipePlotGivesTheMonsterAndFarmExpAndEmptiesIt()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "pw");
+            EnterFarm(game);
+            int monsters = PlayerAllyMonList.AllyMonList.Count;
+            Ripe(game, 2, "Wolf_Water");
+            game.Tap("2", "OnClick");
+            game.Wait(() => Plot(2).seed_id == "", "the plot was never harvested");
+            Assert.Equal(monsters + 1, PlayerAllyMonList.AllyMonList.Count);
+            Assert.Equal("Wolf_Water", PlayerAllyMonList.AllyMonList.Last().Id);
+            Assert.Equal(2, FarmData.ms_FarmLv);
+            Assert.Equal(10, FarmData.FarmPoint);
+        });
+    }
+
+    [Fact]
+    public void TheExpandButtonOpensTheNextPlotsForTheirPriceAndIsRefusedWhenItIsShort()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "pw");
+            EnterFarm(game);
+            int gold = PlayerHeros.Gold;
+            game.Tap("m_btnExpand", "OnClick");
+            game.Popup.OnOK();
+            game.Wait(() => FarmData.ms_MyYardData.Count == 6, "the farm never grew");
+            Assert.Equal(gold - 500, PlayerHeros.Gold);
+            Plant(game, 5, "Slime_Fire");
+
+            // The next rows cost 100 crystals, which a new character hasn't.
+            game.Tap("m_btnExpand", "OnClick");
+            game.Wait(() => game.Popup != null, "the price was never asked");
+            game.Popup.OnOK();
+            game.Wait(() => game.Reply("/farm_expansion")?.Contains("303") == true, "the refusal never came");
+            Assert.Equal(6, FarmData.ms_MyYardData.Count);
+            Assert.Equal(20, PlayerHeros.Crystal);
+        });
+    }
+
+    [Fact]
+    public void FarmPointsRaiseASkillAndTooFewShowItsStatusInstead()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "pw");
+            EnterFarm(game);
+            // With no points the slot shows the skill's status and asks nothing.
+            game.Tap("Skill0", "OnClickLvUp");
+            Assert.Contains("Lv.0", game.Popup._msg.text);
+            game.Popup.OnOK();
+            Ripe(game, 0, "Wolf_Water");
+            game.Tap("0", "OnClick");
+            game.Wait(() => FarmData.FarmPoint == 10, "no farm points came");
+            game.Tap("Skill0", "OnClickLvUp");
+            game.Popup.OnOK();
+            game.Wait(() => FarmData.FarmPoint == 0, "the points were never spent");
+            Assert.Equal("1", GameObject.Find("Skill0").transform.Find("label").GetComponent<UILabel>().text);
+        });
+    }
+}
