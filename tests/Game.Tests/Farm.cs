@@ -201,4 +201,72 @@ public class Farm
             Assert.Equal("1", GameObject.Find("Skill0").transform.Find("label").GetComponent<UILabel>().text);
         });
     }
+
+    /// <summary>The saved account's login is another's: logs in with the given one, into the lobby.</summary>
+    static void LogIn(Game game, string id, string pw)
+    {
+        game.Ready();
+        game.Tap("LoginScene", "OnBtnLogin");
+        game.Type("inputID", id);
+        game.Type("inputPW", pw);
+        game.Tap("PopIDAndPW", "OnBtnLogin");
+        game.Enter("Lobby");
+    }
+
+    [Fact]
+    public void OnAnotherPlayersFarmARipePlotIsStolenFromAndAGrowingOneHelpedAndTheOwnerSendsTheThiefAwayAndTrapsHim()
+    {
+        using var device = new Device();
+        AppContext.SetData("bob", device.Run(game =>
+        {
+            game.NewPlayer("bob", "pw");
+            EnterFarm(game);
+            Ripe(game, 0, "Slime_Fire");
+            Plant(game, 1, "Wolf_Water");
+            return PlayerHeros.Player.Status.CHARID;
+        }));
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "pw");
+            EnterFarm(game);
+            game.Tap("FarmScene", "OnBtnRandom");
+            game.Wait(() => Bubble(0)?.GetType() == FarmBubble.BUBBLE_TYPE.BT_ICON_BUBBLE && Bubble(1)?.GetType() == FarmBubble.BUBBLE_TYPE.BT_HELP_BUBBLE, "the other farm was never shown");
+            Bubble(1).transform.Find("1").SendMessage("OnClick");
+            game.Wait(() => FarmData.FarmPoint == 1, "helping gave no farm point");
+            ClientNet.webServer.REQ_FarmHelp((string)AppContext.GetData("bob"), "1");
+            game.Wait(() => game.Reply("/farm_help")?.Contains("517") == true, "helping twice was not refused");
+
+            int gold = PlayerHeros.Gold;
+            Bubble(0).SendMessage("OnClick");
+            game.Wait(() => PlayerHeros.Gold == gold + 50 && Bubble(0)?.GetType() == FarmBubble.BUBBLE_TYPE.BT_OTHER_THIEF, "nothing was stolen");
+            game.Wait(() => game.Reply("/farm_gold")?.Contains("\"gold\":50") == true, "the stolen gold was never counted");
+            Assert.Equal(1, FarmData.FarmPoint);
+        });
+        device.Run(game =>
+        {
+            LogIn(game, "bob", "pw");
+            EnterFarm(game);
+            game.Wait(() => Bubble(0)?.GetType() == FarmBubble.BUBBLE_TYPE.BT_THIEF_BUBBLE, "the thief was never shown");
+            Assert.True(Plot(1).left_time < 120 * 60 * 0.9f + 5, "the help never took time off");
+            Bubble(0).transform.Find("0").SendMessage("OnClick");
+            game.Wait(() => game.Popup != null && Plot(0).thief_id == "", "the thief was never sent away");
+            game.Popup.OnOK();
+            game.Wait(() => game.Reply("/farm_special") != null, "no booby trap was set");
+            Assert.Equal(BUBBLE_ICON, Bubble(0).GetType());
+        });
+        device.Run(game =>
+        {
+            LogIn(game, "alice", "pw");
+            EnterFarm(game);
+            game.Tap("FarmScene", "OnBtnRandom");
+            game.Wait(() => Bubble(0)?.GetType() == BUBBLE_ICON, "the other farm was never shown");
+            int gold = PlayerHeros.Gold;
+            Bubble(0).SendMessage("OnClick");
+            game.Wait(() => game.Popup != null, "the trap's refusal was never shown");
+            Assert.Contains("514", game.Reply("/farm_thief"));
+            Assert.Equal(gold, PlayerHeros.Gold);
+        });
+    }
+
+    const FarmBubble.BUBBLE_TYPE BUBBLE_ICON = FarmBubble.BUBBLE_TYPE.BT_ICON_BUBBLE;
 }
