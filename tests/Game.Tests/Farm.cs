@@ -67,8 +67,9 @@ public class Farm
             game.NewPlayer("alice", "pw");
             game.Wait(() => !AutoFade.isFading, "the lobby never settled");
             LevelLimitData.GetDataByTag("Farm").Level = PlayerHeros.Player.Status.LV + 1;
-            game.Tap("LobbyMain", "OnClick_Farm");
-            Assert.True(popSmallNotice.isShow(), "no notice " + game.Logged("OnClick_Farm"));
+            // The notice closes itself at once here (the placeholder prefab holds a DelayedCallStub), so it is read as it pops.
+            GameObject.Find("LobbyMain").SendMessage("OnClick_Farm");
+            Assert.True(popSmallNotice.isShow());
             Assert.Equal("Reach level 1 first.", Object.FindObjectOfType<popSmallNotice>()._msg.text);
             game.Until(() => false, 30);
             Assert.Equal("Lobby", Application.loadedLevelName);
