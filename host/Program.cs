@@ -23,7 +23,7 @@ public static class Program
         EngineLoop.RegisterScene("Create", Cameras, typeof(NewCreateScene));
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
             Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger"); }, typeof(LobbyScene));
-        EngineLoop.RegisterScene("Worldmap", Cameras, typeof(WorldmapScene));
+        EngineLoop.RegisterScene("Worldmap", () => { Cameras(); StageSlots(); Root("Unitparty"); }, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", Cameras, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));
         EngineLoop.RegisterScene("Crusade", Cameras, typeof(CrusaderScene));
@@ -36,7 +36,7 @@ public static class Program
         EngineLoop.RegisterScene("GachaEffect", Cameras, typeof(GachaEffectScene));
         EngineLoop.RegisterScene("Tutorial", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); }, typeof(TutorialScene));
         // The dungeon scenes that the world map data names.
-        EngineLoop.RegisterScene("Field_Forest", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); Root("Unitparty"); }, typeof(DungeonScene));
+        EngineLoop.RegisterScene("Field_Forest", () => { Cameras(); Root("Field"); Fields("Field_Forest"); Root("Battle"); Root("SceneMain"); Root("Unitparty"); }, typeof(DungeonScene));
     }
 
     /// <summary>The main camera and the NGUI root with its camera, which every scene holds.</summary>
@@ -47,6 +47,39 @@ public static class Program
         camera.transform.parent = new GameObject("UI Root").transform;
         camera.AddComponent<Camera>().cullingMask = 1 << camera.layer;
         camera.AddComponent<UICamera>();
+    }
+
+    /// <summary>The world map's chapters (UI Root/Concepts/group) with a button per stage named by its number, as
+    /// the world map data lists them, each pressing WorldmapScene.TouchDungeon.</summary>
+    static void StageSlots()
+    {
+        var concepts = new GameObject("Concepts").transform;
+        concepts.parent = GameObject.Find("UI Root").transform;
+        foreach (WorldMapInfo group in WorldMapData.WorldMapInfoList)
+        {
+            var g = new GameObject(group.Group.ToString()).transform;
+            g.parent = concepts;
+            foreach (DungeonInfo field in group.SubFields)
+            {
+                var slot = new GameObject(field.Id.ToString());
+                slot.transform.parent = g;
+                EventDelegate.Add(slot.AddComponent<UIButton>().onClick, () => WorldmapScene.instance.TouchDungeon());
+            }
+        }
+    }
+
+    /// <summary>A dungeon scene's fields under "Field": the scene's own field and one per stage tag that the world map
+    /// data sends to it, each with the start, the boss's spot and the monsters' spots along a line.</summary>
+    static void Fields(string scene)
+    {
+        Transform root = GameObject.Find("Field").transform.Find(scene);
+        foreach (Transform field in WorldMapData.WorldMapInfoList.SelectMany(g => g.SubFields).Where(d => d.SceneName == scene)
+                     .Select(d => root.Find(d.Tag)).Append(root))
+        {
+            field.Find("Start_Position").localPosition = Vector3.zero;
+            for (int i = 1; i <= 4; i++) field.Find("Monster_Dummy/Mob_" + i).localPosition = new Vector3(0f, 0f, 20f * i);
+            field.Find("Boss_Dummy").localPosition = new Vector3(0f, 0f, 100f);
+        }
     }
 
     /// <summary>A named scene object whose content is missing: a placeholder, as a missing prefab is, holding the

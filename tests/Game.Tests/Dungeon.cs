@@ -1,0 +1,68 @@
+// The world map, its stages and the dungeon run (issue 13), each through the game's own screens from the lobby.
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests;
+
+public class Dungeon
+{
+    /// <summary>From the lobby to the world map, as the lobby's dungeon button does.</summary>
+    static void WorldMap(Game game)
+    {
+        game.Wait(() => !AutoFade.isFading, "the lobby never finished fading in");
+        game.Tap("LobbyMain", "OnClick_Dungeon");
+        game.Wait(() => Application.loadedLevelName == "Worldmap" && !AutoFade.isFading, "the world map never opened");
+    }
+
+    /// <summary>The stage's button on the world map, then its dialog's enter button: the party popup opens.</summary>
+    static void Party(Game game, int stage)
+    {
+        game.Tap("Concepts/1/" + stage, "OnClick");
+        game.Tap("DungeonPopup", "OnEnter");
+        game.Wait(() => Object.FindObjectOfType<PopDungeonParty>() != null && !AutoFade.isFading, "the party popup never opened");
+    }
+
+    [Fact]
+    public void AStageOfTheWorldMapIsEnteredForItsStamina()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("erin", "pw");
+            WorldMap(game);
+            Assert.Equal("Forest of Beginnings", WorldMapData.GetData(1).Name);
+            Party(game, 1);
+            Assert.Equal(5, PopParty.needStamina);
+            game.Tap("PopDungeonParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "Field_Forest" && game.Logged("DUNGEON ENTER!!!"), "the stage's dungeon never loaded");
+            Assert.Equal(25, PlayerHeros.CurStamina);
+            Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));
+            Assert.Equal("1_1_1", ExtendPlayerPrefs.GetString("stage", ""));
+            Assert.NotEmpty(RandomeTile.DungeonMonsterList);
+        });
+    }
+
+    [Fact]
+    public void AClosedStageAndTooLittleStaminaKeepThePlayerOnTheWorldMap()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("fred", "pw");
+            WorldMap(game);
+            Assert.Equal("closed", WorldmapScene.GetOpenType(1, 2, 1));
+            game.Tap("Concepts/1/2", "OnClick");
+            game.Until(() => false, 10);
+            Assert.Null(Object.FindObjectOfType<DungeonInfoDialog>());
+
+            Party(game, 1);
+            PlayerHeros.CurStamina = 4;
+            game.Tap("PopDungeonParty", "OnClickEnter");
+            string lack = LocalizeManager.Translate("스태미너가 부족해 던전에 입장할 수 없습니다.");
+            game.Wait(() => Object.FindObjectsOfType<popMsgBox>().Any(p => p._msg.text == lack), "no message about the stamina");
+            Assert.Null(game.Reply("/stage_start"));
+            Assert.Equal("Worldmap", Application.loadedLevelName);
+        });
+    }
+}
