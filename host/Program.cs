@@ -22,7 +22,7 @@ public static class Program
         EngineLoop.RegisterScene("Loading", Cameras, typeof(LoadingScene));
         EngineLoop.RegisterScene("Create", Cameras, typeof(NewCreateScene));
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
-            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger"); }, typeof(LobbyScene));
+            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei"); }, typeof(LobbyScene));
         EngineLoop.RegisterScene("Worldmap", Cameras, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", Cameras, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));

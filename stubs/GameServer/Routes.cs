@@ -55,7 +55,6 @@ public sealed partial class Server
             ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["skill_point"] = 0, ["skill_point_prog_time"] = 0,
         }) : Error(202, "no such character"));
         routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = 0 }));
-        routes["/quest_list"] = r => Authed(r, a => Ok(new JsonObject { ["quest_list"] = new JsonArray() }));
         routes["/gacha_free_check"] = r => Authed(r, a => Ok());
         routes["/guild_info"] = r => Authed(r, a => Ok());
         routes["/month_data"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(Month(c)) : Error(202, "no such character"));
