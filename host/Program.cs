@@ -24,7 +24,7 @@ public static class Program
         EngineLoop.RegisterScene("Loading", Cameras, typeof(LoadingScene));
         EngineLoop.RegisterScene("Create", Cameras, typeof(NewCreateScene));
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
-            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger");
+            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei");
             Root("ChatObject").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene));
         EngineLoop.RegisterScene("Worldmap", () => { Cameras(); StageSlots(); Root("Unitparty"); }, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", Cameras, typeof(ArenaScene));
