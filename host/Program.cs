@@ -2,7 +2,7 @@
 // registers the scene list (scene name to the root components its scene holds), loads "Login" and runs the
 // frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
 // commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
-//   tap <object> [method]   sends the method (default OnClick) to the object, as a button wired to it would
+//   tap <object> [method] [button]   sends the method (default OnClick) to the object, as a button wired to it would
 //   type <object> <text>    types the text into the object's UIInput
 //   wait <text>             waits (up to 20 s) until the game logs a line holding the text
 //   list                    lists the active objects
@@ -101,7 +101,11 @@ public static class Program
         {
             case "tap":
                 if (target == null) return false;
-                target.SendMessage(w.Length > 2 ? w[2] : "OnClick");
+                // tap <object> <method> <button>: the button under the object (a tab's toggle) is pressed and handed to the method.
+                string[] m = (w.Length > 2 ? w[2] : "OnClick").Split(' ', 2);
+                GameObject button = m.Length > 1 ? target.transform.Find(m[1])?.gameObject : null;
+                button?.GetComponent<UIToggle>()?.SendMessage("OnClick");
+                target.SendMessage(m[0], button);
                 return true;
             case "type":
                 if (target == null || target.GetComponent<UIInput>() == null) return false;

@@ -57,7 +57,6 @@ public sealed partial class Server
         routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = 0 }));
         routes["/quest_list"] = r => Authed(r, a => Ok(new JsonObject { ["quest_list"] = new JsonArray() }));
         routes["/gacha_free_check"] = r => Authed(r, a => Ok());
-        routes["/guild_info"] = r => Authed(r, a => Ok());
         routes["/month_data"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(Month(c)) : Error(202, "no such character"));
         routes["/month_reward"] = r => Authed(r, a =>
         {

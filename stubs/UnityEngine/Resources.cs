@@ -80,7 +80,7 @@ namespace UnityEngine
     // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
     internal static class Placeholders
     {
-        const int MaxDepth = 3;
+        const int MaxDepth = 5;
         static Dictionary<string, Type> scripts;
         static int assemblyCount;
 
