@@ -80,7 +80,7 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public Component GetComponentInChildren(Type type, bool includeInactive = false) =>
-            Found(type, includeInactive).FirstOrDefault() ?? (placeholder >= 0 ? Placeholders.Make(this, type) : null);
+            Found(type, includeInactive).FirstOrDefault() ?? (placeholder >= 0 ? Placeholders.Make(Placeholders.Child(transform, type.Name).gameObject, type) : null);
         public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Found(typeof(T), includeInactive).Cast<T>().ToArray();
         IEnumerable<Component> Found(Type type, bool includeInactive) =>

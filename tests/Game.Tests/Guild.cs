@@ -14,7 +14,8 @@ public class Guild
     static void NewPlayer(Game game, string id)
     {
         game.NewPlayer(id, "pw");
-        game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && game.Reply("/guild_info") != null, "the lobby never settled");
+        game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && game.Reply("/guild_info") != null && game.Reply("/month_reward") != null, "the lobby never settled");
+        game.Until(() => false, 15);
     }
 
     /// <summary>A later start of an account, into the lobby with its socket entered and its guild known.</summary>
@@ -27,6 +28,7 @@ public class Guild
         game.Tap("PopIDAndPW", "OnBtnLogin");
         game.Enter("Lobby");
         game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && game.Reply("/guild_info") != null, "the lobby never settled");
+        game.Until(() => false, 15);
     }
 
     /// <summary>The guild popup from the lobby's button.</summary>
@@ -71,7 +73,9 @@ public class Guild
     /// <summary>One of my guild's menu slots, by its title.</summary>
     static void Slot(Game game, string title)
     {
-        Object.FindObjectsOfType<MyGuildSlot>().First(s => s._title.text == LocalizeManager.Translate(title)).onClick();
+        var slots = Object.FindObjectsOfType<MyGuildSlot>();
+        Assert.True(slots.Any(s => s._title.text == LocalizeManager.Translate(title)), string.Join(",", slots.Select(s => s._title.text)) + " " + PlayerHeros.Player.Status.GuildName + string.Join("\n", game.Log.TakeLast(30)));
+        slots.First(s => s._title.text == LocalizeManager.Translate(title)).onClick();
         game.Until(() => false, 5);
     }
 
@@ -118,6 +122,152 @@ public class Guild
             Open(game);
             Assert.Equal(new[] { "Master", "Normal" }, GuildManager.guild_people_list.Select(m => m.grade).OrderBy(g => g));
             Assert.Equal("Normal", GuildManager.GetGuildMemberInfo(Id(game)).grade);
+        });
+    }
+
+    [Fact]
+    public void CreationRefusesBelowTheGuildLevelAnEmptyOrTakenNameAndTooLittleGold()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            NewPlayer(game, "alice");
+            LevelLimitData.GetDataByTag("Guild").Level = 2;
+            game.Tap("LobbyMain", "OnClick_Guild");
+            game.Wait(() => Object.FindObjectOfType<popSmallNotice>()?._msg.text == LevelLimitData.GetDataByTag("Guild").DenyMsg, "no level message");
+            Assert.Null(Object.FindObjectOfType<GuildPop>());
+            LevelLimitData.GetDataByTag("Guild").Level = 1;
+
+            int gold = PlayerHeros.Gold;
+            Create(game, "");
+            Assert.Equal("the guild name is empty", Message(game));
+            Assert.Equal(gold, PlayerHeros.Gold);
+            Create(game, "Wolves");
+            Assert.Equal("Wolves", GuildManager._myGuildInfo.guild_name);
+            Assert.Equal(gold - 800, PlayerHeros.Gold);
+            int asked = game.Log.Count(l => l.Contains("[REQ]_GuildCreate"));
+            game.Tap("GuildPop", "OnClickGuildCreate");
+            game.Until(() => false, 5);
+            Assert.Equal(LocalizeManager.Translate("길드창설에는 {0}골드가 필요합니다.", 800), Message(game));
+            Assert.Equal(asked, game.Log.Count(l => l.Contains("[REQ]_GuildCreate")));
+        });
+        device.Run(game =>
+        {
+            NewPlayer(game, "bob");
+            Create(game, "Wolves");
+            Assert.Equal("the guild name is taken", Message(game));
+            Assert.Null(GuildManager._myGuildInfo);
+        });
+    }
+
+    /// <summary>Another device of a member: logs in over the web API, enters the lobby and its guild's chat.</summary>
+    static (TcpClient, StreamReader) Member(string web, string account)
+    {
+        var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        JsonNode Post(string route, Dictionary<string, string> form) =>
+            JsonNode.Parse(http.PostAsync(web + route, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result)["data"];
+        var auth = Post("/auth", new() { ["account"] = account, ["pwd"] = "pw" });
+        string token = (string)auth["auth_token"], charId = (string)Post("/user_char_info", new() { ["auth_token"] = token })[0]["char_id"];
+        var guild = Post("/guild_info", new() { ["auth_token"] = token, ["char_id"] = charId })["guild_info"];
+        var lobby = new TcpClient("127.0.0.1", (int)auth["lobby_port"]);
+        var io = new StreamWriter(lobby.GetStream()) { AutoFlush = true };
+        var reader = new StreamReader(lobby.GetStream());
+        io.WriteLine(new JsonObject { ["id"] = 1, ["route"] = "connector.entryHandler.enter", ["body"] = new JsonObject { ["usn"] = (string)auth["usn"], ["auth_token"] = token, ["char_id"] = charId, ["nick_name"] = account, ["lobby_channel"] = "1", ["guild_id"] = (string)guild?["guild_id"] } }.ToJsonString());
+        Assert.Contains("\"rcode\":0", reader.ReadLine());
+        return (lobby, reader);
+    }
+
+    /// <summary>The pushes a device got within a few seconds, up to the one on the route.</summary>
+    static List<string> Pushes(StreamReader reader, string route)
+    {
+        var got = new List<string>();
+        var read = Task.Run(() => { string l; while ((l = reader.ReadLine()) != null) { got.Add(l); if (l.Contains(route)) return; } });
+        read.Wait(TimeSpan.FromSeconds(5));
+        return got;
+    }
+
+    [Fact]
+    public void TheGuildChatReachesOnlyMembersAndABannedMemberIsToldOverTheSocket()
+    {
+        using var device = new Device();
+        Found(device);
+        device.Run(game => NewPlayer(game, "carol"));
+        device.Run(game =>
+        {
+            Login(game, "alice");
+            var (bob, bobSays) = Member(GameSetting.ConnectWebURL, "bob");
+            var (carol, carolSays) = Member(GameSetting.ConnectWebURL, "carol");
+            using (bob)
+            using (carol)
+            {
+                ClientNet.webSocket.REQ_Chat("wolves meet", "2");   // what ChatObject's guild tab sends
+                Assert.Contains(Pushes(bobSays, "wolves meet"), l => l.Contains("onChatTo") && l.Contains("wolves meet"));
+
+                Open(game);
+                Slot(game, "길드원");
+                var member = GuildManager.guild_people_list.First(m => m.grade == "Normal");
+                PopManageGuild.pop(member).onClickBan();
+                Ok(game, "/guild_force_exit");
+                Assert.Contains(Pushes(bobSays, "onGuildForceLeave"), l => l.Contains("onGuildForceLeave"));
+                Assert.Null(GuildManager.GetGuildMemberInfo(member.char_id));
+                Assert.DoesNotContain(Pushes(carolSays, "onGuildForceLeave"), l => l.Contains("wolves meet") || l.Contains("onGuildForceLeave"));
+            }
+        });
+        device.Run(game =>
+        {
+            Login(game, "bob");
+            Assert.Null(GuildManager._myGuildInfo);
+        });
+    }
+
+    [Fact]
+    public void CheersGiveStaminaAndGuildPointsThatPayForTheLevelAndTheBuffWhichOnlyTheMasterMayBuy()
+    {
+        using var device = new Device();
+        Found(device);
+        device.Run(game =>
+        {
+            Login(game, "bob");
+            int stamina = PlayerHeros.CurStamina, gold = PlayerHeros.Gold;
+            string master = GuildManager._myGuildInfo.char_id;
+            PopGuildSupport.pop(master).onClickGold();
+            game.Wait(() => game.Reply("/guild_cheer") != null, "the cheer never answered");
+            game.Until(() => false, 5);
+            Assert.Equal(stamina + 10, PlayerHeros.CurStamina);
+            Assert.Equal(gold - 100, PlayerHeros.Gold);
+            PopGuildSupport.pop(master).onClickFree();
+            game.Until(() => game.Reply("/guild_cheer").Contains("cheered"), 60);
+            Assert.Equal("you have cheered this member today", Message(game));
+
+            Open(game);
+            UI_Utill.GetComponentFromRoot<GuildInfo>().OnClickLevelUp();
+            Assert.Equal(LocalizeManager.Translate("guild lv up limit"), Message(game));
+        });
+        device.Run(game =>
+        {
+            Login(game, "alice");
+            Assert.Equal(10, GuildManager._myGuildInfo.point);
+            Open(game);
+            UI_Utill.GetComponentFromRoot<GuildInfo>().OnClickLevelUp();
+            Ok(game, "/guild_level");
+            Assert.Equal(2, GuildManager._myGuildInfo.level);
+            Assert.Equal(0, GuildManager._myGuildInfo.point);
+
+            Slot(game, "길드버프");
+            var buff = GuildManager._myGuildInfo.buff_list.First(b => b.id == "Attack");
+            var research = NGUIScene.AddChild("Prefabs/UI/lobby/Guild/PopGuildBuffResearch", false).GetComponent<PopGuildBuffResearch>();
+            research.SetData(buff);
+            research.OnPointOK();
+            game.Until(() => game.Reply("/guild_buff") != null, 60);
+            Assert.Equal("not enough guild points", Message(game));
+            Assert.Equal(0, buff.level);
+
+            MemberSupport support = UI_Utill.GetComponentFromRoot<MemberSupport>();
+            int gold = PlayerHeros.Gold;
+            support.OnClickReward();
+            game.Wait(() => game.Reply("/guild_cheer_reward") != null, "the cheer reward never answered");
+            game.Until(() => false, 5);
+            Assert.Equal(gold + 100, PlayerHeros.Gold);
         });
     }
 }
