@@ -2,8 +2,9 @@
 // registers the scene list (scene name to the root components its scene holds), loads "Login" and runs the
 // frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
 // commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
-//   tap <object> [method [text]]  sends the method (default OnClick, with the text if given) to the object, as a
-//                           button or toggle wired to it would
+//   tap <object> [method [arg]]  sends the method (default OnClick) to the object, as a button wired to it would; a
+//                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
+//                           pressed first), any other the text
 //   type <object> <text>    types the text into the object's UIInput ("type keyboard <text>": on the device keyboard the game opened)
 //   wait <text>             waits (up to 20 s) until the game logs a line holding the text
 //   list                    lists the active objects, each label's or input's text beside it
@@ -143,7 +144,15 @@ public static class Program
             case "tap":
                 if (target == null) return false;
                 string[] m = (w.Length > 2 ? w[2] : "OnClick").Split(' ', 2);
-                target.SendMessage(m[0], m.Length > 1 ? m[1] : null);
+                object arg = m.Length > 1 ? m[1] : null;
+                if (m.Length > 1 && target.GetComponents<MonoBehaviour>().Select(c => c.GetType().GetMethod(m[0])).FirstOrDefault(x => x != null)
+                    ?.GetParameters().FirstOrDefault()?.ParameterType == typeof(GameObject))
+                {
+                    GameObject button = target.transform.Find(m[1])?.gameObject;
+                    button?.GetComponent<UIToggle>()?.SendMessage("OnClick");
+                    arg = button;
+                }
+                target.SendMessage(m[0], arg);
                 return true;
             case "type":
                 if (w.Length > 1 && w[1] == "keyboard") return EngineLoop.TypeOnKeyboard(w.Length > 2 ? w[2] : "");

@@ -49,7 +49,6 @@ public sealed partial class Server
         {
             ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["skill_point"] = (int?)c["info"]["skill_point"] ?? 0, ["skill_point_prog_time"] = 0,
         }) : Error(202, "no such character"));
-        routes["/guild_info"] = r => Authed(r, a => Ok());
         routes["/month_data"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(Month(c)) : Error(202, "no such character"));
         routes["/month_reward"] = r => Authed(r, a =>
         {
