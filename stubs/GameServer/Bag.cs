@@ -40,6 +40,7 @@ public sealed partial class Server
     /// <summary>A new ally monster of the table's row, at level 1 with its class stats.</summary>
     JsonObject Monster(JsonNode row, string charId)
     {
+        if (row == null) return null;
         var m = new JsonObject
         {
             ["item_id"] = "m" + nextId++, ["char_id"] = charId, ["id"] = (string)row["Id"], ["class"] = (string)row["Class"],

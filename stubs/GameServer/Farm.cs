@@ -201,13 +201,4 @@ public sealed partial class Server
             }).ToArray()),
         };
     }
-
-    /// <summary>A new ally monster of the MonsterAllyInfoList row, at level 1.</summary>
-    JsonObject Monster(JsonNode row, string charId) => row == null ? null : new JsonObject
-    {
-        ["item_id"] = "m" + nextId++, ["char_id"] = charId, ["id"] = (string)row["Id"], ["class"] = (string)row["Class"] ?? "",
-        ["grade"] = (int?)row["Grade"] ?? 1, ["exp"] = 0, ["level"] = 1, ["hp"] = 100, ["attack"] = 10, ["defence"] = 5, ["evade"] = 0,
-        ["cri"] = 0, ["cri_dmg"] = 0, ["battle_point"] = 0, ["created"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
-        ["armor_id"] = "", ["weapon_id"] = "", ["earring_id"] = "", ["necklace_id"] = "", ["bracelet_id"] = "", ["ring_id"] = "",
-    };
 }

@@ -18,8 +18,7 @@ public sealed partial class Server
 
     readonly List<GuildState> guilds = new();
     readonly Dictionary<LobbyPeer, string> guildChat = new();
-    static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-    static string Today => DateTime.Today.ToString("yyyy-MM-dd");
+    static long NowSeconds => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
     GuildState GuildOf(JsonObject c) => guilds.FirstOrDefault(g => g.Id == (string)c["guild_id"]);
     JsonObject LevelRow(int level) => Table("GuildLevelInfoList").FirstOrDefault(l => (int)l["Level"] == level) as JsonObject;
@@ -49,7 +48,7 @@ public sealed partial class Server
     Func<Request, JsonNode> InGuild(Func<Request, JsonObject, GuildState, JsonNode> handler, bool needGuild = true) => r => Authed(r, a =>
     {
         if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
-        c["guild_seen"] = Now;
+        c["guild_seen"] = NowSeconds;
         var g = GuildOf(c);
         if (g == null && needGuild) return Error(410, "you are in no guild");
         return handler(r, c, g);
@@ -78,7 +77,7 @@ public sealed partial class Server
             if (guilds.Any(o => o.Name == name)) return Error(402, "the guild name is taken");
             if ((int)c["info"]["gold"] < price) return Error(403, "not enough gold");
             c["info"]["gold"] = (int)c["info"]["gold"] - price;
-            g = new GuildState { Id = "g" + nextId++, Name = name, Created = Now };
+            g = new GuildState { Id = "g" + nextId++, Name = name, Created = NowSeconds };
             g.Grades[(string)c["info"]["char_id"]] = "Master";
             guilds.Add(g);
             c["guild_id"] = g.Id;
@@ -89,7 +88,7 @@ public sealed partial class Server
             ["guild_people_list"] = new JsonArray(g.Grades.Select(m => (JsonNode)new JsonObject
             {
                 ["char_id"] = m.Key, ["nick_name"] = (string)FindChar(m.Key)["info"]["nick_name"], ["grade"] = m.Value,
-                ["point"] = (int?)FindChar(m.Key)["guild_point"] ?? 0, ["last_time"] = Now - ((long?)FindChar(m.Key)["guild_seen"] ?? Now),
+                ["point"] = (int?)FindChar(m.Key)["guild_point"] ?? 0, ["last_time"] = NowSeconds - ((long?)FindChar(m.Key)["guild_seen"] ?? NowSeconds),
             }).ToArray()),
         }));
         // The ranking: guilds by level, then points, rank_min to rank_max (1-based, both included).
@@ -117,7 +116,7 @@ public sealed partial class Server
             if (to == null) return Error(411, "no such guild");
             if (to.Requests.Any(q => (string)q["char_id"] == id)) return Error(412, "you have already asked to join");
             if (to.Grades.Count >= (int)LevelRow(to.Level)["People"]) return Error(413, "the guild is full");
-            to.Requests.Add(new JsonObject { ["request_id"] = "q" + nextId++, ["char_id"] = id, ["nick_name"] = (string)c["info"]["nick_name"], ["created"] = Now });
+            to.Requests.Add(new JsonObject { ["request_id"] = "q" + nextId++, ["char_id"] = id, ["nick_name"] = (string)c["info"]["nick_name"], ["created"] = NowSeconds });
             return Ok();
         }, false);
         routes["/guild_request_list"] = InGuild((r, c, g) => Grade(g, c) == "Normal" ? Error(414, "only the master or vice-master may")

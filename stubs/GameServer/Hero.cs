@@ -6,7 +6,7 @@ namespace GameServer;
 
 public sealed partial class Server
 {
-    static readonly string[] Slots = { "Weapon", "Armor", "Earring", "Necklace", "Bracelet", "Ring" };
+    static readonly string[] EquipSlots = { "Weapon", "Armor", "Earring", "Necklace", "Bracelet", "Ring" };
 
     partial void AddHeroRoutes()
     {
@@ -69,7 +69,7 @@ public sealed partial class Server
     static JsonNode Looks(JsonObject c)
     {
         var info = c["info"].DeepClone().AsObject();
-        foreach (string s in Slots)
+        foreach (string s in EquipSlots)
             if (Items(c).FirstOrDefault(i => (string)i["item_id"] == (string)info[s.ToLower() + "_id"]) is JsonObject item) info[s.ToLower()] = item.DeepClone();
         return info;
     }
@@ -78,7 +78,7 @@ public sealed partial class Server
     static void Stats(JsonObject c)
     {
         var info = c["info"];
-        var worn = Slots.Select(s => Items(c).FirstOrDefault(i => (string)i["item_id"] == (string)info[s.ToLower() + "_id"])).Where(i => i != null).ToList();
+        var worn = EquipSlots.Select(s => Items(c).FirstOrDefault(i => (string)i["item_id"] == (string)info[s.ToLower() + "_id"])).Where(i => i != null).ToList();
         int level = (int)info["level"];
         info["attack"] = 10 * level + worn.Sum(i => (int)i["attack"]);
         info["defence"] = 5 * level + worn.Sum(i => (int)i["defence"]);
@@ -92,7 +92,7 @@ public sealed partial class Server
         var wearer = r["monster_id"] == "" ? wearers[0] : wearers.Skip(1).FirstOrDefault(m => (string)m["item_id"] == r["monster_id"]);
         if (wearer == null) return Error(404, "no such monster");
         string type = r["type"], slot = type.ToLower() + "_id";
-        if (!Slots.Contains(type)) return Error(402, "unknown equipment slot " + type);
+        if (!EquipSlots.Contains(type)) return Error(402, "unknown equipment slot " + type);
         if (r["item_id"] == "")
         {
             if (wearer == wearers[0] && (type == "Weapon" || type == "Armor")) return Error(403, "the hero must keep a weapon and armor on");

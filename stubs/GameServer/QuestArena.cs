@@ -110,17 +110,6 @@ public sealed partial class Server
         return Ok(reply);
     }
 
-    void TakeMaterial(JsonObject c, string id, int n)
-    {
-        foreach (var m in Materials(c).Where(m => (string)m["id"] == id).ToList())
-        {
-            int take = Math.Min(n, (int)m["count"]);
-            m["count"] = (int)m["count"] - take;
-            n -= take;
-            if ((int)m["count"] == 0) Materials(c).Remove(m);
-        }
-    }
-
     /// <summary>Gives the rewards (gold, crystal, exp, arena points, materials) and answers with the new totals, the changed
     /// material stacks and char_info; a full bag refuses them all.</summary>
     JsonNode GiveRewards(JsonObject c, IEnumerable<(string type, string id, int count)> rewards)
