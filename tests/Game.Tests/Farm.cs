@@ -97,6 +97,23 @@ public class Farm
     }
 
     [Fact]
+    public void APlotWhoseTimeRunsOutOnTheFrameLoopRaisesTheHarvestNoticeOnce()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("alice", "pw");
+            EnterFarm(game);
+            Plant(game, 0, "Slime_Fire");
+            Plant(game, 1, "Slime_Fire");
+            Plot(0).left_time = Plot(1).left_time = 0.3f;
+            game.Wait(() => Plot(0).left_time <= 0 && Plot(1).left_time <= 0, "the time never ran out");
+            var notices = PecoNotifySystem.GetNotify(PecoNotifyInfo.NotifyType.Farm);
+            Assert.Single(notices, n => n.value1 == "Harvest" && n.value2 == "Slime_Fire");
+        });
+    }
+
+    [Fact]
     public void PlantingIsRefusedOnATakenOrLockedPlotAnUnknownSeedOrShortGold()
     {
         using var device = new Device();
