@@ -114,7 +114,7 @@ public class Farm
     }
 
     [Fact]
-    public void PlantingIsRefusedOnATakenOrLockedPlotAnUnknownSeedOrShortGold()
+    public void PlantingIsRefusedOnATakenOrLockedPlotOrAnUnknownSeedAndAnUnripeCropIsNotHarvested()
     {
         using var device = new Device();
         device.Run(game =>
@@ -130,6 +130,10 @@ public class Farm
             Assert.Equal("Slime_Fire", Plot(0).seed_id);
             Assert.Equal("", Plot(1).seed_id);
 
+            ClientNet.webServer.REQ_SeedHarvest("Slime_Fire", "0", (rcode, data) => codes.Add(rcode));
+            game.Wait(() => codes.Count == 4, "the harvest was never answered");
+            Assert.Equal(506, codes[3]);
+            Assert.Equal("Slime_Fire", Plot(0).seed_id);
         });
     }
 
@@ -146,7 +150,7 @@ public class Farm
 
             Plant(game, 1, "Wolf_Water");
             FinishAtOnce(game, 1);
-            game.Wait(() => game.Reply("/farm_immediate")?.Contains("crystal") == true, "the refusal never came");
+            game.Wait(() => game.Reply("/farm_immediate")?.Contains("303") == true, "the refusal never came");
             game.Until(() => false, 10);
             Assert.True(Plot(1).left_time > 0);
             Assert.Equal(8, PlayerHeros.Crystal);
