@@ -174,7 +174,7 @@ public sealed partial class Server
     JsonNode UpRow(JsonObject c, JsonObject item) => (int)item["item_lv"] >= (int)item["item_max_lv"] ? null
         : Table("ItemUpgradeInfoList").FirstOrDefault(t => (string)t["Type"] == ListOf(c, item) switch { "weapon" => "Weapon", "armor" => "Armor", _ => "Accessory" }
             && (int)t["Level"] == (int)item["item_lv"] + 1);
-    static int InstantPrice(JsonObject item) => 10 * (int)item["item_lv"];
+    static int InstantPrice(JsonObject item) => 30 * (int)item["item_lv"];
 
     /// <summary>The item one level up: its level and each stat it has raised by a tenth (at least one).</summary>
     static JsonObject Raised(JsonObject item)

@@ -15,7 +15,6 @@ public sealed partial class Server
         routes["/stage_start"] = r => OnChar(r, c => StageStart(r, c));
         routes["/stage_end"] = r => OnChar(r, c => StageEnd(r, c));
         routes["/stage_ticket"] = r => OnChar(r, c => StageTicket(r, c));
-        routes["/stage_reward"] = r => OnChar(r, c => StageReward(r, c));
         routes["/special_stage"] = r => OnChar(r, c => Ok(Special(c)));
         routes["/potion_use"] = r => OnChar(r, c =>
         {
@@ -23,7 +22,8 @@ public sealed partial class Server
             c["info"]["potion"] = (int)c["info"]["potion"] - 1;
             return Ok(new JsonObject { ["potion"] = (int)c["info"]["potion"] });
         });
-        routes["/crystal_use"] = r => OnChar(r, c =>
+        // The revival in a dungeon; the friend list's crystal use is the lobby town's (Town.cs).
+        routes["/crystal_use"] = r => r["type"] == "Friend" ? FriendCrystalUse(r) : OnChar(r, c =>
         {
             if (r["type"] != "Stage") return Error(412, "unknown use " + r["type"]);
             if ((int)c["info"]["crystal"] < ReviveCrystal) return Error(413, "not enough crystals");
@@ -275,25 +275,6 @@ public sealed partial class Server
     }
 
     /// <summary>A clear reward of StageClearEventInfoList (type Stage or World), once, for a cleared stage.</summary>
-    JsonNode StageReward(Request r, JsonObject c)
-    {
-        var row = Table("StageClearEventInfoList").FirstOrDefault(e => (string)e["Stage"] == r["stage"] && (string)e["Type"] == r["type"]);
-        if (row == null || r["type"] is not ("Stage" or "World")) return Error(410, "no such reward");
-        if (ClearOf(c, r["stage"]) is not JsonObject clear) return Error(402, "the stage is not cleared");
-        string flag = r["type"] == "Stage" ? "reward" : "event_reward";
-        if ((bool)clear[flag]) return Error(301, "the reward is already taken");
-        clear[flag] = true;
-        var reply = new JsonObject();
-        foreach (var reward in row["Reward"].AsArray())
-        {
-            string key = ((string)reward["RewardType"]).ToLower();
-            if (c["info"][key] == null) continue;
-            c["info"][key] = (int)c["info"][key] + (int)reward["Count"];
-            reply[key] = (int)c["info"][key];
-        }
-        return Ok(reply);
-    }
-
     /// <summary>Today's special dungeon (SpecialStageInfoList's row for the day of the week) with today's tickets.</summary>
     JsonObject Special(JsonObject c)
     {

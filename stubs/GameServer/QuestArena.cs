@@ -162,6 +162,7 @@ public sealed partial class Server
         if (reply is JsonObject o && o.ContainsKey("rcode")) return reply;
         taken.Add(type + ":" + stage);
         if (type == "Stage") clear["reward"] = true;
+        if (type == "World") clear["event_reward"] = true;
         return Ok(reply);
     }
 

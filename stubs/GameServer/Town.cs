@@ -124,18 +124,19 @@ public sealed partial class Server
             if (FindChar(r["friend_id"]) is JsonObject other && Friends(other).FirstOrDefault(x => (string)x == r["char_id"]) is JsonNode back) Friends(other).Remove(back);
             return Ok();
         });
-        // A friend still resting from a stage is called early for one crystal per started half hour of its rest.
-        routes["/crystal_use"] = r => Authed(r, a =>
+    }
+
+    /// <summary>A friend still resting from a stage is called early for one crystal per started half hour of its rest
+    /// (FriendList); /crystal_use is registered with the dungeon's revival.</summary>
+    JsonNode FriendCrystalUse(Request r) => Authed(r, a =>
         {
             if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
-            if (r["type"] != "Friend") return Error(404, "unknown crystal use " + r["type"]);
             if (FindChar(r["target_id"]) is not JsonObject f || !Friends(c).Any(x => (string)x == r["target_id"])) return Error(505, "not a friend");
             int price = ((int?)f["info"]["last_stage_time"] ?? 0) / 1800 + 1;
             if ((int)c["info"]["crystal"] < price) return Error(302, "not enough crystal");
             c["info"]["crystal"] = (int)c["info"]["crystal"] - price;
             return Ok(new JsonObject { ["crystal"] = (int)c["info"]["crystal"] });
         });
-    }
 
     /// <summary>Runs the handler on the account's mail that the request names, or refuses an unknown one.</summary>
     JsonNode MailOf(Request r, Account a, Func<JsonObject, JsonNode> handler) =>

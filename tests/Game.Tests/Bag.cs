@@ -54,16 +54,16 @@ public class Bag
             game.Wait(() => PlayerHeros.Gold == gold + 10, "the stone was never sold");
             Assert.Equal(4, PlayerInventory.GetItemByID("Reinforce_Stone").Count);
 
-            // The hero's only weapon can't be sold: there is nothing to put in its place, and nothing is asked.
+            // The hero's only armor can't be sold: there is nothing to put in its place, and nothing is asked.
             bag.SetData("CheckEquip");
             game.Wait(() => bag._InvenItemUIList.Count == 2, "the equipment was never listed again");
-            var weapon = bag._InvenItemUIList.First(i => i._invenItem is WeaponItem);
-            bag.OnClickInven(weapon);
+            var armor = bag._InvenItemUIList.First(i => i._invenItem is ArmorItem);
+            bag.OnClickInven(armor);
             game.Tap("_itemInfo", "OnClickSell");
             game.Popup.OnOK();
             game.Until(() => false, 30);
             Assert.Single(game.Served, l => l.StartsWith("[server] /user_sell"));
-            Assert.NotNull(PlayerInventory.GetItem(weapon._invenItem));
+            Assert.NotNull(PlayerInventory.GetItem(armor._invenItem));
         });
     }
 
@@ -88,7 +88,7 @@ public class Bag
             game.Until(() => false, 10);
             Assert.Null(game.Reply("/user_item_up"));
 
-            // The instant reinforce asks its crystal price, and is refused with no crystal.
+            // The instant reinforce asks its crystal price, and is refused when the crystals are short.
             var pop = PopItemUpgrade.popUpgrade(weapon);
             pop._itemUpgrade.OnClickPayedReinforce();
             game.Wait(() => Object.FindObjectOfType<popPayMsgBox>() != null, "the instant price was never shown");

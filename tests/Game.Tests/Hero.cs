@@ -117,7 +117,8 @@ public class Hero
             InLobby(game, "kate");
             game.Tap("LobbyMain", "OnClick_Costume");
             game.Wait(() => game.Reply("/user_char_costume_list") != null && LobbyCostume.instance != null, "the costume list never came");
-            // The thirty days' price is 100 crystals, and the hero has none: the game says so and asks nothing.
+            // The thirty days' price is 100 crystals, more than the hero has: the game says so and asks nothing.
+            int crystal = PlayerHeros.Crystal;
             SelectCostumeInfo select = LobbyCostume.instance.selectCostumeInfo;
             select.priceList.value = select.priceList.items[1];
             game.Tap("selectCostumeInfo", "OnSelectPrice");
@@ -127,7 +128,7 @@ public class Hero
 
             // The server refuses the same, and a costume that isn't owned can't be worn.
             Assert.Equal(302, Rcode(game, cb => ClientNet.webServer.REQ_CostumeBuy("Costume_Summer", "Costume_Summer", cb)));
-            Assert.Equal(0, PlayerHeros.Crystal);
+            Assert.Equal(crystal, PlayerHeros.Crystal);
             Assert.Equal(404, Rcode(game, cb => ClientNet.webServer.REQ_CostumeEquip("u1", "Body", cb)));
             Assert.Null(PlayerHeros.Player.GetDecorationItem(DecorationSlot.Costume));
         });

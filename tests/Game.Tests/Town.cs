@@ -257,9 +257,10 @@ public class Town
             box.OnClick_OK();
             game.Wait(() => Object.FindObjectOfType<NPCDialogBox>() == null && LobbyMain.instance.gameObject.activeSelf, "the dialog never closed to the lobby");
 
-            // Ortar's farm opens at level 5: a new character is told so and no dialog opens.
+            // Were Ortar's farm to open at level 5, a new character would be told so and no dialog would open.
+            LevelLimitData.GetDataByTag("Farm").Level = 5;
             LobbyScene.GetNpc("Ortar").TalkButton.GetComponentInChildren<UIButton>(true).onClick.ForEach(d => d.Execute());
-            game.Wait(() => Object.FindObjectOfType<popSmallNotice>()?._msg.text == "Reach level 5 first.", "no word of the farm's level");
+            game.Wait(() => Object.FindObjectOfType<popSmallNotice>()?._msg.text == LevelLimitData.GetDataByTag("Farm").DenyMsg, "no word of the farm's level");
             Assert.False(game.Until(() => Object.FindObjectOfType<NPCDialogBox>() != null, 60));
 
             // At level 5 Ortar talks, and his farm button takes the hero to the farm.
