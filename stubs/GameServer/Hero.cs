@@ -163,6 +163,16 @@ public sealed partial class Server
         return Ok(new JsonObject { ["costume_body_id"] = r["costume_id"] });
     }
 
+    /// <summary>Skill points come back one each 300 seconds up to the most; the seconds to the next one.</summary>
+    static int SkillPoints(JsonNode info)
+    {
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), at = (long?)info["skill_point_at"] ?? now;
+        int max = (int)info["skill_point_max"], points = (int)info["skill_point"], back = (int)((now - at) / 300);
+        info["skill_point"] = points = Math.Min(max, points + back);
+        info["skill_point_at"] = at = points >= max ? now : at + 300L * back;
+        return points >= max ? 0 : (int)(300 - (now - at));
+    }
+
     /// <summary>Opens a hero skill once the level reaches its OpenLevel, or raises it for a skill point and the
     /// gold the game's price table asks (100, 200, 500, then 1000 a level), while the hero's level is above it.</summary>
     JsonNode SkillLevel(Request r, JsonObject c, bool open)
@@ -179,6 +189,7 @@ public sealed partial class Server
         {
             int price = lv == 1 ? 100 : lv == 2 ? 200 : lv == 3 ? 500 : (openLv + lv - 1 - 3) * 1000;
             if (openLv + lv - 1 >= level) return Error(406, "the hero's level is too low");
+            SkillPoints(info);
             if ((int)info["skill_point"] < 1) return Error(303, "no skill points left");
             if ((int)info["gold"] < price) return Error(301, "not enough gold");
             info["gold"] = (int)info["gold"] - price;
@@ -188,7 +199,7 @@ public sealed partial class Server
         return Ok(new JsonObject
         {
             ["skill_id"] = r["skill_id"], ["level"] = lv + 1, ["gold"] = (int)info["gold"],
-            ["skill_point"] = (int)info["skill_point"], ["skill_point_prog_time"] = 0,
+            ["skill_point_prog_time"] = SkillPoints(info), ["skill_point"] = (int)info["skill_point"],
         });
     }
 

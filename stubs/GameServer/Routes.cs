@@ -52,7 +52,7 @@ public sealed partial class Server
         // The lobby's first requests: the selected character's timers, notices, quests, guild and attendance.
         routes["/user_char_stamina"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(new JsonObject
         {
-            ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["skill_point"] = (int?)c["info"]["skill_point"] ?? 0, ["skill_point_prog_time"] = 0,
+            ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["skill_point_prog_time"] = SkillPoints(c["info"]), ["skill_point"] = (int)c["info"]["skill_point"],
         }) : Error(202, "no such character"));
         routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = 0 }));
         routes["/quest_list"] = r => Authed(r, a => Ok(new JsonObject { ["quest_list"] = new JsonArray() }));

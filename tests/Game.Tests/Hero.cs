@@ -220,7 +220,9 @@ public class Hero
             game.Wait(() => first._itm.SkillLv == 2, "the first skill never rose");
             Assert.Equal(9, PlayerHeros.SkillPoint);
             Assert.Equal(gold - 100, PlayerHeros.Gold);
-            Assert.Contains("\"gold\":" + (gold - 100) + ",\"skill_point\":9", game.Reply("/skill_up"));
+            Assert.Contains("\"gold\":" + (gold - 100) + ",", game.Reply("/skill_up"));
+            Assert.Contains("\"skill_point\":9", game.Reply("/skill_up"));
+            Assert.InRange(PlayerHeros.SkillPointProgTime, 290, 300);
             Assert.Equal((gold - 100).ToString(), Object.FindObjectOfType<UserProperty>().Unit_Gold.Value);
         });
     }
