@@ -234,8 +234,11 @@ public class Hero
         device.Run(game =>
         {
             InLobby(game, "nina");
-            // As the party screen's leader skill button opens it.
-            NGUIScene.AddChild("Prefabs/UI/Party/PopLeaderSkill", false);
+            // The party screen before a world map stage opens it.
+            game.Tap("LobbyMain", "OnClick_Dungeon");
+            game.Wait(() => Application.loadedLevelName == "Worldmap" && !AutoFade.isFading, "the world map never opened");
+            game.Tap("WorldmapScene", "OnEnter");
+            game.Tap("PopDungeonParty", "OnClickLeaderSkill");
             LeaderSkillSlot Slot(string id) => Object.FindObjectsOfType<LeaderSkillSlot>().FirstOrDefault(s => s._itmInfo?.Id == id && s._icon != null && s._btnSkillUp.gameObject.activeSelf);
             int Cores(string id) => PlayerInventory.GetItemByID(id).Count;
             game.Tap("PopLeaderSkill", "OnClick_Fire");
