@@ -149,8 +149,8 @@ public sealed partial class Server
         return Ok(new JsonObject { ["nick_name"] = nick });
     }
 
-    /// <summary>A new character of the asked class, with the class's first weapon and armor and the hero's skills
-    /// from the game data.</summary>
+    /// <summary>A new character of the asked class, with the class's first weapon and armor (worn), its second weapon,
+    /// an accessory, leader skill cores and the hero's skills from the game data.</summary>
     JsonNode CharAdd(Request r, Account a)
     {
         string cls = r["class"], charId = "c" + nextId++;
