@@ -1,6 +1,5 @@
 // The hero's jobs from the lobby: info, equipment, costumes, the helmet and skills, through the game's own screens.
 using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -73,7 +72,7 @@ public class Hero
         {
             InLobby(game, "gina");
             string[] other = ((string)AppContext.GetData("other")).Split(' ');
-            using var lobby = Enter(GameSetting.ConnectWebURL, "fred", "pw", other[0]);
+            using var lobby = Lobby.Enter(GameSetting.ConnectWebURL, "fred", "pw", other[0]);
             game.Wait(() => LobbyManager.FindOtherPlayer(other[0]) != null, "the other player never appeared");
             var io = new StreamWriter(lobby.GetStream()) { AutoFlush = true };
             io.WriteLine(new JsonObject { ["id"] = 2, ["route"] = "chat.charEquipHandler.charEquip", ["body"] = new JsonObject { ["char_id"] = other[0] } }.ToJsonString());
@@ -283,20 +282,5 @@ public class Hero
             ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["level"] = level.ToString(), ["char_class"] = "Gunner", ["class"] = "Attack",
             ["gender"] = "Man", ["face_type"] = "Face_01", ["hair_style"] = "Hair_01", ["hair_color"] = "Black",
         });
-    }
-
-    /// <summary>Another device: logs in over the web API and enters the lobby's first channel by the socket.</summary>
-    static TcpClient Enter(string web, string account, string pwd, string charId)
-    {
-        using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
-        var auth = JsonNode.Parse(http.PostAsync(web + "/auth", new FormUrlEncodedContent(new Dictionary<string, string> { ["account"] = account, ["pwd"] = pwd }))
-            .Result.Content.ReadAsStringAsync().Result)["data"];
-        var lobby = new TcpClient("127.0.0.1", (int)auth["lobby_port"]);
-        new StreamWriter(lobby.GetStream()) { AutoFlush = true }.WriteLine(new JsonObject
-        {
-            ["id"] = 1, ["route"] = "connector.entryHandler.enter",
-            ["body"] = new JsonObject { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["char_id"] = charId, ["nick_name"] = account, ["lobby_channel"] = "1" },
-        }.ToJsonString());
-        return lobby;
     }
 }

@@ -32,7 +32,7 @@ public class Lobby
     }
 
     /// <summary>Another device: logs in over the web API and enters the lobby's first channel by the socket.</summary>
-    static TcpClient Enter(string web, string account, string pwd, string charId)
+    internal static TcpClient Enter(string web, string account, string pwd, string charId)
     {
         using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
         var auth = JsonNode.Parse(http.PostAsync(web + "/auth", new FormUrlEncodedContent(new Dictionary<string, string> { ["account"] = account, ["pwd"] = pwd }))
