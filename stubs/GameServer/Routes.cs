@@ -47,7 +47,7 @@ public sealed partial class Server
         // The lobby's first requests: the selected character's timers, notices, quests, guild and attendance.
         routes["/user_char_stamina"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(new JsonObject
         {
-            ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["skill_point"] = (int?)c["info"]["skill_point"] ?? 0, ["skill_point_prog_time"] = 0,
+            ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["skill_point_prog_time"] = SkillPoints(c["info"]), ["skill_point"] = (int)c["info"]["skill_point"],
         }) : Error(202, "no such character"));
         routes["/month_data"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(Month(c)) : Error(202, "no such character"));
         routes["/month_reward"] = r => Authed(r, a =>
@@ -140,8 +140,8 @@ public sealed partial class Server
         return Ok(new JsonObject { ["nick_name"] = nick });
     }
 
-    /// <summary>A new character of the asked class, with the class's first weapon and armor and the hero's skills
-    /// from the game data.</summary>
+    /// <summary>A new character of the asked class, with the class's first weapon and armor (worn), its second weapon,
+    /// an accessory, leader skill cores and the hero's skills from the game data.</summary>
     JsonNode CharAdd(Request r, Account a)
     {
         string cls = r["class"], charId = "c" + nextId++;
