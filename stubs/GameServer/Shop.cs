@@ -1,5 +1,5 @@
 // Stand-in for the game server: the shop, summons, roulette, events and rewards, answered from the request, the
-// character's kept state (its "shop" record: daily counts, stores, free draws, VIP exp, buffs, rewards taken) and the
+// character's kept state (its "shop" record: daily counts, stores, free draws, VIP exp, rewards taken) and the
 // game data file. Crystals for real money are sold only through the store's payment, never here.
 using System.Text.Json.Nodes;
 
@@ -127,11 +127,13 @@ public sealed partial class Server
             {
                 string buff = r["param"] != "" ? r["param"] : (string)p["Id"];
                 int hours = (int?)p["ExpireHour"] ?? 0;
-                var buffs = Taken(c, "buffs");
-                var held = buffs.FirstOrDefault(b => (string)b["id"] == buff);
-                if (held != null) buffs.Remove(held);
+                // The character data's buff list, as a login hands it to the game, each buff with its end time.
+                long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                var buffs = c["data"]["buff_info"] as JsonArray ?? (JsonArray)(c["data"]["buff_info"] = new JsonArray());
+                foreach (var old in buffs.Where(b => (string)b["id"] == buff || (long)b["end"] <= now).ToList()) buffs.Remove(old);
                 var value = Table("BuffInfoList").FirstOrDefault(b => (string)b["Id"] == buff)?["Value"];
-                buffs.Add(new JsonObject { ["id"] = buff, ["value"] = (int?)value ?? 0, ["prog_time"] = (hours > 0 ? hours : 24) * 3600 });
+                buffs.Add(new JsonObject { ["id"] = buff, ["value"] = (int?)value ?? 0, ["end"] = now + (hours > 0 ? hours : 24) * 3600 });
+                foreach (var b in buffs) b["prog_time"] = (int)((long)b["end"] - now);
                 reply["buff_info"] = buffs.DeepClone();
             }
             else if ((Full(c, type, 1) ?? Give(c, type, (string)p["Id"], count, reply)) is JsonNode full) return full;

@@ -79,7 +79,7 @@ public class Shop
             game.Tap("BtnProduct(Clone)", "OnClickBuy");
             Assert.Contains("\"rcode\":0", Confirm(game, "/product_buy"));
             game.Wait(() => PlayerHeros.Crystal == 0, "the buff's price was not taken");
-            game.Wait(() => BuffManager.GetBuffinfo("VIPBuff")?.prog_time == 24 * 3600, "no VIP buff held");
+            Assert.InRange(BuffManager.GetBuffinfo("VIPBuff").prog_time, 24 * 3600 - 60, 24 * 3600);
             Assert.True(VIP_Manager.stamina_buy_count > 0);
 
             game.Popup.gameObject.SendMessage("OnOK");
@@ -90,6 +90,29 @@ public class Shop
             Assert.Contains("\"rcode\":401", Confirm(game, "/product_buy"));
             game.Wait(() => game.Popup?._msg.text == "크리스탈이 부족합니다.", "no shortage message");
             Assert.Equal(stamina, PlayerHeros.CurStamina);
+        });
+    }
+
+    [Fact]
+    public void StaminaForCrystalsOnlyAsOftenAsTheVipLevelAllowsADay()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "runner");
+            LevelOneReward(game);
+            var price = ProductData.GetProductBySubID("ProductStamina_1");
+            int stamina = PlayerHeros.CurStamina, rcode = -1;
+            for (int i = 1; i <= 4; i++)
+            {
+                rcode = -1;
+                BuyingUtill.BuyProductNoPop(price, "", (r, d) => rcode = r);
+                game.Wait(() => rcode != -1, "no reply");
+                Assert.Equal(i <= VipInfoData.GetData(0).StaminaBuyCount ? 0 : 403, rcode);
+            }
+            Assert.Equal(stamina + 90, PlayerHeros.CurStamina);
+            Assert.Equal(70, PlayerHeros.Crystal);
+            Assert.Equal(0, VIP_Manager.stamina_buy_count);
         });
     }
 
@@ -135,6 +158,10 @@ public class Shop
             game.Tap("LobbyMain", "OnClick_SummonItem");
             game.Wait(() => Object.FindObjectOfType<LotteryItem>() != null, "no item summon popup");
             Settle(game);
+            game.Tap("LotteryItem", "OnClickRare");
+            Assert.Equal("크리스탈이 부족합니다.", game.Popup._msg.text);
+            game.Popup.gameObject.SendMessage("OnOK");
+            game.Until(() => false, 2);
             game.Tap("LotteryItem", "OnClickFree");
             game.Wait(() => Application.loadedLevelName == "GachaEffect", "no summon effect scene");
             Assert.Single(GachaEffectScene.GachaResult.m_ListData);
