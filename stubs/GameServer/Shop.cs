@@ -182,11 +182,12 @@ public sealed partial class Server
         return null;
     }
 
-    /// <summary>A store's six slots, drawn from the game's items at its currency's prices, kept until refreshed.</summary>
+    /// <summary>A store's six slots, drawn from the game's items at its currency's prices, kept until refreshed or the
+    /// next day (its refresh hour, reset_time, is midnight).</summary>
     JsonObject Store(JsonObject c, string type, bool fresh)
     {
         var stores = Kept(c)["stores"] as JsonObject ?? (JsonObject)(Kept(c)["stores"] = new JsonObject());
-        if (!fresh && stores[type] is JsonObject kept) return (JsonObject)kept.DeepClone();
+        if (!fresh && stores[type] is JsonObject kept && (string)kept["day"] == Today) return (JsonObject)kept.DeepClone();
         string currency = type switch { "FriendStore" => "Friend", "ArenaStore" => "ArenaPoint", "GuildStore" => "GuildCoin", "CrusadeStore" => "CrusadePoint", _ => null };
         var goods = new[] { "Weapon", "Armor", "Material" }.SelectMany(t => Table(t + "InfoList").Select(row => (t, row))).ToList();
         var slots = new JsonArray();
@@ -200,7 +201,7 @@ public sealed partial class Server
                 ["Price"] = pay == "Gold" ? 500 * (i + 1) : pay == "Crystal" ? 10 * (i + 1) : 50 * (i + 1), ["ExpireHour"] = 0,
             });
         }
-        stores[type] = new JsonObject { ["product_list"] = slots, ["reset_time"] = 0 };
+        stores[type] = new JsonObject { ["product_list"] = slots, ["reset_time"] = 0, ["day"] = Today };
         return (JsonObject)stores[type].DeepClone();
     }
 

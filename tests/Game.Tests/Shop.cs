@@ -264,11 +264,27 @@ public class Shop
             game.Wait(() => rcode != -1, "no reply");
             Assert.Equal(405, rcode);
 
+            // The login reward's box (its place in the missing lobby prefab), then the day's VIP login again.
+            var login = NGUIScene.AddChild("Prefabs/UI/lobby/TomorrowReward").GetComponent<TomorrowReward>();
+            login.setData(() => { });
+            game.Wait(() => login._btnRecv.gameObject.activeSelf, "the login reward is not ready");
+            login.OnClickReward();
+            game.Wait(() => PlayerHeros.Gold == 2700 && !login._btnRecv.gameObject.activeSelf, "no login reward");
+            rcode = -1;
+            ClientNet.webServer.REQ_TomorrowReward((r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(405, rcode);
+            rcode = -1;
+            ClientNet.webServer.REQ_VIPSLogin((r, d) => rcode = d.HasField("day") ? 1 : r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(0, rcode);
+            Assert.Equal(10, VIP_Manager.exp_crystal);
+
             // The day's attendance reward once more, then no more.
             rcode = -1;
             ClientNet.webServer.REQ_MonthRewardMore((r, d) => { rcode = r; UI_Utill.RecvReward(d); });
             game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(2700, PlayerHeros.Gold);
+            Assert.Equal(2800, PlayerHeros.Gold);
             rcode = -1;
             ClientNet.webServer.REQ_MonthRewardMore((r, d) => rcode = r);
             game.Wait(() => rcode != -1, "no reply");
