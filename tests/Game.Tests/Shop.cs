@@ -144,6 +144,14 @@ public class Shop
             Object.FindObjectOfType<popShopRefresh>().OnOK();
             game.Wait(() => game.Reply("/store_reset") != null, "no refresh reply");
             Assert.Contains("\"rcode\":401", game.Reply("/store_reset"));
+
+            // With crystals the refresh draws six new slots, none sold.
+            LevelOneReward(game);
+            Object.FindObjectOfType<PopShopItem>().OnClickRefresh();
+            game.Wait(() => Object.FindObjectOfType<popShopRefresh>() != null, "no refresh popup");
+            Object.FindObjectOfType<popShopRefresh>().OnOK();
+            game.Wait(() => game.Reply("/store_reset").Contains("\"crystal\":80"), "the refresh's price was not taken");
+            game.Wait(() => Object.FindObjectsOfType<BtnItem>().Count(b => b._json != null && b._json["count"].n > 0) == 6, "no new slots");
         });
     }
 
