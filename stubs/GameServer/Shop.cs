@@ -7,88 +7,88 @@ namespace GameServer;
 
 public sealed partial class Server
 {
-    readonly Random luck = new();
-    static string Today => DateTime.Today.ToString("yyyy-MM-dd");
-    static int ToMidnight => (int)(DateTime.Today.AddDays(1) - DateTime.Now).TotalSeconds;
+    readonly Random shopLuck = new();
+    static string ShopDay => DateTime.Today.ToString("yyyy-MM-dd");
+    static int ToNextDay => (int)(DateTime.Today.AddDays(1) - DateTime.Now).TotalSeconds;
 
     /// <summary>The price types and the character's field that pays each.</summary>
-    static readonly Dictionary<string, string> Purse = new()
+    static readonly Dictionary<string, string> PricePurse = new()
     {
         ["Crystal"] = "crystal", ["Gold"] = "gold", ["Friend"] = "friend_point", ["ArenaPoint"] = "arena_point",
         ["GuildCoin"] = "guild_coin", ["CrusadePoint"] = "crusade_point",
     };
-    static readonly Dictionary<string, string> Short = new()
+    static readonly Dictionary<string, string> ShortMessage = new()
     {
         ["crystal"] = "크리스탈이 부족합니다.", ["gold"] = "골드가 부족합니다.", ["friend_point"] = "우정 포인트가 부족합니다.",
     };
 
     partial void AddShopRoutes()
     {
-        routes["/crystal_data_load"] = r => WithChar(r, c => Ok(new JsonObject { ["crystal"] = Product("CrystalBuy")?.DeepClone() }));
-        routes["/vip_check"] = r => WithChar(r, c => Ok(Vip(c)));
-        routes["/product_buy"] = r => WithChar(r, c => ProductBuy(r, c));
-        routes["/store_data_load"] = r => WithChar(r, c => Ok(Store(c, r["store_type"], false)));
-        routes["/store_buy"] = r => WithChar(r, c => StoreBuy(r, c));
-        routes["/store_reset"] = r => WithChar(r, c => StoreReset(r, c));
-        routes["/gacha_free_check"] = r => WithChar(r, c => Ok(FreeDraws(c, new JsonObject())));
-        routes["/gacha_item"] = r => WithChar(r, c => Gacha(r, c));
-        routes["/roulette_start"] = r => WithChar(r, c => Roulette(r, c, false));
-        routes["/mega_roulette_reward"] = r => WithChar(r, c => Roulette(r, c, true));
-        routes["/roulette_reward"] = r => WithChar(r, c => RouletteReward(r, c));
-        routes["/month_reward_sub"] = r => WithChar(r, c => MonthRewardMore(c));
-        routes["/time_reward_check"] = r => WithChar(r, c => Ok(TimeRewards(c)));
-        routes["/time_reward"] = r => WithChar(r, c => TimeReward(r, c));
-        routes["/level_reward_list"] = r => WithChar(r, c => Ok(new JsonObject
+        routes["/crystal_data_load"] = r => ShopChar(r, c => Ok(new JsonObject { ["crystal"] = ProductRow("CrystalBuy")?.DeepClone() }));
+        routes["/vip_check"] = r => ShopChar(r, c => Ok(VipState(c)));
+        routes["/product_buy"] = r => ShopChar(r, c => ProductBuy(r, c));
+        routes["/store_data_load"] = r => ShopChar(r, c => Ok(StoreSlots(c, r["store_type"], false)));
+        routes["/store_buy"] = r => ShopChar(r, c => StoreBuy(r, c));
+        routes["/store_reset"] = r => ShopChar(r, c => StoreReset(r, c));
+        routes["/gacha_free_check"] = r => ShopChar(r, c => Ok(FreeDraws(c, new JsonObject())));
+        routes["/gacha_item"] = r => ShopChar(r, c => Gacha(r, c));
+        routes["/roulette_start"] = r => ShopChar(r, c => Roulette(r, c, false));
+        routes["/mega_roulette_reward"] = r => ShopChar(r, c => Roulette(r, c, true));
+        routes["/roulette_reward"] = r => ShopChar(r, c => RouletteReward(r, c));
+        routes["/month_reward_sub"] = r => ShopChar(r, c => MonthRewardMore(c));
+        routes["/time_reward_check"] = r => ShopChar(r, c => Ok(TimeRewards(c)));
+        routes["/time_reward"] = r => ShopChar(r, c => TimeReward(r, c));
+        routes["/level_reward_list"] = r => ShopChar(r, c => Ok(new JsonObject
         {
-            ["list"] = new JsonArray(Taken(c, "levels").Select(l => (JsonNode)new JsonObject { ["level"] = (int)l, ["reward"] = true }).ToArray()),
+            ["list"] = new JsonArray(ShopList(c, "levels").Select(l => (JsonNode)new JsonObject { ["level"] = (int)l, ["reward"] = true }).ToArray()),
         }));
-        routes["/level_reward"] = r => WithChar(r, c => LevelReward(r, c));
-        routes["/today_reward_check"] = r => WithChar(r, c => Ok(TodayReward(c, false)));
-        routes["/today_reward"] = r => WithChar(r, c => TodayReward(c, true));
-        routes["/vip_slogin"] = r => WithChar(r, c => VipLogin(c));
+        routes["/level_reward"] = r => ShopChar(r, c => LevelReward(r, c));
+        routes["/today_reward_check"] = r => ShopChar(r, c => Ok(TodayReward(c, false)));
+        routes["/today_reward"] = r => ShopChar(r, c => TodayReward(c, true));
+        routes["/vip_slogin"] = r => ShopChar(r, c => VipLogin(c));
     }
 
-    JsonNode WithChar(Request r, Func<JsonObject, JsonNode> handler) =>
+    JsonNode ShopChar(Request r, Func<JsonObject, JsonNode> handler) =>
         Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? handler(c) : Error(202, "no such character"));
 
     /// <summary>The character's shop record; its daily counts start again each day.</summary>
-    static JsonObject Kept(JsonObject c)
+    static JsonObject ShopState(JsonObject c)
     {
         var s = c["shop"] as JsonObject ?? (JsonObject)(c["shop"] = new JsonObject { ["vip_exp"] = 0 });
-        if ((string)s["day"] != Today)
+        if ((string)s["day"] != ShopDay)
         {
-            s["day"] = Today;
+            s["day"] = ShopDay;
             s["stamina_bought"] = 0; s["gold_bought"] = 0; s["store_resets"] = 0; s["times"] = new JsonArray();
         }
         return s;
     }
-    static JsonArray Taken(JsonObject c, string list) => Kept(c)[list] as JsonArray ?? (JsonArray)(Kept(c)[list] = new JsonArray());
-    static int Add(JsonObject s, string key, int n) => (int)(s[key] = ((int?)s[key] ?? 0) + n);
+    static JsonArray ShopList(JsonObject c, string list) => ShopState(c)[list] as JsonArray ?? (JsonArray)(ShopState(c)[list] = new JsonArray());
+    static int AddCount(JsonObject s, string key, int n) => (int)(s[key] = ((int?)s[key] ?? 0) + n);
 
-    JsonObject Product(string id) => Table("ProductInfoList").FirstOrDefault(p => (string)p["Id"] == id) as JsonObject;
-    JsonObject Price(string productId, string subId) =>
-        (Product(productId)?["PriceInfo"] as JsonArray)?.FirstOrDefault(p => (string)p["SubId"] == subId) as JsonObject;
+    JsonObject ProductRow(string id) => Table("ProductInfoList").FirstOrDefault(p => (string)p["Id"] == id) as JsonObject;
+    JsonObject PriceRow(string productId, string subId) =>
+        (ProductRow(productId)?["PriceInfo"] as JsonArray)?.FirstOrDefault(p => (string)p["SubId"] == subId) as JsonObject;
 
     /// <summary>Takes the price from the field that pays it; null when paid, else the refusal.</summary>
-    static JsonNode Pay(JsonObject c, string priceType, int price, JsonObject reply)
+    static JsonNode PayPrice(JsonObject c, string priceType, int price, JsonObject reply)
     {
         if (price <= 0) return null;
-        if (!Purse.TryGetValue(priceType ?? "", out string field)) return Error(407, "not sold for " + priceType);
+        if (!PricePurse.TryGetValue(priceType ?? "", out string field)) return Error(407, "not sold for " + priceType);
         int have = (int?)c["info"][field] ?? 0;
-        if (have < price) return Error(401, Short.GetValueOrDefault(field, "not enough " + priceType));
+        if (have < price) return Error(401, ShortMessage.GetValueOrDefault(field, "not enough " + priceType));
         reply[field] = (int)(c["info"][field] = have - price);
         return null;
     }
 
     /// <summary>The VIP level of the crystals counted so far, and today's purchase counts it allows.</summary>
-    JsonObject Vip(JsonObject c)
+    JsonObject VipState(JsonObject c)
     {
-        var s = Kept(c);
+        var s = ShopState(c);
         int exp = (int)s["vip_exp"];
         var levels = Table("VipInfoList");
         var lv = levels.LastOrDefault(v => (int)v["MinExpCrystal"] <= exp) ?? levels.FirstOrDefault();
         int Of(string key) => (int?)lv?[key] ?? 0;
-        int golds = (Product("ProductGold")?["PriceInfo"] as JsonArray)?.Count ?? 0;
+        int golds = (ProductRow("ProductGold")?["PriceInfo"] as JsonArray)?.Count ?? 0;
         return new JsonObject
         {
             ["vip_lv"] = Of("Lv"), ["exp_crystal"] = exp,
@@ -99,25 +99,25 @@ public sealed partial class Server
             ["revive_count"] = Of("ReviveCount"), ["max_revive_count"] = Of("ReviveCount"),
             ["store_reset_count"] = Of("StoreResetCount") - (int)s["store_resets"], ["max_store_reset_count"] = Of("StoreResetCount"),
             ["guild_mine_gather_count"] = 0, ["max_guild_mine_gather_count"] = 0, ["worship_count"] = 0, ["max_worship_count"] = 0,
-            ["crusade_count"] = 0, ["max_crusade_count"] = 0, ["reset_prog_time"] = ToMidnight,
+            ["crusade_count"] = 0, ["max_crusade_count"] = 0, ["reset_prog_time"] = ToNextDay,
         };
     }
 
     /// <summary>Stamina, gold, potions, skill points and buffs for crystals or gold, each within today's count.</summary>
     JsonNode ProductBuy(Request r, JsonObject c)
     {
-        var price = Price(r["product_id"], r["sub_id"]);
+        var price = PriceRow(r["product_id"], r["sub_id"]);
         if (price == null) return Error(404, "no such product");
         if ((string)price["PriceType"] == "Cash") return Error(407, "this product is paid through the store");
-        var s = Kept(c);
-        var vip = Vip(c);
+        var s = ShopState(c);
+        var vip = VipState(c);
         string id = r["product_id"];
         if (id == "ProductStamina" && (int)vip["stamina_buy_count"] <= 0 || id == "ProductGold" && (int)vip["gold_buy_count"] <= 0)
             return Error(403, "구매회수 소진");
         var reply = new JsonObject();
-        if (Pay(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
-        if (id == "ProductStamina") Add(s, "stamina_bought", 1);
-        if (id == "ProductGold") Add(s, "gold_bought", 1);
+        if (PayPrice(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
+        if (id == "ProductStamina") AddCount(s, "stamina_bought", 1);
+        if (id == "ProductGold") AddCount(s, "gold_bought", 1);
         foreach (var p in price["Product"] as JsonArray ?? new JsonArray())
         {
             string type = (string)p["ProductType"];
@@ -136,14 +136,14 @@ public sealed partial class Server
                 foreach (var b in buffs) b["prog_time"] = (int)((long)b["end"] - now);
                 reply["buff_info"] = buffs.DeepClone();
             }
-            else if ((Full(c, type, 1) ?? Give(c, type, (string)p["Id"], count, reply)) is JsonNode full) return full;
+            else if ((NoRoom(c, type, 1) ?? GiveOne(c, type, (string)p["Id"], count, reply)) is JsonNode full) return full;
         }
-        reply["vip_info"] = Vip(c);
+        reply["vip_info"] = VipState(c);
         return Ok(reply);
     }
 
-    /// <summary>Adds a reward to the character and its new total or record to the reply (see Full for the room).</summary>
-    JsonNode Give(JsonObject c, string type, string id, int count, JsonObject reply)
+    /// <summary>Adds a reward to the character and its new total or record to the reply (see NoRoom for the room).</summary>
+    JsonNode GiveOne(JsonObject c, string type, string id, int count, JsonObject reply)
     {
         JsonObject info = c["info"].AsObject(), data = c["data"].AsObject();
         string field = type switch
@@ -151,8 +151,8 @@ public sealed partial class Server
             "Gold" => "gold", "Crystal" => "crystal", "Stamina" => "stamina", "Potion" => "potion", "Friend" or "FriendPoint" => "friend_point",
             "RouletteCoin" => "roulette_coin", "SkillPoint" => "skill_point", "GuildCoin" => "guild_coin", "ArenaPoint" => "arena_point", _ => null,
         };
-        if (field != null) { reply[field] = Add(info, field, count); return null; }
-        if (type == "VipExp") { Add(Kept(c), "vip_exp", count); reply["vip_info"] = Vip(c); return null; }
+        if (field != null) { reply[field] = AddCount(info, field, count); return null; }
+        if (type == "VipExp") { AddCount(ShopState(c), "vip_exp", count); reply["vip_info"] = VipState(c); return null; }
         string group = type == "Monster" ? "monster" : type == "Material" ? "material" : type == "Weapon" ? "weapon" : type == "Armor" ? "armor" : "accessory";
         string table = type == "Monster" ? "MonsterAllyInfoList" : type + "InfoList";
         var row = Table(table).FirstOrDefault(t => (string)t["Id"] == id);
@@ -184,16 +184,16 @@ public sealed partial class Server
 
     /// <summary>A store's six slots, drawn from the game's items at its currency's prices, kept until refreshed or the
     /// next day (its refresh hour, reset_time, is midnight).</summary>
-    JsonObject Store(JsonObject c, string type, bool fresh)
+    JsonObject StoreSlots(JsonObject c, string type, bool fresh)
     {
-        var stores = Kept(c)["stores"] as JsonObject ?? (JsonObject)(Kept(c)["stores"] = new JsonObject());
-        if (!fresh && stores[type] is JsonObject kept && (string)kept["day"] == Today) return (JsonObject)kept.DeepClone();
+        var stores = ShopState(c)["stores"] as JsonObject ?? (JsonObject)(ShopState(c)["stores"] = new JsonObject());
+        if (!fresh && stores[type] is JsonObject kept && (string)kept["day"] == ShopDay) return (JsonObject)kept.DeepClone();
         string currency = type switch { "FriendStore" => "Friend", "ArenaStore" => "ArenaPoint", "GuildStore" => "GuildCoin", "CrusadeStore" => "CrusadePoint", _ => null };
         var goods = new[] { "Weapon", "Armor", "Material" }.SelectMany(t => Table(t + "InfoList").Select(row => (t, row))).ToList();
         var slots = new JsonArray();
         for (int i = 0; i < 6 && goods.Count > 0; i++)
         {
-            var (t, row) = goods[luck.Next(goods.Count)];
+            var (t, row) = goods[shopLuck.Next(goods.Count)];
             string pay = currency ?? (i % 2 == 0 ? "Gold" : "Crystal");
             slots.Add(new JsonObject
             {
@@ -201,68 +201,68 @@ public sealed partial class Server
                 ["Price"] = pay == "Gold" ? 500 * (i + 1) : pay == "Crystal" ? 10 * (i + 1) : 50 * (i + 1), ["ExpireHour"] = 0,
             });
         }
-        stores[type] = new JsonObject { ["product_list"] = slots, ["reset_time"] = 0, ["day"] = Today };
+        stores[type] = new JsonObject { ["product_list"] = slots, ["reset_time"] = 0, ["day"] = ShopDay };
         return (JsonObject)stores[type].DeepClone();
     }
 
     JsonNode StoreBuy(Request r, JsonObject c)
     {
-        var store = (Kept(c)["stores"] as JsonObject)?[r["store_type"]];
+        var store = (ShopState(c)["stores"] as JsonObject)?[r["store_type"]];
         var slot = (store?["product_list"] as JsonArray)?.FirstOrDefault(s => ((int)s["slot_num"]).ToString() == r["slot_num"] && (string)s["Id"] == r["product_id"]);
         if (slot == null) return Error(404, "no such product in the store");
         if ((int)slot["count"] == 0) return Error(403, "sold out");
-        if (Full(c, (string)slot["ProductType"], 1) is JsonNode full) return full;
+        if (NoRoom(c, (string)slot["ProductType"], 1) is JsonNode full) return full;
         var reply = new JsonObject();
-        if (Pay(c, (string)slot["PriceType"], (int)slot["Price"], reply) is JsonNode refused) return refused;
-        Give(c, (string)slot["ProductType"], (string)slot["Id"], (int)slot["count"], reply);
+        if (PayPrice(c, (string)slot["PriceType"], (int)slot["Price"], reply) is JsonNode refused) return refused;
+        GiveOne(c, (string)slot["ProductType"], (string)slot["Id"], (int)slot["count"], reply);
         slot["count"] = 0;
         return Ok(reply);
     }
 
     JsonNode StoreReset(Request r, JsonObject c)
     {
-        var price = Price("ProductReset", r["sub_id"]);
+        var price = PriceRow("ProductReset", r["sub_id"]);
         if (price == null) return Error(404, "no such product");
-        if ((int)Vip(c)["store_reset_count"] <= 0) return Error(403, "오늘 초기화 모두 소진");
+        if ((int)VipState(c)["store_reset_count"] <= 0) return Error(403, "오늘 초기화 모두 소진");
         var reply = new JsonObject();
-        if (Pay(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
-        Add(Kept(c), "store_resets", 1);
-        foreach (var kv in Store(c, r["store_type"], true)) reply[kv.Key] = kv.Value.DeepClone();
-        reply["vip_info"] = Vip(c);
+        if (PayPrice(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
+        AddCount(ShopState(c), "store_resets", 1);
+        foreach (var kv in StoreSlots(c, r["store_type"], true)) reply[kv.Key] = kv.Value.DeepClone();
+        reply["vip_info"] = VipState(c);
         return Ok(reply);
     }
 
     /// <summary>Seconds until each free draw, the next day after the last one.</summary>
     static JsonObject FreeDraws(JsonObject c, JsonObject reply)
     {
-        var s = Kept(c);
-        reply["free_equip_gacha_reset"] = (string)s["free_Equip"] == Today ? ToMidnight : 0;
-        reply["free_monster_gacha_reset"] = (string)s["free_Monster"] == Today ? ToMidnight : 0;
+        var s = ShopState(c);
+        reply["free_equip_gacha_reset"] = (string)s["free_Equip"] == ShopDay ? ToNextDay : 0;
+        reply["free_monster_gacha_reset"] = (string)s["free_Monster"] == ShopDay ? ToNextDay : 0;
         return reply;
     }
 
     /// <summary>A draw: the price (or the day's free draw) taken, then random equipment or ally monsters from the game data.</summary>
     JsonNode Gacha(Request r, JsonObject c)
     {
-        var price = Price(r["product_id"], r["sub_id"]);
+        var price = PriceRow(r["product_id"], r["sub_id"]);
         var what = (price?["Product"] as JsonArray)?.FirstOrDefault();
         if (what == null || !r["product_id"].StartsWith("ProductGacha")) return Error(404, "no such summon");
         string kind = (string)what["ProductType"];
-        if (Full(c, kind == "Monster" ? "Monster" : "Weapon", (int)what["Count"]) is JsonNode full) return full;
+        if (NoRoom(c, kind == "Monster" ? "Monster" : "Weapon", (int)what["Count"]) is JsonNode full) return full;
         var reply = new JsonObject();
         if ((string)price["PriceType"] == "FriendFree")
         {
-            if ((string)Kept(c)["free_" + kind] == Today) return Error(403, "the free summon is taken today");
-            Kept(c)["free_" + kind] = Today;
+            if ((string)ShopState(c)["free_" + kind] == ShopDay) return Error(403, "the free summon is taken today");
+            ShopState(c)["free_" + kind] = ShopDay;
         }
-        else if (Pay(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
+        else if (PayPrice(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
         var pool = kind == "Monster" ? Table("MonsterAllyInfoList").Select(m => ("Monster", m)).ToList()
             : new[] { "Weapon", "Armor" }.SelectMany(t => Table(t + "InfoList").Select(row => (t, row))).ToList();
         var drawn = new JsonArray();
         for (int i = 0; i < (int)what["Count"]; i++)
         {
-            var (t, row) = pool[luck.Next(pool.Count)];
-            Give(c, t, (string)row["Id"], 1, reply);
+            var (t, row) = pool[shopLuck.Next(pool.Count)];
+            GiveOne(c, t, (string)row["Id"], 1, reply);
             var got = (reply[t == "Monster" ? "monster" : t.ToLower()] as JsonArray).Last();
             drawn.Add(new JsonObject
             {
@@ -275,7 +275,7 @@ public sealed partial class Server
     }
 
     /// <summary>Null when the bag (or the monster list) has room for n more, else the refusal.</summary>
-    static JsonNode Full(JsonObject c, string type, int n)
+    static JsonNode NoRoom(JsonObject c, string type, int n)
     {
         JsonObject info = c["info"].AsObject(), data = c["data"].AsObject();
         if (type == "Monster") return ((data["monster"] as JsonArray)?.Count ?? 0) + n > (int)info["max_ally"] ? Error(402, "the monster list is full") : null;
@@ -285,20 +285,20 @@ public sealed partial class Server
     }
 
     /// <summary>A reward row of the game data ({Id, RewardType, Count}) given.</summary>
-    JsonNode GiveReward(JsonObject c, JsonNode reward, JsonObject reply) =>
-        Full(c, (string)reward["RewardType"], 1) ?? Give(c, (string)reward["RewardType"], (string)reward["Id"], (int)reward["Count"], reply);
+    JsonNode GiveRewardRow(JsonObject c, JsonNode reward, JsonObject reply) =>
+        NoRoom(c, (string)reward["RewardType"], 1) ?? GiveOne(c, (string)reward["RewardType"], (string)reward["Id"], (int)reward["Count"], reply);
 
     /// <summary>A spin for a roulette coin: the server draws the slot by the rows' odds. The normal spin's reward waits
     /// for /roulette_reward under the spin's token; the mega spin, for a second coin, replaces it and is given at once.</summary>
     JsonNode Roulette(Request r, JsonObject c, bool mega)
     {
-        var s = Kept(c);
+        var s = ShopState(c);
         int coins = (int?)c["info"]["roulette_coin"] ?? 0;
         if (coins <= 0) return Error(403, "no roulette coin");
         if (mega && (r["random_str"] == "" || (string)s["roulette"] != r["random_str"])) return Error(404, "no spin to raise");
         var slots = Table("DailyRewardInfoList").Where(d => ((string)d["Type"] == "Normal") != mega).ToList();
         if (slots.Count == 0) return Error(404, "no roulette");
-        int roll = luck.Next(Math.Max(1, slots.Sum(d => (int)d["RandValue"])));
+        int roll = shopLuck.Next(Math.Max(1, slots.Sum(d => (int)d["RandValue"])));
         var slot = slots.FirstOrDefault(d => (roll -= (int)d["RandValue"]) < 0) ?? slots[^1];
         var reply = new JsonObject { ["reward_id"] = (string)slot["Id"], ["roulette_prog_time"] = 0 };
         if (!mega)
@@ -310,7 +310,7 @@ public sealed partial class Server
         else
         {
             s.Remove("roulette");
-            if (GiveReward(c, slot["Reward"], reply) is JsonNode refused) return refused;
+            if (GiveRewardRow(c, slot["Reward"], reply) is JsonNode refused) return refused;
         }
         reply["roulette_coin"] = (int)(c["info"]["roulette_coin"] = coins - 1);
         // The roulette's popup takes a material as one record.
@@ -320,11 +320,11 @@ public sealed partial class Server
 
     JsonNode RouletteReward(Request r, JsonObject c)
     {
-        var s = Kept(c);
+        var s = ShopState(c);
         if (r["random_str"] == "" || (string)s["roulette"] != r["random_str"]) return Error(405, "the roulette reward is already taken");
         var slot = Table("DailyRewardInfoList").FirstOrDefault(d => (string)d["Id"] == (string)s["roulette_reward"]);
         var reply = new JsonObject { ["reward_id"] = (string)slot?["Id"] };
-        if (slot != null && GiveReward(c, slot["Reward"], reply) is JsonNode refused) return refused;
+        if (slot != null && GiveRewardRow(c, slot["Reward"], reply) is JsonNode refused) return refused;
         s.Remove("roulette");
         if (reply["material"] is JsonArray m) reply["material"] = m[0].DeepClone();
         return Ok(reply);
@@ -333,21 +333,21 @@ public sealed partial class Server
     /// <summary>Today's attendance reward once more, after it is taken and only once a day.</summary>
     JsonNode MonthRewardMore(JsonObject c)
     {
-        var s = Kept(c);
+        var s = ShopState(c);
         if (!(bool)Month(c)["reward_check"]) return Error(406, "today's reward is not taken yet");
-        if ((string)s["month_more"] == Today) return Error(405, "today's extra reward is already taken");
-        s["month_more"] = Today;
-        return Ok(new JsonObject { ["gold"] = Add(c["info"].AsObject(), "gold", MonthGold((int)c["month_days"])) });
+        if ((string)s["month_more"] == ShopDay) return Error(405, "today's extra reward is already taken");
+        s["month_more"] = ShopDay;
+        return Ok(new JsonObject { ["gold"] = AddCount(c["info"].AsObject(), "gold", MonthGold((int)c["month_days"])) });
     }
 
     /// <summary>The time rewards not taken today, with the seconds until each one's hours start and end.</summary>
     JsonObject TimeRewards(JsonObject c)
     {
         int now = (int)(DateTime.Now - DateTime.Today).TotalSeconds;
-        var taken = Kept(c)["times"].AsArray().Select(t => (string)t).ToList();
+        var taken = ShopState(c)["times"].AsArray().Select(t => (string)t).ToList();
         return new JsonObject
         {
-            ["reset_prog_time"] = ToMidnight,
+            ["reset_prog_time"] = ToNextDay,
             ["time_reward_info"] = new JsonArray(Table("TimeRewardInfoList").Where(t => !taken.Contains((string)t["Id"])).Select(t => (JsonNode)new JsonObject
             { ["id"] = (string)t["Id"], ["start_prog_time"] = (int)t["StartTime"] * 3600 - now, ["end_prog_time"] = (int)t["EndTime"] * 3600 - now }).ToArray()),
         };
@@ -357,11 +357,11 @@ public sealed partial class Server
     {
         var row = Table("TimeRewardInfoList").FirstOrDefault(t => (string)t["Id"] == r["time_reward_id"]);
         if (row == null) return Error(404, "no such reward");
-        var taken = Kept(c)["times"].AsArray();
+        var taken = ShopState(c)["times"].AsArray();
         if (taken.Any(t => (string)t == (string)row["Id"])) return Error(405, "the reward is already taken");
         if (DateTime.Now.Hour < (int)row["StartTime"] || DateTime.Now.Hour >= (int)row["EndTime"]) return Error(406, "not the reward's hours");
         var reply = new JsonObject();
-        if (GiveReward(c, row["Reward"], reply) is JsonNode refused) return refused;
+        if (GiveRewardRow(c, row["Reward"], reply) is JsonNode refused) return refused;
         taken.Add((string)row["Id"]);
         return Ok(reply);
     }
@@ -370,12 +370,12 @@ public sealed partial class Server
     {
         var row = Table("LevelUpEventInfoList").FirstOrDefault(l => ((int)l["Level"]).ToString() == r["level"]);
         if (row == null) return Error(404, "no such level reward");
-        var taken = Taken(c, "levels");
+        var taken = ShopList(c, "levels");
         if (taken.Any(l => (int)l == (int)row["Level"])) return Error(405, "the reward is already taken");
         if ((int)c["info"]["level"] < (int)row["Level"]) return Error(406, "the level is not reached");
         var reply = new JsonObject();
         foreach (var reward in row["Reward"] as JsonArray ?? new JsonArray())
-            if (GiveReward(c, reward, reply) is JsonNode refused) return refused;
+            if (GiveRewardRow(c, reward, reply) is JsonNode refused) return refused;
         taken.Add((int)row["Level"]);
         return Ok(reply);
     }
@@ -383,32 +383,32 @@ public sealed partial class Server
     /// <summary>The day's login reward, gold growing with the days taken; the next one comes the next day.</summary>
     JsonNode TodayReward(JsonObject c, bool take)
     {
-        var s = Kept(c);
+        var s = ShopState(c);
         JsonObject Reward(int day) => new() { ["id"] = "Gold", ["type"] = "Gold", ["count"] = 100 * day, ["expire_hour"] = 0 };
         int days = (int?)s["today_days"] ?? 0;
-        bool done = (string)s["today_last"] == Today;
-        if (!take) return new JsonObject { ["reward"] = Reward(days + 1), ["prog_time"] = done ? ToMidnight : 0 };
+        bool done = (string)s["today_last"] == ShopDay;
+        if (!take) return new JsonObject { ["reward"] = Reward(days + 1), ["prog_time"] = done ? ToNextDay : 0 };
         if (done) return Error(405, "today's reward is already taken");
-        s["today_last"] = Today;
+        s["today_last"] = ShopDay;
         s["today_days"] = ++days;
         return Ok(new JsonObject
         {
-            ["reward"] = new JsonArray(Reward(days)), ["next_reward"] = Reward(days + 1), ["prog_time"] = ToMidnight,
-            ["gold"] = Add(c["info"].AsObject(), "gold", 100 * days),
+            ["reward"] = new JsonArray(Reward(days)), ["next_reward"] = Reward(days + 1), ["prog_time"] = ToNextDay,
+            ["gold"] = AddCount(c["info"].AsObject(), "gold", 100 * days),
         });
     }
 
     /// <summary>The VIP login of the day: VIP exp by the days logged in a row, once a day (later logins get no "day").</summary>
     JsonNode VipLogin(JsonObject c)
     {
-        var s = Kept(c);
-        if ((string)s["vip_login"] == Today) return Ok();
+        var s = ShopState(c);
+        if ((string)s["vip_login"] == ShopDay) return Ok();
         int day = (string)s["vip_login"] == DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") ? ((int?)s["vip_day"] ?? 0) + 1 : 1;
         var rows = Table("VipLoginExpRewardInfoList");
         var row = rows.LastOrDefault(v => (int)v["Day"] <= day) ?? rows.FirstOrDefault();
-        s["vip_login"] = Today;
+        s["vip_login"] = ShopDay;
         s["vip_day"] = day;
-        int exp = Add(s, "vip_exp", (int?)row?["VipExp"] ?? 0);
-        return Ok(new JsonObject { ["day"] = day, ["exp_crystal"] = exp, ["vip_info"] = Vip(c) });
+        int exp = AddCount(s, "vip_exp", (int?)row?["VipExp"] ?? 0);
+        return Ok(new JsonObject { ["day"] = day, ["exp_crystal"] = exp, ["vip_info"] = VipState(c) });
     }
 }
