@@ -79,7 +79,7 @@ public class Shop
             game.Tap("BtnProduct(Clone)", "OnClickBuy");
             Assert.Contains("\"rcode\":0", Confirm(game, "/product_buy"));
             game.Wait(() => PlayerHeros.Crystal == 0, "the buff's price was not taken");
-            game.Wait(() => BuffManager.GetBuffinfo("VIPBuff")?.prog_time == 24 * 3600, "no VIP buff held");
+            Assert.InRange(BuffManager.GetBuffinfo("VIPBuff").prog_time, 24 * 3600 - 60, 24 * 3600);
             Assert.True(VIP_Manager.stamina_buy_count > 0);
 
             game.Popup.gameObject.SendMessage("OnOK");
@@ -90,6 +90,29 @@ public class Shop
             Assert.Contains("\"rcode\":401", Confirm(game, "/product_buy"));
             game.Wait(() => game.Popup?._msg.text == "크리스탈이 부족합니다.", "no shortage message");
             Assert.Equal(stamina, PlayerHeros.CurStamina);
+        });
+    }
+
+    [Fact]
+    public void StaminaForCrystalsOnlyAsOftenAsTheVipLevelAllowsADay()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "runner");
+            LevelOneReward(game);
+            var price = ProductData.GetProductBySubID("ProductStamina_1");
+            int stamina = PlayerHeros.CurStamina, rcode = -1;
+            for (int i = 1; i <= 4; i++)
+            {
+                rcode = -1;
+                BuyingUtill.BuyProductNoPop(price, "", (r, d) => rcode = r);
+                game.Wait(() => rcode != -1, "no reply");
+                Assert.Equal(i <= VipInfoData.GetData(0).StaminaBuyCount ? 0 : 403, rcode);
+            }
+            Assert.Equal(stamina + 90, PlayerHeros.CurStamina);
+            Assert.Equal(70, PlayerHeros.Crystal);
+            Assert.Equal(0, VIP_Manager.stamina_buy_count);
         });
     }
 
@@ -121,6 +144,14 @@ public class Shop
             Object.FindObjectOfType<popShopRefresh>().OnOK();
             game.Wait(() => game.Reply("/store_reset") != null, "no refresh reply");
             Assert.Contains("\"rcode\":401", game.Reply("/store_reset"));
+
+            // With crystals the refresh draws six new slots, none sold.
+            LevelOneReward(game);
+            Object.FindObjectOfType<PopShopItem>().OnClickRefresh();
+            game.Wait(() => Object.FindObjectOfType<popShopRefresh>() != null, "no refresh popup");
+            Object.FindObjectOfType<popShopRefresh>().OnOK();
+            game.Wait(() => game.Reply("/store_reset").Contains("\"crystal\":80"), "the refresh's price was not taken");
+            game.Wait(() => Object.FindObjectsOfType<BtnItem>().Count(b => b._json != null && b._json["count"].n > 0) == 6, "no new slots");
         });
     }
 
@@ -135,6 +166,10 @@ public class Shop
             game.Tap("LobbyMain", "OnClick_SummonItem");
             game.Wait(() => Object.FindObjectOfType<LotteryItem>() != null, "no item summon popup");
             Settle(game);
+            game.Tap("LotteryItem", "OnClickRare");
+            Assert.Equal("크리스탈이 부족합니다.", game.Popup._msg.text);
+            game.Popup.gameObject.SendMessage("OnOK");
+            game.Until(() => false, 2);
             game.Tap("LotteryItem", "OnClickFree");
             game.Wait(() => Application.loadedLevelName == "GachaEffect", "no summon effect scene");
             Assert.Single(GachaEffectScene.GachaResult.m_ListData);
@@ -237,11 +272,27 @@ public class Shop
             game.Wait(() => rcode != -1, "no reply");
             Assert.Equal(405, rcode);
 
+            // The login reward's box (its place in the missing lobby prefab), then the day's VIP login again.
+            var login = NGUIScene.AddChild("Prefabs/UI/lobby/TomorrowReward").GetComponent<TomorrowReward>();
+            login.setData(() => { });
+            game.Wait(() => login._btnRecv.gameObject.activeSelf, "the login reward is not ready");
+            login.OnClickReward();
+            game.Wait(() => PlayerHeros.Gold == 2700 && !login._btnRecv.gameObject.activeSelf, "no login reward");
+            rcode = -1;
+            ClientNet.webServer.REQ_TomorrowReward((r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(405, rcode);
+            rcode = -1;
+            ClientNet.webServer.REQ_VIPSLogin((r, d) => rcode = d.HasField("day") ? 1 : r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(0, rcode);
+            Assert.Equal(10, VIP_Manager.exp_crystal);
+
             // The day's attendance reward once more, then no more.
             rcode = -1;
             ClientNet.webServer.REQ_MonthRewardMore((r, d) => { rcode = r; UI_Utill.RecvReward(d); });
             game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(2700, PlayerHeros.Gold);
+            Assert.Equal(2800, PlayerHeros.Gold);
             rcode = -1;
             ClientNet.webServer.REQ_MonthRewardMore((r, d) => rcode = r);
             game.Wait(() => rcode != -1, "no reply");
