@@ -19,6 +19,7 @@ public sealed partial class Server
     readonly List<GuildState> guilds = new();
     readonly Dictionary<LobbyPeer, string> guildChat = new();
     static long NowSeconds => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    static string Today => DateTime.Today.ToString("yyyy-MM-dd");
 
     GuildState GuildOf(JsonObject c) => guilds.FirstOrDefault(g => g.Id == (string)c["guild_id"]);
     JsonObject LevelRow(int level) => Table("GuildLevelInfoList").FirstOrDefault(l => (int)l["Level"] == level) as JsonObject;

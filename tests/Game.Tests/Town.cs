@@ -217,12 +217,10 @@ public class Town
 
             var pop = Friends(game);
             Assert.NotNull(PlayerFriends.GetFriend(carol));
+            // Calling a friend back from its rest takes a crystal a started half hour (the starting 20 are enough).
+            int crystal = PlayerHeros.Crystal;
             ClientNet.webServer.REQ_CrystalUse("Friend", carol);
-            game.Wait(() => Refused(game, "/crystal_use", "302"), "a crystal use without crystals was not refused");
-            Assert.Equal(0, PlayerHeros.Crystal);
-            game.Wait(() => game.Popup != null, "no message box");
-            game.Popup.OnOK();
-            game.Wait(() => game.Popup == null, "the message box stayed");
+            game.Wait(() => game.Reply("/crystal_use") == $"{{\"rcode\":0,\"data\":{{\"crystal\":{crystal - 1}}}}}", "the friend's call took no crystal");
             pop.SetData();
             Friend_Slot slot = null;
             game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "carol is not in the list");
