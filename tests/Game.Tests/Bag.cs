@@ -44,7 +44,7 @@ public class Bag
             game.Tap("LobbyMain", "OnClick_Item");
             var bag = Object.FindObjectOfType<PopMyBag>();
             bag.SetData("CheckEquip");
-            game.Wait(() => bag._InvenItemUIList.Count == 2, "the weapon and armor were never listed");
+            game.Wait(() => bag._InvenItemUIList.Count == 4, "the two weapons, the armor and the accessory were never listed");
             bag.SetData("CheckEtc");
             game.Wait(() => bag._InvenItemUIList.Count == 1 && bag._InvenItemUIList[0]._invenItem.Id == "Reinforce_Stone", "the stones were never listed");
             int gold = PlayerHeros.Gold;
@@ -56,7 +56,7 @@ public class Bag
 
             // The hero's only armor can't be sold: there is nothing to put in its place, and nothing is asked.
             bag.SetData("CheckEquip");
-            game.Wait(() => bag._InvenItemUIList.Count == 2, "the equipment was never listed again");
+            game.Wait(() => bag._InvenItemUIList.Count == 4, "the equipment was never listed again");
             var armor = bag._InvenItemUIList.First(i => i._invenItem is ArmorItem);
             bag.OnClickInven(armor);
             game.Tap("_itemInfo", "OnClickSell");
