@@ -1954,6 +1954,7 @@ public class CHero : CActor
 	
 	void OpenCharMenu()
 	{
+		CharMenu.Create().SetTarget(waitHitObject);
 	}
 	
 	public float Speed_constant

@@ -105,5 +105,7 @@ public class ChatMessage : MonoBehaviour {
 	}
 
 	public void OnClickName() {
+		GameObject pop = NGUIScene.AddChild("Prefabs/UI/Lobby/PopUserSelect");
+		pop.GetComponent<PopUserSelect>().SetData(char_name, char_Id);
 	}
 }

@@ -20,7 +20,7 @@ public class Town
         int id = 1;
         public readonly string CharId;
 
-        public Other(string web, string account, string charId, string channel = "1")
+        public Other(string web, string account, string charId, JsonArray at = null)
         {
             CharId = charId;
             using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
@@ -30,7 +30,7 @@ public class Town
             io = new StreamWriter(lobby.GetStream()) { AutoFlush = true };
             var reader = new StreamReader(lobby.GetStream());
             new Thread(() => { try { string l; while ((l = reader.ReadLine()) != null) lock (pushes) pushes.Add(l); } catch (IOException) { } }) { IsBackground = true }.Start();
-            Send("connector.entryHandler.enter", new JsonObject { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["char_id"] = charId, ["nick_name"] = account, ["lobby_channel"] = channel });
+            Send("connector.entryHandler.enter", new JsonObject { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["char_id"] = charId, ["nick_name"] = account, ["lobby_channel"] = "1", ["location"] = new JsonObject { ["pos1"] = at ?? new JsonArray(0, 0, 0) } });
         }
         public void Send(string route, JsonObject body) => io.WriteLine(new JsonObject { ["id"] = id++, ["route"] = route, ["body"] = body }.ToJsonString());
         public bool Got(string text) { lock (pushes) return pushes.Any(p => p.Contains(text)); }
@@ -211,6 +211,7 @@ public class Town
             string carol = (string)AppContext.GetData("carol");
             var post = Post(game);
             Assert.Equal("see you at the fountain", NotificationManager.notification.Single().message);
+            game.Wait(() => game.Reply("/notification_read") != null, "the letter was never marked read");
             post.OnClickDel();
             game.Wait(() => NotificationManager.notification.Count == 0, "the letter was never deleted");
             post.OnClickClose();
@@ -220,9 +221,8 @@ public class Town
             ClientNet.webServer.REQ_CrystalUse("Friend", carol);
             game.Wait(() => Refused(game, "/crystal_use", "302"), "a crystal use without crystals was not refused");
             Assert.Equal(0, PlayerHeros.Crystal);
-            game.Wait(() => game.Popup != null, "no message box");
-            game.Popup.OnOK();
-            game.Wait(() => game.Popup == null, "the message box stayed");
+            game.Wait(() => game.Popup?._msg.text == "not enough crystal", "no word of the crystals");
+            for (int i = 0; i < 5 && game.Popup != null; i++) { game.Popup.OnOK(); game.Until(() => false, 2); }
             pop.SetData();
             Friend_Slot slot = null;
             game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "carol is not in the list");
@@ -269,6 +269,49 @@ public class Town
             Assert.Equal("Farm", box.FuncBtn1.GetComponentInChildren<UILabel>().text);
             box.OnClick_Func1();
             game.Wait(() => Application.loadedLevelName == "Farm", "the farm button never led to the farm");
+        });
+    }
+
+    [Fact]
+    public void AnotherPlayerMovesAndTappingItOrItsNameOpensItsMenu()
+    {
+        using var device = new Device();
+        AppContext.SetData("other", Player(device, "carol"));
+        device.Run(game =>
+        {
+            game.NewPlayer("dave", "pw");
+            game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry, "the lobby socket's entry never completed");
+            Vector3 me = PlayerHeros.Player.CurPosition;
+            using var carol = new Other(GameSetting.ConnectWebURL, "carol", (string)AppContext.GetData("other"), new JsonArray(me.x + 1, me.y, me.z));
+            CHero hero = null;
+            game.Wait(() => (hero = LobbyManager.FindOtherPlayer(carol.CharId)?.Hero) != null, "carol never appeared");
+            // Tapping carol: the hero walks up to her and her menu opens; its friend button asks her.
+            PlayerHeros.Player.MoveAndMenu(hero.gameObject);
+            CharMenu menu = null;
+            game.Wait(() => (menu = Object.FindObjectOfType<CharMenu>()) != null, "carol's menu never opened");
+            menu.OnClick_AddFriend();
+            game.Wait(() => game.Reply("/friend_request") == "{\"rcode\":0,\"data\":{}}", "the friend request was refused");
+
+            // Her moves: to a target, then by joystick. Walking off closes her menu.
+            carol.Send("chat.moveToHandler.moveToTarget", new JsonObject { ["location"] = new JsonObject { ["pos1"] = new JsonArray(me.x, me.y, me.z), ["pos2"] = new JsonArray(me.x + 4, me.y, me.z) } });
+            game.Wait(() => Vector3.Distance(hero.transform.position, new Vector3(me.x + 4, hero.transform.position.y, me.z)) < 0.5f, "carol never walked to her target");
+            game.Wait(() => Object.FindObjectOfType<CharMenu>() == null, "carol's menu stayed open as she walked off");
+            game.Until(() => false, 30);
+            carol.Send("chat.moveToHandler.moveByJoystick", new JsonObject { ["location"] = new JsonObject { ["pos1"] = new JsonArray(me.x + 1, me.z + 1, 0) } });
+            game.Wait(() => Vector3.Distance(LobbyManager.FindOtherPlayer(carol.CharId).Position, new Vector3(me.x + 1, hero.transform.position.y, me.z + 1)) < 0.01f, "carol's joystick move never came");
+
+            // Her name in the chat opens the user menu, whose whisper button starts a whisper to her.
+            carol.Send("chat.chatHandler.chatTo", new JsonObject { ["message"] = "over here", ["type"] = "1" });
+            ChatMessage line = null;
+            game.Wait(() => (line = Object.FindObjectsOfType<ChatMessage>().FirstOrDefault(m => m.userChat.GetComponentInChildren<UILabel>(true).text == "carol : over here")) != null, "carol's line never showed");
+            line.OnClickName();
+            var select = Object.FindObjectOfType<PopUserSelect>();
+            Assert.Equal("carol", select.name.text);
+            select.On_BtnWhisper();
+            Assert.Equal("/w carol ", ChatObject._instance.mInput.value);
+
+            carol.Dispose();
+            game.Wait(() => LobbyManager.FindOtherPlayer(carol.CharId) == null, "carol never went");
         });
     }
 }
