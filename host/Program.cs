@@ -3,6 +3,7 @@
 // frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
 // commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
 //   tap <object> [method]   sends the method (default OnClick) to the object, as a button wired to it would
+//                           (<object> may be name#n, the n-th object of that name, e.g. a list's rows)
 //   type <object> <text>    types the text into the object's UIInput
 //   wait <text>             waits (up to 20 s) until the game logs a line holding the text
 //   list                    lists the active objects
@@ -98,7 +99,10 @@ public static class Program
     {
         string[] w = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         if (w.Length == 0) return true;
-        GameObject target = w.Length > 1 ? GameObject.Find(w[1]) : null;
+        // "name#n" is the n-th active object of that name, for rows of a list that share one name.
+        string[] nth = w.Length > 1 ? w[1].Split('#') : null;
+        GameObject target = nth == null ? null : nth.Length == 2 && int.TryParse(nth[1], out int n)
+            ? EngineLoop.AllObjects.Where(g => g.activeInHierarchy && g.name == nth[0]).Skip(n - 1).FirstOrDefault() : GameObject.Find(w[1]);
         switch (w[0])
         {
             case "tap":

@@ -168,7 +168,7 @@ public sealed partial class Server
             {
                 notices.Insert(0, new JsonObject { ["num"] = notices.Count + 1, ["subject"] = w[1], ["date"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm"), ["msg"] = w[1], ["icon"] = "" });
                 foreach (var p in peers) p.Push("onSystemMsg", new JsonObject { ["data"] = new JsonObject { ["msg"] = w[1], ["nick_name"] = "GM", ["type"] = 1 } });
-                return $"notice sent to {peers.Count} players";
+                return $"notice sent; players in the lobby: {peers.Count}";
             }
             string[] m = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (m.Length == 3 && m[0] == "mail" && int.TryParse(m[2], out int gold) && gold > 0)
