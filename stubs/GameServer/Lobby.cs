@@ -121,9 +121,10 @@ public sealed partial class Server
         };
         lobbyRoutes["chat.chatHandler.whisper"] = (p, b) =>
         {
-            var target = peers.FirstOrDefault(o => o.NickName == (string)b["target"]);
+            // The game names the target by its char id (CharMenu, PopUserSelect); "3" is the game's whisper type.
+            var target = peers.FirstOrDefault(o => o.CharId == (string)b["target"]);
             if (target == null) return Error(301, "no such player online");
-            target.Push("onChatWhisperTo", new JsonObject { ["data"] = new JsonObject { ["msg"] = (string)b["message"], ["char_id"] = p.CharId, ["nick_name"] = p.NickName, ["type"] = 2 } });
+            target.Push("onChatWhisperTo", new JsonObject { ["data"] = new JsonObject { ["msg"] = (string)b["message"], ["char_id"] = p.CharId, ["nick_name"] = p.NickName, ["type"] = "3" } });
             return Ok();
         };
         lobbyRoutes["chat.chatHandler.getChannelList"] = (p, b) => Ok(new JsonObject

@@ -1,6 +1,6 @@
 // Stand-in for the game server: not the real server, a plain loopback program that lets the game's code run.
 // Usage: dotnet run --project stubs/GameServer [port]   (web API and patch files on 127.0.0.1:port, lobby socket on a free port)
-// Typed lines are the operator's commands: notice <text>, mail <nick> <gold>.
+// Typed lines are the operator's commands: notice <text>, channel <n> <text>, mail <nick> <gold>.
 namespace GameServer;
 
 public static class Program

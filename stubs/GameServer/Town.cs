@@ -1,5 +1,5 @@
-// Stand-in for the game server: the lobby town's routes (whispers, friends, mail and notices) and the
-// operator's console lines (notice, mail), answered from the request and the in-memory state.
+// Stand-in for the game server: the lobby town's routes (friends, mail and notices) and the operator's console
+// lines (notice, channel, mail), answered from the request and the in-memory state.
 using System.Text.Json.Nodes;
 
 namespace GameServer;
@@ -13,19 +13,17 @@ public sealed partial class Server
 
     List<JsonObject> MailBox(Account a) => mailBoxes.TryGetValue(a.Usn, out var m) ? m : mailBoxes[a.Usn] = new();
     Account Owner(string charId) => accounts.Values.FirstOrDefault(a => Char(a, charId) != null);
-    static List<JsonObject> Shown(Account a, Server s) => s.MailBox(a).Where(m => !(bool)m["taken"]).ToList();
+    List<JsonObject> Shown(Account a) => MailBox(a).Where(m => !(bool)m["taken"]).ToList();
 
     /// <summary>A mail to the account; a reward is {reward_type, reward_id, count}.</summary>
-    JsonObject Send(Account to, string type, JsonObject sender, string message, JsonObject reward = null)
+    void Send(Account to, string type, JsonObject sender, string message, JsonObject reward = null)
     {
-        var mail = new JsonObject
+        MailBox(to).Add(new JsonObject
         {
             ["notification_id"] = "n" + nextMail++, ["type"] = type, ["sender_char_id"] = (string)sender?["char_id"] ?? "",
             ["sender_name"] = (string)sender?["nick_name"] ?? "GM", ["message"] = message, ["unread"] = false, ["unreward"] = false,
             ["reward"] = reward ?? new JsonObject(), ["taken"] = false,
-        };
-        MailBox(to).Add(mail);
-        return mail;
+        });
     }
 
     /// <summary>Adds a mail's attachment to the character; the reply fields hold the new totals.</summary>
@@ -40,8 +38,8 @@ public sealed partial class Server
     partial void AddTownRoutes()
     {
         AddFriendRoutes();
-        routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = Shown(a, this).Count(m => !(bool)m["unread"]) }));
-        routes["/notification"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = new JsonArray(Shown(a, this).Select(m => m.DeepClone()).ToArray()) }));
+        routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = Shown(a).Count(m => !(bool)m["unread"]) }));
+        routes["/notification"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = new JsonArray(Shown(a).Select(m => m.DeepClone()).ToArray()) }));
         routes["/game_notice_list"] = r => Authed(r, a => Ok(new JsonObject { ["notice_list"] = notices.DeepClone() }));
         routes["/notification_read"] = r => Authed(r, a => MailOf(r, a, m => { m["unread"] = true; return Ok(); }));
         routes["/notification_reward"] = r => Authed(r, a => MailOf(r, a, m =>
@@ -56,7 +54,7 @@ public sealed partial class Server
         routes["/notification_reward_all"] = r => Authed(r, a =>
         {
             if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
-            var gifts = Shown(a, this).Where(m => ((JsonObject)m["reward"]).Count > 0).ToList();
+            var gifts = Shown(a).Where(m => ((JsonObject)m["reward"]).Count > 0).ToList();
             if (gifts.Count == 0) return Error(402, "no mail has anything attached");
             var reply = new JsonObject();
             foreach (var m in gifts) { Give(c, (JsonObject)m["reward"], reply); m["unreward"] = true; m["taken"] = true; }
@@ -96,12 +94,12 @@ public sealed partial class Server
         routes["/friend_request"] = r => Authed(r, a =>
         {
             if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
-            if (FindChar(r["target_id"]) is not JsonObject t) return Error(202, "no such character");
+            if (FindChar(r["target_id"]) == null) return Error(202, "no such character");
             var to = Owner(r["target_id"]);
             if (to == a) return Error(501, "you cannot befriend your own character");
             if (Friends(c).Any(f => (string)f == r["target_id"])) return Error(502, "already friends");
             if (Friends(c).Count >= (int)c["info"]["max_friend"]) return Error(503, "your friend list is full");
-            if (Shown(to, this).Any(m => (string)m["type"] == "Friend" && (string)m["sender_char_id"] == r["char_id"])) return Error(504, "the request is already sent");
+            if (Shown(to).Any(m => (string)m["type"] == "Friend" && (string)m["sender_char_id"] == r["char_id"])) return Error(504, "the request is already sent");
             Send(to, "Friend", (JsonObject)c["info"], "would like to be friends");
             return Ok();
         });
@@ -139,26 +137,14 @@ public sealed partial class Server
 
     /// <summary>Runs the handler on the account's mail that the request names, or refuses an unknown one.</summary>
     JsonNode MailOf(Request r, Account a, Func<JsonObject, JsonNode> handler) =>
-        Shown(a, this).FirstOrDefault(m => (string)m["notification_id"] == r["notification_id"]) is JsonObject m ? handler(m) : Error(401, "no such mail");
+        Shown(a).FirstOrDefault(m => (string)m["notification_id"] == r["notification_id"]) is JsonObject m ? handler(m) : Error(401, "no such mail");
 
     /// <summary>The character's friends' char ids.</summary>
     static JsonArray Friends(JsonObject c) => c["info"]["friend_list"] as JsonArray ?? (JsonArray)(c["info"]["friend_list"] = new JsonArray());
 
-    partial void AddTownLobbyRoutes()
-    {
-        // The game names the whisper's target by its char id (CharMenu, PopUserSelect); a nick name is taken too.
-        lobbyRoutes["chat.chatHandler.whisper"] = (p, b) =>
-        {
-            string to = (string)b["target"] ?? "";
-            var target = peers.FirstOrDefault(o => o.CharId == to || o.NickName == to);
-            if (to == "" || target == null) return Error(301, "no such player online");
-            target.Push("onChatWhisperTo", new JsonObject { ["data"] = new JsonObject { ["msg"] = (string)b["message"], ["char_id"] = p.CharId, ["nick_name"] = p.NickName, ["type"] = "3" } });
-            return Ok();
-        };
-    }
-
     /// <summary>An operator's console line: "notice text" pushes a system message to every player in the lobby and
-    /// keeps it in the notice list, "mail nick gold" sends that player a gift mail. Returns what was done.</summary>
+    /// keeps it in the notice list, "channel n text" tells the players in that channel, "mail nick gold" sends that
+    /// player a gift mail. Returns what was done.</summary>
     public string Command(string line)
     {
         string[] w = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -170,7 +156,13 @@ public sealed partial class Server
                 foreach (var p in peers) p.Push("onSystemMsg", new JsonObject { ["data"] = new JsonObject { ["msg"] = w[1], ["nick_name"] = "GM", ["type"] = 1 } });
                 return $"notice sent; players in the lobby: {peers.Count}";
             }
-            string[] m = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string[] m = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (m.Length == 3 && m[0] == "channel")
+            {
+                var there = peers.Where(p => p.Channel == m[1]).ToList();
+                foreach (var p in there) p.Push("onChannelMsg", new JsonObject { ["data"] = new JsonObject { ["msg"] = m[2], ["char_id"] = "" } });
+                return $"channel message sent; players in channel {m[1]}: {there.Count}";
+            }
             if (m.Length == 3 && m[0] == "mail" && int.TryParse(m[2], out int gold) && gold > 0)
             {
                 // Characters get their nick name in the tutorial, which new ones skip here: the login name finds them too.
@@ -180,7 +172,7 @@ public sealed partial class Server
                 Send(Owner((string)c["info"]["char_id"]), "Gift", null, "A gift from the operators", new JsonObject { ["reward_type"] = "Gold", ["reward_id"] = "Gold", ["count"] = gold });
                 return $"mail with {gold} gold sent to {m[1]}";
             }
-            return "commands: notice <text> | mail <nick> <gold>";
+            return "commands: notice <text> | channel <n> <text> | mail <nick> <gold>";
         }
     }
 }

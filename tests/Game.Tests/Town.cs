@@ -83,6 +83,8 @@ public class Town
             ((GameServer.Server)AppContext.GetData("server")).Command("notice the server restarts at noon");
             game.Wait(() => chat._oneLineChatLable.text == "GM : the server restarts at noon", "the notice never came to the chat");
             Assert.Equal("the server restarts at noon", Object.FindObjectOfType<systemNotice>().m_lblMsg.text);
+            ((GameServer.Server)AppContext.GetData("server")).Command("channel 1 Fishing contest at the fountain");
+            game.Wait(() => chat._oneLineChatLable.text == "Fishing contest at the fountain", "the channel message never came");
 
             Say(game, "/s");
             Assert.False(LobbyManager.FindOtherPlayer(carol.CharId).Hero.gameObject.activeSelf);
