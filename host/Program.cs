@@ -2,7 +2,8 @@
 // registers the scene list (scene name to the root components its scene holds), loads "Login" and runs the
 // frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
 // commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
-//   tap <object> [method [arg]]  sends the method (default OnClick) to the object, as a button wired to it would; a
+//   tap <object> [method [arg]]  sends the method (default OnClick) to the object, as a button wired to it would
+//                           (<object> may be name#n, the n-th object of that name, e.g. a list's rows); a
 //                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
 //                           pressed first), any other the text
 //   type <object> <text>    types the text into the object's UIInput ("type keyboard <text>": on the device keyboard the game opened)
@@ -138,7 +139,10 @@ public static class Program
     {
         string[] w = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         if (w.Length == 0) return true;
-        GameObject target = w.Length > 1 ? GameObject.Find(w[1]) : null;
+        // "name#n" is the n-th active object of that name, for rows of a list that share one name.
+        string[] nth = w.Length > 1 ? w[1].Split('#') : null;
+        GameObject target = nth == null ? null : nth.Length == 2 && int.TryParse(nth[1], out int n)
+            ? EngineLoop.AllObjects.Where(g => g.activeInHierarchy && g.name == nth[0]).Skip(n - 1).FirstOrDefault() : GameObject.Find(w[1]);
         switch (w[0])
         {
             case "tap":

@@ -1,7 +1,7 @@
 // Stand-in for the game server: not the real server, a plain loopback program that lets the game's code run.
 // Usage: dotnet run --project stubs/GameServer [port] [--gm account]...   (web API and patch files on 127.0.0.1:port, lobby
 // socket on a free port; each --gm account is an operator account, answered with grade 1 at /auth)
-// Typed lines are the operator's commands: notice <text>, mail <nick> <gold>.
+// Typed lines are the operator's commands: notice <text>, channel <n> <text>, mail <nick> <gold>.
 namespace GameServer;
 
 public static class Program
