@@ -960,6 +960,7 @@ public class ResourceDB : MonoSingleton<ResourceDB>
 		//아레나의 등급별 보상
 
 		ComposeItemData.Load(GetJsonData("ComposeItemInfoList", data));
+		ComposeMonsterData.Load(GetJsonData("ComposeMonsterInfoList", data));
 		ArenaRewardData.Load(GetJsonData("ArenaRewardInfoList", data));
 		
 		//로그인 4일차때 주는 선물(이벤트 수정시 수정)

@@ -18,8 +18,139 @@ public sealed partial class Server
         routes["/user_item_up_check"] = r => Selected(r, c => Owned(c, r["item_id"]) is JsonObject item
             ? Ok(new JsonObject { ["item"] = Raised(item) }) : Error(404, "no such item"));
         routes["/user_item_up"] = r => Selected(r, c => ItemUp(r, c));
-        routes["/immediate_price"] = r => Selected(r, c => Owned(c, r["item_id"]) is JsonObject item
+        routes["/immediate_price"] = r => Selected(r, c => (r["type"] == "Monster" ? Find(c, "monster", r["item_id"]) : Owned(c, r["item_id"])) is JsonObject item
             ? Ok(new JsonObject { ["up_count"] = ((int?)c["instant_ups"] ?? 0), ["total_price"] = InstantPrice(item) }) : Error(404, "no such item"));
+        routes["/ally_evolve_check"] = r => Selected(r, c => Find(c, "monster", r["monster_id"]) is JsonObject m
+            ? Ok(new JsonObject { ["evolve"] = MonsterStats(Graded((JsonObject)m.DeepClone())) }) : Error(404, "no such monster"));
+        routes["/ally_evolve"] = r => Selected(r, c => Evolve(r, c));
+        routes["/ally_created"] = r => Selected(r, c => Created(r, c));
+        routes["/ally_compose"] = r => Selected(r, c => Compose(r, c));
+        routes["/ally_recompose"] = r => Selected(r, c => Recompose(c));
+        routes["/item_created"] = r => Selected(r, c => ItemCreated(r, c));
+    }
+
+    /// <summary>The cores an ally monster of the grade is made from (the game reads them from /get_version_list).</summary>
+    public static int CoreCount(int grade) => grade <= 1 ? 10 : grade == 2 ? 20 : 30;
+    static int Count(JsonObject c, string id) => List(c, "material").OfType<JsonObject>().Where(i => (string)i["id"] == id).Sum(i => (int)i["count"]);
+    static bool BagFull(JsonObject c) => ItemLists.Sum(l => List(c, l).Count) >= (int)c["info"]["max_inven"];
+    static bool AlliesFull(JsonObject c) => List(c, "monster").Count >= (int)c["info"]["max_ally"];
+    static JsonObject Graded(JsonObject m) { m["grade"] = (int)m["grade"] + 1; return m; }
+    JsonNode EvolveRow(JsonObject m) => ((Table("EvolveInfoList").FirstOrDefault(t => (string)t["Class"] == (string)m["class"])?["GradeList"] as JsonArray) ?? new JsonArray())
+        .FirstOrDefault(g => (int)g["Grade"] == (int)m["grade"]);
+
+    /// <summary>Evolves a monster a grade up: paid with the grade's gold, materials and its own cores, or with crystals.</summary>
+    JsonNode Evolve(Request r, JsonObject c)
+    {
+        var m = Find(c, "monster", r["monster_id"]);
+        if (m == null) return Error(404, "no such monster");
+        var row = EvolveRow(m);
+        if (row == null) return Error(450, "the monster can't evolve further");
+        var reply = new JsonObject();
+        if (r["type"] == "Crystal")
+        {
+            int price = InstantPrice(m), crystal = (int)c["info"]["crystal"] - price;
+            if (crystal < 0) return Error(441, "not enough crystal");
+            c["info"]["crystal"] = crystal;
+            reply["crystal"] = crystal;
+        }
+        else
+        {
+            var need = Needs(row).Append(((string)m["id"] + "Core", (int?)row["CoreCount"] ?? 0)).Where(n => n.Item2 > 0).ToList();
+            if (Gold(c) < (int)row["Price"]) return Error(442, "not enough gold");
+            if (need.Any(n => Count(c, n.Item1) < n.Item2)) return Error(443, "not enough materials");
+            foreach (var n in need) TakeMaterial(c, n.Item1, n.Item2);
+            int gold = Gold(c) - (int)row["Price"];
+            c["info"]["gold"] = gold;
+            reply["gold"] = gold;
+        }
+        reply["monster"] = MonsterStats(Graded(m)).DeepClone();
+        return Ok(reply);
+    }
+    static IEnumerable<(string, int)> Needs(JsonNode row) =>
+        (row["MaterialList"] as JsonArray ?? new JsonArray()).Select(n => ((string)n["Id"], (int)n["Count"]));
+
+    /// <summary>A monster made from its cores (an item "&lt;id&gt;Core"), as many as its grade needs.</summary>
+    JsonNode Created(Request r, JsonObject c)
+    {
+        var row = Table("MonsterAllyInfoList").FirstOrDefault(t => (string)t["Id"] == r["monster_id"]);
+        if (row == null) return Error(404, "no such monster");
+        int cores = CoreCount((int?)row["Grade"] ?? 1);
+        if (Count(c, r["monster_id"] + "Core") < cores) return Error(443, "not enough cores");
+        if (AlliesFull(c)) return Error(451, "no room for another monster");
+        TakeMaterial(c, r["monster_id"] + "Core", cores);
+        var m = Monster(row, (string)c["info"]["char_id"]);
+        List(c, "monster").Add(m);
+        return Ok(new JsonObject { ["monster"] = m.DeepClone() });
+    }
+
+    /// <summary>Two owned monsters of one grade composed: both are taken and the price paid; by the grade's rate a
+    /// monster of the next grade (a random one of the table) is made, else the failure is kept for a recompose.</summary>
+    JsonNode Compose(Request r, JsonObject c)
+    {
+        var ids = Data(r["monster_id"]).Select(i => (string)i).ToList();
+        var ms = ids.Select(i => Find(c, "monster", i)).ToList();
+        if (ms.Count != 2 || ms.Any(m => m == null)) return Error(404, "no such monster");
+        if (ids[0] == ids[1] || (int)ms[0]["grade"] != (int)ms[1]["grade"]) return Error(452, "two monsters of one grade are needed");
+        int grade = (int)ms[0]["grade"] + 1;
+        var row = Table("ComposeMonsterInfoList").FirstOrDefault(t => (int)t["Grade"] == grade);
+        if (row == null) return Error(453, "no compose of that grade");
+        var reply = new JsonObject();
+        if (!Pay(c, reply, r["type"] == "Crystal" ? "crystal" : "gold", (int)row["Price"][r["type"] == "Crystal" ? 1 : 0]["Value"])) return Error(442, "not enough " + r["type"].ToLower());
+        foreach (var m in ms) List(c, "monster").Remove(m);
+        c["failed_compose"] = grade;
+        if (Random.Shared.Next(100) < (int)row["Rate"]) reply["monster"] = Composed(c, grade);
+        return Ok(reply);
+    }
+
+    JsonNode Recompose(JsonObject c)
+    {
+        var row = Table("ComposeMonsterInfoList").FirstOrDefault(t => (int)t["Grade"] == ((int?)c["failed_compose"] ?? 0));
+        if (row == null) return Error(454, "no failed compose to retry");
+        var reply = new JsonObject();
+        if (!Pay(c, reply, "crystal", (int)row["Price"][1]["Value"])) return Error(441, "not enough crystal");
+        reply["monster"] = Composed(c, (int)row["Grade"]);
+        return Ok(reply);
+    }
+
+    JsonNode Composed(JsonObject c, int grade)
+    {
+        c.Remove("failed_compose");
+        var rows = Table("MonsterAllyInfoList").Where(t => ((int?)t["Grade"] ?? 1) == grade).ToList();
+        if (rows.Count == 0) rows = Table("MonsterAllyInfoList").ToList();
+        var m = Monster(rows[Random.Shared.Next(rows.Count)], (string)c["info"]["char_id"]);
+        m["grade"] = grade;
+        List(c, "monster").Add(MonsterStats(m));
+        return m.DeepClone();
+    }
+
+    /// <summary>Takes the price in gold or crystal, if the character has it, and puts the new balance in the reply.</summary>
+    static bool Pay(JsonObject c, JsonObject reply, string money, int price)
+    {
+        int left = (int)c["info"][money] - price;
+        if (left < 0) return false;
+        c["info"][money] = left;
+        reply[money] = left;
+        return true;
+    }
+
+    /// <summary>An item made from the ComposeItemData row's materials and price.</summary>
+    JsonNode ItemCreated(Request r, JsonObject c)
+    {
+        var row = Table("ComposeItemInfoList").FirstOrDefault(t => (string)t["Id"] == r["compose_id"]);
+        if (row == null) return Error(404, "no such item");
+        var need = Needs(row).ToList();
+        if (need.Any(n => Count(c, n.Item1) < n.Item2)) return Error(443, "not enough materials");
+        if (BagFull(c)) return Error(455, "the bag is full");
+        string list = (string)row["Type"] == "Weapon" ? "weapon" : (string)row["Type"] == "Armor" ? "armor" : "accessory";
+        var table = Table(list == "weapon" ? "WeaponInfoList" : list == "armor" ? "ArmorInfoList" : "AccessoryInfoList");
+        var item = Item(new JsonArray(table.Where(t => (string)t["Id"] == r["compose_id"]).Select(t => t.DeepClone()).ToArray()), "", (string)c["info"]["char_id"]);
+        if (item == null) return Error(404, "no such item");
+        var reply = new JsonObject();
+        if (!Pay(c, reply, "gold", (int?)row["Price"] ?? 0)) return Error(442, "not enough gold");
+        foreach (var n in need) TakeMaterial(c, n.Item1, n.Item2);
+        List(c, list).Add(item);
+        reply[list] = item.DeepClone();
+        return Ok(reply);
     }
 
     /// <summary>Routes of the selected character: the char_id the game sends with each request.</summary>
@@ -57,7 +188,8 @@ public sealed partial class Server
         string stat = (string)Table("MonsterAllyInfoList").FirstOrDefault(t => (string)t["Id"] == (string)m["id"])?["Stat"];
         var s = Table("ClassStatInfoList").FirstOrDefault(t => (string)t["Id"] == stat) ?? new JsonObject();
         int up = (int)m["level"] - 1;
-        int V(string k) => ((int?)s[k] ?? 0) + up * ((int?)s["Var" + k] ?? 0);
+        // Each grade above the first adds half a level's step.
+        int V(string k) => ((int?)s[k] ?? 0) + (2 * up + (int)m["grade"] - 1) * ((int?)s["Var" + k] ?? 0) / 2;
         m["hp"] = V("Hp"); m["attack"] = V("Attack"); m["defence"] = V("Defence");
         m["evade"] = V("Evade"); m["cri"] = V("Cri"); m["cri_dmg"] = V("CriDmg");
         m["battle_point"] = V("Attack") + V("Defence") + V("Hp") / 10;
@@ -173,7 +305,7 @@ public sealed partial class Server
     JsonNode UpRow(JsonObject c, JsonObject item) => (int)item["item_lv"] >= (int)item["item_max_lv"] ? null
         : Table("ItemUpgradeInfoList").FirstOrDefault(t => (string)t["Type"] == ListOf(c, item) switch { "weapon" => "Weapon", "armor" => "Armor", _ => "Accessory" }
             && (int)t["Level"] == (int)item["item_lv"] + 1);
-    static int InstantPrice(JsonObject item) => 10 * (int)item["item_lv"];
+    static int InstantPrice(JsonObject item) => item["item_lv"] != null ? 10 * (int)item["item_lv"] : 50 * (int)item["grade"];
 
     /// <summary>The item one level up: its level and each stat it has raised by a tenth (at least one).</summary>
     static JsonObject Raised(JsonObject item)
@@ -206,7 +338,7 @@ public sealed partial class Server
         {
             if (Gold(c) < (int)row["Price"]) return Error(442, "not enough gold");
             var need = (row["MaterialList"] as JsonArray ?? new JsonArray()).Select(m => (Id: (string)m["Id"], Count: (int)m["Count"])).ToList();
-            if (need.Any(n => List(c, "material").OfType<JsonObject>().Where(i => (string)i["id"] == n.Id).Sum(i => (int)i["count"]) < n.Count))
+            if (need.Any(n => Count(c, n.Id) < n.Count))
                 return Error(443, "not enough materials");
             foreach (var n in need) TakeMaterial(c, n.Id, n.Count);
             int gold = Gold(c) - (int)row["Price"];

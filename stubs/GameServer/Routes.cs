@@ -34,6 +34,7 @@ public sealed partial class Server
             ["PatchURL"] = WebURL + "/patch/",
             ["Channel"] = "1",
             ["MoveSyncRate"] = 1,
+            ["MonsterCoreCompletedOne"] = CoreCount(1), ["MonsterCoreCompletedTwo"] = CoreCount(2), ["MonsterCoreCompletedThree"] = CoreCount(3),
         });
         routes["/client_Log"] = r => Ok();
         routes["/create"] = Create;

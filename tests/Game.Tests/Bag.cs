@@ -132,4 +132,49 @@ public class Bag
             Assert.Equal(2, ((WeaponItem)weapon).ItemLv);
         });
     }
+
+    [Fact]
+    public void AllyMonsterEvolvesOnlyWithItsCostsIsSoldAndTheBookListsTheTable()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("iris", "pw");
+            game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
+            game.Tap("LobbyMain", "OnClick_MyBag");
+            game.Wait(() => GameObject.Find("_myAllyList/_scrollView/000000002") != null, "the ally monsters were never listed");
+            var slot = Enumerable.Range(0, 3).Select(i => GameObject.Find("_myAllyList/_scrollView/00000000" + i).GetComponent<InvenCharacter>())
+                .First(s => s._allyActor.Grade == 1);
+            Object.FindObjectOfType<CharList>().OnClickInven(slot);
+            AllyMonster mon = slot._allyActor;
+
+            // The evolution shows the next grade; with no evolve stones nor cores the game asks nothing,
+            // and the instant evolution's crystal price is more than the hero has.
+            game.Tap("PopPartyManager", "OnClick_Evolution");
+            game.Wait(() => game.Reply("/ally_evolve_check")?.Contains("\"grade\":2") == true, "the next grade was never shown");
+            game.Tap("PopAllyMonEvolution", "OnClickConfirm");
+            game.Popup.OnOK();
+            game.Tap("PopAllyMonEvolution", "OnClickPayEvolution");
+            game.Wait(() => Object.FindObjectOfType<popPayMsgBox>() != null, "the instant price was never shown");
+            Object.FindObjectOfType<popPayMsgBox>().OnOK();
+            game.Wait(() => game.Reply("/ally_evolve")?.Contains("441") == true, "the crystal evolution was not refused");
+            Assert.Single(game.Served, l => l.StartsWith("[server] /ally_evolve ->"));
+            game.Popup.OnOK();
+            game.Until(() => false, 1);
+            Assert.Equal(1, mon.Grade);
+
+            // Sold from its details (as the compose result shows them): gone from the list and the server.
+            var info = NGUIScene.AddChild("Prefabs/UI/Lobby/AllyMonList/PopAllyMonInfo", true).GetComponent<PopAllyMonInfo>();
+            info.SetData(mon);
+            info.OnClickFire();
+            game.Popup.OnOK();
+            game.Wait(() => PlayerAllyMonList.GetMon(mon.UID) == null, "the monster was never sold");
+            Assert.DoesNotContain(mon.UID, game.Reply("/user_sell"));
+
+            // The book lists every monster of the table.
+            PopBook3 book = PopBook3.Pop();
+            game.Wait(() => book.bookMonList.GetFirstMon() != null && book.bookMonList.grid.transform.childCount == MonsterAllyData.MonsterAllyInfoList.Count,
+                "the book never listed the monsters");
+        });
+    }
 }
