@@ -115,12 +115,16 @@ public class Bag
             game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
             string a = PlayerAllyMonList.AllyMonList[0].UID, b = PlayerAllyMonList.AllyMonList[1].UID;
             var codes = new List<int>();
+            void Answered(int n) => game.Wait(() => codes.Count == n, "the server never answered", 300);
             ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, a, "", "", "Attack", (rcode, data) => codes.Add(rcode));
+            Answered(1);
             ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, "m999", "", "", "Attack", (rcode, data) => codes.Add(rcode));
-            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, b, "", "", "Defence", (rcode, data) => codes.Add(rcode));
+            Answered(2);
             ClientNet.webServer.REQ_UserSell("{\"data\":[{\"type\":\"Material\",\"item_id\":\"i999\",\"count\":1}]}", true, false, (rcode, data) => codes.Add(rcode));
-            game.Wait(() => codes.Count == 4, "the server never answered", 300);
-            Assert.Equal(new[] { 421, 404, 0, 404 }, codes);
+            Answered(3);
+            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, b, "", "", "Defence", (rcode, data) => codes.Add(rcode));
+            Answered(4);
+            Assert.Equal(new[] { 421, 404, 404, 0 }, codes);
             Assert.Contains("\"monster_three\":\"" + b, game.Reply("/ally_change"));
 
             var weapon = PlayerInventory.InvenItemList.First(i => i is WeaponItem);
