@@ -34,7 +34,7 @@ public class Bag
     }
 
     [Fact]
-    public void BagListsTheItemsByCategoryAndSellsOneForItsPrice()
+    public void BagListsTheItemsByCategoryAndSellsOneAndTheRestTogether()
     {
         using var device = new Device();
         device.Run(game =>
@@ -54,6 +54,15 @@ public class Bag
             game.Wait(() => PlayerHeros.Gold == gold + 10, "the stone was never sold");
             Assert.Equal(4, PlayerInventory.GetItemByID("Reinforce_Stone").Count);
 
+            // The batch sale sells the rest of the stack at once.
+            game.Tap("PopMyBag", "OnClickBatchSell");
+            bag._InvenItemUIList[0].onClick();
+            game.Tap("PopBatchSell", "OnClickSell");
+            game.Popup.OnOK();
+            game.Wait(() => PlayerInventory.GetItemByID("Reinforce_Stone") == null, "the stones were never sold together");
+            Assert.Equal(gold + 50, PlayerHeros.Gold);
+            game.Tap("PopBatchSell", "OnClickClose");
+
             // The hero's only weapon can't be sold: there is nothing to put in its place, and nothing is asked.
             bag.SetData("CheckEquip");
             game.Wait(() => bag._InvenItemUIList.Count == 2, "the equipment was never listed again");
@@ -62,7 +71,7 @@ public class Bag
             game.Tap("_itemInfo", "OnClickSell");
             game.Popup.OnOK();
             game.Until(() => false, 30);
-            Assert.Single(game.Served, l => l.StartsWith("[server] /user_sell"));
+            Assert.Equal(2, game.Served.Count(l => l.StartsWith("[server] /user_sell")));
             Assert.NotNull(PlayerInventory.GetItem(weapon._invenItem));
         });
     }
