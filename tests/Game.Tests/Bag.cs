@@ -125,15 +125,22 @@ public class Bag
             string a = PlayerAllyMonList.AllyMonList[0].UID, b = PlayerAllyMonList.AllyMonList[1].UID;
             var codes = new List<int>();
             void Answered(int n) => game.Wait(() => codes.Count == n, "the server never answered", 300);
-            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, a, "", "", "Attack", (rcode, data) => codes.Add(rcode));
+            // The stage party as the party popups set it: the hero and a monster standing twice.
+            PlayerHeros.AddMember(PlayerHeros.Player, 0);
+            PlayerHeros.AddMember(PlayerAllyMonList.AllyMonList[0].Actor, 1);
+            PlayerHeros.AddMember(PlayerAllyMonList.AllyMonList[0].Actor, 2);
+            ClientNet.webServer.REQ_PartyAllyChange(-1, "", (rcode, data) => codes.Add(rcode));
             Answered(1);
             ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, "m999", "", "", "Attack", (rcode, data) => codes.Add(rcode));
             Answered(2);
             ClientNet.webServer.REQ_UserSell("{\"data\":[{\"type\":\"Material\",\"item_id\":\"i999\",\"count\":1}]}", true, false, (rcode, data) => codes.Add(rcode));
             Answered(3);
-            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, b, "", "", "Defence", (rcode, data) => codes.Add(rcode));
+            PlayerHeros.AddMember(PlayerAllyMonList.AllyMonList[1].Actor, 2);
+            PlayerHeros.Formation = FormationType.Defence;
+            ClientNet.webServer.REQ_PartyAllyChange(-1, "", (rcode, data) => codes.Add(rcode));
             Answered(4);
             Assert.Equal(new[] { 421, 404, 404, 0 }, codes);
+            Assert.Contains("\"ally_formation\":\"Defence\"", game.Reply("/ally_change"));
             Assert.Contains("\"monster_three\":\"" + b, game.Reply("/ally_change"));
 
             var weapon = PlayerInventory.InvenItemList.First(i => i is WeaponItem);
