@@ -18,10 +18,10 @@ public sealed partial class Server
         routes["/user_item_up_check"] = r => Selected(r, c => Owned(c, r["item_id"]) is JsonObject item
             ? Ok(new JsonObject { ["item"] = Raised(item) }) : Error(404, "no such item"));
         routes["/user_item_up"] = r => Selected(r, c => ItemUp(r, c));
-        routes["/immediate_price"] = r => Selected(r, c => (r["type"] == "Monster" ? Find(c, "monster", r["item_id"]) : Owned(c, r["item_id"])) is JsonObject item
+        routes["/immediate_price"] = r => Selected(r, c => Priced(r, c) is JsonObject item
             ? Ok(new JsonObject { ["up_count"] = ((int?)c["instant_ups"] ?? 0), ["total_price"] = InstantPrice(item) }) : Error(404, "no such item"));
-        routes["/ally_evolve_check"] = r => Selected(r, c => Find(c, "monster", r["monster_id"]) is JsonObject m
-            ? Ok(new JsonObject { ["evolve"] = MonsterStats(Graded((JsonObject)m.DeepClone())) }) : Error(404, "no such monster"));
+        routes["/ally_evolve_check"] = r => Selected(r, c => Evolving(r, c) is JsonObject m
+            ? Ok(new JsonObject { ["evolve"] = Evolved(c, (JsonObject)m.DeepClone()) }) : Error(404, "no such monster"));
         routes["/ally_evolve"] = r => Selected(r, c => Evolve(r, c));
         routes["/ally_created"] = r => Selected(r, c => Created(r, c));
         routes["/ally_compose"] = r => Selected(r, c => Compose(r, c));
@@ -34,14 +34,25 @@ public sealed partial class Server
     static int Count(JsonObject c, string id) => List(c, "material").OfType<JsonObject>().Where(i => (string)i["id"] == id).Sum(i => (int)i["count"]);
     static bool BagFull(JsonObject c) => ItemLists.Sum(l => List(c, l).Count) >= (int)c["info"]["max_inven"];
     static bool AlliesFull(JsonObject c) => List(c, "monster").Count >= (int)c["info"]["max_ally"];
-    static JsonObject Graded(JsonObject m) { m["grade"] = (int)m["grade"] + 1; return m; }
+    /// <summary>What evolves: the monster of the id, or the hero (its info) when the id is empty.</summary>
+    static JsonObject Evolving(Request r, JsonObject c) => r["monster_id"] == "" ? (JsonObject)c["info"] : Find(c, "monster", r["monster_id"]);
+    /// <summary>A grade up: a monster's stats follow its grade; the hero's rise by half a level's step of its class.</summary>
+    JsonObject Evolved(JsonObject c, JsonObject m)
+    {
+        m["grade"] = (int)m["grade"] + 1;
+        if (m["char_class"] == null) return MonsterStats(m);
+        string stat = (string)Table("HeroStatInfoList").FirstOrDefault(h => (string)h["Id"] == (string)m["char_class"])?["Stat"];
+        var s = Table("ClassStatInfoList").FirstOrDefault(t => (string)t["Id"] == stat) ?? new JsonObject();
+        foreach (var (k, v) in new[] { ("attack", "VarAttack"), ("defence", "VarDefence"), ("hp", "VarHp") }) m[k] = (int)m[k] + ((int?)s[v] ?? 0) / 2;
+        return m;
+    }
     JsonNode EvolveRow(JsonObject m) => ((Table("EvolveInfoList").FirstOrDefault(t => (string)t["Class"] == (string)m["class"])?["GradeList"] as JsonArray) ?? new JsonArray())
         .FirstOrDefault(g => (int)g["Grade"] == (int)m["grade"]);
 
     /// <summary>Evolves a monster a grade up: paid with the grade's gold, materials and its own cores, or with crystals.</summary>
     JsonNode Evolve(Request r, JsonObject c)
     {
-        var m = Find(c, "monster", r["monster_id"]);
+        var m = Evolving(r, c);
         if (m == null) return Error(404, "no such monster");
         var row = EvolveRow(m);
         if (row == null) return Error(450, "the monster can't evolve further");
@@ -55,7 +66,8 @@ public sealed partial class Server
         }
         else
         {
-            var need = Needs(row).Append(((string)m["id"] + "Core", (int?)row["CoreCount"] ?? 0)).Where(n => n.Item2 > 0).ToList();
+            string core = m["char_class"] == null ? (string)m["id"] + "Core" : "LeaderCore";
+            var need = Needs(row).Append((core, (int?)row["CoreCount"] ?? 0)).Where(n => n.Item2 > 0).ToList();
             if (Gold(c) < (int)row["Price"]) return Error(442, "not enough gold");
             if (need.Any(n => Count(c, n.Item1) < n.Item2)) return Error(443, "not enough materials");
             foreach (var n in need) TakeMaterial(c, n.Item1, n.Item2);
@@ -63,7 +75,7 @@ public sealed partial class Server
             c["info"]["gold"] = gold;
             reply["gold"] = gold;
         }
-        reply["monster"] = MonsterStats(Graded(m)).DeepClone();
+        reply[m["char_class"] == null ? "monster" : "char_info"] = Evolved(c, m).DeepClone();
         return Ok(reply);
     }
     static IEnumerable<(string, int)> Needs(JsonNode row) =>
@@ -306,6 +318,8 @@ public sealed partial class Server
         : Table("ItemUpgradeInfoList").FirstOrDefault(t => (string)t["Type"] == ListOf(c, item) switch { "weapon" => "Weapon", "armor" => "Armor", _ => "Accessory" }
             && (int)t["Level"] == (int)item["item_lv"] + 1);
     static int InstantPrice(JsonObject item) => item["item_lv"] != null ? 10 * (int)item["item_lv"] : 50 * (int)item["grade"];
+    static JsonObject Priced(Request r, JsonObject c) => r["type"] != "Monster" ? Owned(c, r["item_id"])
+        : r["item_id"] == "" ? (JsonObject)c["info"] : Find(c, "monster", r["item_id"]);
 
     /// <summary>The item one level up: its level and each stat it has raised by a tenth (at least one).</summary>
     static JsonObject Raised(JsonObject item)
