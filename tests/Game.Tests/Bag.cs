@@ -115,7 +115,7 @@ public class Bag
     }
 
     [Fact]
-    public void ServerRefusesAMonsterTwiceInTheParty_AnUnknownSale_AndAReinforceShortOfGold()
+    public void ServerRefusesAMonsterTwiceInTheParty_AnUnknownSale_AWrongCompose_AndAReinforceShortOfGold()
     {
         using var device = new Device();
         device.Run(game =>
@@ -141,6 +141,16 @@ public class Bag
             Answered(4);
             Assert.Equal(new[] { 421, 404, 404, 0 }, codes);
             Assert.Contains("\"ally_formation\":\"Defence\"", game.Reply("/ally_change"));
+
+            // Composing needs two monsters of one grade, a recompose a failed compose, a monster from cores its cores.
+            ClientNet.webServer.REQ_AllyCompose("Gold", a, b, (rcode, data) => codes.Add(rcode));
+            Answered(5);
+            ClientNet.webServer.REQ_AllyRecompose((rcode, data) => codes.Add(rcode));
+            Answered(6);
+            ClientNet.webServer.REQ_AllyCreated("Slime_Fire", (rcode, data) => codes.Add(rcode));
+            Answered(7);
+            Assert.Equal(new[] { 452, 454, 443 }, codes.Skip(4));
+            Assert.Equal(3, PlayerAllyMonList.AllyMonList.Count);
             Assert.Contains("\"monster_three\":\"" + b, game.Reply("/ally_change"));
 
             var weapon = PlayerInventory.InvenItemList.First(i => i is WeaponItem);
