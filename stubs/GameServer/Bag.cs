@@ -107,8 +107,10 @@ public sealed partial class Server
         var row = Table("ComposeMonsterInfoList").FirstOrDefault(t => (int)t["Grade"] == grade);
         if (row == null) return Error(453, "no compose of that grade");
         var reply = new JsonObject();
-        if (!Pay(c, reply, r["type"] == "Crystal" ? "crystal" : "gold", (int)row["Price"][r["type"] == "Crystal" ? 1 : 0]["Value"])) return Error(442, "not enough " + r["type"].ToLower());
-        foreach (var m in ms) List(c, "monster").Remove(m);
+        bool crystal = r["type"] == "Crystal";
+        if (!Pay(c, reply, crystal ? "crystal" : "gold", (int)row["Price"][crystal ? 1 : 0]["Value"]))
+            return crystal ? Error(441, "not enough crystal") : Error(442, "not enough gold");
+        foreach (var m in ms) Dismiss(c, m);
         c["failed_compose"] = grade;
         if (Random.Shared.Next(100) < (int)row["Rate"]) reply["monster"] = Composed(c, grade);
         return Ok(reply);
@@ -246,9 +248,7 @@ public sealed partial class Server
             string id = (string)s["item_id"];
             if ((string)s["type"] == "Monster")
             {
-                List(c, "monster").Remove(Find(c, "monster", id));
-                foreach (var g in (c["groups"] as JsonObject ?? new JsonObject()).Select(p => p.Value))
-                    foreach (string slot in Slots) if ((string)g[slot] == id) g[slot] = "";
+                Dismiss(c, Find(c, "monster", id));
                 continue;
             }
             var item = Owned(c, id);
@@ -258,6 +258,14 @@ public sealed partial class Server
         }
         c["info"]["gold"] = Gold(c) + gold;
         return Ok(new JsonObject { ["gold"] = Gold(c) });
+    }
+
+    /// <summary>A monster leaves the character, and the party groups it stood in.</summary>
+    static void Dismiss(JsonObject c, JsonObject m)
+    {
+        List(c, "monster").Remove(m);
+        foreach (var g in (c["groups"] as JsonObject ?? new JsonObject()).Select(p => p.Value))
+            foreach (string slot in Slots) if ((string)g[slot] == (string)m["item_id"]) g[slot] = "";
     }
 
     /// <summary>A party group (or arena group): the hero and owned monsters in its five slots, none twice.</summary>
