@@ -34,7 +34,7 @@ public class Bag
     }
 
     [Fact]
-    public void BagListsTheItemsByCategoryAndSellsOneForItsPrice()
+    public void BagListsTheItemsByCategoryAndSellsOneAndTheRestTogether()
     {
         using var device = new Device();
         device.Run(game =>
@@ -54,6 +54,15 @@ public class Bag
             game.Wait(() => PlayerHeros.Gold == gold + 10, "the stone was never sold");
             Assert.Equal(4, PlayerInventory.GetItemByID("Reinforce_Stone").Count);
 
+            // The batch sale sells the rest of the stack at once.
+            game.Tap("PopMyBag", "OnClickBatchSell");
+            bag._InvenItemUIList[0].onClick();
+            game.Tap("PopBatchSell", "OnClickSell");
+            game.Popup.OnOK();
+            game.Wait(() => PlayerInventory.GetItemByID("Reinforce_Stone") == null, "the stones were never sold together");
+            Assert.Equal(gold + 50, PlayerHeros.Gold);
+            game.Tap("PopBatchSell", "OnClickClose");
+
             // The hero's only armor can't be sold: there is nothing to put in its place, and nothing is asked.
             bag.SetData("CheckEquip");
             game.Wait(() => bag._InvenItemUIList.Count == 4, "the equipment was never listed again");
@@ -62,7 +71,7 @@ public class Bag
             game.Tap("_itemInfo", "OnClickSell");
             game.Popup.OnOK();
             game.Until(() => false, 30);
-            Assert.Single(game.Served, l => l.StartsWith("[server] /user_sell"));
+            Assert.Equal(2, game.Served.Count(l => l.StartsWith("[server] /user_sell")));
             Assert.NotNull(PlayerInventory.GetItem(armor._invenItem));
         });
     }
@@ -106,7 +115,7 @@ public class Bag
     }
 
     [Fact]
-    public void ServerRefusesAMonsterTwiceInTheParty_AnUnknownSale_AndAReinforceShortOfGold()
+    public void ServerRefusesAMonsterTwiceInTheParty_AnUnknownSale_AWrongCompose_AndAReinforceShortOfGold()
     {
         using var device = new Device();
         device.Run(game =>
@@ -115,12 +124,33 @@ public class Bag
             game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
             string a = PlayerAllyMonList.AllyMonList[0].UID, b = PlayerAllyMonList.AllyMonList[1].UID;
             var codes = new List<int>();
-            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, a, "", "", "Attack", (rcode, data) => codes.Add(rcode));
+            void Answered(int n) => game.Wait(() => codes.Count == n, "the server never answered", 300);
+            // The stage party as the party popups set it: the hero and a monster standing twice.
+            PlayerHeros.AddMember(PlayerHeros.Player, 0);
+            PlayerHeros.AddMember(PlayerAllyMonList.AllyMonList[0].Actor, 1);
+            PlayerHeros.AddMember(PlayerAllyMonList.AllyMonList[0].Actor, 2);
+            ClientNet.webServer.REQ_PartyAllyChange(-1, "", (rcode, data) => codes.Add(rcode));
+            Answered(1);
             ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, "m999", "", "", "Attack", (rcode, data) => codes.Add(rcode));
-            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, b, "", "", "Defence", (rcode, data) => codes.Add(rcode));
+            Answered(2);
             ClientNet.webServer.REQ_UserSell("{\"data\":[{\"type\":\"Material\",\"item_id\":\"i999\",\"count\":1}]}", true, false, (rcode, data) => codes.Add(rcode));
-            game.Wait(() => codes.Count == 4, "the server never answered", 300);
-            Assert.Equal(new[] { 421, 404, 0, 404 }, codes);
+            Answered(3);
+            PlayerHeros.AddMember(PlayerAllyMonList.AllyMonList[1].Actor, 2);
+            PlayerHeros.Formation = FormationType.Defence;
+            ClientNet.webServer.REQ_PartyAllyChange(-1, "", (rcode, data) => codes.Add(rcode));
+            Answered(4);
+            Assert.Equal(new[] { 421, 404, 404, 0 }, codes);
+            Assert.Contains("\"ally_formation\":\"Defence\"", game.Reply("/ally_change"));
+
+            // Composing needs two monsters of one grade, a recompose a failed compose, a monster from cores its cores.
+            ClientNet.webServer.REQ_AllyCompose("Gold", a, b, (rcode, data) => codes.Add(rcode));
+            Answered(5);
+            ClientNet.webServer.REQ_AllyRecompose((rcode, data) => codes.Add(rcode));
+            Answered(6);
+            ClientNet.webServer.REQ_AllyCreated("Slime_Fire", (rcode, data) => codes.Add(rcode));
+            Answered(7);
+            Assert.Equal(new[] { 452, 454, 443 }, codes.Skip(4));
+            Assert.Equal(3, PlayerAllyMonList.AllyMonList.Count);
             Assert.Contains("\"monster_three\":\"" + b, game.Reply("/ally_change"));
 
             var weapon = PlayerInventory.InvenItemList.First(i => i is WeaponItem);
@@ -130,6 +160,51 @@ public class Bag
             pop.ReinforceItem(weapon);
             game.Wait(() => game.Reply("/user_item_up")?.Contains("442") == true, "a reinforce short of gold was not refused");
             Assert.Equal(2, ((WeaponItem)weapon).ItemLv);
+        });
+    }
+
+    [Fact]
+    public void AllyMonsterEvolvesOnlyWithItsCostsIsSoldAndTheBookListsTheTable()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("iris", "pw");
+            game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
+            game.Tap("LobbyMain", "OnClick_MyBag");
+            game.Wait(() => GameObject.Find("_myAllyList/_scrollView/000000002") != null, "the ally monsters were never listed");
+            var slot = Enumerable.Range(0, 3).Select(i => GameObject.Find("_myAllyList/_scrollView/00000000" + i).GetComponent<InvenCharacter>())
+                .First(s => s._allyActor.Grade == 1);
+            Object.FindObjectOfType<CharList>().OnClickInven(slot);
+            AllyMonster mon = slot._allyActor;
+
+            // The evolution shows the next grade; with no evolve stones nor cores the game asks nothing,
+            // and the instant evolution's crystal price is more than the hero has.
+            game.Tap("PopPartyManager", "OnClick_Evolution");
+            game.Wait(() => game.Reply("/ally_evolve_check")?.Contains("\"grade\":2") == true, "the next grade was never shown");
+            game.Tap("PopAllyMonEvolution", "OnClickConfirm");
+            game.Popup.OnOK();
+            game.Tap("PopAllyMonEvolution", "OnClickPayEvolution");
+            game.Wait(() => Object.FindObjectOfType<popPayMsgBox>() != null, "the instant price was never shown");
+            Object.FindObjectOfType<popPayMsgBox>().OnOK();
+            game.Wait(() => game.Reply("/ally_evolve")?.Contains("441") == true, "the crystal evolution was not refused");
+            Assert.Single(game.Served, l => l.StartsWith("[server] /ally_evolve ->"));
+            game.Popup.OnOK();
+            game.Until(() => false, 1);
+            Assert.Equal(1, mon.Grade);
+
+            // Sold from its details (as the compose result shows them): gone from the list and the server.
+            var info = NGUIScene.AddChild("Prefabs/UI/Lobby/AllyMonList/PopAllyMonInfo", true).GetComponent<PopAllyMonInfo>();
+            info.SetData(mon);
+            info.OnClickFire();
+            game.Popup.OnOK();
+            game.Wait(() => PlayerAllyMonList.GetMon(mon.UID) == null, "the monster was never sold");
+            Assert.DoesNotContain(mon.UID, game.Reply("/user_sell"));
+
+            // The book lists every monster of the table.
+            PopBook3 book = PopBook3.Pop();
+            game.Wait(() => book.bookMonList.GetFirstMon() != null && book.bookMonList.grid.transform.childCount == MonsterAllyData.MonsterAllyInfoList.Count,
+                "the book never listed the monsters");
         });
     }
 }
