@@ -36,7 +36,8 @@ public static class Program
         EngineLoop.RegisterScene("GachaEffect", Cameras, typeof(GachaEffectScene));
         EngineLoop.RegisterScene("Tutorial", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); }, typeof(TutorialScene));
         // The dungeon scenes that the world map data names.
-        EngineLoop.RegisterScene("Field_Forest", () => { Cameras(); Root("Field"); Fields("Field_Forest"); Root("Battle"); Root("SceneMain"); Root("Unitparty"); }, typeof(DungeonScene));
+        EngineLoop.RegisterScene("Dungeon_Forest", () => { Cameras(); Root("Field", "F_Camera"); Fields("Dungeon_Forest"); Root("Battle", "Battle", "P_Dummy/A_Dummy/B_Camera"); Root("SceneMain"); Root("Unitparty");
+            UI("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); GainItems(); }, typeof(DungeonScene));
     }
 
     /// <summary>The main camera and the NGUI root with its camera, which every scene holds.</summary>
@@ -69,7 +70,7 @@ public static class Program
     }
 
     /// <summary>A dungeon scene's fields under "Field": the scene's own field and one per stage tag that the world map
-    /// data sends to it, each with the start, the boss's spot and the monsters' spots along a line.</summary>
+    /// data sends to it, each with the start, the boss's spot and the monsters' spots along a line, on a flat ground.</summary>
     static void Fields(string scene)
     {
         Transform root = GameObject.Find("Field").transform.Find(scene);
@@ -80,6 +81,31 @@ public static class Program
             for (int i = 1; i <= 4; i++) field.Find("Monster_Dummy/Mob_" + i).localPosition = new Vector3(0f, 0f, 20f * i);
             field.Find("Boss_Dummy").localPosition = new Vector3(0f, 0f, 100f);
         }
+        var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("C_Ground") }.AddComponent<BoxCollider>();
+        ground.transform.parent = root;
+        ground.center = new Vector3(0f, -0.5f, 0f);
+        ground.size = new Vector3(1000f, 1f, 1000f);
+    }
+
+    /// <summary>Panels that the scene's NGUI root holds, each a placeholder carrying its script.</summary>
+    static void UI(params string[] panels)
+    {
+        foreach (string name in panels) ((GameObject)Object.Instantiate(Resources.Load(name))).transform.parent = GameObject.Find("UI Root").transform;
+    }
+
+    /// <summary>The dungeon's counters of what the field gives (GainItemList), one GainItem for each kind.</summary>
+    static void GainItems()
+    {
+        var list = new GameObject("GainItemList");
+        list.transform.parent = GameObject.Find("UI Root").transform;
+        foreach (GainItemType type in Enum.GetValues(typeof(GainItemType)))
+            if (type != GainItemType.None)
+            {
+                var item = (GameObject)Object.Instantiate(Resources.Load("GainItem"));
+                item.transform.parent = list.transform;
+                item.GetComponent<GainItem>().type = type;
+            }
+        list.AddComponent<GainItemList>();
     }
 
     /// <summary>A named scene object whose content is missing: a placeholder, as a missing prefab is, holding the

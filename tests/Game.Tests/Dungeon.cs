@@ -35,7 +35,7 @@ public class Dungeon
             Party(game, 1);
             Assert.Equal(5, PopParty.needStamina);
             game.Tap("PopDungeonParty", "OnClickEnter");
-            game.Wait(() => Application.loadedLevelName == "Field_Forest" && game.Logged("DUNGEON ENTER!!!"), "the stage's dungeon never loaded");
+            game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && game.Logged("DUNGEON ENTER!!!"), "the stage's dungeon never loaded");
             Assert.Equal(25, PlayerHeros.CurStamina);
             Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));
             Assert.Equal("1_1_1", ExtendPlayerPrefs.GetString("stage", ""));
