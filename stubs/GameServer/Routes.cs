@@ -35,6 +35,8 @@ public sealed partial class Server
             ["Channel"] = "1",
             ["MoveSyncRate"] = 1,
             ["MonsterCoreCompletedOne"] = CoreCount(1), ["MonsterCoreCompletedTwo"] = CoreCount(2), ["MonsterCoreCompletedThree"] = CoreCount(3),
+            // The battle's damage corrections (ServerValueListData): defence rate, and per level of difference.
+            ["CorrectionValue"] = 100, ["CorrectionDmg"] = 0.01, ["CorrectionCri"] = 1, ["CorrectionEvade"] = 1,
         });
         routes["/client_Log"] = r => Ok();
         routes["/create"] = Create;
