@@ -24,7 +24,7 @@ public static class Program
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
             Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei"); }, typeof(LobbyScene));
         EngineLoop.RegisterScene("Worldmap", Cameras, typeof(WorldmapScene));
-        EngineLoop.RegisterScene("Arena", Cameras, typeof(ArenaScene));
+        EngineLoop.RegisterScene("Arena", () => { Cameras(); Root("Unitparty"); }, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));
         EngineLoop.RegisterScene("Crusade", Cameras, typeof(CrusaderScene));
         EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); }, typeof(CrusaderBattleScene));

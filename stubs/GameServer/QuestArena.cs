@@ -176,7 +176,183 @@ public sealed partial class Server
         return Ok(reply);
     }
 
+    // The arena: points start at 1000 and rank the characters that have a record; a fight takes one of the day's tickets.
+    const int ArenaStartPoint = 1000, ArenaTickets = 5, ArenaWinPoint = 20, ArenaLosePoint = 10, ArenaWinGold = 100, ArenaDefenceGold = 200, ArenaNearLevel = 5;
+    static readonly string[] ArenaSlots = { "monster_one", "monster_two", "monster_three", "monster_four", "monster_five" };
+
     void AddArenaRoutes()
     {
+        JsonNode Arena(Request r, Func<JsonObject, JsonNode> handler) => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? handler(c) : Error(202, "no such character"));
+        routes["/arena_info"] = r => Arena(r, c => Ok(ArenaInfo(c)));
+        routes["/arena_group"] = r => Arena(r, c => ArenaGroup(c, r));
+        routes["/arena_search"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? ArenaSearch(a, c) : Error(202, "no such character"));
+        routes["/arena_start"] = r => Arena(r, c => ArenaStart(c, r["target_id"], r["random_str"]));
+        routes["/arena_end"] = r => Arena(r, c => ArenaEnd(c, r["target_id"], r["random_str"], r["battle_result"].Equals("true", StringComparison.OrdinalIgnoreCase)));
+        routes["/arena_rank"] = r => Arena(r, c => Ok(new JsonObject { ["arena_rank"] = new JsonArray(ArenaRanking().Take(50).Select(x => (JsonNode)RankEntry(x)).ToArray()) }));
+        routes["/arena_history"] = r => Arena(r, c => Ok(new JsonObject { ["history"] = Record(c)["history"].DeepClone() }));
+        routes["/arena_defence_reward"] = r => Arena(r, c =>
+        {
+            var h = Record(c)["history"].AsArray().FirstOrDefault(x => (string)x["history_id"] == r["history_id"]);
+            if (h == null || (string)h["reward"]["reward_id"] == "") return Error(505, "no defence reward for the record");
+            h["reward"]["reward_id"] = "";
+            c["info"]["gold"] = (int)c["info"]["gold"] + ArenaDefenceGold;
+            return Ok(new JsonObject { ["gold"] = (int)c["info"]["gold"] });
+        });
+        routes["/arena_reward"] = r => Arena(r, c =>
+        {
+            var reward = TodayReward(c);
+            if (reward == null) return Error(506, "no rank reward to take today");
+            var reply = GiveRewards(c, reward.Select(w => ((string)w["reward_type"], (string)w["id"], (int)w["count"])));
+            if (reply is JsonObject o && o.ContainsKey("rcode")) return reply;
+            Record(c)["reward_day"] = DateTime.Today.ToString("yyyy-MM-dd");
+            return Ok(reply);
+        });
+    }
+
+    /// <summary>The character's arena record, made on first need with the hero alone in both teams; the tickets renew each day.</summary>
+    JsonObject Record(JsonObject c)
+    {
+        JsonObject Team() => new() { ["ally_formation"] = "Normal", ["monster_one"] = "player", ["monster_two"] = "", ["monster_three"] = "", ["monster_four"] = "", ["monster_five"] = "" };
+        if (c["arena"] is not JsonObject rec)
+            c["arena"] = rec = new JsonObject { ["point"] = ArenaStartPoint, ["since"] = nextId++, ["attack"] = Team(), ["defence"] = Team(), ["history"] = new JsonArray(), ["search"] = new JsonObject() };
+        string today = DateTime.Today.ToString("yyyy-MM-dd");
+        if ((string)rec["day"] != today) { rec["day"] = today; rec["limit"] = ArenaTickets; }
+        return rec;
+    }
+
+    List<JsonObject> ArenaRanking() => accounts.Values.SelectMany(a => a.Chars).Where(c => c["arena"] != null)
+        .OrderByDescending(c => (int)c["arena"]["point"]).ThenBy(c => (int)c["arena"]["since"]).ToList();
+    int ArenaRank(JsonObject c) { Record(c); return ArenaRanking().IndexOf(c) + 1; }
+
+    JsonObject ArenaInfo(JsonObject c)
+    {
+        var rec = Record(c);
+        var info = new JsonObject
+        {
+            ["arena_limit"] = (int)rec["limit"], ["max_arena_limit"] = ArenaTickets, ["arena_point"] = (int)rec["point"], ["rank"] = ArenaRank(c), ["prog_time"] = 0,
+            ["attack"] = rec["attack"].DeepClone(), ["defence"] = rec["defence"].DeepClone(),
+        };
+        if (TodayReward(c) is JsonArray reward) info["today_reward"] = reward;
+        return info;
+    }
+
+    /// <summary>The ArenaRewardInfoList row of the character's rank, unless taken today.</summary>
+    JsonArray TodayReward(JsonObject c)
+    {
+        if ((string)Record(c)["reward_day"] == DateTime.Today.ToString("yyyy-MM-dd")) return null;
+        int rank = ArenaRank(c);
+        var row = Table("ArenaRewardInfoList").FirstOrDefault(x => (int)x["Rank"]["Min"] <= rank && rank <= (int)x["Rank"]["Max"]);
+        return row == null ? null : new JsonArray(row["Reward"].AsArray().Select(w => (JsonNode)new JsonObject
+        { ["reward_type"] = (string)w["RewardType"], ["id"] = (string)w["Id"], ["count"] = (int)w["Count"] }).ToArray());
+    }
+
+    JsonNode ArenaGroup(JsonObject c, Request r)
+    {
+        if (r["type"] != "Attack" && r["type"] != "Defence") return Error(507, "no such arena team");
+        var slots = ArenaSlots.Select(k => r[k]).ToList();
+        foreach (string id in slots.Where(id => id != ""))
+        {
+            if (slots.Count(x => x == id) > 1) return Error(508, "a member is in the team twice");
+            if (id != "player" && !c["data"]["monster"].AsArray().Any(m => (string)m["item_id"] == id)) return Error(509, "no such monster");
+        }
+        var team = new JsonObject { ["ally_formation"] = r["ally_formation"] == "" ? "Normal" : r["ally_formation"] };
+        foreach (var k in ArenaSlots) team[k] = r[k];
+        Record(c)[r["type"] == "Attack" ? "attack" : "defence"] = team;
+        return Ok();
+    }
+
+    /// <summary>A team's members as the screens read them: the hero as {"id":"player"}, a monster with its stats.</summary>
+    static JsonArray TeamMonsters(JsonObject c, JsonObject team) => new(ArenaSlots.Select(k => (string)team[k] ?? "").Where(id => id != "").Select(id =>
+    {
+        if (id == "player") return (JsonNode)new JsonObject { ["id"] = "player" };
+        var m = c["data"]["monster"].AsArray().FirstOrDefault(x => (string)x["item_id"] == id);
+        if (m == null) return null;
+        var mon = new JsonObject { ["id"] = (string)m["id"], ["class"] = (string)m["class"] ?? "", ["skill_list"] = m["skill_list"]?.DeepClone() ?? new JsonArray() };
+        foreach (var k in new[] { "grade", "level", "attack", "defence", "hp", "evade", "cri", "cri_dmg", "battle_point" }) mon[k] = (int?)m[k] ?? 0;
+        return mon;
+    }).Where(m => m != null).ToArray());
+
+    static int BattlePoint(JsonObject c, JsonObject team) => TeamMonsters(c, team).Sum(m => (string)m["id"] == "player"
+        ? (int)c["info"]["attack"] + (int)c["info"]["defence"] + (int)c["info"]["hp"] / 10
+        : Math.Max((int)m["battle_point"], (int)m["attack"] + (int)m["defence"] + (int)m["hp"] / 10));
+
+    /// <summary>The character as the rank list and the histories show it, with its rank.</summary>
+    JsonObject CharView(JsonObject c)
+    {
+        var i = c["info"];
+        var view = new JsonObject { ["rank"] = ArenaRank(c), ["leader"] = (string)i["leader_skill"] ?? "", ["armor_view"] = "Newbie", ["weapon_view"] = "Sword_Newbie" };
+        foreach (var k in new[] { "char_id", "nick_name", "char_class", "class", "gender", "face_type", "hair_style", "hair_color" }) view[k] = (string)i[k];
+        view["level"] = (int)i["level"];
+        view["grade"] = (int)i["grade"];
+        return view;
+    }
+
+    JsonObject RankEntry(JsonObject c) => new() { ["char"] = CharView(c), ["monster"] = TeamMonsters(c, Record(c)["defence"].AsObject()), ["battle_point"] = BattlePoint(c, Record(c)["defence"].AsObject()) };
+    JsonObject TeamView(JsonObject c, string team) => new() { ["char"] = CharView(c), ["monster"] = TeamMonsters(c, Record(c)[team].AsObject()), ["battle_point"] = BattlePoint(c, Record(c)[team].AsObject()) };
+
+    /// <summary>Up to three other accounts' characters of near level, the nearest in points first, each with its defence team.</summary>
+    JsonNode ArenaSearch(Account a, JsonObject c)
+    {
+        var rec = Record(c);
+        int level = (int)c["info"]["level"], point = (int)rec["point"];
+        var rivals = accounts.Values.Where(x => x != a).SelectMany(x => x.Chars).Where(x => Math.Abs((int)x["info"]["level"] - level) <= ArenaNearLevel)
+            .OrderBy(x => Math.Abs((x["arena"] == null ? ArenaStartPoint : (int)x["arena"]["point"]) - point)).Take(3).ToList();
+        var search = new JsonObject();
+        var list = new JsonArray();
+        foreach (var x in rivals)
+        {
+            var defence = Record(x)["defence"].AsObject();
+            string token = Guid.NewGuid().ToString("N");
+            search[(string)x["info"]["char_id"]] = token;
+            var target = x["info"].DeepClone().AsObject();
+            target["ally_formation"] = (string)defence["ally_formation"];
+            list.Add(new JsonObject { ["target_info"] = target, ["monster"] = TeamMonsters(x, defence), ["rank"] = ArenaRank(x), ["battle_point"] = BattlePoint(x, defence), ["random_str"] = token });
+        }
+        rec["search"] = search;
+        var reply = ArenaInfo(c);
+        foreach (var k in new[] { "attack", "defence", "today_reward" }) reply.Remove(k);
+        reply["rival"] = list;
+        return Ok(reply);
+    }
+
+    JsonNode ArenaStart(JsonObject c, string targetId, string token)
+    {
+        var rec = Record(c);
+        if ((string)rec["search"][targetId] != token || token == "" || FindChar(targetId) is not JsonObject target) return Error(501, "the opponent is no longer offered; search again");
+        if ((int)rec["limit"] <= 0) return Error(502, "no arena tickets left today");
+        if (TeamMonsters(c, rec["attack"].AsObject()).Count == 0) return Error(503, "the attack team is empty");
+        rec["limit"] = (int)rec["limit"] - 1;
+        rec["search"].AsObject().Remove(targetId);
+        rec["fight"] = new JsonObject { ["target_id"] = targetId, ["random_str"] = token };
+        return Ok(new JsonObject { ["arena_limit"] = (int)rec["limit"], ["history_str"] = new JsonObject { ["char_info"] = TeamView(c, "attack"), ["target_info"] = TeamView(target, "defence") } });
+    }
+
+    /// <summary>The fight's result: points and ranks of both sides, gold for a win, a record in both histories (the defender's
+    /// with a defence reward when it held), and the daily quests.</summary>
+    JsonNode ArenaEnd(JsonObject c, string targetId, string token, bool win)
+    {
+        var rec = Record(c);
+        if (rec["fight"] is not JsonObject fight || (string)fight["target_id"] != targetId || (string)fight["random_str"] != token || FindChar(targetId) is not JsonObject target)
+            return Error(504, "no such arena fight");
+        rec.Remove("fight");
+        var other = Record(target);
+        int before = ArenaRank(c);
+        JsonObject mine = TeamView(c, "attack"), theirs = TeamView(target, "defence");
+        rec["point"] = Math.Max(0, (int)rec["point"] + (win ? ArenaWinPoint : -ArenaLosePoint));
+        other["point"] = Math.Max(0, (int)other["point"] + (win ? -ArenaLosePoint : ArenaLosePoint));
+        if (win) c["info"]["gold"] = (int)c["info"]["gold"] + ArenaWinGold;
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        JsonObject Entry(bool result, JsonObject me, JsonObject them, string reward) => new()
+        { ["history_id"] = "h" + nextId++, ["battle_result"] = result, ["created"] = now, ["char_info"] = me.DeepClone(), ["target_info"] = them.DeepClone(), ["reward"] = new JsonObject { ["reward_id"] = reward } };
+        rec["history"].AsArray().Insert(0, Entry(win, mine, theirs, ""));
+        other["history"].AsArray().Insert(0, Entry(!win, theirs, mine, win ? "" : "Gold"));
+        QuestEvent(c, "ArenaClear");
+        var reply = ArenaInfo(c);
+        foreach (var k in new[] { "attack", "defence", "today_reward", "rank" }) reply.Remove(k);
+        reply["before_rank"] = before;
+        reply["after_rank"] = ArenaRank(c);
+        reply["gold"] = (int)c["info"]["gold"];
+        reply["quest_list"] = Quests(c).DeepClone();
+        return Ok(reply);
     }
 }

@@ -80,7 +80,7 @@ namespace UnityEngine
     // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
     internal static class Placeholders
     {
-        const int MaxDepth = 3;
+        const int MaxDepth = 4;
         static Dictionary<string, Type> scripts;
         static int assemblyCount;
 
@@ -117,12 +117,16 @@ namespace UnityEngine
         }
         internal static Component Make(GameObject go, Type type)
         {
-            if (!Makeable(type)) return null;
+            if (!Makeable(type) || Extended(type)) return null;
             Component c = go.AddRaw(type);
             Fill(c, go.transform, go.placeholder);
             EngineLoop.Refresh(go);
             return c;
         }
+        // A game script that other game scripts extend (a Panel) is not made when asked for: which of them the missing
+        // asset carries is unknown.
+        static bool Extended(Type t) => t.Assembly.GetName().Name == "Assembly-CSharp" && Script(t.Name) != null
+            && scripts.Values.Any(x => x != t && x.IsSubclassOf(t));
         static bool Makeable(Type t) => t != null && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform)
             && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour);
 
