@@ -29,7 +29,7 @@ public static class Program
             Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei");
             Root("ChatObject").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene));
         EngineLoop.RegisterScene("Worldmap", () => { Cameras(); StageSlots(); Root("Unitparty"); }, typeof(WorldmapScene));
-        EngineLoop.RegisterScene("Arena", Cameras, typeof(ArenaScene));
+        EngineLoop.RegisterScene("Arena", () => { Cameras(); Root("Unitparty"); }, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));
         EngineLoop.RegisterScene("Crusade", Cameras, typeof(CrusaderScene));
         EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); }, typeof(CrusaderBattleScene));
