@@ -128,7 +128,7 @@ namespace UnityEngine
         }
         internal static Component Make(GameObject go, Type type)
         {
-            if (!Makeable(type) || Extended(type)) return null;
+            if (!Makeable(type)) return null;
             // The missing asset holds one script: one made earlier when a base class of it was asked for stood for it.
             foreach (Component old in go.components.Where(o => o.made && type.IsSubclassOf(o.GetType())).ToList()) EngineLoop.DestroyNow(old);
             Component c = go.AddRaw(type);
@@ -137,10 +137,6 @@ namespace UnityEngine
             EngineLoop.Refresh(go);
             return c;
         }
-        // A game script that other game scripts extend (a Panel) is not made when asked for: which of them the missing
-        // asset carries is unknown.
-        static bool Extended(Type t) => t.Assembly.GetName().Name == "Assembly-CSharp" && Script(t.Name) != null
-            && scripts.Values.Any(x => x != t && x.IsSubclassOf(t));
         static bool Makeable(Type t) => t != null && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform)
             && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour);
 
