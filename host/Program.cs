@@ -30,8 +30,8 @@ public static class Program
         EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); }, typeof(CrusaderBattleScene));
         EngineLoop.RegisterScene("Labyrinth", Cameras, typeof(LabyrinthScene));
         EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle"); }, typeof(LabyrinthBattleScene));
-        EngineLoop.RegisterScene("GuildRaid", Cameras, typeof(GuildRaidScene));
-        EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle"); }, typeof(GuildRaidBattleScene));
+        EngineLoop.RegisterScene("GuildRaid", () => { Cameras(); Root("Unitparty"); }, typeof(GuildRaidScene));
+        EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle", "BossBattle"); }, typeof(GuildRaidBattleScene));
         EngineLoop.RegisterScene("Farm", Cameras, typeof(FarmScene));
         EngineLoop.RegisterScene("GachaEffect", Cameras, typeof(GachaEffectScene));
         EngineLoop.RegisterScene("Tutorial", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); }, typeof(TutorialScene));

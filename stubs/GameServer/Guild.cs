@@ -268,9 +268,140 @@ public sealed partial class Server
         return vip;
     }
 
+    /// <summary>A guild's round of a raid: open until its reset, the damage dealt by each member, who took the reward.</summary>
+    sealed class RaidState
+    {
+        public long Reset;
+        public readonly Dictionary<string, int> Damage = new();
+        public readonly HashSet<string> Rewarded = new();
+        public readonly Dictionary<string, string> Fights = new();   // char_id -> the token of the fight under way
+    }
+
+    const int RaidTries = 3;   // a member's fights a day in each raid
+    readonly Dictionary<(string, string), RaidState> raids = new();
+    readonly Random random = new();
+
+    static JsonObject RaidRow(JsonArray table, string id) => table.FirstOrDefault(x => (string)x["Id"] == id) as JsonObject;
+    RaidState Raid(GuildState g, string id)
+    {
+        if (raids.TryGetValue((g.Id, id), out var s) && s.Reset <= Now) raids.Remove((g.Id, id));
+        return raids.GetValueOrDefault((g.Id, id));
+    }
+    static int Hp(JsonObject row) => (int)row["Boss"]["Hp"];
+    static int Left(JsonObject row, RaidState s) => Hp(row) - s.Damage.Values.Sum();
+    int Tries(JsonObject c, string id) => RaidTries - ((int?)c["raid_" + id + "_" + Today] ?? 0);
+
+    JsonArray RaidCounts(JsonObject c, GuildState g) => new(Table("GuildRaidInfoList").Select(x => (JsonNode)new JsonObject
+    {
+        ["raid_id"] = (string)x["Id"], ["count"] = Tries(c, (string)x["Id"]), ["max_count"] = RaidTries,
+        ["reward_reset_time"] = Raid(g, (string)x["Id"])?.Reset ?? 0, ["damage"] = Raid(g, (string)x["Id"])?.Damage.GetValueOrDefault((string)c["info"]["char_id"]) ?? 0,
+    }).ToArray());
+
     void AddGuildRaidRoutes()
     {
-        routes["/guild_raid_reward"] = InGuild((r, c, g) => Ok());
+        routes["/guild_raid_list"] = InGuild((r, c, g) => Ok(new JsonObject
+        {
+            ["guild_raid_count"] = RaidCounts(c, g),
+            ["raid_list"] = new JsonArray(Table("GuildRaidInfoList").Select(x =>
+            {
+                var s = Raid(g, (string)x["Id"]);
+                int left = s == null ? Hp((JsonObject)x) : Left((JsonObject)x, s);
+                return (JsonNode)new JsonObject { ["raid_id"] = (string)x["Id"], ["is_open"] = s != null, ["reset_time"] = (s?.Reset ?? 0).ToString(), ["re_hp"] = left <= 0 ? -1 : left };
+            }).ToArray()),
+        }));
+        routes["/guild_raid_info"] = InGuild((r, c, g) =>
+        {
+            var row = RaidRow(Table("GuildRaidInfoList"), r["raid_id"]);
+            if (row == null) return Error(430, "no such raid");
+            var s = Raid(g, r["raid_id"]);
+            int damage = s?.Damage.Values.Sum() ?? 0;
+            string reset = (s?.Reset ?? 0).ToString();
+            return Ok(new JsonObject
+            {
+                ["guild_info"] = new JsonObject
+                {
+                    ["guild_id"] = g.Id, ["damage"] = damage, ["raid_id"] = r["raid_id"], ["is_open"] = s != null, ["reset_time"] = reset,
+                    ["guild_rank"] = 1 + guilds.Count(o => o != g && (Raid(o, r["raid_id"])?.Damage.Values.Sum() ?? 0) > damage),
+                },
+                ["boss_info"] = new JsonObject { ["Hp"] = Hp(row), ["re_hp"] = Hp(row) - damage, ["reset_time"] = reset },
+            });
+        });
+        // Opening a raid: the master's or a vice-master's, paid in guild points; it runs ResetDay days, to ResetTime o'clock.
+        routes["/guild_raid_open"] = InGuild((r, c, g) =>
+        {
+            var row = RaidRow(Table("GuildRaidInfoList"), r["raid_id"]);
+            if (row == null) return Error(430, "no such raid");
+            if (Grade(g, c) == "Normal") return Error(414, "only the master or vice-master may");
+            if ((string)row["Limit"] == "GuildLevel" && g.Level < (int)row["LimitValue"]) return Error(431, "the guild's level is too low");
+            if (Raid(g, r["raid_id"]) != null) return Error(432, "the raid is already open");
+            if (g.Point < (int)row["ReqGuildPoint"]) return Error(422, "not enough guild points");
+            g.Point -= (int)row["ReqGuildPoint"];
+            var boss = row["Boss"];
+            raids[(g.Id, r["raid_id"])] = new RaidState { Reset = new DateTimeOffset(DateTime.Today.AddDays((int)boss["ResetDay"]).AddHours((int)boss["ResetTime"])).ToUnixTimeSeconds() };
+            return Ok(new JsonObject { ["point"] = g.Point, ["guild_raid_count"] = RaidCounts(c, g) });
+        });
+        // A fight: one of the day's tries; the boss as it is now, with what the boss has left of its hp.
+        routes["/guild_raid_start"] = InGuild((r, c, g) =>
+        {
+            var row = RaidRow(Table("GuildRaidInfoList"), r["raid_id"]);
+            var s = row == null ? null : Raid(g, r["raid_id"]);
+            if (s == null) return Error(433, "the raid is not open");
+            if (Left(row, s) <= 0) return Error(434, "the boss has fallen");
+            if (Tries(c, r["raid_id"]) <= 0) return Error(435, "no tries left today");
+            c["raid_" + r["raid_id"] + "_" + Today] = RaidTries - Tries(c, r["raid_id"]) + 1;
+            string token = random.Next().ToString("x8");
+            s.Fights[(string)c["info"]["char_id"]] = token;
+            var boss = row["Boss"];
+            int level = (int)boss["Level"];
+            return Ok(new JsonObject
+            {
+                ["name"] = (string)row["Name"], ["random_str"] = token,
+                ["boss_battle_data"] = new JsonObject
+                {
+                    ["boss"] = true, ["boss_scale"] = (double)boss["BossScale"],
+                    ["monster"] = new JsonObject
+                    {
+                        ["id"] = (string)boss["Id"], ["grade"] = (int)boss["Grade"], ["level"] = level, ["attack"] = (int)(10 * level * (double)boss["Attack"]),
+                        ["defence"] = 5 * level, ["hp"] = Left(row, s), ["evade"] = 0, ["cri"] = 0, ["cri_dmg"] = 0, ["battle_point"] = 0,
+                    },
+                },
+            });
+        });
+        // A fight's end: its damage, up to what the boss had left, goes on the guild's gauge once.
+        routes["/guild_raid_end"] = InGuild((r, c, g) =>
+        {
+            var row = RaidRow(Table("GuildRaidInfoList"), r["raid_id"]);
+            var s = row == null ? null : Raid(g, r["raid_id"]);
+            string me = (string)c["info"]["char_id"];
+            if (s == null || !s.Fights.TryGetValue(me, out string token) || token != r["random_str"]) return Error(436, "no such fight");
+            if (!int.TryParse(r["damage"], out int damage) || damage < 0) return Error(437, "a wrong damage");
+            s.Fights.Remove(me);
+            damage = Math.Min(damage, Math.Max(0, Left(row, s)));
+            s.Damage[me] = s.Damage.GetValueOrDefault(me) + damage;
+            return Ok(new JsonObject { ["damage"] = damage, ["re_hp"] = Left(row, s) });
+        });
+        // Once the boss has fallen, each member who fought takes the kill rewards and the highest damage reward the guild reached, once.
+        routes["/guild_raid_reward"] = InGuild((r, c, g) =>
+        {
+            string me = (string)c["info"]["char_id"];
+            var data = new JsonObject();
+            foreach (JsonObject row in Table("GuildRaidInfoList").Cast<JsonObject>())
+            {
+                var s = Raid(g, (string)row["Id"]);
+                if (s == null || Left(row, s) > 0 || s.Damage.GetValueOrDefault(me) == 0 || !s.Rewarded.Add(me)) continue;
+                var tier = Table("GuildRaidRewardInfoList").Where(x => ((string)x["Id"]).Contains((string)row["Id"]) && (string)x["Type"] == "Damage" && (int)x["Rank"]["Min"] <= Hp(row))
+                    .OrderBy(x => (int)x["Rank"]["Min"]).LastOrDefault();
+                foreach (var give in (row["KillRewards"] as JsonArray ?? new JsonArray()).Concat(tier?["Reward"] as JsonArray ?? new JsonArray()))
+                {
+                    string field = ((string)give["RewardType"]).ToLowerInvariant();
+                    if (field != "gold" && field != "crystal") continue;
+                    c["info"][field] = (int)c["info"][field] + (int)give["Count"];
+                    data[field] = (int)c["info"][field];
+                }
+            }
+            data["guild_raid_count"] = RaidCounts(c, g);
+            return Ok(data);
+        });
     }
 
     partial void AddGuildLobbyRoutes()

@@ -119,6 +119,10 @@ namespace UnityEngine
         {
             if (!Makeable(type)) return null;
             Component c = go.AddRaw(type);
+            // Asked for after a base class of it was made (GetComponent<Panel>, then <DungeonPanel>): the asset's one component is
+            // the derived one, so the base class's askers find it first from now on.
+            int at = go.components.FindIndex(o => o != c && o.GetType().IsAssignableFrom(type));
+            if (at >= 0) { go.components.Remove(c); go.components.Insert(at, c); }
             Fill(c, go.transform, go.placeholder);
             EngineLoop.Refresh(go);
             return c;

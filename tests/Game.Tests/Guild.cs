@@ -270,4 +270,70 @@ public class Guild
             Assert.Equal(gold + 100, PlayerHeros.Gold);
         });
     }
+
+    [Fact]
+    public void ARaidOpenedForGuildPointsIsEnteredWithAPartyAndWhenTheBossFallsEachFighterIsRewardedOnce()
+    {
+        using var device = new Device();
+        Found(device);
+        device.Run(game =>
+        {
+            Login(game, "bob");
+            PopGuildSupport.pop(GuildManager._myGuildInfo.char_id).onClickFree();
+            game.Wait(() => game.Reply("/guild_cheer") != null, "the cheer never answered");
+        });
+        device.Run(game =>
+        {
+            Login(game, "alice");
+            Open(game);
+            Slot(game, "길드레이드");
+            game.Wait(() => Object.FindObjectsOfType<GuildRaidSlot>().Length == 2, "the raids were never listed");
+            Object.FindObjectsOfType<GuildRaidSlot>().First(s => s._lblName.text == "Earth Golem Raid").OnClickChallenge();
+            game.Wait(() => Object.FindObjectOfType<PopRaid>() != null, "the raid's popup never opened");
+            Object.FindObjectOfType<PopRaid>().OnBtnChallenge();
+            Assert.Equal(LocalizeManager.Translate("길드 {0}레벨 이상 도전 가능.", 2), Message(game));
+            Object.FindObjectOfType<PopRaid>().OnBtnClose();
+            game.Until(() => false, 2);
+
+            Object.FindObjectsOfType<GuildRaidSlot>().First(s => s._lblName.text == "Goblin King Raid").OnClickChallenge();
+            game.Wait(() => Object.FindObjectOfType<PopRaid>() != null, "the raid's popup never opened");
+            Object.FindObjectOfType<PopRaid>().OnBtnChallenge();
+            game.Wait(() => game.Reply("/guild_raid_open") != null && game.Reply("/guild_raid_info").Contains("\"is_open\":true"), "the raid never opened");
+            game.Until(() => false, 5);
+            Assert.Equal(0, GuildManager._myGuildInfo.point);
+            Object.FindObjectOfType<PopRaid>().OnBtnChallenge();
+            game.Wait(() => PopGuildRaidParty.g_Inst != null, "the raid's party never opened", 300);
+            game.Until(() => false, 10);
+            PopGuildRaidParty.g_Inst.OnClickEnter();
+            Assert.Equal(LocalizeManager.Translate("먼저 진형을 편성하셔야 합니다."), Message(game));
+            PopGuildRaidParty.g_Inst.AddParty(PlayerHeros.Player, 0);
+            PopGuildRaidParty.g_Inst.OnClickEnter();
+            game.Wait(() => Application.loadedLevelName == "GuildRaidBattle", "the raid's fight never loaded", 300);
+            Assert.Equal("Goblin King Raid", GuildRaidManager.RaidName);
+            Assert.Equal(1000, GuildRaidManager.RivalBattleTeamInfo.group[0].Status.MaxHP);
+
+            // The fight's end as GuildRaidBattleScene.GuildRaidEnd reports it: the damage, once for the fight's token.
+            int ended = -1, again = -1;
+            ClientNet.webServer.REQ_GuildRaidEnd(GuildRaidManager.RaidId, "1200", GuildRaidManager.RandomStr, (rcode, data) => ended = rcode);
+            game.Wait(() => ended >= 0, "the fight's end never answered");
+            Assert.Contains("\"re_hp\":0", game.Reply("/guild_raid_end"));
+            ClientNet.webServer.REQ_GuildRaidEnd(GuildRaidManager.RaidId, "1200", GuildRaidManager.RandomStr, (rcode, data) => again = rcode);
+            game.Wait(() => again >= 0, "the second end never answered");
+            Assert.Equal((0, 436), (ended, again));
+        });
+        device.Run(game =>
+        {
+            Login(game, "alice");
+            int crystal = PlayerHeros.Crystal;
+            Open(game);
+            game.Wait(() => game.Reply("/guild_raid_reward") != null, "the raid reward was never asked for");
+            game.Until(() => false, 10);
+            Assert.Equal(crystal + 50 + 20, PlayerHeros.Crystal);
+            Object.FindObjectOfType<GuildPop>().OnClickClose();
+            game.Until(() => false, 5);
+            Open(game);
+            game.Until(() => false, 10);
+            Assert.Equal(crystal + 70, PlayerHeros.Crystal);
+        });
+    }
 }
