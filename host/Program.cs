@@ -2,7 +2,8 @@
 // registers the scene list (scene name to the root components its scene holds), loads "Login" and runs the
 // frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
 // commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
-//   tap <object> [method] [button]   sends the method (default OnClick) to the object, as a button wired to it would
+//   tap <object>[#n] [method] [button]   sends the method (default OnClick) to the object (the n-th of that name), as a
+//                           button wired to it would; a button named under the object is pressed and handed to the method
 //   type <object> <text>    types the text into the object's UIInput
 //   wait <text>             waits (up to 20 s) until the game logs a line holding the text
 //   list                    lists the active objects
@@ -96,7 +97,10 @@ public static class Program
     {
         string[] w = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         if (w.Length == 0) return true;
-        GameObject target = w.Length > 1 ? GameObject.Find(w[1]) : null;
+        // <object>#n is the n-th active object of that name (list order), where several share it.
+        string[] at = w.Length > 1 ? w[1].Split('#') : null;
+        GameObject target = at == null ? null : at.Length > 1 && int.TryParse(at[1], out int n)
+            ? EngineLoop.AllObjects.Where(g => g.activeInHierarchy && g.name == at[0]).Skip(n - 1).FirstOrDefault() : GameObject.Find(w[1]);
         switch (w[0])
         {
             case "tap":
