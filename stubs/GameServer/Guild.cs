@@ -439,7 +439,7 @@ public sealed partial class Server
         lobbyRoutes["chat.chatHandler.chatTo"] = (p, b) =>
         {
             if ((string)b["type"] != "2") return chat(p, b);
-            if (!guildChat.TryGetValue(p, out string gid)) return Error(410, "you are in no guild chat");
+            if (!guildChat.TryGetValue(p, out string gid) || (string)FindChar(p.CharId)?["guild_id"] != gid) return Error(410, "you are in no guild chat");
             var data = new JsonObject { ["msg"] = (string)b["message"], ["char_id"] = p.CharId, ["nick_name"] = p.NickName, ["type"] = "2" };
             foreach (var o in guildChat.Where(x => x.Value == gid && peers.Contains(x.Key))) o.Key.Push("onChatTo", new JsonObject { ["data"] = data.DeepClone() });
             return Ok();

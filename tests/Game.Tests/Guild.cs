@@ -221,6 +221,39 @@ public class Guild
     }
 
     [Fact]
+    public void OnlyTheMasterAppointsAViceMasterAndHandsTheGuildOver()
+    {
+        using var device = new Device();
+        Found(device);
+        device.Run(game =>
+        {
+            Login(game, "alice");
+            Open(game);
+            Slot(game, "길드원");
+            string bob = GuildManager.guild_people_list.First(m => m.grade == "Normal").char_id;
+            PopManageGuild.pop(GuildManager.GetGuildMemberInfo(bob)).OnClickAppoint();
+            game.Wait(() => game.Reply("/guild_vice_master") != null, "the appointment never answered");
+            game.Until(() => false, 5);
+            Assert.Equal("ViceMaster", GuildManager.GetGuildMemberInfo(bob).grade);
+            PopManageGuild.pop(GuildManager.GetGuildMemberInfo(bob)).OnClickDelegate();
+            game.Wait(() => game.Reply("/guild_master") != null, "the hand-over never answered");
+            game.Until(() => false, 5);
+            Assert.Equal(("Master", "Normal"), (GuildManager.GetGuildMemberInfo(bob).grade, GuildManager.GetGuildMemberInfo(Id(game)).grade));
+
+            PopManageGuild.pop(GuildManager.GetGuildMemberInfo(bob)).OnClickAppoint();
+            game.Wait(() => game.Reply("/guild_vice_master_remove") != null, "the removal never answered");
+            game.Until(() => false, 5);
+            Assert.Equal("only the master may", Message(game));
+            Assert.Equal("Master", GuildManager.GetGuildMemberInfo(bob).grade);
+        });
+        device.Run(game =>
+        {
+            Login(game, "bob");
+            Assert.Equal(Id(game), GuildManager._myGuildInfo.char_id);
+        });
+    }
+
+    [Fact]
     public void CheersGiveStaminaAndGuildPointsThatPayForTheLevelAndTheBuffWhichOnlyTheMasterMayBuy()
     {
         using var device = new Device();
@@ -334,6 +367,17 @@ public class Guild
             Open(game);
             game.Until(() => false, 10);
             Assert.Equal(crystal + 70, PlayerHeros.Crystal);
+
+            // The crystals pay for the buff research, and the buff is in force.
+            Slot(game, "길드버프");
+            var buff = GuildManager._myGuildInfo.buff_list.First(b => b.id == "Attack");
+            var research = NGUIScene.AddChild("Prefabs/UI/lobby/Guild/PopGuildBuffResearch", false).GetComponent<PopGuildBuffResearch>();
+            research.SetData(buff);
+            research.OnCrystalOK();
+            game.Wait(() => game.Reply("/guild_buff") != null, "the research never answered");
+            game.Until(() => false, 5);
+            Assert.Equal(crystal + 70 - 10, PlayerHeros.Crystal);
+            Assert.Equal(2f, GuildManager._myGuildInfo.GetBuff("Attack").value);
         });
     }
 }
