@@ -254,6 +254,34 @@ public class Guild
     }
 
     [Fact]
+    public void AMemberLeavesAndTheMasterDisbandsTheGuild()
+    {
+        using var device = new Device();
+        Found(device);
+        device.Run(game =>
+        {
+            Login(game, "bob");
+            Open(game);
+            UI_Utill.GetComponentFromRoot<GuildInfo>().OnClickExit();
+            Ok(game, "/guild_exit");
+            Assert.Null(GuildManager._myGuildInfo);
+            Assert.True(game.Logged("REQ_GuildLeave " + Id(game)));
+        });
+        device.Run(game =>
+        {
+            Login(game, "alice");
+            Assert.Equal(1, GuildManager._myGuildInfo.people);
+            Open(game);
+            UI_Utill.GetComponentFromRoot<GuildInfo>().OnClickExit();
+            Ok(game, "/guild_gone");
+            Assert.Null(GuildManager._myGuildInfo);
+            Press(game, "GuildPop", "OnClickGuildList", "checkGuildList");
+            game.Wait(() => game.Reply("/guild_list") != null, "the ranking never answered");
+            Assert.Contains("\"guild_list\":[]", game.Reply("/guild_list"));
+        });
+    }
+
+    [Fact]
     public void CheersGiveStaminaAndGuildPointsThatPayForTheLevelAndTheBuffWhichOnlyTheMasterMayBuy()
     {
         using var device = new Device();
