@@ -9,7 +9,10 @@ public static class Program
     public static void Main(string[] args)
     {
         int port = args.Length > 0 && int.TryParse(args[0], out int p) ? p : 18080;
-        using var server = new Server(port, Path.Combine(AppContext.BaseDirectory, "patch"));
+        string patch = Path.Combine(AppContext.BaseDirectory, "patch");
+        using var server = new Server(port, patch);
+        // The game data's version follows its content, so a copy that the game downloaded before a change is fetched anew.
+        server.ClientDataNumber = (File.ReadAllBytes(Path.Combine(patch, "client_game_data.json")).Aggregate(17, (h, b) => unchecked(h * 31 + b)) & 0x7fffffff) % 100000 + 1;
         for (int i = 0; i < args.Length - 1; i++) if (args[i] == "--gm") server.GameMasters.Add(args[i + 1]);
         server.Start();
         Console.WriteLine($"game server stand-in: web http://127.0.0.1:{server.Port}/  lobby 127.0.0.1:{server.LobbyPort}  (Ctrl+C quits)");
