@@ -284,7 +284,7 @@ public sealed partial class Server
     static JsonObject RaidRow(JsonArray table, string id) => table.FirstOrDefault(x => (string)x["Id"] == id) as JsonObject;
     RaidState Raid(GuildState g, string id)
     {
-        if (raids.TryGetValue((g.Id, id), out var s) && s.Reset <= Now) raids.Remove((g.Id, id));
+        if (raids.TryGetValue((g.Id, id), out var s) && s.Reset <= NowSeconds) raids.Remove((g.Id, id));
         return raids.GetValueOrDefault((g.Id, id));
     }
     static int Hp(JsonObject row) => (int)row["Boss"]["Hp"];
