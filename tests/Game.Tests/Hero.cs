@@ -204,8 +204,10 @@ public class Hero
             game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
             game.Tap("LobbyMain", "OnClick_MyBag");
             game.Tap("PopPartyManager", "OnClick_TabSkills");
+            // The skills tab's own list (the hero info beside it holds a list of its own).
+            GameObject tab = Object.FindObjectOfType<PopPartyManager>()._tabSkill;
             SkillSlot[] slots = null;
-            game.Wait(() => (slots = Object.FindObjectsOfType<SkillSlot>().Where(s => s._itm != null && s._icon != null).ToArray()).Length == 3, "the skill list never showed");
+            game.Wait(() => (slots = tab.GetComponentsInChildren<SkillSlot>().Where(s => s._itm != null && s._icon != null).ToArray()).Length == 3, "the skill list never showed");
             SkillSlot first = slots.Single(s => s._itm.Id == "Gunner_Skill_01"), second = slots.Single(s => s._itm.Id == "Gunner_Skill_02");
             Assert.Equal(0, second._itm.SkillLv);
             game.Wait(() => game.Reply("/month_reward")?.Contains("\"gold\":" + PlayerHeros.Gold + "}") == true, "the day's reward never came");

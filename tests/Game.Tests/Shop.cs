@@ -48,10 +48,28 @@ public class Shop
     /// <summary>The level 1 reward from the event popup's level tab: 100 crystals and 1000 gold.</summary>
     static void LevelOneReward(Game game)
     {
+        int crystal = PlayerHeros.Crystal;
         EventTab(game, "OnClickLevelUp");
         game.Wait(() => Object.FindObjectOfType<LevelUpSlot>() is LevelUpSlot s && s._info != null && s._info.Level == 1, "no level 1 slot");
         Object.FindObjectOfType<LevelUpSlot>().onClickReward();
-        game.Wait(() => PlayerHeros.Crystal == 100, "the level reward never came");
+        game.Wait(() => PlayerHeros.Crystal == crystal + 100, "the level reward never came");
+    }
+
+    /// <summary>Spends the crystals on stamina, a buy at a time (its message closed), till fewer than the count are left.</summary>
+    static void SpendCrystalsBelow(Game game, int count)
+    {
+        var stamina = ProductData.GetProductBySubID("ProductStamina_1");
+        while (PlayerHeros.Crystal >= count)
+        {
+            int crystal = PlayerHeros.Crystal, rcode = -1;
+            var shown = Object.FindObjectsOfType<popMsgBox>();
+            popMsgBox done = null;
+            BuyingUtill.BuyProductNoPop(stamina, "", (r, d) => rcode = r);
+            game.Wait(() => rcode != -1, "no reply");
+            Assert.Equal(0, rcode);
+            game.Wait(() => PlayerHeros.Crystal == crystal - (int)stamina.Price && (done = Object.FindObjectsOfType<popMsgBox>().Except(shown).FirstOrDefault()) != null, "the stamina's price was not taken");
+            done.gameObject.SendMessage("OnOK");
+        }
     }
 
     [Fact]
@@ -61,6 +79,7 @@ public class Shop
         device.Run(game =>
         {
             InLobby(game, "shopper");
+            int crystal = PlayerHeros.Crystal;
             LevelOneReward(game);
             Object.Destroy(Object.FindObjectOfType<PopEvent>().gameObject);
             game.Tap("LobbyMain", "OnClick_Shop");
@@ -71,18 +90,19 @@ public class Shop
             game.Tap("BtnProduct(Clone)", "OnClickBuy");
             game.Popup.gameObject.SendMessage("OnOK");
             game.Wait(() => game.Popup != null && game.Popup._msg.text == LocalizeManager.Translate("결제 실패"), "no payment failure");
-            Assert.Equal(100, PlayerHeros.Crystal);
+            Assert.Equal(crystal + 100, PlayerHeros.Crystal);
             game.Popup.gameObject.SendMessage("OnOK");
 
             game.Tap("PopShop_b", "OnClickVIP");
             game.Until(() => false, 3);
             game.Tap("BtnProduct(Clone)", "OnClickBuy");
             Assert.Contains("\"rcode\":0", Confirm(game, "/product_buy"));
-            game.Wait(() => PlayerHeros.Crystal == 0, "the buff's price was not taken");
+            game.Wait(() => PlayerHeros.Crystal == crystal, "the buff's price was not taken");
             Assert.InRange(BuffManager.GetBuffinfo("VIPBuff").prog_time, 24 * 3600 - 60, 24 * 3600);
             Assert.True(VIP_Manager.stamina_buy_count > 0);
 
             game.Popup.gameObject.SendMessage("OnOK");
+            SpendCrystalsBelow(game, (int)ProductData.GetProductBySubID("ProductStamina_1").Price);
             game.Tap("PopShop_b", "OnClickStamina");
             game.Until(() => false, 3);
             int stamina = PlayerHeros.CurStamina;
@@ -102,7 +122,7 @@ public class Shop
             InLobby(game, "runner");
             LevelOneReward(game);
             var price = ProductData.GetProductBySubID("ProductStamina_1");
-            int stamina = PlayerHeros.CurStamina, rcode = -1;
+            int stamina = PlayerHeros.CurStamina, crystal = PlayerHeros.Crystal, rcode = -1;
             for (int i = 1; i <= 4; i++)
             {
                 rcode = -1;
@@ -111,7 +131,7 @@ public class Shop
                 Assert.Equal(i <= VipInfoData.GetData(0).StaminaBuyCount ? 0 : 403, rcode);
             }
             Assert.Equal(stamina + 90, PlayerHeros.CurStamina);
-            Assert.Equal(70, PlayerHeros.Crystal);
+            Assert.Equal(crystal - 30, PlayerHeros.Crystal);
             Assert.Equal(0, VIP_Manager.stamina_buy_count);
         });
     }
@@ -139,6 +159,7 @@ public class Shop
             game.Wait(() => rcode != -1, "no reply");
             Assert.Equal(403, rcode);
 
+            SpendCrystalsBelow(game, (int)ProductData.GetProductBySubID("ProductResetStore_1").Price);
             Object.FindObjectOfType<PopShopItem>().OnClickRefresh();
             game.Wait(() => Object.FindObjectOfType<popShopRefresh>() != null, "no refresh popup");
             Object.FindObjectOfType<popShopRefresh>().OnOK();
@@ -147,10 +168,11 @@ public class Shop
 
             // With crystals the refresh draws six new slots, none sold.
             LevelOneReward(game);
+            int crystal = PlayerHeros.Crystal;
             Object.FindObjectOfType<PopShopItem>().OnClickRefresh();
             game.Wait(() => Object.FindObjectOfType<popShopRefresh>() != null, "no refresh popup");
             Object.FindObjectOfType<popShopRefresh>().OnOK();
-            game.Wait(() => game.Reply("/store_reset").Contains("\"crystal\":80"), "the refresh's price was not taken");
+            game.Wait(() => game.Reply("/store_reset").Contains("\"crystal\":" + (crystal - 20) + ","), "the refresh's price was not taken");
             game.Wait(() => Object.FindObjectsOfType<BtnItem>().Count(b => b._json != null && b._json["count"].n > 0) == 6, "no new slots");
         });
     }
