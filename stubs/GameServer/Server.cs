@@ -106,6 +106,7 @@ public sealed partial class Server : IDisposable
             }
         req.Session = ctx.Request.Cookies["connect.sid"]?.Value;
         JsonNode reply;
+        string text;
         lock (gate)
         {
             if (req.Session == null || !sessions.ContainsKey(req.Session))
@@ -116,9 +117,10 @@ public sealed partial class Server : IDisposable
             }
             req.Account = sessions[req.Session];
             reply = routes.TryGetValue(path, out var handler) ? handler(req) : Error(404, "unknown route " + path);
+            // Logged under the lock, so the log keeps the order in which the replies were made.
+            text = reply.ToJsonString();
+            Log($"[server] {path} -> {(text.Length > 200 ? text[..200] + "..." : text)}");
         }
-        string text = reply.ToJsonString();
-        Log($"[server] {path} -> {(text.Length > 200 ? text[..200] + "..." : text)}");
         return text;
     }
 

@@ -20,7 +20,7 @@ public class QuestArena
     static void TalkAndPress(Game game, string route)
     {
         game.Wait(() => !AutoFade.isFading, "the fade never ended");
-        game.Tap("NpcTalkBtn", "OnClick");
+        game.Tap("NpcTalkBtn/UIButton", "OnClick");
         // The screen takes no touch while it fades.
         game.Wait(() => Object.FindObjectOfType<NPCDialogBox>() != null && !AutoFade.isFading, "the NPC's dialog never opened");
         game.Tap("NPCDialogBox", "OnClick_Func1");

@@ -224,6 +224,7 @@ public class Town
             int crystal = PlayerHeros.Crystal;
             ClientNet.webServer.REQ_CrystalUse("Friend", carol);
             game.Wait(() => game.Reply("/crystal_use") == $"{{\"rcode\":0,\"data\":{{\"crystal\":{crystal - 1}}}}}", "the friend's call took no crystal");
+            for (int i = 0; i < 5 && game.Popup != null; i++) { game.Popup.OnOK(); game.Until(() => false, 2); }
             pop.SetData();
             Friend_Slot slot = null;
             game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "carol is not in the list");
