@@ -133,6 +133,10 @@ public class Town
             var post = Post(game);
             Assert.Equal(1, NotificationManager.notification.Count);
             game.Wait(() => game.Reply("/notification_read") == "{\"rcode\":0,\"data\":{}}", "the mail was never marked read");
+            // A gift can't be deleted before its gold is taken.
+            NotificationManager.DelNoti("n1");
+            game.Wait(() => game.Popup?._msg.text == "take the attachment first", "deleting the gift was not refused");
+            game.Popup.OnOK();
             int gold = PlayerHeros.Gold;
             post.OnClickReward();
             game.Wait(() => PlayerHeros.Gold == gold + 500, "the gold never came");
