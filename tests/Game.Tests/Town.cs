@@ -295,6 +295,8 @@ public class Town
             PlayerHeros.Player.MoveAndMenu(hero.gameObject);
             CharMenu menu = null;
             game.Wait(() => (menu = Object.FindObjectOfType<CharMenu>()) != null, "carol's menu never opened");
+            menu.OnClick_CharInfo();
+            Assert.StartsWith(" Lv.1 ", Object.FindObjectOfType<PopCharInfo>()._charInfo._labelClassLevel.text);
             menu.OnClick_AddFriend();
             game.Wait(() => game.Reply("/friend_request") == "{\"rcode\":0,\"data\":{}}", "the friend request was refused");
 
