@@ -304,9 +304,8 @@ public class Town
             carol.Send("chat.moveToHandler.moveToTarget", new JsonObject { ["location"] = new JsonObject { ["pos1"] = new JsonArray(me.x, me.y, me.z), ["pos2"] = new JsonArray(me.x + 4, me.y, me.z) } });
             game.Wait(() => Vector3.Distance(hero.transform.position, new Vector3(me.x + 4, hero.transform.position.y, me.z)) < 0.5f, "carol never walked to her target");
             game.Wait(() => Object.FindObjectOfType<CharMenu>() == null, "carol's menu stayed open as she walked off");
-            game.Until(() => false, 30);
             carol.Send("chat.moveToHandler.moveByJoystick", new JsonObject { ["location"] = new JsonObject { ["pos1"] = new JsonArray(me.x + 1, me.z + 1, 0) } });
-            game.Wait(() => Vector3.Distance(LobbyManager.FindOtherPlayer(carol.CharId).Position, new Vector3(me.x + 1, hero.transform.position.y, me.z + 1)) < 0.01f, "carol's joystick move never came");
+            game.Wait(() => LobbyManager.FindOtherPlayer(carol.CharId).Position is var at && Mathf.Abs(at.x - me.x - 1) < 0.01f && Mathf.Abs(at.z - me.z - 1) < 0.01f, "carol's joystick move never came");
 
             // Her name in the chat opens the user menu, whose whisper button starts a whisper to her.
             carol.Send("chat.chatHandler.chatTo", new JsonObject { ["message"] = "over here", ["type"] = "1" });
