@@ -41,7 +41,8 @@ public sealed partial class Server
         routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = Shown(a).Count(m => !(bool)m["unread"]) }));
         routes["/notification"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = new JsonArray(Shown(a).Select(m => m.DeepClone()).ToArray()) }));
         routes["/game_notice_list"] = r => Authed(r, a => Ok(new JsonObject { ["notice_list"] = notices.DeepClone() }));
-        routes["/notification_read"] = r => Authed(r, a => MailOf(r, a, m => { m["unread"] = true; return Ok(); }));
+        // A taken mail may still be marked read: the game asks for both at once when a mail is opened and taken.
+        routes["/notification_read"] = r => Authed(r, a => MailOf(r, a, m => { m["unread"] = true; return Ok(); }, true));
         routes["/notification_reward"] = r => Authed(r, a => MailOf(r, a, m =>
         {
             if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
@@ -108,7 +109,7 @@ public sealed partial class Server
             if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
             if ((string)m["type"] != "Friend" || FindChar((string)m["sender_char_id"]) is not JsonObject from) return Error(401, "no such friend request");
             if (Friends(c).Count >= (int)c["info"]["max_friend"] || Friends(from).Count >= (int)from["info"]["max_friend"]) return Error(503, "the friend list is full");
-            MailBox(a).Remove(m);
+            m["taken"] = true;
             if (!Friends(c).Any(f => (string)f == (string)from["info"]["char_id"])) Friends(c).Add((string)from["info"]["char_id"]);
             if (!Friends(from).Any(f => (string)f == r["char_id"])) Friends(from).Add(r["char_id"]);
             return Ok(new JsonObject { ["info"] = from["info"].DeepClone() });
@@ -136,8 +137,8 @@ public sealed partial class Server
     }
 
     /// <summary>Runs the handler on the account's mail that the request names, or refuses an unknown one.</summary>
-    JsonNode MailOf(Request r, Account a, Func<JsonObject, JsonNode> handler) =>
-        Shown(a).FirstOrDefault(m => (string)m["notification_id"] == r["notification_id"]) is JsonObject m ? handler(m) : Error(401, "no such mail");
+    JsonNode MailOf(Request r, Account a, Func<JsonObject, JsonNode> handler, bool taken = false) =>
+        (taken ? MailBox(a) : Shown(a)).FirstOrDefault(m => (string)m["notification_id"] == r["notification_id"]) is JsonObject m ? handler(m) : Error(401, "no such mail");
 
     /// <summary>The character's friends' char ids.</summary>
     static JsonArray Friends(JsonObject c) => c["info"]["friend_list"] as JsonArray ?? (JsonArray)(c["info"]["friend_list"] = new JsonArray());
