@@ -6,7 +6,8 @@ namespace GameServer;
 
 public sealed partial class Server
 {
-    /// <summary>Each account's mail (by usn), taken attachments kept marked; the operators' notices, newest first.</summary>
+    /// <summary>Each account's mail (by usn): a mail out of the list (attachment taken, request accepted, or deleted) stays
+    /// marked "taken"; the operators' notices, newest first.</summary>
     readonly Dictionary<string, List<JsonObject>> mailBoxes = new();
     readonly JsonArray notices = new();
     int nextMail = 1;
@@ -41,7 +42,7 @@ public sealed partial class Server
         routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = Shown(a).Count(m => !(bool)m["unread"]) }));
         routes["/notification"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = new JsonArray(Shown(a).Select(m => m.DeepClone()).ToArray()) }));
         routes["/game_notice_list"] = r => Authed(r, a => Ok(new JsonObject { ["notice_list"] = notices.DeepClone() }));
-        // A taken mail may still be marked read: the game asks for both at once when a mail is opened and taken.
+        // A taken mail may still be marked read: the game asks for both at once when a mail is opened and taken or deleted.
         routes["/notification_read"] = r => Authed(r, a => MailOf(r, a, m => { m["unread"] = true; return Ok(); }, true));
         routes["/notification_reward"] = r => Authed(r, a => MailOf(r, a, m =>
         {
@@ -63,11 +64,11 @@ public sealed partial class Server
         });
         routes["/notification_del"] = r => Authed(r, a =>
         {
-            if (r["notification_id"] == "All") { MailBox(a).RemoveAll(m => (bool)m["taken"] || ((JsonObject)m["reward"]).Count == 0); return Ok(); }
+            if (r["notification_id"] == "All") { foreach (var m in Shown(a).Where(m => ((JsonObject)m["reward"]).Count == 0)) m["taken"] = true; return Ok(); }
             return MailOf(r, a, m =>
             {
                 if (((JsonObject)m["reward"]).Count > 0) return Error(404, "take the attachment first");
-                MailBox(a).Remove(m);
+                m["taken"] = true;
                 return Ok();
             });
         });
