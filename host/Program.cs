@@ -24,7 +24,7 @@ public static class Program
         EngineLoop.RegisterScene("Create", Cameras, typeof(NewCreateScene));
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
             Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger");
-            Root("ChatObject").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene));
+            Root("ChatObject").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene)); // the chat panel
         EngineLoop.RegisterScene("Worldmap", Cameras, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", Cameras, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));
@@ -52,7 +52,7 @@ public static class Program
     }
 
     /// <summary>A named scene object whose content is missing: a placeholder, as a missing prefab is, holding the
-    /// named children (spawn points) the scene places in it. The lobby also holds its chat panel under the NGUI root.</summary>
+    /// named children (spawn points) the scene places in it.</summary>
     static GameObject Root(string name, params string[] children)
     {
         var root = (GameObject)Object.Instantiate(Resources.Load(name));
