@@ -29,7 +29,7 @@ public class Town
             lobby = new TcpClient("127.0.0.1", (int)auth["lobby_port"]);
             io = new StreamWriter(lobby.GetStream()) { AutoFlush = true };
             var reader = new StreamReader(lobby.GetStream());
-            new Thread(() => { try { string l; while ((l = reader.ReadLine()) != null) lock (pushes) pushes.Add(l); } catch (IOException) { } }) { IsBackground = true }.Start();
+            new Thread(() => { try { string l; while ((l = reader.ReadLine()) != null) lock (pushes) pushes.Add(l); } catch (Exception e) when (e is IOException or ObjectDisposedException) { } }) { IsBackground = true }.Start();
             Send("connector.entryHandler.enter", new JsonObject { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["char_id"] = charId, ["nick_name"] = account, ["lobby_channel"] = "1", ["location"] = new JsonObject { ["pos1"] = at ?? new JsonArray(0, 0, 0) } });
         }
         public void Send(string route, JsonObject body) => io.WriteLine(new JsonObject { ["id"] = id++, ["route"] = route, ["body"] = body }.ToJsonString());
