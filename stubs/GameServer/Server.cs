@@ -89,9 +89,14 @@ public sealed partial class Server : IDisposable
             body = null;
         }
         body ??= Array.Empty<byte>();
-        ctx.Response.ContentLength64 = body.Length;
-        ctx.Response.OutputStream.Write(body, 0, body.Length);
-        ctx.Response.Close();
+        // The caller may be gone, or the server stopped, by the time the answer is written.
+        try
+        {
+            ctx.Response.ContentLength64 = body.Length;
+            ctx.Response.OutputStream.Write(body, 0, body.Length);
+            ctx.Response.Close();
+        }
+        catch (Exception e) when (e is HttpListenerException or ObjectDisposedException or IOException) { }
     }
 
     string Api(HttpListenerContext ctx, string path)
