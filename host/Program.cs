@@ -118,7 +118,7 @@ public static class Program
     }
 
     /// <summary>A named scene object whose content is missing: a placeholder, as a missing prefab is, holding the
-    /// named children (spawn points) the scene places in it. The lobby also holds its chat panel under the NGUI root.</summary>
+    /// named children (spawn points) the scene places in it.</summary>
     static GameObject Root(string name, params string[] children)
     {
         var root = (GameObject)Object.Instantiate(Resources.Load(name));

@@ -6,7 +6,8 @@ namespace GameServer;
 
 public sealed partial class Server
 {
-    /// <summary>Each account's mail (by usn), taken attachments kept marked; the operators' notices, newest first.</summary>
+    /// <summary>Each account's mail (by usn): a mail out of the list (attachment taken, request accepted, or deleted) stays
+    /// marked "taken"; the operators' notices, newest first.</summary>
     readonly Dictionary<string, List<JsonObject>> mailBoxes = new();
     readonly JsonArray notices = new();
     int nextMail = 1;
@@ -41,7 +42,8 @@ public sealed partial class Server
         routes["/lobby_enter"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = Shown(a).Count(m => !(bool)m["unread"]) }));
         routes["/notification"] = r => Authed(r, a => Ok(new JsonObject { ["notification"] = new JsonArray(Shown(a).Select(m => m.DeepClone()).ToArray()) }));
         routes["/game_notice_list"] = r => Authed(r, a => Ok(new JsonObject { ["notice_list"] = notices.DeepClone() }));
-        routes["/notification_read"] = r => Authed(r, a => MailOf(r, a, m => { m["unread"] = true; return Ok(); }));
+        // A taken mail may still be marked read: the game asks for both at once when a mail is opened and taken or deleted.
+        routes["/notification_read"] = r => Authed(r, a => MailOf(r, a, m => { m["unread"] = true; return Ok(); }, true));
         routes["/notification_reward"] = r => Authed(r, a => MailOf(r, a, m =>
         {
             if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
@@ -62,11 +64,11 @@ public sealed partial class Server
         });
         routes["/notification_del"] = r => Authed(r, a =>
         {
-            if (r["notification_id"] == "All") { MailBox(a).RemoveAll(m => (bool)m["taken"] || ((JsonObject)m["reward"]).Count == 0); return Ok(); }
+            if (r["notification_id"] == "All") { foreach (var m in Shown(a).Where(m => ((JsonObject)m["reward"]).Count == 0)) m["taken"] = true; return Ok(); }
             return MailOf(r, a, m =>
             {
                 if (((JsonObject)m["reward"]).Count > 0) return Error(404, "take the attachment first");
-                MailBox(a).Remove(m);
+                m["taken"] = true;
                 return Ok();
             });
         });
@@ -108,7 +110,7 @@ public sealed partial class Server
             if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
             if ((string)m["type"] != "Friend" || FindChar((string)m["sender_char_id"]) is not JsonObject from) return Error(401, "no such friend request");
             if (Friends(c).Count >= (int)c["info"]["max_friend"] || Friends(from).Count >= (int)from["info"]["max_friend"]) return Error(503, "the friend list is full");
-            MailBox(a).Remove(m);
+            m["taken"] = true;
             if (!Friends(c).Any(f => (string)f == (string)from["info"]["char_id"])) Friends(c).Add((string)from["info"]["char_id"]);
             if (!Friends(from).Any(f => (string)f == r["char_id"])) Friends(from).Add(r["char_id"]);
             return Ok(new JsonObject { ["info"] = from["info"].DeepClone() });
@@ -137,8 +139,8 @@ public sealed partial class Server
         });
 
     /// <summary>Runs the handler on the account's mail that the request names, or refuses an unknown one.</summary>
-    JsonNode MailOf(Request r, Account a, Func<JsonObject, JsonNode> handler) =>
-        Shown(a).FirstOrDefault(m => (string)m["notification_id"] == r["notification_id"]) is JsonObject m ? handler(m) : Error(401, "no such mail");
+    JsonNode MailOf(Request r, Account a, Func<JsonObject, JsonNode> handler, bool taken = false) =>
+        (taken ? MailBox(a) : Shown(a)).FirstOrDefault(m => (string)m["notification_id"] == r["notification_id"]) is JsonObject m ? handler(m) : Error(401, "no such mail");
 
     /// <summary>The character's friends' char ids.</summary>
     static JsonArray Friends(JsonObject c) => c["info"]["friend_list"] as JsonArray ?? (JsonArray)(c["info"]["friend_list"] = new JsonArray());

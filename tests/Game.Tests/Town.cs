@@ -29,7 +29,7 @@ public class Town
             lobby = new TcpClient("127.0.0.1", (int)auth["lobby_port"]);
             io = new StreamWriter(lobby.GetStream()) { AutoFlush = true };
             var reader = new StreamReader(lobby.GetStream());
-            new Thread(() => { try { string l; while ((l = reader.ReadLine()) != null) lock (pushes) pushes.Add(l); } catch (IOException) { } }) { IsBackground = true }.Start();
+            new Thread(() => { try { string l; while ((l = reader.ReadLine()) != null) lock (pushes) pushes.Add(l); } catch (Exception e) when (e is IOException or ObjectDisposedException) { } }) { IsBackground = true }.Start();
             Send("connector.entryHandler.enter", new JsonObject { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["char_id"] = charId, ["nick_name"] = account, ["lobby_channel"] = "1", ["location"] = new JsonObject { ["pos1"] = at ?? new JsonArray(0, 0, 0) } });
         }
         public void Send(string route, JsonObject body) => io.WriteLine(new JsonObject { ["id"] = id++, ["route"] = route, ["body"] = body }.ToJsonString());
@@ -133,6 +133,10 @@ public class Town
             var post = Post(game);
             Assert.Equal(1, NotificationManager.notification.Count);
             game.Wait(() => game.Reply("/notification_read") == "{\"rcode\":0,\"data\":{}}", "the mail was never marked read");
+            // A gift can't be deleted before its gold is taken.
+            NotificationManager.DelNoti("n1");
+            game.Wait(() => game.Popup?._msg.text == "take the attachment first", "deleting the gift was not refused");
+            game.Popup.OnOK();
             int gold = PlayerHeros.Gold;
             post.OnClickReward();
             game.Wait(() => PlayerHeros.Gold == gold + 500, "the gold never came");
@@ -292,6 +296,8 @@ public class Town
             PlayerHeros.Player.MoveAndMenu(hero.gameObject);
             CharMenu menu = null;
             game.Wait(() => (menu = Object.FindObjectOfType<CharMenu>()) != null, "carol's menu never opened");
+            menu.OnClick_CharInfo();
+            Assert.StartsWith(" Lv.1 ", Object.FindObjectOfType<PopCharInfo>()._charInfo._labelClassLevel.text);
             menu.OnClick_AddFriend();
             game.Wait(() => game.Reply("/friend_request") == "{\"rcode\":0,\"data\":{}}", "the friend request was refused");
 
@@ -299,9 +305,8 @@ public class Town
             carol.Send("chat.moveToHandler.moveToTarget", new JsonObject { ["location"] = new JsonObject { ["pos1"] = new JsonArray(me.x, me.y, me.z), ["pos2"] = new JsonArray(me.x + 4, me.y, me.z) } });
             game.Wait(() => Vector3.Distance(hero.transform.position, new Vector3(me.x + 4, hero.transform.position.y, me.z)) < 0.5f, "carol never walked to her target");
             game.Wait(() => Object.FindObjectOfType<CharMenu>() == null, "carol's menu stayed open as she walked off");
-            game.Until(() => false, 30);
             carol.Send("chat.moveToHandler.moveByJoystick", new JsonObject { ["location"] = new JsonObject { ["pos1"] = new JsonArray(me.x + 1, me.z + 1, 0) } });
-            game.Wait(() => Vector3.Distance(LobbyManager.FindOtherPlayer(carol.CharId).Position, new Vector3(me.x + 1, hero.transform.position.y, me.z + 1)) < 0.01f, "carol's joystick move never came");
+            game.Wait(() => LobbyManager.FindOtherPlayer(carol.CharId).Position is var at && Mathf.Abs(at.x - me.x - 1) < 0.01f && Mathf.Abs(at.z - me.z - 1) < 0.01f, "carol's joystick move never came");
 
             // Her name in the chat opens the user menu, whose whisper button starts a whisper to her.
             carol.Send("chat.chatHandler.chatTo", new JsonObject { ["message"] = "over here", ["type"] = "1" });
