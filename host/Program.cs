@@ -41,7 +41,8 @@ public static class Program
         EngineLoop.RegisterScene("Tutorial", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); }, typeof(TutorialScene));
         // The effect test and effect tool scenes, which a developer opens by themselves (--scene).
         EngineLoop.RegisterScene("EffectScene", () => { Cameras(); Root("F_Camera"); Root("P_Dummy", "A_Dummy/B_Camera");
-            Root("Battle", Enumerable.Range(1, 5).SelectMany(n => new[] { "Battle/pos/lpos_0" + n, "Battle/pos/rpos_0" + n }).ToArray()); }, typeof(EffectTestScene));
+            Root("Battle", Enumerable.Range(1, 5).SelectMany(n => new[] { "Battle/pos/lpos_0" + n, "Battle/pos/rpos_0" + n }).ToArray());
+            foreach (string panel in new[] { "BattleStart", "ResultWin", "ResultLose" }) Root(panel).transform.parent = GameObject.Find("UI Root").transform; }, typeof(EffectTestScene));
         EngineLoop.RegisterScene("EffectTool", Cameras, typeof(EffectToolScene));
         // The dungeon scenes that the world map data names.
         EngineLoop.RegisterScene("Field_Forest", () => { Cameras(); Root("Field"); Fields("Field_Forest"); Root("Battle"); Root("SceneMain"); Root("Unitparty"); }, typeof(DungeonScene));

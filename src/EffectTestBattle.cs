@@ -621,6 +621,9 @@ public class EffectTestBattle : MonoBehaviour
         // Each group points at the other so it can find its targets.
         playerGroup.matchGroup = monsterGroup;
         monsterGroup.matchGroup = playerGroup;
+        // As the other battles do: front and back rows, and each member tied to its group and the enemy.
+        playerGroup.SetGroupData();
+        monsterGroup.SetGroupData();
     }
 
     private void ReleaseBattleGroup()

@@ -10,6 +10,8 @@ public class EffectToolScene : Scene {
     }
     private void Awake()
     {
+        // Opened by itself, as the effect test scene is: the server addresses are read first.
+        GameSetting.Init();
         AutoResolution.ResolutionView();
         NGUIScene.ResetNGUI();
         ClientNet.InitNet();

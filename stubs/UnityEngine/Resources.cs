@@ -76,7 +76,8 @@ namespace UnityEngine
     // Placeholders stand for prefabs and scene objects that are not here. A placeholder's serialized
     // fields are filled as the missing asset would fill them: a public or [SerializeField] field of a
     // component, GameObject or Transform type gets a child object carrying it (named after the field,
-    // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt names what they hold, lists
+    // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt names what they hold (it also names
+    // the script of a prefab named otherwise), lists
     // empty, strings empty, other assets blank. What the code asks
     // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
     internal static class Placeholders
@@ -103,7 +104,8 @@ namespace UnityEngine
         // A loaded prefab: a template outside the scene that Instantiate copies.
         internal static GameObject Prefab(string name)
         {
-            GameObject go = Build(name, Script(name), null, 0, out _);
+            // A prefab named otherwise than its script: a "prefab script" line of PrefabSlots.txt names the script.
+            GameObject go = Build(name, Script(name) ?? Script(SlotNames(name)?[0]), null, 0, out _);
             go.assetRoot = true;
             return go;
         }
