@@ -66,6 +66,13 @@ public class TELSAVAN_TestBattleRun : MonoSingleton<TELSAVAN_TestBattleRun>
         DungeonScene.ms_DungeonSubID = field;
         DungeonScene.ms_DungeonGradeID = grade;
         WorldmapScene.ms_strDungeonType = "World";
+        // The stage's field scene and tag, which picking the stage on the world map sets for a player.
+        DungeonInfo info = WorldMapData.GetDungeonInfo(group, field);
+        if (info != null)
+        {
+            WorldmapScene.m_SelectFieldScene = info.SceneName;
+            RandomeTile.ms_SceneTag = info.Tag;
+        }
         WorldmapScene.ms_retry = true;
         GameSetting.Battle_Auto = true;
     }
@@ -103,6 +110,9 @@ public class TELSAVAN_TestBattleRun : MonoSingleton<TELSAVAN_TestBattleRun>
         }
 
         if (!isRun) return;
+        // The world map's retry path opens the party popup: the run starts the stage from it.
+        PopDungeonParty party = GameObject.FindObjectOfType<PopDungeonParty>();
+        if (party != null && !AutoFade.isFading) party.OnClickEnter();
         if (DungeonScene.ms_Instance == null || DungeonPanel.g_Inst == null)
         {
             inStage = false;

@@ -32,4 +32,72 @@ public class Debug
             Assert.NotNull(WeaponData.GetData("NewbieSword"));
         });
     }
+
+    static void Say(Game game, string text)
+    {
+        game.Type("mInput", text);
+        game.Tap("ChatObject", "OnClick_SendBtn");
+        game.Until(() => false, 2);
+    }
+
+    static int ChatRows => Object.FindObjectsOfType<ChatMessage>().Length;
+
+    [Fact]
+    public void AnOperatorAccountRunsTheDebugCommands()
+    {
+        using var device = new Device();
+        device.Server.GameMasters.Add("gm");
+        device.Run(game =>
+        {
+            game.NewPlayer("gm", "pw");
+            Assert.Equal(1, UserAccount.Grade);
+            int rows = ChatRows;
+            Say(game, "/dbg");
+            Assert.Equal(rows + 5, ChatRows);                  // the help: "/dbg" and its four commands
+            Say(game, "/dbg hp");
+            Assert.True(TELSAVAN_TestBattleRun.IsSuperPower(SuperPower.HP));
+            Say(game, "/dbg speed 9");
+            Assert.True(TELSAVAN_TestBattleRun.IsSuperPower(SuperPower.Speed));
+            Assert.Equal(5f, TELSAVAN_TestBattleRun.superSpeed);
+            Say(game, "/dbg efp");
+            var pop = Object.FindObjectOfType<PopEffectTest>();
+            Assert.NotNull(pop);
+            Assert.Equal(new[] { "1 : Hit_01", "2 : Hit_Critical" }, pop.GetComponentsInChildren<EffectTestSlot>().Select(s => s._title.text));
+            Say(game, "/dbg s1");
+            game.Wait(() => Object.FindObjectOfType<PopShopItem>() != null, "the store never opened");
+        });
+    }
+
+    [Fact]
+    public void AnOrdinaryAccountGetsNothingFromTheDebugCommands()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("plain", "pw");
+            Assert.Equal(0, UserAccount.Grade);
+            int rows = ChatRows;
+            Say(game, "/dbg");
+            Say(game, "/dbg hp");
+            Assert.Equal(rows, ChatRows);
+            Assert.False(TELSAVAN_TestBattleRun.IsSuperPower(SuperPower.HP));
+            Assert.Null(game.Popup);
+        });
+    }
+
+    [Fact]
+    public void TheAutoRunGoesThroughTheWorldMapIntoTheStage()
+    {
+        using var device = new Device();
+        device.Server.GameMasters.Add("runner");
+        device.Run(game =>
+        {
+            game.NewPlayer("runner", "pw");
+            game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
+            Say(game, "/dbg runtoend 1_1_1");
+            game.Wait(() => Application.loadedLevelName == "Field_Forest" && DungeonPanel.IsBossAutoMove, "the run never reached the stage", 1500);
+            Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));     // entered as a player enters: stamina taken
+            Assert.Equal("Forest_01", RandomeTile.ms_SceneTag);
+        });
+    }
 }
