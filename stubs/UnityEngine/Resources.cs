@@ -77,8 +77,7 @@ namespace UnityEngine
     // fields are filled as the missing asset would fill them: a public or [SerializeField] field of a
     // component, GameObject or Transform type gets a child object carrying it (named after the field,
     // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt names what they hold (it also names
-    // the script of a prefab named otherwise), lists
-    // empty, strings empty, other assets blank. What the code asks
+    // the script of a prefab named otherwise), lists empty, strings empty, other assets blank. What the code asks
     // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
     internal static class Placeholders
     {
