@@ -95,7 +95,7 @@ public class Debug
             game.NewPlayer("runner", "pw");
             game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
             Say(game, "/dbg runtoend 1_1_1");
-            game.Wait(() => Application.loadedLevelName == "Field_Forest" && DungeonPanel.IsBossAutoMove, "the run never reached the stage", 1500);
+            game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && DungeonPanel.IsBossAutoMove, "the run never reached the stage", 1500);
             Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));     // entered as a player enters: stamina taken
             Assert.Equal("Forest_01", RandomeTile.ms_SceneTag);
         });
