@@ -25,7 +25,7 @@ public static class Program
             Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei"); }, typeof(LobbyScene));
         EngineLoop.RegisterScene("Worldmap", Cameras, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", () => { Cameras(); Root("Unitparty"); }, typeof(ArenaScene));
-        EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));
+        EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); }, typeof(ArenaBattleScene));
         EngineLoop.RegisterScene("Crusade", Cameras, typeof(CrusaderScene));
         EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); }, typeof(CrusaderBattleScene));
         EngineLoop.RegisterScene("Labyrinth", Cameras, typeof(LabyrinthScene));
@@ -56,6 +56,17 @@ public static class Program
         var root = (GameObject)Object.Instantiate(Resources.Load(name));
         root.name = name;
         foreach (string child in children) root.transform.Find(child);
+    }
+
+    /// <summary>The scene's panels under its NGUI root whose content is missing: placeholders carrying the panel of each name.</summary>
+    static void Panels(params string[] names)
+    {
+        foreach (string name in names)
+        {
+            var panel = (GameObject)Object.Instantiate(Resources.Load(name));
+            panel.name = name;
+            panel.transform.parent = GameObject.Find("UI Root").transform;
+        }
     }
 
     static readonly ConcurrentQueue<string> logged = new ConcurrentQueue<string>();

@@ -121,7 +121,7 @@ public sealed partial class Server
         }
     }
 
-    /// <summary>Gives the rewards (gold, crystal, exp, arena points, materials) and answers with the new totals, the changed
+    /// <summary>Gives the rewards (gold, crystal, exp, arena points, materials) and answers with the new totals, the grown
     /// material stacks and char_info; a full bag refuses them all.</summary>
     JsonNode GiveRewards(JsonObject c, IEnumerable<(string type, string id, int count)> rewards)
     {
@@ -148,10 +148,9 @@ public sealed partial class Server
                     };
                     Materials(c).Add(stack);
                 }
+                // The record carries the stack's new count, which the game takes as it is.
                 stack["count"] = (int)stack["count"] + count;
-                var sent = stack.DeepClone().AsObject();
-                sent["count"] = count;
-                changed.Add(sent);
+                changed.Add(stack.DeepClone());
             }
         }
         if (changed.Count > 0) reply["material"] = changed;
@@ -306,6 +305,9 @@ public sealed partial class Server
             search[(string)x["info"]["char_id"]] = token;
             var target = x["info"].DeepClone().AsObject();
             target["ally_formation"] = (string)defence["ally_formation"];
+            // The equipped items themselves, from which the game gives the rival hero its weapon's attack.
+            foreach (var k in new[] { "weapon", "armor" })
+                if (x["data"][k].AsArray().FirstOrDefault(i => (string)i["item_id"] == (string)target[k + "_id"]) is JsonNode item) target[k] = item.DeepClone();
             list.Add(new JsonObject { ["target_info"] = target, ["monster"] = TeamMonsters(x, defence), ["rank"] = ArenaRank(x), ["battle_point"] = BattlePoint(x, defence), ["random_str"] = token });
         }
         rec["search"] = search;

@@ -34,6 +34,8 @@ public sealed partial class Server
             ["PatchURL"] = WebURL + "/patch/",
             ["Channel"] = "1",
             ["MoveSyncRate"] = 1,
+            // The battle's damage corrections: defence rate CorrectionValue / (CorrectionValue + DEF), and per level apart.
+            ["CorrectionValue"] = 100, ["CorrectionDmg"] = 0.02, ["CorrectionCri"] = 1, ["CorrectionEvade"] = 1,
         });
         routes["/client_Log"] = r => Ok();
         routes["/create"] = Create;

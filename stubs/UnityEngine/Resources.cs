@@ -2,6 +2,7 @@
 // assets. A TextAsset is read from EngineLoop.ResourcesPath; a prefab is a placeholder object named
 // after the path, carrying the script of that name where one exists; other assets are blank.
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -29,7 +30,20 @@ namespace UnityEngine
             string file = textExtensions.Select(e => Path.Combine(EngineLoop.ResourcesPath, path + e)).FirstOrDefault(File.Exists);
             if (file != null && type.IsAssignableFrom(typeof(TextAsset))) o = ReadText(file);
             else if (type == typeof(TextAsset)) return null;
-            else if (type == typeof(GameObject)) o = Placeholders.Prefab(path.Substring(path.LastIndexOf('/') + 1));
+            else if (type == typeof(GameObject))
+            {
+                o = Placeholders.Prefab(path.Substring(path.LastIndexOf('/') + 1));
+                // A text file of the prefab's path describes the missing prefab: each line a child path it holds, with an
+                // engine component ("A_Dummy/B_Camera:Camera") and a local position ("1 -4 0 2") where it has them.
+                if (file != null)
+                    foreach (string[] w in File.ReadAllLines(file).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0))
+                    {
+                        string[] part = w[0].Split(':');
+                        Transform child = ((GameObject)o).transform.Find(part[0]);
+                        if (part.Length > 1 && child.GetComponent(part[1]) == null) child.gameObject.AddComponent(Type.GetType("UnityEngine." + part[1]));
+                        if (w.Length == 4) child.localPosition = new Vector3(float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture), float.Parse(w[3], CultureInfo.InvariantCulture));
+                    }
+            }
             else if (type == typeof(Object) || typeof(Component).IsAssignableFrom(type))
             {
                 var prefab = (GameObject)Load(path, typeof(GameObject));
@@ -45,6 +59,9 @@ namespace UnityEngine
         public static T[] LoadAll<T>(string path) where T : Object
         {
             string dir = Path.Combine(EngineLoop.ResourcesPath, path);
+            // A folder of missing prefabs, each described by a text file (see Load).
+            if (typeof(T) == typeof(GameObject) && Directory.Exists(dir))
+                return Directory.GetFiles(dir, "*.txt").OrderBy(f => f).Select(f => (T)Load(path + "/" + Path.GetFileNameWithoutExtension(f), typeof(GameObject))).ToArray();
             if (!typeof(T).IsAssignableFrom(typeof(TextAsset)) || !Directory.Exists(dir)) return new T[0];
             return Directory.GetFiles(dir).Where(f => textExtensions.Contains(Path.GetExtension(f))).OrderBy(f => f).Select(f => (T)(Object)ReadText(f)).ToArray();
         }

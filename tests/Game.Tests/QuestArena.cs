@@ -27,12 +27,14 @@ public class QuestArena
         game.Wait(() => game.Reply(route) != null, route + " was never asked");
     }
 
+    /// <summary>The route's refusal shows its message in a message box, which is closed.</summary>
     static void ShowsServerMessage(Game game, string route)
     {
-        game.Wait(() => game.Reply(route)?.Contains("message") == true && game.Popup != null, "no message box");
-        Assert.Equal(JsonNode.Parse(game.Reply(route))["message"].ToString(), game.Popup._msg.text);
-        game.Popup.gameObject.SendMessage("OnOK");
-        game.Wait(() => game.Popup == null, "the message box stayed");
+        popMsgBox box = null;
+        game.Wait(() => game.Reply(route)?.Contains("message") == true && (box = Object.FindObjectsOfType<popMsgBox>()
+            .FirstOrDefault(b => b._msg.text == JsonNode.Parse(game.Reply(route))["message"].ToString())) != null, "no message box for " + route);
+        box.gameObject.SendMessage("OnOK");
+        game.Wait(() => box == null, "the message box stayed");
     }
 
     [Fact]
@@ -93,6 +95,112 @@ public class QuestArena
             QuestManager.updateQuestEvent("Stage", 5, "1_1_1");
             game.Wait(() => QuestManager.getQuest("Quest_001")?.quest[0].count > 0, "the progress never came back");
             Assert.Equal(1, QuestManager.getQuest("Quest_001").quest[0].count);
+        });
+    }
+
+    /// <summary>Into the arena from the lobby, until the opponents are searched and the panel shows.</summary>
+    static void Arena(Game game)
+    {
+        game.Wait(() => !AutoFade.isFading, "the fade never ended");
+        game.Tap("LobbyMain", "OnClick_Arena");
+        game.Wait(() => ArenaScene.instance != null && ArenaScene.instance.m_ArenaPanel.gameObject.activeSelf, "the arena never showed", 900);
+    }
+
+    [Fact]
+    public void ArenaFightAgainstAnotherAccountsCharacterMovesBothSidesAndKeepsTheDefendersHistory()
+    {
+        using var device = new Device();
+        AppContext.SetData("defender", device.Run(game =>
+        {
+            Lobby(game, "defender");
+            return PlayerHeros.Player.Status.CHARID;
+        }));
+        device.Run(game =>
+        {
+            Lobby(game, "attacker");
+            QuestManager.StartQuest("Quest_003");
+            game.Wait(() => QuestManager.getQuest("Quest_003") != null, "the arena quest was never taken");
+            Arena(game);
+            var arena = MonoSingleton<ArenaManager>.instance;
+            Assert.Equal((string)AppContext.GetData("defender"), Assert.Single(arena.RivalTeamInfos).targetInfo.CharId);
+            // The day's rank reward shows on entering, and is taken when the popup closes.
+            int crystal = PlayerHeros.Crystal;
+            game.Tap("PopArenaRankReward", "OnBtnClose");
+            game.Wait(() => PlayerHeros.Crystal > crystal, "the rank reward was never given");
+
+            game.Tap("battleList0", "OnBtnAttack");
+            game.Wait(() => Object.FindObjectOfType<PopArenaParty>() != null && !AutoFade.isFading, "the attack team never showed");
+            game.Tap("PopArenaParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "ArenaBattle", "the fight never started");
+            // The fight runs by itself until a side falls or its time is up.
+            game.Wait(() => game.Reply("/arena_end") != null, "the fight never ended", 6000);
+            game.Wait(() => Application.loadedLevelName == "Arena" && game.Reply("/arena_search") != null, "the arena never came back", 900);
+            // A ticket taken, and the points of the result.
+            game.Wait(() => arena.arena_limit == 4, "the arena record never came back");
+            bool won = game.Logged("onBattleEndDelegator = True");
+            Assert.Equal(won ? 1020 : 990, arena.arena_point);
+            // The fight counts for the arena quest and the daily arena quest.
+            game.Wait(() => QuestManager.getQuest("Quest_003").isComplete() && QuestManager.getQuest("Daily_002").isComplete(), "the quests never counted the fight");
+            int stones = (PlayerInventory.GetItemByID("Reinforce_Stone") as MaterialItem)?.Count ?? 0;
+            QuestManager.RecvReward("Quest_003");
+            game.Wait(() => QuestManager.getQuest("Quest_003").state == "Complete", "the arena quest never ended");
+            Assert.Equal(stones + 2, ((MaterialItem)PlayerInventory.GetItemByID("Reinforce_Stone")).Count);
+
+            game.Tap("ArenaScene", "OnBtnRanking");
+            game.Wait(() => game.Reply("/arena_rank") != null, "the rank list never came");
+            var ranks = PopArenaRank.ArenaRankData["arena_rank"].list;
+            Assert.Equal(2, ranks.Count);
+            Assert.Equal(won ? PlayerHeros.Player.Status.CHARID : (string)AppContext.GetData("defender"), ranks[0]["char"]["char_id"].str);
+            AppContext.SetData("won", won);
+        });
+        device.Run(game =>
+        {
+            game.Ready();
+            game.Tap("LoginScene", "OnBtnLogin");
+            game.Type("inputID", "defender");
+            game.Type("inputPW", "pw");
+            game.Tap("PopIDAndPW", "OnBtnLogin");
+            game.Enter("Lobby");
+            game.Wait(() => game.Logged("CurrQuestData"), "the quest list never came");
+            Arena(game);
+            Assert.Equal((bool)AppContext.GetData("won") ? 990 : 1010, MonoSingleton<ArenaManager>.instance.arena_point);
+            game.Tap("ArenaScene", "OnBtnRecord");
+            game.Wait(() => Object.FindObjectOfType<ArenaHistoryUnit>() != null, "the history never showed");
+            var history = Assert.Single(PopArenaHistory.ArenaHistroyData["history"].list);
+            Assert.Equal(!(bool)AppContext.GetData("won"), history["battle_result"].b);
+            if (history["battle_result"].b)
+            {
+                // A fight held gives its defence reward once.
+                int gold = PlayerHeros.Gold;
+                Object.FindObjectOfType<ArenaHistoryUnit>().OnBtnReward();
+                game.Wait(() => PlayerHeros.Gold == gold + 200, "the defence reward was never given");
+            }
+        });
+    }
+
+    [Fact]
+    public void AloneInTheArenaTheGameSaysSoAndTheServerRefusesWhatWasntOffered()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            Lobby(game, "loner");
+            Arena(game);
+            Assert.Empty(MonoSingleton<ArenaManager>.instance.RivalTeamInfos);
+            Assert.True(ArenaScene.instance.m_ArenaPanel.m_lblChampionMessage.gameObject.activeSelf);
+            game.Tap("PopArenaRankReward", "OnBtnClose");
+            game.Wait(() => game.Reply("/arena_reward") != null, "the rank reward was never asked for");
+            // Given once a day.
+            ClientNet.webServer.REQ_ArenaReward(PopArenaRankReward.Res_ArenaReward);
+            ShowsServerMessage(game, "/arena_reward");
+            // A fight with no opponent offered, a team of a monster not owned, a defence reward not won.
+            ClientNet.webServer.REQ_ArenaStart("c999", "guess");
+            ShowsServerMessage(game, "/arena_start");
+            ClientNet.webServer.REQ_ArenaGroup("{\"data\":{\"type\":\"Defence\",\"ally_formation\":\"Normal\",\"monster_one\":\"player\",\"monster_two\":\"i999\",\"monster_three\":\"\",\"monster_four\":\"\",\"monster_five\":\"\"}}");
+            ShowsServerMessage(game, "/arena_group");
+            ClientNet.webServer.REQ_ArenaDefenceReward("h999");
+            ShowsServerMessage(game, "/arena_defence_reward");
+            Assert.Equal(5, MonoSingleton<ArenaManager>.instance.arena_limit);
         });
     }
 }
