@@ -134,7 +134,7 @@ public sealed partial class Server
         foreach (var (type, id, count) in list)
         {
             string key = type switch { "Gold" => "gold", "Crystal" => "crystal", "Exp" => "exp", "ArenaPoint" => "arena_point", _ => null };
-            if (key == "arena_point") { c["arena_point"] = ((int?)c["arena_point"] ?? 0) + count; reply[key] = (int)c["arena_point"]; }
+            if (key == "arena_point") { Record(c)["point"] = (int)Record(c)["point"] + count; reply[key] = (int)Record(c)["point"]; }
             else if (key != null) { info[key] = (int)info[key] + count; reply[key] = (int)info[key]; }
             else if (MaterialTypes.Contains(type) && QuestRow(Table("MaterialInfoList"), id) is JsonObject row)
             {

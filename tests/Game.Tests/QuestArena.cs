@@ -95,6 +95,10 @@ public class QuestArena
             QuestManager.updateQuestEvent("Stage", 5, "1_1_1");
             game.Wait(() => QuestManager.getQuest("Quest_001")?.quest[0].count > 0, "the progress never came back");
             Assert.Equal(1, QuestManager.getQuest("Quest_001").quest[0].count);
+
+            // The quest list's stage reward is for a stage cleared.
+            ClientNet.webServer.REQ_StageReward("1_3_1", "Stage");
+            ShowsServerMessage(game, "/stage_reward");
         });
     }
 
