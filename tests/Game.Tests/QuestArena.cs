@@ -149,6 +149,10 @@ public class QuestArena
             QuestManager.RecvReward("Quest_003");
             game.Wait(() => QuestManager.getQuest("Quest_003").state == "Complete", "the arena quest never ended");
             Assert.Equal(stones + 2, ((MaterialItem)PlayerInventory.GetItemByID("Reinforce_Stone")).Count);
+            int gold = PlayerHeros.Gold;
+            QuestManager.RecvReward("Daily_002");
+            game.Wait(() => QuestManager.getQuest("Daily_002").state == "Complete", "the daily quest never ended");
+            Assert.True(PlayerHeros.Gold >= gold + 300);
 
             game.Tap("ArenaScene", "OnBtnRanking");
             game.Wait(() => game.Reply("/arena_rank") != null, "the rank list never came");
