@@ -77,7 +77,7 @@ public class DungeonParty : Panel
         ActivateSlot = null;
         foreach (PartySlot slot in Slots)
         {
-            if (slot.pActor == null) continue;
+            if (slot.pActor == null || !slot.gameObject.activeSelf) continue;
             slot.ShowWaitedEffect(false);
             slot.CantSkill(false);
             slot.ReadySkill(false, false);

@@ -23,6 +23,27 @@ public class Dungeon
         game.Wait(() => Object.FindObjectOfType<PopDungeonParty>() != null && !AutoFade.isFading, "the party popup never opened");
     }
 
+    /// <summary>Enters the stage from the world map; the dungeon scene is loaded.</summary>
+    static void Enter(Game game, int stage)
+    {
+        Party(game, stage);
+        game.Tap("PopDungeonParty", "OnClickEnter");
+        game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && game.Logged("DUNGEON ENTER!!!") && !AutoFade.isFading, "the stage's dungeon never loaded");
+    }
+
+    /// <summary>The field's auto move and the battles' auto battle, the boss's talk touched through, until the run's
+    /// end is answered.</summary>
+    static void Play(Game game)
+    {
+        game.Tap("panelDungeon", "OnClick_AutoMove");
+        game.Wait(() =>
+        {
+            if (Object.FindObjectOfType<ScenarioDlg>() != null) Object.FindObjectOfType<ScenarioDlg>().OnTouch();
+            if (BattleManager.IsBattle && !GameSetting.Battle_Auto && game.Logged("Player TURN START")) game.Tap("panelDungeon", "OnClick_Auto");
+            return game.Reply("/stage_end") != null;
+        }, "the stage never ended", 6000);
+    }
+
     [Fact]
     public void AStageOfTheWorldMapIsEnteredForItsStamina()
     {
@@ -40,6 +61,30 @@ public class Dungeon
             Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));
             Assert.Equal("1_1_1", ExtendPlayerPrefs.GetString("stage", ""));
             Assert.NotEmpty(RandomeTile.DungeonMonsterList);
+        });
+    }
+
+    [Fact]
+    public void TheStagesBattlesRunByThemselvesAndItsEndGivesGoldExpAndDropsAndOpensTheNextStage()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("gina", "pw");
+            WorldMap(game);
+            Enter(game, 1);
+            Play(game);
+            Assert.True(game.Logged("HitStart = Fire Slime"), "no blow was struck");
+            Assert.True(game.Logged("BattleEnd = Win"));
+            game.Wait(() => PlayerHeros.IsStageClear("1_1_1"), "the stage was never marked cleared");
+            Assert.Equal(60, PlayerHeros.EXP);
+            Assert.Equal(1000 + 100 + 50, PlayerHeros.Gold); // the first day's attendance, then the boss's and the battle's gold
+            Assert.NotNull(PlayerInventory.GetItemByID("Reinforce_Stone"));
+            Assert.NotNull(PlayerInventory.GetItemByID("Sword_Newbie"));
+            game.Wait(() => Object.FindObjectOfType<RewardPanel>()?.gameObject.activeSelf == true, "no reward screen", 900);
+            game.Tap("panelReward", "OnEnd");
+            game.Wait(() => Application.loadedLevelName == "Worldmap", "the run's end never led back to the world map", 900);
+            Assert.Equal("opened", WorldmapScene.GetOpenType(1, 2, 1));
         });
     }
 

@@ -27,7 +27,13 @@ public sealed class Device : IDisposable
         Server = new GameServer.Server(0, patch) { Log = line => { lock (Served) Served.Add(line); } };
         Server.Start();
         Directory.CreateDirectory(res);
-        foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources"))) File.Copy(f, Path.Combine(res, Path.GetFileName(f)));
+        string built = Path.Combine(AppContext.BaseDirectory, "Resources");
+        foreach (string f in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(res, Path.GetRelativePath(built, f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
         File.WriteAllText(Path.Combine(res, "ConnectURL.txt"), $"[{{\"service\":\"service_zq\",\"web_url\":\"{Server.WebURL}\",\"patch_url\":\"{Server.WebURL}/patch/\",\"upload_url\":\"{Server.WebURL}/upload/\"}}]");
     }
 
