@@ -66,13 +66,14 @@ public sealed partial class Server
         return new JsonObject { ["limit"] = limited ? HeroStageLimit - used : -1, ["max_limit"] = limited ? HeroStageLimit : -1 };
     }
 
-    /// <summary>A monster of the stage with its stats from its class stat row, raised by level and its StatValue.</summary>
+    /// <summary>A monster of the stage with its stats from its class stat row, by its level and its StatValue.</summary>
     JsonObject Monster(JsonNode m)
     {
         var row = Table("MonsterEnemyInfoList").FirstOrDefault(e => (string)e["Id"] == (string)m["Id"]);
         var stat = Table("ClassStatInfoList").FirstOrDefault(s => (string)s["Id"] == (string)row?["Stat"]);
-        double scale = (double?)row?["StatValue"] ?? 1;
         int level = (int)m["Level"];
+        // Low levels are weaker than their class's row (a third at level 1, a half at level 2), so a new hero wins its first stage.
+        double scale = ((double?)row?["StatValue"] ?? 1) * level / (level + 2.0);
         int Val(string k) => (int)(((int?)stat?[k] ?? 10) * scale + ((int?)stat?["Var" + k] ?? 0) * (level - 1) / 10.0);
         return new JsonObject
         {
@@ -195,7 +196,7 @@ public sealed partial class Server
     }
 
     /// <summary>The stage grade's weapons, armor and accessories (one each a run) and materials (one each a run), put in
-    /// the character's bag.</summary>
+    /// the character's bag; a material comes back as the bag's row with its new count.</summary>
     JsonObject Drops(JsonObject c, JsonObject grade, int runs)
     {
         var drops = new JsonObject();
@@ -225,9 +226,7 @@ public sealed partial class Server
                     ["sell_price"] = (int)row["SellPrice"], ["count"] = 0, ["exp"] = (int)row["Exp"], ["created"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                 });
             mat["count"] = (int)mat["count"] + runs;
-            var got = (JsonObject)mat.DeepClone();
-            got["count"] = runs;
-            mats.Add(got);
+            mats.Add(mat.DeepClone());
         }
         drops["material"] = mats;
         return drops;
@@ -269,8 +268,9 @@ public sealed partial class Server
         }).ToArray());
         return Ok(new JsonObject
         {
+            // The bag's counts as RecvReward reads them (the stamina the game takes off itself).
             ["char_info"] = info, ["ticket_drop_item"] = each, ["ticket_normal_drop"] = new JsonArray(), ["drop_item"] = drops,
-            ["material"] = new JsonArray(c["data"]["material"].AsArray().Where(m => (string)m["id"] == "Clear_Dungeon").Select(m => m.DeepClone()).ToArray()),
+            ["gold"] = (int)c["info"]["gold"], ["crystal"] = (int)c["info"]["crystal"],
         });
     }
 

@@ -12,7 +12,14 @@ public class Dungeon
     {
         game.Wait(() => !AutoFade.isFading, "the lobby never finished fading in");
         game.Tap("LobbyMain", "OnClick_Dungeon");
-        game.Wait(() => Application.loadedLevelName == "Worldmap" && !AutoFade.isFading, "the world map never opened");
+        MapShown(game);
+    }
+
+    /// <summary>The world map loaded, faded in and started.</summary>
+    static void MapShown(Game game)
+    {
+        game.Wait(() => Application.loadedLevelName == "Worldmap" && !AutoFade.isFading, "the world map never opened", 900);
+        game.Until(() => false, 15);
     }
 
     /// <summary>The stage's button on the world map, then its dialog's enter button: the party popup opens.</summary>
@@ -36,13 +43,15 @@ public class Dungeon
     static void Play(Game game)
     {
         game.Tap("panelDungeon", "OnClick_AutoMove");
-        game.Wait(() =>
+        _ = game.Until(() =>
         {
             if (Object.FindObjectOfType<ScenarioDlg>() != null) Object.FindObjectOfType<ScenarioDlg>().OnTouch();
             if (BattleManager.IsBattle && !GameSetting.Battle_Auto && game.Logged("Player TURN START")) game.Tap("panelDungeon", "OnClick_Auto");
             return game.Reply("/stage_end") != null;
-        }, "the stage never ended", 6000);
+        }, 6000) || Fail(game);
     }
+
+    static bool Fail(Game game) => throw new Exception("the stage never ended:\n" + string.Join("\n", game.Log.Where(l => !l.Contains("tamina") && !l.Contains("Atlas")).TakeLast(60)));
 
     [Fact]
     public void AStageOfTheWorldMapIsEnteredForItsStamina()
@@ -85,6 +94,55 @@ public class Dungeon
             game.Tap("panelReward", "OnEnd");
             game.Wait(() => Application.loadedLevelName == "Worldmap", "the run's end never led back to the world map", 900);
             Assert.Equal("opened", WorldmapScene.GetOpenType(1, 2, 1));
+        });
+    }
+
+    [Fact]
+    public void AClearedStageIsSweptForATicketAndItsStaminaAndAStageNotClearedIsRefused()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("hugo", "pw");
+            WorldMap(game);
+            Enter(game, 1);
+            Play(game);
+            game.Wait(() => Object.FindObjectOfType<RewardPanel>()?.gameObject.activeSelf == true, "no reward screen", 900);
+            game.Tap("panelReward", "OnEnd");
+            MapShown(game);
+            Assert.Equal(1, ((MaterialItem)PlayerInventory.GetItemByID("Clear_Dungeon")).Count);
+            int gold = PlayerHeros.Gold;
+
+            game.Tap("Concepts/1/1", "OnClick");
+            game.Tap("DungeonPopup", "OnClickSweep");
+            game.Wait(() => Object.FindObjectOfType<PopSweepField>() != null, "the sweep never opened");
+            game.Wait(() => PlayerInventory.GetItemByID("Clear_Dungeon") == null, "the ticket was never used", 300);
+            // 60 exp of the run and 60 of the sweep pass the 100 of level 1.
+            Assert.Contains("\"level\":2", game.Reply("/stage_ticket"));
+            Assert.True(PlayerHeros.Gold > gold);
+            Assert.Equal(2, ((MaterialItem)PlayerInventory.GetItemByID("Reinforce_Stone")).Count);
+
+            PopSweepField.pop(WorldMapData.GetData(1).SubFields[1], 1, 2, 1, 1, false);
+            game.Wait(() => game.Reply("/stage_ticket")?.Contains("three stars") == true, "a stage not cleared was swept");
+        });
+    }
+
+    [Fact]
+    public void APotionIsUsedUpInTheDungeonAndRevivalIsRefusedWithoutCrystals()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("iris", "pw");
+            WorldMap(game);
+            Enter(game, 1);
+            game.Tap("panelDungeon", "OnClick_Potion");
+            game.Wait(() => PlayerHeros.CurPotion == 2, "the potion was never used");
+            Assert.Contains("\"potion\":2", game.Reply("/potion_use"));
+
+            Resources.FindObjectsOfTypeAll(typeof(LoseRewardPanel)).Cast<LoseRewardPanel>().First().OnClick_retry();
+            game.Wait(() => Object.FindObjectsOfType<popMsgBox>().Any(p => p._msg.text == "not enough crystals"), "revival without crystals was not refused");
+            Assert.Equal(0, PlayerHeros.Crystal);
         });
     }
 
