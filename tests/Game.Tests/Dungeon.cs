@@ -128,6 +128,31 @@ public class Dungeon
     }
 
     [Fact]
+    public void TheDaysSpecialDungeonOpensAtLevel8AndIsEnteredLikeAStage()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("jack", "pw");
+            WorldMap(game);
+            game.Tap("WorldmapScene", "OnBtnWeekDungeon");
+            game.Until(() => false, 10);
+            Assert.Null(game.Reply("/special_stage"));
+
+            PlayerHeros.Player.Status.LV = 8; // as the character of level 8 that the game's LevelLimitInfoList asks for
+            game.Tap("WorldmapScene", "OnBtnWeekDungeon");
+            game.Tap("WeekDungeonPopup", "OnEnter");
+            Assert.Equal("Daily", WorldmapScene.ms_strDungeonType);
+            Assert.Equal(3, WeekDungeonDlg.daily_gold_stage);
+            game.Wait(() => Object.FindObjectOfType<PopDungeonParty>() != null && !AutoFade.isFading, "the party popup never opened");
+            game.Tap("PopDungeonParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && game.Logged("DUNGEON ENTER!!!"), "the special dungeon never loaded");
+            Assert.Equal(26, PlayerHeros.CurStamina);
+            Assert.NotEmpty(RandomeTile.DungeonMonsterList);
+        });
+    }
+
+    [Fact]
     public void APotionIsUsedUpInTheDungeonAndRevivalIsRefusedWithoutCrystals()
     {
         using var device = new Device();
