@@ -12,7 +12,14 @@ public class Dungeon
     {
         game.Wait(() => !AutoFade.isFading, "the lobby never finished fading in");
         game.Tap("LobbyMain", "OnClick_Dungeon");
-        game.Wait(() => Application.loadedLevelName == "Worldmap" && !AutoFade.isFading, "the world map never opened");
+        MapShown(game);
+    }
+
+    /// <summary>The world map loaded, faded in and started.</summary>
+    static void MapShown(Game game)
+    {
+        game.Wait(() => Application.loadedLevelName == "Worldmap" && !AutoFade.isFading, "the world map never opened", 900);
+        game.Until(() => false, 15);
     }
 
     /// <summary>The stage's button on the world map, then its dialog's enter button: the party popup opens.</summary>
@@ -22,6 +29,29 @@ public class Dungeon
         game.Tap("DungeonPopup", "OnEnter");
         game.Wait(() => Object.FindObjectOfType<PopDungeonParty>() != null && !AutoFade.isFading, "the party popup never opened");
     }
+
+    /// <summary>Enters the stage from the world map; the dungeon scene is loaded.</summary>
+    static void Enter(Game game, int stage)
+    {
+        Party(game, stage);
+        game.Tap("PopDungeonParty", "OnClickEnter");
+        game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && game.Logged("DUNGEON ENTER!!!") && !AutoFade.isFading, "the stage's dungeon never loaded");
+    }
+
+    /// <summary>The field's auto move and the battles' auto battle, the boss's talk touched through, until the run's
+    /// end is answered.</summary>
+    static void Play(Game game)
+    {
+        game.Tap("panelDungeon", "OnClick_AutoMove");
+        _ = game.Until(() =>
+        {
+            if (Object.FindObjectOfType<ScenarioDlg>() != null) Object.FindObjectOfType<ScenarioDlg>().OnTouch();
+            if (BattleManager.IsBattle && !GameSetting.Battle_Auto && game.Logged("Player TURN START")) game.Tap("panelDungeon", "OnClick_Auto");
+            return game.Reply("/stage_end") != null;
+        }, 6000) || Fail(game);
+    }
+
+    static bool Fail(Game game) => throw new Exception("the stage never ended:\n" + string.Join("\n", game.Log.Where(l => !l.Contains("tamina") && !l.Contains("Atlas")).TakeLast(60)));
 
     [Fact]
     public void AStageOfTheWorldMapIsEnteredForItsStamina()
@@ -40,6 +70,104 @@ public class Dungeon
             Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));
             Assert.Equal("1_1_1", ExtendPlayerPrefs.GetString("stage", ""));
             Assert.NotEmpty(RandomeTile.DungeonMonsterList);
+        });
+    }
+
+    [Fact]
+    public void TheStagesBattlesRunByThemselvesAndItsEndGivesGoldExpAndDropsAndOpensTheNextStage()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("gina", "pw");
+            WorldMap(game);
+            Enter(game, 1);
+            Play(game);
+            Assert.True(game.Logged("HitStart = Fire Slime"), "no blow was struck");
+            Assert.True(game.Logged("BattleEnd = Win"));
+            game.Wait(() => PlayerHeros.IsStageClear("1_1_1"), "the stage was never marked cleared");
+            Assert.Equal(60, PlayerHeros.EXP);
+            Assert.Equal(1000 + 100 + 50, PlayerHeros.Gold); // the first day's attendance, then the boss's and the battle's gold
+            Assert.NotNull(PlayerInventory.GetItemByID("Reinforce_Stone"));
+            Assert.NotNull(PlayerInventory.GetItemByID("Sword_Newbie"));
+            game.Wait(() => Object.FindObjectOfType<RewardPanel>()?.gameObject.activeSelf == true, "no reward screen", 900);
+            game.Tap("panelReward", "OnEnd");
+            game.Wait(() => Application.loadedLevelName == "Worldmap", "the run's end never led back to the world map", 900);
+            Assert.Equal("opened", WorldmapScene.GetOpenType(1, 2, 1));
+        });
+    }
+
+    [Fact]
+    public void AClearedStageIsSweptForATicketAndItsStaminaAndAStageNotClearedIsRefused()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("hugo", "pw");
+            WorldMap(game);
+            Enter(game, 1);
+            Play(game);
+            game.Wait(() => Object.FindObjectOfType<RewardPanel>()?.gameObject.activeSelf == true, "no reward screen", 900);
+            game.Tap("panelReward", "OnEnd");
+            MapShown(game);
+            Assert.Equal(1, ((MaterialItem)PlayerInventory.GetItemByID("Clear_Dungeon")).Count);
+            int gold = PlayerHeros.Gold;
+
+            game.Tap("Concepts/1/1", "OnClick");
+            game.Tap("DungeonPopup", "OnClickSweep");
+            game.Wait(() => Object.FindObjectOfType<PopSweepField>() != null, "the sweep never opened");
+            game.Wait(() => PlayerInventory.GetItemByID("Clear_Dungeon") == null, "the ticket was never used", 300);
+            // 60 exp of the run and 60 of the sweep pass the 100 of level 1.
+            Assert.Contains("\"level\":2", game.Reply("/stage_ticket"));
+            Assert.True(PlayerHeros.Gold > gold);
+            Assert.Equal(2, ((MaterialItem)PlayerInventory.GetItemByID("Reinforce_Stone")).Count);
+
+            PopSweepField.pop(WorldMapData.GetData(1).SubFields[1], 1, 2, 1, 1, false);
+            game.Wait(() => game.Reply("/stage_ticket")?.Contains("three stars") == true, "a stage not cleared was swept");
+        });
+    }
+
+    [Fact]
+    public void TheDaysSpecialDungeonOpensAtLevel8AndIsEnteredLikeAStage()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("jack", "pw");
+            WorldMap(game);
+            game.Tap("WorldmapScene", "OnBtnWeekDungeon");
+            game.Until(() => false, 10);
+            Assert.Null(game.Reply("/special_stage"));
+
+            PlayerHeros.Player.Status.LV = 8; // as the character of level 8 that the game's LevelLimitInfoList asks for
+            game.Tap("WorldmapScene", "OnBtnWeekDungeon");
+            game.Tap("WeekDungeonPopup", "OnEnter");
+            Assert.Equal("Daily", WorldmapScene.ms_strDungeonType);
+            Assert.Equal(3, WeekDungeonDlg.daily_gold_stage);
+            game.Wait(() => Object.FindObjectOfType<PopDungeonParty>() != null && !AutoFade.isFading, "the party popup never opened");
+            game.Tap("PopDungeonParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && game.Logged("DUNGEON ENTER!!!"), "the special dungeon never loaded");
+            Assert.Equal(26, PlayerHeros.CurStamina);
+            Assert.NotEmpty(RandomeTile.DungeonMonsterList);
+        });
+    }
+
+    [Fact]
+    public void APotionIsUsedUpInTheDungeonAndRevivalIsRefusedWithoutCrystals()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("iris", "pw");
+            WorldMap(game);
+            Enter(game, 1);
+            game.Tap("panelDungeon", "OnClick_Potion");
+            game.Wait(() => PlayerHeros.CurPotion == 2, "the potion was never used");
+            Assert.Contains("\"potion\":2", game.Reply("/potion_use"));
+
+            Resources.FindObjectsOfTypeAll(typeof(LoseRewardPanel)).Cast<LoseRewardPanel>().First().OnClick_retry();
+            game.Wait(() => Object.FindObjectsOfType<popMsgBox>().Any(p => p._msg.text == "not enough crystals"), "revival without crystals was not refused");
+            Assert.Equal(0, PlayerHeros.Crystal);
         });
     }
 

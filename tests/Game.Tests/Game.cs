@@ -29,7 +29,11 @@ public sealed class Device : IDisposable
         Directory.CreateDirectory(res);
         string built = Path.Combine(AppContext.BaseDirectory, "Resources");
         foreach (string f in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
-            File.Copy(f, Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(res, Path.GetRelativePath(built, f)))).FullName + "/" + Path.GetFileName(f));
+        {
+            string to = Path.Combine(res, Path.GetRelativePath(built, f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
         File.WriteAllText(Path.Combine(res, "ConnectURL.txt"), $"[{{\"service\":\"service_zq\",\"web_url\":\"{Server.WebURL}\",\"patch_url\":\"{Server.WebURL}/patch/\",\"upload_url\":\"{Server.WebURL}/upload/\"}}]");
     }
 
