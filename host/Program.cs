@@ -2,7 +2,7 @@
 // registers the scene list (scene name to the root components its scene holds), loads "Login" and runs the
 // frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
 // commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
-//   tap <object> [method [arg]]  sends the method (default OnClick) to the object, as a button wired to it would; a
+//   tap <object> [method [arg]]  ("quoted" when the name has spaces) sends the method (default OnClick) to the object, as a button wired to it would; a
 //                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
 //                           pressed first), any other the text
 //   type <object> <text>    types the text into the object's UIInput ("type keyboard <text>": on the device keyboard the game opened)
@@ -137,6 +137,9 @@ public static class Program
     static bool Command(string line)
     {
         string[] w = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        // A name with spaces is quoted: tap "stage 0" OnClick_Stage
+        if (w.Length > 1 && w[1].StartsWith('"') && line.IndexOf('"', line.IndexOf('"') + 1) is int q and > 0)
+            w = new[] { w[0], line[(line.IndexOf('"') + 1)..q] }.Concat(line[(q + 1)..].Trim() is string rest && rest != "" ? new[] { rest } : Array.Empty<string>()).ToArray();
         if (w.Length == 0) return true;
         GameObject target = w.Length > 1 ? GameObject.Find(w[1]) : null;
         switch (w[0])
