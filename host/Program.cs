@@ -30,9 +30,9 @@ public static class Program
         EngineLoop.RegisterScene("Worldmap", () => { Cameras(); StageSlots(); Root("Unitparty"); }, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", Cameras, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));
-        EngineLoop.RegisterScene("Crusade", Cameras, typeof(CrusaderScene));
+        EngineLoop.RegisterScene("Crusade", () => { Cameras(); Root("Unitparty"); }, typeof(CrusaderScene));
         EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); }, typeof(CrusaderBattleScene));
-        EngineLoop.RegisterScene("Labyrinth", Cameras, typeof(LabyrinthScene));
+        EngineLoop.RegisterScene("Labyrinth", () => { Cameras(); Root("Unitparty"); }, typeof(LabyrinthScene));
         EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle"); }, typeof(LabyrinthBattleScene));
         EngineLoop.RegisterScene("GuildRaid", Cameras, typeof(GuildRaidScene));
         EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle"); }, typeof(GuildRaidBattleScene));
