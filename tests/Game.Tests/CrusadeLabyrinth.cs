@@ -78,10 +78,12 @@ public class CrusadeLabyrinth
             }
             // Stage 5 waits for the chest after stage 4.
             Assert.Equal(503, Call(game, r => web.REQ_CrusadeSearch(5, r)).rcode);
-            var chest = Call(game, r => web.REQ_CrusadeReward(4, r));
-            Assert.Equal(0, chest.rcode);
-            Assert.Equal(gold + 8000, (int)chest.data["gold"].n);
-            Assert.Equal(2, chest.data["card"].list.Count);
+            // The chest after stage 4, opened on the map: its gold, and three cards to pick from.
+            CrusadeMap.instance.SetOpenStage(4f, true, false);
+            Object.FindObjectsOfType<CrusadeStage>().Single(s => s.CrusadeId == 4.1f).OnClick_Stage();
+            game.Wait(() => game.Reply("/crusade_reward") != null && PlayerHeros.Gold == gold + 8000, "the chest gave no gold");
+            Assert.Equal(3, CrusadeManager.m_CardRewards.Count);
+            Assert.Contains(CrusadeManager.RewardCardId, new[] { "Reinforce_Stone", "Evolve_Stone" });
             Assert.Equal(509, Call(game, r => web.REQ_CrusadeReward(4, r)).rcode);
             Assert.Equal(0, Call(game, r => web.REQ_CrusadeSearch(5, r)).rcode);
 
