@@ -32,7 +32,8 @@ public static class Program
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));
         EngineLoop.RegisterScene("Crusade", () => { Cameras(); Root("Unitparty"); }, typeof(CrusaderScene));
         EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); }, typeof(CrusaderBattleScene));
-        EngineLoop.RegisterScene("Labyrinth", () => { Cameras(); Root("Unitparty"); }, typeof(LabyrinthScene));
+        EngineLoop.RegisterScene("Labyrinth", () => { Cameras(); Root("Unitparty");
+            Root("LabyrinthMap").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LabyrinthScene));
         EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle"); }, typeof(LabyrinthBattleScene));
         EngineLoop.RegisterScene("GuildRaid", Cameras, typeof(GuildRaidScene));
         EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle"); }, typeof(GuildRaidBattleScene));

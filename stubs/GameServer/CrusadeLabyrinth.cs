@@ -26,6 +26,79 @@ public sealed partial class Server
             c["crusade"] = null;
             return Ok(Vip(c));
         });
+        routes["/labyrinth_select"] = r => Labyrinth(r, (c, row) => Ok(new JsonObject
+        {
+            ["labyrinth_id"] = (int)row["Id"], ["labyrinth_clear"] = Floor(c, (int)row["Id"]) != null, ["labyrinth_reward"] = (bool?)Floor(c, (int)row["Id"])?["reward"] ?? false,
+            ["labyrinth_rank"] = new JsonArray(accounts.Values.SelectMany(a => a.Chars).Select(o => (o, f: Floor(o, (int)row["Id"]))).Where(x => x.f != null)
+                .OrderByDescending(x => (int)x.f["score"]).Select(x => (JsonNode)new JsonObject { ["nick_name"] = (string)x.o["info"]["nick_name"], ["score"] = (int)x.f["score"] }).ToArray()),
+        }));
+        routes["/labyrinth_start"] = r => Labyrinth(r, (c, row) => LabyrinthStart(c, row));
+        routes["/labyrinth_end"] = r => WithChar(r, c => LabyrinthEnd(c, r["random_str"], int.TryParse(r["turn_num"], out int n) ? n : 0));
+        routes["/labyrinth_reward"] = r => Labyrinth(r, (c, row) =>
+        {
+            var floor = Floor(c, (int)row["Id"]);
+            if (floor == null) return Error(604, "the floor isn't cleared");
+            if ((bool)floor["reward"]) return Error(605, "the floor's reward is already taken");
+            var w = row["Reward"];
+            var reply = GiveRewards(c, new[] { ((string)w["RewardType"], (string)w["Id"], (int)w["Count"]) });
+            if (reply is JsonObject o && o.ContainsKey("rcode")) return reply;
+            floor["reward"] = true;
+            return Ok(reply);
+        });
+    }
+
+    /// <summary>A labyrinth floor of LabyrinthMapInfoList, open at the level of its tier (Labyrinth1 to 10, 2 to 20, 3 beyond).</summary>
+    JsonNode Labyrinth(Request r, Func<JsonObject, JsonObject, JsonNode> handler) => WithChar(r, c =>
+    {
+        var row = Table("LabyrinthMapInfoList").FirstOrDefault(l => l["Id"].ToString() == r["labyrinth_id"]) as JsonObject;
+        if (row == null) return Error(601, "no such labyrinth");
+        int id = (int)row["Id"];
+        if ((int)c["info"]["level"] < OpenLevel(id > 20 ? "Labyrinth3" : id > 10 ? "Labyrinth2" : "Labyrinth1")) return Error(602, "the labyrinth isn't open at this level");
+        return handler(c, row);
+    });
+
+    /// <summary>The character's record of a cleared floor (its best score and whether its reward is taken), null if not cleared.</summary>
+    static JsonObject Floor(JsonObject c, int id) => c["data"]["labyrinth_list"].AsArray().FirstOrDefault(f => (int)f["id"] == id) as JsonObject;
+
+    /// <summary>A floor after the ones cleared: its waves (MonsterValue monsters of its list, then the boss with its guards),
+    /// their stats scaled by the floor's, and a token that its end must bring back.</summary>
+    JsonNode LabyrinthStart(JsonObject c, JsonObject row)
+    {
+        int id = (int)row["Id"];
+        if (id > (int)c["info"]["labyrinth_clear"] + 1) return Error(603, "the floor before it isn't cleared");
+        JsonObject Scaled(JsonNode m, double hp, double attack)
+        {
+            var o = Monster(m);
+            o["hp"] = (int)((int)o["hp"] * hp); o["attack"] = (int)((int)o["attack"] * attack);
+            return o;
+        }
+        var kinds = row["Monsters"].AsArray();
+        var wave = new JsonArray(Enumerable.Range(0, (int)row["MonsterValue"]).Select(i => (JsonNode)Scaled(kinds[i % kinds.Count], (double)row["HP"], (double)row["Attack"])).ToArray());
+        var boss = row["Boss"];
+        var guards = new JsonArray(new[] { new JsonObject { ["Id"] = (string)boss["Id"], ["Level"] = (int)kinds[0]["Level"] + 2, ["Grade"] = 3 } }
+            .Concat(boss["Monsters"].AsArray().OfType<JsonObject>()).Select(m => (JsonNode)Scaled(m, (double)row["HP"] * (double)boss["HP"], (double)row["Attack"] * (double)boss["Attack"])).ToArray());
+        string token = Guid.NewGuid().ToString("N");
+        c["labyrinth"] = new JsonObject { ["id"] = id, ["random_str"] = token };
+        return Ok(new JsonObject
+        {
+            ["labyrinth_id"] = id, ["random_str"] = token,
+            ["battle_data"] = new JsonArray(new JsonObject { ["key"] = "Battle1", ["monster_list"] = wave },
+                new JsonObject { ["key"] = "Boss", ["boss"] = (string)boss["Id"], ["boss_scale"] = (double)boss["BossScale"], ["monster_list"] = guards }),
+        });
+    }
+
+    /// <summary>The floor's end, with the token of its start: the floor cleared and its score (fewer turns score more) kept when best.</summary>
+    JsonNode LabyrinthEnd(JsonObject c, string token, int turns)
+    {
+        if (c["labyrinth"] is not JsonObject run || (string)run["random_str"] != token) return Error(606, "no labyrinth run under way");
+        c["labyrinth"] = null;
+        int id = (int)run["id"], score = Math.Max(1, 1000 - 10 * turns);
+        c["info"]["labyrinth_clear"] = Math.Max(id, (int)c["info"]["labyrinth_clear"]);
+        var floor = Floor(c, id);
+        if (floor == null) c["data"]["labyrinth_list"].AsArray().Add(floor = new JsonObject { ["id"] = id, ["score"] = 0, ["reward"] = false, ["event_reward"] = false });
+        bool best = score > (int)floor["score"];
+        if (best) floor["score"] = score;
+        return Ok(new JsonObject { ["labyrinth_id"] = id, ["new_score"] = best, ["score"] = (int)floor["score"] });
     }
 
     /// <summary>The place's level from LevelLimitInfoList (the row tagged with it).</summary>
