@@ -95,4 +95,77 @@ public class CrusadeLabyrinth
             Assert.Equal(505, Call(game, r => web.REQ_CrusadeReset(r)).rcode);
         });
     }
+
+    /// <summary>The lobby's labyrinth button, then the floor's node on the labyrinth map: its popup opens.</summary>
+    static PopLabyrinthInfo Floor(Game game, int id)
+    {
+        game.Wait(() => !AutoFade.isFading && game.Popup == null, "the lobby never settled");
+        game.Tap("LobbyMain", "OnClick_Labyrinth");
+        PopLabyrinth node = null;
+        game.Wait(() => Application.loadedLevelName == "Labyrinth" && (node = Object.FindObjectsOfType<PopLabyrinth>().FirstOrDefault(p => p.Info.Id == id)) != null && !AutoFade.isFading,
+            "the labyrinth map never opened");
+        node.OnClick_Selected();
+        PopLabyrinthInfo pop = null;
+        game.Wait(() => (pop = Object.FindObjectOfType<PopLabyrinthInfo>()) != null && game.Reply("/labyrinth_select") != null, "the floor's popup never opened");
+        return pop;
+    }
+
+    [Fact]
+    public void TheLobbysLabyrinthButtonLeadsToAFloorAndItsParty()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("lena", "pw");
+            var pop = Floor(game, 1);
+            Assert.Contains("\"labyrinth_clear\":false", game.Reply("/labyrinth_select"));
+            Assert.False(pop._canReward.activeSelf);
+            pop.OnClick_Enter();
+            game.Wait(() => Object.FindObjectOfType<PopLabyrinthParty>() != null, "the party popup never opened");
+            Assert.Equal(1, LabyrinthScene.CurLabyrinthInfo.Id);
+        });
+    }
+
+    [Fact]
+    public void ALabyrinthFloorIsClearedWithItsTokenAndItsRewardsAreGivenOnce()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("mira", "pw");
+            Floor(game, 1).OnClick_Close();
+            var web = ClientNet.webServer;
+            Assert.Equal(603, Call(game, r => web.REQ_LabyrinthStart(2, 0, r)).rcode);
+            Assert.Equal(604, Call(game, r => web.REQ_LabyrinthReward(1, r)).rcode);
+            Assert.Equal(606, Call(game, r => web.REQ_LabyrinthEnd(5, "guess", r)).rcode);
+            var run = Call(game, r => web.REQ_LabyrinthStart(1, 0, r));
+            Assert.Equal(2, run.data["battle_data"].list.Count);
+            Assert.Equal("GoblinKing_Dark", run.data["battle_data"].list[1]["boss"].str);
+            var end = Call(game, r => web.REQ_LabyrinthEnd(5, run.data["random_str"].str, r));
+            Assert.True(end.data["new_score"].b);
+            Assert.Equal(606, Call(game, r => web.REQ_LabyrinthEnd(5, run.data["random_str"].str, r)).rcode);
+
+            // The floor's own reward, from its popup, once.
+            LabyrinthScene.instance.OnSelected(LabyrinthMapData.GetData(1));
+            PopLabyrinthInfo pop = null;
+            game.Wait(() => (pop = Object.FindObjectsOfType<PopLabyrinthInfo>().FirstOrDefault(p => p._canReward.activeSelf)) != null, "the cleared floor offers no reward");
+            int gold = PlayerHeros.Gold;
+            pop.OnClick_Reward();
+            game.Wait(() => PlayerHeros.Gold == gold + 1000, "the floor's gold never came");
+            Assert.Equal(605, Call(game, r => web.REQ_LabyrinthReward(1, r)).rcode);
+
+            // The clear reward of the events' labyrinth page (/stage_reward "Labyrinth").
+            int crystal = PlayerHeros.Crystal;
+            PopEvent.Pop();
+            game.Wait(() => Object.FindObjectOfType<PopEvent>() != null, "the events never opened");
+            var tab = new GameObject("tab").AddComponent<UIToggle>();
+            tab.onChange.Add(new EventDelegate(Object.FindObjectOfType<PopEvent>(), "OnClickLabylinthClear"));
+            game.Until(() => false, 2);
+            tab.value = true;
+            LabyrinthClearSlot slot = null;
+            game.Wait(() => (slot = Object.FindObjectsOfType<LabyrinthClearSlot>().FirstOrDefault(s => s.gameObject.activeInHierarchy)) != null, "no labyrinth clear reward listed");
+            slot.onClickReward();
+            game.Wait(() => PlayerHeros.Crystal == crystal + 10, "the clear reward never came");
+        });
+    }
 }
