@@ -19,12 +19,30 @@ public sealed partial class Server
         routes["/crusade_start"] = r => Crusader(r, (c, k) => CrusadeStart(c, k, r["monster_list"]));
         routes["/crusade_end"] = r => Crusader(r, (c, k) => CrusadeEnd(c, k, r));
         routes["/crusade_reward"] = r => Crusader(r, (c, k) => CrusadeReward(c, k, int.TryParse(r["crusade_id"], out int id) ? id : 0));
+        // Each VIP record the routes so far answer (/vip_check's, or a reply's vip_info) counts today's crusade resets as
+        // its level's CrusadeCount allows.
+        foreach (var (route, handler) in routes.ToList())
+            routes[route] = r =>
+            {
+                var reply = handler(r);
+                var data = (reply as JsonObject)?["data"] as JsonObject;
+                var v = route == "/vip_check" ? data : data?["vip_info"] as JsonObject;
+                if (v?["vip_lv"] != null && r.Account != null && Char(r.Account, r["char_id"]) is JsonObject c)
+                {
+                    int count = (int?)Table("VipInfoList").FirstOrDefault(l => (int)l["Lv"] == (int)v["vip_lv"])?["CrusadeCount"] ?? 0;
+                    v["max_crusade_count"] = count;
+                    v["crusade_count"] = count - ((string)c["crusade_reset_day"] == DateTime.Today.ToString("yyyy-MM-dd") ? (int)c["crusade_resets"] : 0);
+                }
+                return reply;
+            };
         routes["/crusade_reset"] = r => Crusader(r, (c, k) =>
         {
-            if ((int)Vip(c)["crusade_count"] <= 0) return Error(505, "no crusade resets left today");
-            Add(Kept(c), "crusade_resets", 1);
+            if (((int?)routes["/vip_check"](r)["data"]?["crusade_count"] ?? 0) <= 0) return Error(505, "no crusade resets left today");
+            string today = DateTime.Today.ToString("yyyy-MM-dd");
+            c["crusade_resets"] = ((string)c["crusade_reset_day"] == today ? (int)c["crusade_resets"] : 0) + 1;
+            c["crusade_reset_day"] = today;
             c["crusade"] = null;
-            return Ok(Vip(c));
+            return routes["/vip_check"](r);
         });
         routes["/labyrinth_select"] = r => Labyrinth(r, (c, row) => Ok(new JsonObject
         {
@@ -33,7 +51,7 @@ public sealed partial class Server
                 .OrderByDescending(x => (int)x.f["score"]).Select(x => (JsonNode)new JsonObject { ["nick_name"] = (string)x.o["info"]["nick_name"], ["score"] = (int)x.f["score"] }).ToArray()),
         }));
         routes["/labyrinth_start"] = r => Labyrinth(r, (c, row) => LabyrinthStart(c, row));
-        routes["/labyrinth_end"] = r => WithChar(r, c => LabyrinthEnd(c, r["random_str"], int.TryParse(r["turn_num"], out int n) ? n : 0));
+        routes["/labyrinth_end"] = r => CharOf(r, c => LabyrinthEnd(c, r["random_str"], int.TryParse(r["turn_num"], out int n) ? n : 0));
         routes["/labyrinth_reward"] = r => Labyrinth(r, (c, row) =>
         {
             var floor = Floor(c, (int)row["Id"]);
@@ -48,7 +66,7 @@ public sealed partial class Server
     }
 
     /// <summary>A labyrinth floor of LabyrinthMapInfoList, open at the level of its tier (Labyrinth1 to 10, 2 to 20, 3 beyond).</summary>
-    JsonNode Labyrinth(Request r, Func<JsonObject, JsonObject, JsonNode> handler) => WithChar(r, c =>
+    JsonNode Labyrinth(Request r, Func<JsonObject, JsonObject, JsonNode> handler) => CharOf(r, c =>
     {
         var row = Table("LabyrinthMapInfoList").FirstOrDefault(l => l["Id"].ToString() == r["labyrinth_id"]) as JsonObject;
         if (row == null) return Error(601, "no such labyrinth");
@@ -101,12 +119,15 @@ public sealed partial class Server
         return Ok(new JsonObject { ["labyrinth_id"] = id, ["new_score"] = best, ["score"] = (int)floor["score"] });
     }
 
+    JsonNode CharOf(Request r, Func<JsonObject, JsonNode> handler) =>
+        Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? handler(c) : Error(202, "no such character"));
+
     /// <summary>The place's level from LevelLimitInfoList (the row tagged with it).</summary>
     int OpenLevel(string tag) => (int?)Table("LevelLimitInfoList").FirstOrDefault(l => l["Tags"].AsArray().Any(t => (string)t == tag))?["Level"] ?? 1;
 
     /// <summary>The character's crusade: the stage reached, whether it is cleared and its chest taken, the party's
     /// lost HP (re_hp, -1 when fallen) and the opponent found for the stage.</summary>
-    JsonNode Crusader(Request r, Func<JsonObject, JsonObject, JsonNode> handler) => WithChar(r, c =>
+    JsonNode Crusader(Request r, Func<JsonObject, JsonObject, JsonNode> handler) => CharOf(r, c =>
     {
         if ((int)c["info"]["level"] < OpenLevel("Crusade")) return Error(501, "the crusade isn't open at this level");
         var k = c["crusade"] as JsonObject ?? (JsonObject)(c["crusade"] = new JsonObject

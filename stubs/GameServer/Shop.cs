@@ -58,7 +58,7 @@ public sealed partial class Server
         if ((string)s["day"] != Today)
         {
             s["day"] = Today;
-            s["stamina_bought"] = 0; s["gold_bought"] = 0; s["store_resets"] = 0; s["crusade_resets"] = 0; s["times"] = new JsonArray();
+            s["stamina_bought"] = 0; s["gold_bought"] = 0; s["store_resets"] = 0; s["times"] = new JsonArray();
         }
         return s;
     }
@@ -99,7 +99,7 @@ public sealed partial class Server
             ["revive_count"] = Of("ReviveCount"), ["max_revive_count"] = Of("ReviveCount"),
             ["store_reset_count"] = Of("StoreResetCount") - (int)s["store_resets"], ["max_store_reset_count"] = Of("StoreResetCount"),
             ["guild_mine_gather_count"] = 0, ["max_guild_mine_gather_count"] = 0, ["worship_count"] = 0, ["max_worship_count"] = 0,
-            ["crusade_count"] = Of("CrusadeCount") - ((int?)s["crusade_resets"] ?? 0), ["max_crusade_count"] = Of("CrusadeCount"), ["reset_prog_time"] = ToMidnight,
+            ["crusade_count"] = 0, ["max_crusade_count"] = 0, ["reset_prog_time"] = ToMidnight,
         };
     }
 
