@@ -2,7 +2,7 @@
 // registers the scene list (scene name to the root components its scene holds), loads "Login" and runs the
 // frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
 // commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
-//   tap <object> [method [arg]]  ("quoted" when the name has spaces) sends the method (default OnClick) to the object, as a button wired to it would; a
+//   tap <object> [method [arg]]  sends the method (default OnClick) to the object, as a button wired to it would; a
 //                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
 //                           pressed first), any other the text
 //   type <object> <text>    types the text into the object's UIInput ("type keyboard <text>": on the device keyboard the game opened)
@@ -31,10 +31,10 @@ public static class Program
         EngineLoop.RegisterScene("Arena", Cameras, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); }, typeof(ArenaBattleScene));
         EngineLoop.RegisterScene("Crusade", () => { Cameras(); Root("Unitparty"); }, typeof(CrusaderScene));
-        EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); }, typeof(CrusaderBattleScene));
+        EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); BattleUI(); }, typeof(CrusaderBattleScene));
         EngineLoop.RegisterScene("Labyrinth", () => { Cameras(); Root("Unitparty");
             Root("LabyrinthMap").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LabyrinthScene));
-        EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle"); }, typeof(LabyrinthBattleScene));
+        EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); BattleUI(); }, typeof(LabyrinthBattleScene));
         EngineLoop.RegisterScene("GuildRaid", Cameras, typeof(GuildRaidScene));
         EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle"); }, typeof(GuildRaidBattleScene));
         EngineLoop.RegisterScene("Farm", Cameras, typeof(FarmScene));
@@ -46,6 +46,15 @@ public static class Program
         EngineLoop.RegisterScene("EffectTool", Cameras, typeof(EffectToolScene));
         // The dungeon scenes that the world map data names.
         EngineLoop.RegisterScene("Field_Forest", () => { Cameras(); Root("Field"); Fields("Field_Forest"); Root("Battle"); Root("SceneMain"); Root("Unitparty"); }, typeof(DungeonScene));
+    }
+
+    /// <summary>The battle scenes' panels under the NGUI root (the start banner, the results and the skill toast) and the
+    /// battle camera's prefab, which the battle places under "Battle": its animated dummy holding the camera.</summary>
+    static void BattleUI()
+    {
+        ((GameObject)Resources.Load("Prefabs/_Camera/P_Dummy")).transform.Find("A_Dummy/B_Camera");
+        foreach (string name in new[] { "BattleStart", "ResultWin", "ResultLose", "UseSkillToast" })
+            ((GameObject)Object.Instantiate(Resources.Load(name))).transform.parent = GameObject.Find("UI Root").transform;
     }
 
     /// <summary>The main camera and the NGUI root with its camera, which every scene holds.</summary>

@@ -1,9 +1,10 @@
 // Part of the Unity engine stand-in: legacy Animation with its clips and states, and Animator. Plain: nothing
 // is sampled; a playing state's time runs with Time.time at its speed, and a clip that plays once stops
-// (and rewinds) when its time passes the clip's length.
+// (and rewinds) when its time passes the clip's length, having sent its events whose time it passed to its object.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -12,17 +13,27 @@ namespace UnityEngine
     public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
     public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
 
+    public class AnimationEvent
+    {
+        public float time;
+        public string functionName, stringParameter;
+    }
+
     public class AnimationClip : Object
     {
         public float length;
         public WrapMode wrapMode;
+        public AnimationEvent[] events = new AnimationEvent[0];
+        public void AddEvent(AnimationEvent e) { events = events.Append(e).OrderBy(x => x.time).ToArray(); }
     }
 
     [Serializable]
     public class AnimationState
     {
         float t0, clock0;
+        int fired;                                  // the clip's events sent since it started
         bool run;
+        internal GameObject owner;
         public AnimationClip clip;
         public string name;
         public WrapMode wrapMode;
@@ -35,13 +46,18 @@ namespace UnityEngine
         float Now => run ? t0 + speed * (Time.time - clock0) : t0;
         public float time { get { Settle(); return Now; } set { t0 = value; clock0 = Time.time; } }
         internal bool playing { get { Settle(); return run; } }
-        internal void Start() { if (!run) { clock0 = Time.time; run = enabled = true; } }
+        internal void Start() { if (!run) { clock0 = Time.time; run = enabled = true; fired = 0; } }
         internal void Stop() { run = enabled = false; t0 = 0f; }
         // A clip that plays once ends at its end (or at its start when played backwards).
         void Settle()
         {
             if (!run || (wrapMode != WrapMode.Once && wrapMode != WrapMode.Default)) return;
             float t = Now;
+            while (clip != null && owner != null && fired < clip.events.Length && clip.events[fired].time <= Math.Min(t, length))
+            {
+                AnimationEvent e = clip.events[fired++];
+                owner.SendMessage(e.functionName, e.stringParameter, SendMessageOptions.DontRequireReceiver);
+            }
             if (speed >= 0f ? t >= length : t <= 0f) Stop();
         }
     }
@@ -58,13 +74,13 @@ namespace UnityEngine
         AnimationState Find(string name)
         {
             AnimationState s = states.Find(x => x.name == name);
-            if (s == null && gameObject != null && gameObject.placeholder >= 0) states.Add(s = new AnimationState(new AnimationClip { name = name }, name));
+            if (s == null && gameObject != null && gameObject.placeholder >= 0) states.Add(s = new AnimationState(new AnimationClip { name = name }, name) { owner = gameObject });
             return s;
         }
         public AnimationState this[string name] => Find(name);
         public int GetClipCount() => states.Count;
         public AnimationClip GetClip(string name) => Find(name)?.clip;
-        public void AddClip(AnimationClip clip, string newName) { RemoveClip(newName); states.Add(new AnimationState(clip, newName)); }
+        public void AddClip(AnimationClip clip, string newName) { RemoveClip(newName); states.Add(new AnimationState(clip, newName) { owner = gameObject }); }
         public void RemoveClip(string clipName) => states.RemoveAll(s => s.name == clipName);
         public bool isPlaying { get { Tick(); return states.Exists(s => s.playing); } }
         public bool IsPlaying(string name) { Tick(); AnimationState s = states.Find(x => x.name == name); return s != null && s.playing; }

@@ -11,6 +11,7 @@ namespace UnityEngine
     {
         [ThreadStatic] internal static GameObject pending;      // the owner while AddComponent constructs
         internal bool retired;                                  // its OnDisable/OnDestroy have run
+        internal bool made;                                     // made by a placeholder on first asking
         public Component() { gameObject = pending; }
 
         public GameObject gameObject { get; internal set; }

@@ -1,5 +1,6 @@
 // Part of the Unity engine stand-in: colliders, rigidbodies, the character controller and physics queries.
-// Plain: they hold what is set, nothing collides and raycasts hit nothing.
+// Plain: they hold what is set and nothing collides; a raycast hits the enabled box colliders of its layers (taken as
+// upright boxes, without their rotation), such as the ground a scene lays under its field.
 using System;
 
 namespace UnityEngine
@@ -56,7 +57,35 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default;
+            foreach (BoxCollider b in EngineLoop.SceneObjects(typeof(BoxCollider), false))
+            {
+                if (!b.enabled || (layerMask & (1 << b.gameObject.layer)) == 0) continue;
+                Vector3 scale = b.transform.lossyScale, half = Vector3.Scale(b.size, scale) * 0.5f, c = b.transform.position + Vector3.Scale(b.center, scale);
+                if (Enter(ray, c - half, c + half, out float t) && t <= maxDistance && (hitInfo.collider == null || t < hitInfo.distance))
+                    hitInfo = new RaycastHit { point = ray.origin + ray.direction * t, distance = t, collider = b };
+            }
+            return hitInfo.collider != null;
+        }
+
+        // Where the ray enters the box (slab test), if it does ahead of its origin.
+        static bool Enter(Ray ray, Vector3 min, Vector3 max, out float near)
+        {
+            near = 0f;
+            float far = float.MaxValue;
+            float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
+            float[] lo = { min.x, min.y, min.z }, hi = { max.x, max.y, max.z };
+            for (int i = 0; i < 3; i++)
+            {
+                if (Math.Abs(d[i]) < 1e-8f) { if (o[i] < lo[i] || o[i] > hi[i]) return false; continue; }
+                float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
+                near = Math.Max(near, Math.Min(t1, t2));
+                far = Math.Min(far, Math.Max(t1, t2));
+            }
+            return near <= far;
+        }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => new RaycastHit[0];
     }
 }

@@ -41,9 +41,19 @@ namespace UnityEngine
         }
         static TextAsset ReadText(string file) => new TextAsset { name = Path.GetFileNameWithoutExtension(file), text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
 
-        // Only text files can be listed from a folder; other assets of a folder are not known.
+        // Only text files can be listed from a folder, and the missing prefabs that PrefabFolders.txt names (a line
+        // each: the prefab's path, then the names of its children); other assets of a folder are not known.
         public static T[] LoadAll<T>(string path) where T : Object
         {
+            string list = Path.Combine(EngineLoop.ResourcesPath, "PrefabFolders.txt");
+            if (typeof(T) == typeof(GameObject))
+                return (File.Exists(list) ? File.ReadAllLines(list) : new string[0]).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                    .Where(w => w.Length > 0 && w[0].StartsWith(path + "/")).Select(w =>
+                    {
+                        var prefab = (GameObject)Load(w[0], typeof(GameObject));
+                        foreach (string child in w.Skip(1)) prefab.transform.Find(child);
+                        return (T)(Object)prefab;
+                    }).ToArray();
             string dir = Path.Combine(EngineLoop.ResourcesPath, path);
             if (!typeof(T).IsAssignableFrom(typeof(TextAsset)) || !Directory.Exists(dir)) return new T[0];
             return Directory.GetFiles(dir).Where(f => textExtensions.Contains(Path.GetExtension(f))).OrderBy(f => f).Select(f => (T)(Object)ReadText(f)).ToArray();
@@ -119,7 +129,10 @@ namespace UnityEngine
         internal static Component Make(GameObject go, Type type)
         {
             if (!Makeable(type)) return null;
+            // The missing asset holds one script: one made earlier when a base class of it was asked for stood for it.
+            foreach (Component old in go.components.Where(o => o.made && type.IsSubclassOf(o.GetType())).ToList()) EngineLoop.DestroyNow(old);
             Component c = go.AddRaw(type);
+            c.made = true;
             Fill(c, go.transform, go.placeholder);
             EngineLoop.Refresh(go);
             return c;
