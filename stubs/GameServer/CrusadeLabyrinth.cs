@@ -35,6 +35,17 @@ public sealed partial class Server
                 }
                 return reply;
             };
+        // The battles' damage corrections (ServerValueListData) where the version list doesn't give them yet.
+        var versions = routes["/get_version_list"];
+        routes["/get_version_list"] = r =>
+        {
+            var reply = versions(r);
+            if (reply["data"] is JsonObject d && d["CorrectionValue"] == null)
+            {
+                d["CorrectionValue"] = 100; d["CorrectionDmg"] = 0.01; d["CorrectionCri"] = 1; d["CorrectionEvade"] = 1;
+            }
+            return reply;
+        };
         routes["/crusade_reset"] = r => Crusader(r, (c, k) =>
         {
             if (((int?)routes["/vip_check"](r)["data"]?["crusade_count"] ?? 0) <= 0) return Error(505, "no crusade resets left today");
