@@ -50,6 +50,31 @@ public class CrusadeLabyrinth
     }
 
     [Fact]
+    public void TheCrusadeFightRunsByItselfAndKeepsThePartysLostHp()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("nora", "pw");
+            Crusade(game);
+            game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade") != null && !AutoFade.isFading, "the crusade never opened");
+            Object.FindObjectsOfType<CrusadeStage>().Single(s => s.CrusadeId == 1f).OnClick_Stage();
+            game.Wait(() => Object.FindObjectOfType<PopCrusadeStageInfo>() != null, "the stage's popup never opened");
+            game.Tap("PopCrusadeStageInfo", "OnClick_Enter");
+            game.Wait(() => Object.FindObjectOfType<PopCrusadeParty>() != null && !AutoFade.isFading, "the party popup never opened");
+            PopParty.CheckAndAddRemove(PlayerHeros.Player, (added, index) => { });
+            game.Tap("PopCrusadeParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "CrusadeBattle" && UI_Utill.GetComponentFromRoot<DungeonPanel>(false) != null && game.Logged("Player TURN START"), "the fight never started", 900);
+            UI_Utill.GetComponentFromRoot<DungeonPanel>(false).OnClick_Auto();
+            game.Wait(() => game.Reply("/crusade_end") != null, "the fight never ended", 3000);
+            // The level 1 hero falls to the stage's level 12 monsters; the crusade keeps it fallen.
+            Assert.Contains("\"re_hp\":-1", game.Reply("/crusade_end"));
+            game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade").Contains("\"re_hp\":-1"), "the crusade never came back", 900);
+            Assert.Equal(506, Call(game, r => ClientNet.webServer.REQ_CrusadeStart(Hero, r)).rcode);
+        });
+    }
+
+    [Fact]
     public void CrusadeStagesOpenInTurnTheChestGivesOnceAndTheResetIsCounted()
     {
         using var device = new Device();
