@@ -34,7 +34,7 @@ public static class Program
         EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); BattleUI(); }, typeof(CrusaderBattleScene));
         EngineLoop.RegisterScene("Labyrinth", () => { Cameras(); Root("Unitparty");
             Root("LabyrinthMap").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LabyrinthScene));
-        EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); BattleUI(); }, typeof(LabyrinthBattleScene));
+        EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle", "Battle"); Root("SceneMain"); BattleUI(); }, typeof(LabyrinthBattleScene));
         EngineLoop.RegisterScene("GuildRaid", Cameras, typeof(GuildRaidScene));
         EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle"); }, typeof(GuildRaidBattleScene));
         EngineLoop.RegisterScene("Farm", Cameras, typeof(FarmScene));
