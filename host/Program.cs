@@ -31,10 +31,11 @@ public static class Program
         EngineLoop.RegisterScene("Worldmap", () => { Cameras(); StageSlots(); Root("Unitparty"); }, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", () => { Cameras(); Root("Unitparty"); }, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); }, typeof(ArenaBattleScene));
-        EngineLoop.RegisterScene("Crusade", Cameras, typeof(CrusaderScene));
-        EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); }, typeof(CrusaderBattleScene));
-        EngineLoop.RegisterScene("Labyrinth", Cameras, typeof(LabyrinthScene));
-        EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle"); }, typeof(LabyrinthBattleScene));
+        EngineLoop.RegisterScene("Crusade", () => { Cameras(); Root("Unitparty"); }, typeof(CrusaderScene));
+        EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); BattleUI(); }, typeof(CrusaderBattleScene));
+        EngineLoop.RegisterScene("Labyrinth", () => { Cameras(); Root("Unitparty");
+            Root("LabyrinthMap").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LabyrinthScene));
+        EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle", "Battle"); Root("SceneMain"); BattleUI(); }, typeof(LabyrinthBattleScene));
         EngineLoop.RegisterScene("GuildRaid", () => { Cameras(); Root("Unitparty"); }, typeof(GuildRaidScene));
         EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle", "BossBattle"); }, typeof(GuildRaidBattleScene));
         EngineLoop.RegisterScene("Farm", Cameras, typeof(FarmScene));
@@ -43,11 +44,19 @@ public static class Program
         // The effect test and effect tool scenes, which a developer opens by themselves (--scene).
         EngineLoop.RegisterScene("EffectScene", () => { Cameras(); Root("F_Camera"); Root("P_Dummy", "A_Dummy/B_Camera");
             Root("Battle", Enumerable.Range(1, 5).SelectMany(n => new[] { "Battle/pos/lpos_0" + n, "Battle/pos/rpos_0" + n }).ToArray());
-            foreach (string panel in new[] { "BattleStart", "ResultWin", "ResultLose" }) Root(panel).transform.parent = GameObject.Find("UI Root").transform; }, typeof(EffectTestScene));
+            Panels("BattleStart", "ResultWin", "ResultLose"); }, typeof(EffectTestScene));
         EngineLoop.RegisterScene("EffectTool", Cameras, typeof(EffectToolScene));
         // The dungeon scenes that the world map data names.
         EngineLoop.RegisterScene("Dungeon_Forest", () => { Cameras(); Root("Field", "F_Camera"); Fields("Dungeon_Forest"); Root("Battle", "Battle", "P_Dummy/A_Dummy/B_Camera"); Root("SceneMain"); Root("Unitparty");
-            UI("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); GainItems(); }, typeof(DungeonScene));
+            Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); GainItems(); }, typeof(DungeonScene));
+    }
+
+    /// <summary>The battle scenes' panels under the NGUI root (the start banner, the results and the skill toast) and the
+    /// battle camera's prefab, which the battle places under "Battle": its animated dummy holding the camera.</summary>
+    static void BattleUI()
+    {
+        ((GameObject)Resources.Load("Prefabs/_Camera/P_Dummy")).transform.Find("A_Dummy/B_Camera");
+        Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast");
     }
 
     /// <summary>The main camera and the NGUI root with its camera, which every scene holds.</summary>
@@ -95,12 +104,6 @@ public static class Program
         ground.transform.parent = root;
         ground.center = new Vector3(0f, -0.5f, 0f);
         ground.size = new Vector3(1000f, 1f, 1000f);
-    }
-
-    /// <summary>Panels that the scene's NGUI root holds, each a placeholder carrying its script.</summary>
-    static void UI(params string[] panels)
-    {
-        foreach (string name in panels) ((GameObject)Object.Instantiate(Resources.Load(name))).transform.parent = GameObject.Find("UI Root").transform;
     }
 
     /// <summary>The dungeon's counters of what the field gives (GainItemList), one GainItem for each kind.</summary>
@@ -176,6 +179,9 @@ public static class Program
     static bool Command(string line)
     {
         string[] w = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        // A name with spaces is quoted: tap "stage 0" OnClick_Stage
+        if (w.Length > 1 && w[1].StartsWith('"') && line.IndexOf('"', line.IndexOf('"') + 1) is int q and > 0)
+            w = new[] { w[0], line[(line.IndexOf('"') + 1)..q] }.Concat(line[(q + 1)..].Trim() is string rest && rest != "" ? new[] { rest } : Array.Empty<string>()).ToArray();
         if (w.Length == 0) return true;
         // "name#n" is the n-th active object of that name, for rows of a list that share one name.
         string[] nth = w.Length > 1 ? w[1].Split('#') : null;

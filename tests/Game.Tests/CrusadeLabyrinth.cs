@@ -1,0 +1,196 @@
+// The crusade and the labyrinth (issue 16), each reached from the lobby through the game's own screens.
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests;
+
+public class CrusadeLabyrinth
+{
+    /// <summary>Nike's talk button, then her dialog's crusade button.</summary>
+    static void Crusade(Game game)
+    {
+        game.Wait(() => LobbyScene.GetNpc("Nike") != null && !AutoFade.isFading && game.Popup == null, "no Nike in the lobby");
+        LobbyScene.GetNpc("Nike").TalkButton.GetComponentInChildren<UIButton>(true).onClick.ForEach(d => d.Execute());
+        game.Wait(() => Object.FindObjectOfType<NPCDialogBox>() != null && !AutoFade.isFading, "Nike's dialog never opened");
+        game.Tap("NPCDialogBox", "OnClick_Func1");
+    }
+
+    /// <summary>A request of the game's own, waited for: its rcode and data.</summary>
+    static (int rcode, JSONObject data) Call(Game game, Action<Action<int, JSONObject>> request)
+    {
+        int rcode = -1;
+        JSONObject data = null;
+        request((r, d) => { rcode = r; data = d; });
+        game.Wait(() => rcode != -1, "no reply");
+        return (rcode, data);
+    }
+
+    static string Hero => "{\"data\":[{\"id\":\"" + PlayerHeros.Player.Status.CHARID + "\",\"type\":\"User\",\"re_hp\":0,\"cool_time\":0}]}";
+
+    [Fact]
+    public void NikeLeadsToTheCrusadeWhoseFirstStageShowsItsOpponent()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("cara", "pw");
+            Crusade(game);
+            game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade") != null, "the crusade never opened");
+            var stages = Object.FindObjectsOfType<CrusadeStage>().OrderBy(s => s.CrusadeId).ToList();
+            game.Wait(() => stages[0].stageState == CrusadeStage.StageState.Open, "the first stage never opened");
+            Assert.Equal(CrusadeStage.StageState.Disable, stages[1].stageState);
+            stages[0].OnClick_Stage();
+            PopCrusadeStageInfo pop = null;
+            game.Wait(() => (pop = Object.FindObjectOfType<PopCrusadeStageInfo>()) != null, "the stage's popup never opened");
+            Assert.Equal("[ffff00]Crusader[-] Lv.12", pop._lblIdLv.text);
+            Assert.Equal("1,000", pop._lblGold.text);
+            Assert.Equal(3, CrusadeManager.RivalBattleTeamInfo.GetMemberCount());
+        });
+    }
+
+    [Fact]
+    public void TheCrusadeFightRunsByItselfAndKeepsThePartysLostHp()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("nora", "pw");
+            Crusade(game);
+            game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade") != null && !AutoFade.isFading, "the crusade never opened");
+            Object.FindObjectsOfType<CrusadeStage>().Single(s => s.CrusadeId == 1f).OnClick_Stage();
+            game.Wait(() => Object.FindObjectOfType<PopCrusadeStageInfo>() != null, "the stage's popup never opened");
+            game.Tap("PopCrusadeStageInfo", "OnClick_Enter");
+            game.Wait(() => Object.FindObjectOfType<PopCrusadeParty>() != null && !AutoFade.isFading, "the party popup never opened");
+            PopParty.CheckAndAddRemove(PlayerHeros.Player, (added, index) => { });
+            game.Tap("PopCrusadeParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "CrusadeBattle" && UI_Utill.GetComponentFromRoot<DungeonPanel>(false) != null && game.Logged("Player TURN START"), "the fight never started", 900);
+            UI_Utill.GetComponentFromRoot<DungeonPanel>(false).OnClick_Auto();
+            game.Wait(() => game.Reply("/crusade_end") != null, "the fight never ended", 3000);
+            // The level 1 hero falls to the stage's level 12 monsters; the crusade keeps it fallen.
+            Assert.Contains("\"re_hp\":-1", game.Reply("/crusade_end"));
+            game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade").Contains("\"re_hp\":-1"), "the crusade never came back", 900);
+            Assert.Equal(506, Call(game, r => ClientNet.webServer.REQ_CrusadeStart(Hero, r)).rcode);
+        });
+    }
+
+    [Fact]
+    public void CrusadeStagesOpenInTurnTheChestGivesOnceAndTheResetIsCounted()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("dora", "pw");
+            // Below the crusade's level Nike's button says so and stays in the lobby.
+            LevelLimitData.GetDataByTag("Crusade").Level = 99;
+            Crusade(game);
+            game.Wait(() => Object.FindObjectOfType<popSmallNotice>() != null || game.Popup != null, "no word of the crusade's level");
+            Assert.Equal("Lobby", Application.loadedLevelName);
+            LevelLimitData.GetDataByTag("Crusade").Level = 1;
+            Object.FindObjectOfType<NPCDialogBox>()?.OnClick_Func1();
+            game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade") != null && !AutoFade.isFading, "the crusade never opened");
+
+            var web = ClientNet.webServer;
+            Assert.Equal(503, Call(game, r => web.REQ_CrusadeSearch(2, r)).rcode);
+            Assert.Equal(507, Call(game, r => web.REQ_CrusadeEnd(1, "True", Hero, "{}", r)).rcode);
+            int gold = PlayerHeros.Gold;
+            for (int id = 1; id <= 4; id++)
+            {
+                Assert.Equal(0, Call(game, r => web.REQ_CrusadeSearch(id, r)).rcode);
+                Assert.Equal(0, Call(game, r => web.REQ_CrusadeStart(Hero, r)).rcode);
+                var end = Call(game, r => web.REQ_CrusadeEnd(id, "True", Hero, "{}", r));
+                Assert.Equal(gold += 1000 * id, (int)end.data["gold"].n);
+            }
+            // Stage 5 waits for the chest after stage 4.
+            Assert.Equal(503, Call(game, r => web.REQ_CrusadeSearch(5, r)).rcode);
+            // The chest after stage 4, opened on the map: its gold, and three cards to pick from.
+            CrusadeMap.instance.SetOpenStage(4f, true, false);
+            Object.FindObjectsOfType<CrusadeStage>().Single(s => s.CrusadeId == 4.1f).OnClick_Stage();
+            game.Wait(() => game.Reply("/crusade_reward") != null && PlayerHeros.Gold == gold + 8000, "the chest gave no gold");
+            Assert.Equal(3, CrusadeManager.m_CardRewards.Count);
+            Assert.Contains(CrusadeManager.RewardCardId, new[] { "Reinforce_Stone", "Evolve_Stone" });
+            Assert.Equal(509, Call(game, r => web.REQ_CrusadeReward(4, r)).rcode);
+            Assert.Equal(0, Call(game, r => web.REQ_CrusadeSearch(5, r)).rcode);
+
+            // One reset a day takes the crusade back to its first stage; a second is refused.
+            CrusaderScene.instance.OnBtnReset();
+            game.Tap("PopCrusadeReset", "OnClick_Reset");
+            game.Wait(() => game.Reply("/crusade_reset") != null && VIP_Manager.crusade_count == 0, "the reset was never counted");
+            Assert.Equal(1, (int)Call(game, r => web.REQ_Crusade(r)).data["crusade_id"].n);
+            Assert.Equal(505, Call(game, r => web.REQ_CrusadeReset(r)).rcode);
+        });
+    }
+
+    /// <summary>The lobby's labyrinth button, then the floor's node on the labyrinth map: its popup opens.</summary>
+    static PopLabyrinthInfo Floor(Game game, int id)
+    {
+        game.Wait(() => !AutoFade.isFading && game.Popup == null, "the lobby never settled");
+        game.Tap("LobbyMain", "OnClick_Labyrinth");
+        PopLabyrinth node = null;
+        game.Wait(() => Application.loadedLevelName == "Labyrinth" && (node = Object.FindObjectsOfType<PopLabyrinth>().FirstOrDefault(p => p.Info.Id == id)) != null && !AutoFade.isFading,
+            "the labyrinth map never opened");
+        node.OnClick_Selected();
+        PopLabyrinthInfo pop = null;
+        game.Wait(() => (pop = Object.FindObjectOfType<PopLabyrinthInfo>()) != null && game.Reply("/labyrinth_select") != null, "the floor's popup never opened");
+        return pop;
+    }
+
+    [Fact]
+    public void TheLobbysLabyrinthButtonLeadsToAFloorAndItsParty()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("lena", "pw");
+            var pop = Floor(game, 1);
+            Assert.Contains("\"labyrinth_clear\":false", game.Reply("/labyrinth_select"));
+            Assert.False(pop._canReward.activeSelf);
+            pop.OnClick_Enter();
+            game.Wait(() => Object.FindObjectOfType<PopLabyrinthParty>() != null, "the party popup never opened");
+            Assert.Equal(1, LabyrinthScene.CurLabyrinthInfo.Id);
+        });
+    }
+
+    [Fact]
+    public void ALabyrinthFloorIsClearedWithItsTokenAndItsRewardsAreGivenOnce()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("mira", "pw");
+            Floor(game, 1).OnClick_Close();
+            var web = ClientNet.webServer;
+            Assert.Equal(603, Call(game, r => web.REQ_LabyrinthStart(2, 0, r)).rcode);
+            Assert.Equal(604, Call(game, r => web.REQ_LabyrinthReward(1, r)).rcode);
+            Assert.Equal(606, Call(game, r => web.REQ_LabyrinthEnd(5, "guess", r)).rcode);
+            var run = Call(game, r => web.REQ_LabyrinthStart(1, 0, r));
+            Assert.Equal(2, run.data["battle_data"].list.Count);
+            Assert.Equal("GoblinKing_Dark", run.data["battle_data"].list[1]["boss"].str);
+            var end = Call(game, r => web.REQ_LabyrinthEnd(5, run.data["random_str"].str, r));
+            Assert.True(end.data["new_score"].b);
+            Assert.Equal(606, Call(game, r => web.REQ_LabyrinthEnd(5, run.data["random_str"].str, r)).rcode);
+
+            // The floor's own reward, from its popup, once.
+            LabyrinthScene.instance.OnSelected(LabyrinthMapData.GetData(1));
+            PopLabyrinthInfo pop = null;
+            game.Wait(() => (pop = Object.FindObjectsOfType<PopLabyrinthInfo>().FirstOrDefault(p => p._canReward.activeSelf)) != null, "the cleared floor offers no reward");
+            int gold = PlayerHeros.Gold;
+            pop.OnClick_Reward();
+            game.Wait(() => PlayerHeros.Gold == gold + 1000, "the floor's gold never came");
+            Assert.Equal(605, Call(game, r => web.REQ_LabyrinthReward(1, r)).rcode);
+
+            // The clear reward of the events' labyrinth page (/stage_reward "Labyrinth").
+            int crystal = PlayerHeros.Crystal;
+            PopEvent.Pop();
+            game.Wait(() => Object.FindObjectOfType<PopEvent>() != null, "the events never opened");
+            var tab = new GameObject("tab").AddComponent<UIToggle>();
+            tab.onChange.Add(new EventDelegate(Object.FindObjectOfType<PopEvent>(), "OnClickLabylinthClear"));
+            game.Until(() => false, 2);
+            tab.value = true;
+            LabyrinthClearSlot slot = null;
+            game.Wait(() => (slot = Object.FindObjectsOfType<LabyrinthClearSlot>().FirstOrDefault(s => s.gameObject.activeInHierarchy)) != null, "no labyrinth clear reward listed");
+            slot.onClickReward();
+            game.Wait(() => PlayerHeros.Crystal == crystal + 10, "the clear reward never came");
+        });
+    }
+}
