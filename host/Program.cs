@@ -32,10 +32,10 @@ public static class Program
         EngineLoop.RegisterScene("Arena", () => { Cameras(); Root("Unitparty"); }, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); }, typeof(ArenaBattleScene));
         EngineLoop.RegisterScene("Crusade", () => { Cameras(); Root("Unitparty"); }, typeof(CrusaderScene));
-        EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); BattleUI(); }, typeof(CrusaderBattleScene));
+        EngineLoop.RegisterScene("CrusadeBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); }, typeof(CrusaderBattleScene));
         EngineLoop.RegisterScene("Labyrinth", () => { Cameras(); Root("Unitparty");
             Root("LabyrinthMap").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LabyrinthScene));
-        EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle", "Battle"); Root("SceneMain"); BattleUI(); }, typeof(LabyrinthBattleScene));
+        EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle", "Battle"); Root("SceneMain"); Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); }, typeof(LabyrinthBattleScene));
         EngineLoop.RegisterScene("GuildRaid", () => { Cameras(); Root("Unitparty"); }, typeof(GuildRaidScene));
         EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle", "BossBattle"); }, typeof(GuildRaidBattleScene));
         EngineLoop.RegisterScene("Farm", Cameras, typeof(FarmScene));
@@ -49,14 +49,6 @@ public static class Program
         // The dungeon scenes that the world map data names.
         EngineLoop.RegisterScene("Dungeon_Forest", () => { Cameras(); Root("Field", "F_Camera"); Fields("Dungeon_Forest"); Root("Battle", "Battle", "P_Dummy/A_Dummy/B_Camera"); Root("SceneMain"); Root("Unitparty");
             Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); GainItems(); }, typeof(DungeonScene));
-    }
-
-    /// <summary>The battle scenes' panels under the NGUI root (the start banner, the results and the skill toast) and the
-    /// battle camera's prefab, which the battle places under "Battle": its animated dummy holding the camera.</summary>
-    static void BattleUI()
-    {
-        ((GameObject)Resources.Load("Prefabs/_Camera/P_Dummy")).transform.Find("A_Dummy/B_Camera");
-        Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast");
     }
 
     /// <summary>The main camera and the NGUI root with its camera, which every scene holds.</summary>

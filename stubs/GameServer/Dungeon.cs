@@ -7,7 +7,7 @@ namespace GameServer;
 
 public sealed partial class Server
 {
-    const int HeroStageLimit = 3, ReviveCrystal = 10, DailyTickets = 3;
+    const int HeroStageLimit = 3, ReviveCrystal = 30, DailyTickets = 3;
 
     partial void AddDungeonRoutes()
     {

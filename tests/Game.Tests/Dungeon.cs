@@ -111,7 +111,7 @@ public class Dungeon
             game.Tap("panelReward", "OnEnd");
             MapShown(game);
             Assert.Equal(1, ((MaterialItem)PlayerInventory.GetItemByID("Clear_Dungeon")).Count);
-            int gold = PlayerHeros.Gold;
+            int gold = PlayerHeros.Gold, stones = (PlayerInventory.GetItemByID("Reinforce_Stone") as MaterialItem)?.Count ?? 0;
 
             game.Tap("Concepts/1/1", "OnClick");
             game.Tap("DungeonPopup", "OnClickSweep");
@@ -120,7 +120,7 @@ public class Dungeon
             // 60 exp of the run and 60 of the sweep pass the 100 of level 1.
             Assert.Contains("\"level\":2", game.Reply("/stage_ticket"));
             Assert.True(PlayerHeros.Gold > gold);
-            Assert.Equal(2, ((MaterialItem)PlayerInventory.GetItemByID("Reinforce_Stone")).Count);
+            Assert.Equal(stones + 2, ((MaterialItem)PlayerInventory.GetItemByID("Reinforce_Stone")).Count);
 
             PopSweepField.pop(WorldMapData.GetData(1).SubFields[1], 1, 2, 1, 1, false);
             game.Wait(() => game.Reply("/stage_ticket")?.Contains("three stars") == true, "a stage not cleared was swept");
