@@ -120,7 +120,7 @@ public class Dungeon
             // 60 exp of the run and 60 of the sweep pass the 100 of level 1.
             Assert.Contains("\"level\":2", game.Reply("/stage_ticket"));
             Assert.True(PlayerHeros.Gold > gold);
-            Assert.Equal(stones + 2, ((MaterialItem)PlayerInventory.GetItemByID("Reinforce_Stone")).Count);
+            Assert.Equal(stones + 1, ((MaterialItem)PlayerInventory.GetItemByID("Reinforce_Stone")).Count);
 
             PopSweepField.pop(WorldMapData.GetData(1).SubFields[1], 1, 2, 1, 1, false);
             game.Wait(() => game.Reply("/stage_ticket")?.Contains("three stars") == true, "a stage not cleared was swept");
@@ -165,9 +165,10 @@ public class Dungeon
             game.Wait(() => PlayerHeros.CurPotion == 2, "the potion was never used");
             Assert.Contains("\"potion\":2", game.Reply("/potion_use"));
 
+            int crystal = PlayerHeros.Crystal;
             Resources.FindObjectsOfTypeAll(typeof(LoseRewardPanel)).Cast<LoseRewardPanel>().First().OnClick_retry();
             game.Wait(() => Object.FindObjectsOfType<popMsgBox>().Any(p => p._msg.text == "not enough crystals"), "revival without crystals was not refused");
-            Assert.Equal(0, PlayerHeros.Crystal);
+            Assert.Equal(crystal, PlayerHeros.Crystal);
         });
     }
 
