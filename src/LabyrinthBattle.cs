@@ -422,7 +422,7 @@ public class LabyrinthBattle : BattleManager
 
 		// The battle-start panel runs step 3 when its animation completes, and that begins the
 		// turn loop.
-		battleStart.Show(SEQ_StartBattle_Step3);
+		battleStart.Show(SEQ_StartBattle_Step3, null);
 	}
 
 	private IEnumerator SEQ_StartBattle_Step3()

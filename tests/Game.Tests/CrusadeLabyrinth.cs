@@ -152,6 +152,33 @@ public class CrusadeLabyrinth
     }
 
     [Fact]
+    public void TheLabyrinthFightRunsByItselfToItsEnd()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("tara", "pw");
+            Floor(game, 1).OnClick_Enter();
+            game.Wait(() => Object.FindObjectOfType<PopLabyrinthParty>() != null && !AutoFade.isFading, "the party popup never opened");
+            PopParty.AddParty(PlayerHeros.Player, (added, index) => { });
+            game.Tap("PopLabyrinthParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "LabyrinthBattle" && game.Logged("Player TURN START"), "the fight never started", 900);
+            UI_Utill.GetComponentFromRoot<DungeonPanel>(false).OnClick_Auto();
+            // The first wave, then the boss's: the battle scene itself ends the floor with its token.
+            game.Wait(() => game.Reply("/labyrinth_end") != null, "the fight never ended", 6000);
+            Assert.Contains("\"new_score\":true", game.Reply("/labyrinth_end"));
+            Assert.Equal(2, game.Log.Count(l => l.Contains("On_EndBattleFade = Win")));
+            LabyrinthReward reward = null;
+            game.Wait(() => (reward = UI_Utill.GetComponentFromRoot<LabyrinthReward>(false)) != null && reward.gameObject.activeInHierarchy && game.Logged("LABYRINTH_END = 1 - True"), "the floor's score never showed");
+            game.Until(() => false, 300);
+            reward.OnClick_Close();
+            game.Wait(() => Application.loadedLevelName == "Labyrinth" && PlayerHeros.LabyrinthClear == 1, "the floor was never cleared", 900);
+            Assert.True(PlayerHeros.IsLabyrinthClear("1"));
+            Assert.Contains("\"labyrinth_clear\":true", Call(game, r => ClientNet.webServer.REQ_LabyrinthSelect(1, r)).data.ToString());
+        });
+    }
+
+    [Fact]
     public void ALabyrinthFloorIsClearedWithItsTokenAndItsRewardsAreGivenOnce()
     {
         using var device = new Device();
