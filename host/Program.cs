@@ -37,7 +37,8 @@ public static class Program
             Root("LabyrinthMap").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LabyrinthScene));
         EngineLoop.RegisterScene("LabyrinthBattle", () => { Cameras(); Root("Battle", "Battle"); Root("SceneMain"); BattleUI(); }, typeof(LabyrinthBattleScene));
         EngineLoop.RegisterScene("GuildRaid", () => { Cameras(); Root("Unitparty"); }, typeof(GuildRaidScene));
-        EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle", "BossBattle"); }, typeof(GuildRaidBattleScene));
+        EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle", "BossBattle"); Root("SceneMain");
+            Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); }, typeof(GuildRaidBattleScene));
         EngineLoop.RegisterScene("Farm", Cameras, typeof(FarmScene));
         EngineLoop.RegisterScene("GachaEffect", Cameras, typeof(GachaEffectScene));
         EngineLoop.RegisterScene("Tutorial", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); }, typeof(TutorialScene));

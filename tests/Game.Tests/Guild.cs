@@ -371,16 +371,16 @@ public class Guild
             PopGuildRaidParty.g_Inst.OnClickEnter();
             game.Wait(() => Application.loadedLevelName == "GuildRaidBattle", "the raid's fight never loaded", 300);
             Assert.Equal("Goblin King Raid", GuildRaidManager.RaidName);
-            Assert.Equal(1000, GuildRaidManager.RivalBattleTeamInfo.group[0].Status.MaxHP);
+            Assert.Equal(100, GuildRaidManager.RivalBattleTeamInfo.group[0].Status.MaxHP);
 
-            // The fight's end as GuildRaidBattleScene.GuildRaidEnd reports it: the damage, once for the fight's token.
-            int ended = -1, again = -1;
-            ClientNet.webServer.REQ_GuildRaidEnd(GuildRaidManager.RaidId, "1200", GuildRaidManager.RandomStr, (rcode, data) => ended = rcode);
-            game.Wait(() => ended >= 0, "the fight's end never answered");
+            // The fight runs by itself; its end reports the damage dealt, once for the fight's token.
+            game.Wait(() => game.Reply("/guild_raid_end") != null, "the fight never ended", 4000);
+            Assert.True(GuildRaidManager.BattleDamage > 0, "no blow landed");
             Assert.Contains("\"re_hp\":0", game.Reply("/guild_raid_end"));
+            int again = -1;
             ClientNet.webServer.REQ_GuildRaidEnd(GuildRaidManager.RaidId, "1200", GuildRaidManager.RandomStr, (rcode, data) => again = rcode);
             game.Wait(() => again >= 0, "the second end never answered");
-            Assert.Equal((0, 436), (ended, again));
+            Assert.Equal(436, again);
         });
         device.Run(game =>
         {
