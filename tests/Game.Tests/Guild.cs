@@ -381,6 +381,9 @@ public class Guild
             ClientNet.webServer.REQ_GuildRaidEnd(GuildRaidManager.RaidId, "1200", GuildRaidManager.RandomStr, (rcode, data) => again = rcode);
             game.Wait(() => again >= 0, "the second end never answered");
             Assert.Equal(436, again);
+            game.Wait(() => Object.FindObjectOfType<PopGuildRaidResult>() != null, "the fight's result never showed");
+            Object.FindObjectOfType<PopGuildRaidResult>().OnClick_Close();
+            game.Wait(() => Application.loadedLevelName == "Lobby", "the result never went back to the lobby", 300);
         });
         device.Run(game =>
         {
