@@ -75,6 +75,7 @@ public class TELSAVAN_TestBattleRun : MonoSingleton<TELSAVAN_TestBattleRun>
         }
         WorldmapScene.ms_retry = true;
         GameSetting.Battle_Auto = true;
+        ExtendPlayerPrefs.SetBool("Battle_Auto", true);     // the battles read the saved choice
     }
 
     /// <summary>False when the run is over.</summary>
@@ -127,6 +128,9 @@ public class TELSAVAN_TestBattleRun : MonoSingleton<TELSAVAN_TestBattleRun>
             if (!DungeonPanel.IsBossAutoMove) DungeonPanel.g_Inst.OnClick_AutoMove();
             return;
         }
+        // The boss's talk before its battle, touched through as a player does.
+        ScenarioDlg talk = GameObject.FindObjectOfType<ScenarioDlg>();
+        if (talk != null) talk.OnTouch();
         RewardPanel result = GameObject.FindObjectOfType<RewardPanel>();
         if (result == null || !result.IsOpen) return;
         if (result is LoseRewardPanel || !NextStage())

@@ -25,6 +25,7 @@ public class TELSAVAN_TestBattleRunLabyrinth : MonoSingleton<TELSAVAN_TestBattle
     IEnumerator Run(int id)
     {
         GameSetting.Battle_Auto = true;
+        ExtendPlayerPrefs.SetBool("Battle_Auto", true);     // the battles read the saved choice
         if (Application.loadedLevelName != "Labyrinth") AutoFade.LoadLevelAdditive("Labyrinth", Color.black);
         while (true)
         {
