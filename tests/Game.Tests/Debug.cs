@@ -24,6 +24,7 @@ public class Debug
             game.Tap("panelDungeon", "OnClick_Auto");
             game.Wait(() => game.Logged("Monster TURN END"), "the monsters never had their turn", 1500);
             game.Wait(() => game.Log.Count(l => l == "Player TURN START") == 2, "the second round never came", 600);
+            Assert.Contains(Object.FindObjectsOfType<CMonster>(), m => m.Status.HP < 10000000);   // the hits came from the attacks' clips
         });
         device.Run(game =>
         {
@@ -86,7 +87,7 @@ public class Debug
     }
 
     [Fact]
-    public void TheAutoRunGoesThroughTheWorldMapIntoTheStage()
+    public void TheAutoRunPlaysTheStageToItsEndAndEntersTheNext()
     {
         using var device = new Device();
         device.Server.GameMasters.Add("runner");
@@ -101,6 +102,21 @@ public class Debug
             // The stage's battles run by themselves, its end is answered and the run enters the next stage.
             game.Wait(() => game.Reply("/stage_end") != null, "the stage never ended", 6000);
             game.Wait(() => ExtendPlayerPrefs.GetString("stage", "") == "1_2_1" && Application.loadedLevelName == "Dungeon_Forest", "the run never entered the next stage", 3000);
+        });
+    }
+
+    [Fact]
+    public void TheLabyrinthRunSelectsAndStartsTheFloor()
+    {
+        using var device = new Device();
+        device.Server.GameMasters.Add("runner");
+        device.Run(game =>
+        {
+            game.NewPlayer("runner", "pw");
+            game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
+            Say(game, "/dbg runtol 1");
+            game.Wait(() => game.Reply("/labyrinth_start") != null, "the run never started the floor", 2000);
+            Assert.Contains("\"labyrinth_id\":1", game.Reply("/labyrinth_select"));     // the floor picked, then its party sent in
         });
     }
 }
