@@ -1473,6 +1473,13 @@ public class PlayerHeros : MonoSingleton<PlayerHeros>
             }
         }
 
+        // The party groups the server keeps, their members found among the monsters just added.
+        if ( char_data.HasField( "group_list" ) )
+        {
+            foreach ( JSONObject g in char_data["group_list"].list )
+                PlayerPartyManager.AddGroup( g["group_type"].str, g["ally_formation"].str, g["monster_one"].str, g["monster_two"].str, g["monster_three"].str, g["monster_four"].str, g["monster_five"].str );
+        }
+
         if(char_data.HasField("costume_list"))
         {
             itemArr = char_data["costume_list"];

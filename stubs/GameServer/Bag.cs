@@ -269,6 +269,14 @@ public sealed partial class Server
             foreach (string slot in Slots) if ((string)g[slot] == (string)m["item_id"]) g[slot] = "";
     }
 
+    /// <summary>The character's data as its selection gives it, with the party groups kept for it (the arena's aside).</summary>
+    static JsonNode CharData(JsonObject c)
+    {
+        var data = c["data"].DeepClone();
+        data["group_list"] = new JsonArray((c["groups"] as JsonObject ?? new JsonObject()).Where(g => !g.Key.StartsWith("Arena")).Select(g => g.Value.DeepClone()).ToArray());
+        return data;
+    }
+
     /// <summary>A party group (or arena group): the hero and owned monsters in its five slots, none twice.</summary>
     static JsonNode Group(Request r, JsonObject c, string type)
     {

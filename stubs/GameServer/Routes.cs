@@ -46,7 +46,7 @@ public sealed partial class Server
         routes["/user_char_add"] = r => Authed(r, a => CharAdd(r, a));
         routes["/user_char_nick_name"] = r => Authed(r, a => NickName(r, a));
         routes["/user_char_select"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c
-            ? Ok(new JsonObject { ["char_info"] = c["info"].DeepClone(), ["char_data"] = c["data"].DeepClone() }) : Error(202, "no such character"));
+            ? Ok(new JsonObject { ["char_info"] = c["info"].DeepClone(), ["char_data"] = CharData(c) }) : Error(202, "no such character"));
         // The lobby's first requests: the selected character's timers, notices, quests, guild and attendance.
         routes["/user_char_stamina"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(new JsonObject
         {

@@ -207,4 +207,60 @@ public class Bag
                 "the book never listed the monsters");
         });
     }
+
+    [Fact]
+    public void StagePartyTakesAnAllyMonsterOnceKeepsItWithItsFormationAtTheServerAndAtTheNextStart()
+    {
+        using var device = new Device();
+        string uid = device.Run(game =>
+        {
+            game.NewPlayer("jill", "pw");
+            game.Wait(() => !AutoFade.isFading, "the lobby never finished fading in");
+            game.Tap("LobbyMain", "OnClick_Dungeon");
+            game.Wait(() => Application.loadedLevelName == "Worldmap" && !AutoFade.isFading, "the world map never opened", 900);
+            game.Until(() => false, 15);
+            game.Tap("Concepts/1/1", "OnClick");
+            game.Tap("DungeonPopup", "OnEnter");
+            game.Wait(() => Object.FindObjectOfType<PopDungeonParty>() != null && !AutoFade.isFading, "the party popup never opened");
+            var party = Object.FindObjectOfType<PopDungeonParty>();
+            int hero = PlayerHeros.Player.GetBattlePoint();
+            Assert.EndsWith(" " + hero.ToString("N0") + "   ", party._lblStat.text);
+
+            // An empty slot opens the monster list; a monster tapped joins the party, tapped again leaves it.
+            party._partyPanels.First(p => p._actor == null).OnShortClick();
+            game.Wait(() => PopAllyParty.InitMonsterData, "the monsters were never listed");
+            var list = Object.FindObjectOfType<AllyList>();
+            AllyMonster mon = PlayerAllyMonList.AllyMonList[0];
+            var icon = list.GetItem(mon.Actor.Status.ID);
+            list.OnClickInven(icon);
+            Assert.Equal(2, PlayerHeros.PlayMember.Count(m => m != null));
+            Assert.EndsWith(" " + (hero + mon.Actor.GetBattlePoint()).ToString("N0") + "   ", party._lblStat.text);
+            list.OnClickInven(icon);
+            Assert.Equal(1, PlayerHeros.PlayMember.Count(m => m != null));
+            Assert.EndsWith(" " + hero.ToString("N0") + "   ", party._lblStat.text);
+            list.OnClickInven(icon);
+            list.OnClickInven(list.GetItem(PlayerAllyMonList.AllyMonList[1].Actor.Status.ID));
+            Assert.Equal(3, PlayerHeros.PlayMember.Count(m => m != null));
+
+            // Closing the list saves the party; the formation's toggle saves it again.
+            game.Tap("PopAllyParty", "OnClickClose");
+            game.Wait(() => game.Reply("/ally_change")?.Contains(mon.UID) == true, "the party was never saved");
+            party.SetFormation(FormationType.Defence);
+            game.Wait(() => game.Reply("/ally_change")?.Contains("\"ally_formation\":\"Defence\"") == true, "the formation was never saved");
+            return mon.UID;
+        });
+        string kept = device.Run(game =>
+        {
+            game.Ready();
+            game.Tap("LoginScene", "OnBtnLogin");
+            game.Tap("PopIDAndPW", "OnBtnLogin");
+            game.Enter("Lobby");
+            game.Wait(() => PlayerHeros.Player != null, "no hero");
+            var group = PlayerPartyManager.GetPartyGroup(PlayerPartyManager.PGI_STAGE);
+            return group.Formation + " " + string.Join(",", group.Members.OfType<CMonster>().Select(m => m.Status.CHARID));
+        });
+        Assert.StartsWith("Defence ", kept);
+        Assert.Contains(uid, kept.Substring(8).Split(','));
+        Assert.Equal(2, kept.Split(',').Length);
+    }
 }
