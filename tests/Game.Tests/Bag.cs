@@ -232,6 +232,7 @@ public class Bag
             var list = Object.FindObjectOfType<AllyList>();
             AllyMonster mon = PlayerAllyMonList.AllyMonList[0];
             var icon = list.GetItem(mon.Actor.Status.ID);
+            Assert.True(mon.Actor.GetBattlePoint() > 0);
             list.OnClickInven(icon);
             Assert.Equal(2, PlayerHeros.PlayMember.Count(m => m != null));
             Assert.EndsWith(" " + (hero + mon.Actor.GetBattlePoint()).ToString("N0") + "   ", party._lblStat.text);
