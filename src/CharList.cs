@@ -285,6 +285,14 @@ public class CharList : MonoBehaviour
 	public void OnClickInven(InvenCharacter clicked)
 	{
         TELSAVAN.Log("OnClickInven");
+
+		// While the compose popup is open, a tapped monster goes to its slots.
+		PopCompMonster comp = UI_Utill.GetComponentFromRoot<PopCompMonster>(false);
+		if (comp != null && NPCDialogBox.eParam == "UnitCompose")
+		{
+			comp.SetData(clicked);
+			return;
+		}
         
 		// Clicking the selected slot again does nothing.
 		if (_selected == clicked)

@@ -469,6 +469,10 @@ public class NPCDialogBox : Panel
 
     public void On_CloseToUnitManage()
     {
+        // The party manager, as the lobby's bag button opens it; "UnitCompose" opens the compose popup over it.
+        ((LobbyMain)NGUIScene.GetPanel("LobbyMain")).OnClick_MyBag();
+        if (eParam == "UnitCompose")
+            NGUIScene.AddChild("Prefabs/UI/Lobby/AllyMonList/PopCompMonster", true);
     }
 
     public void On_CloseToForge()

@@ -264,4 +264,60 @@ public class Bag
         Assert.Contains(uid, kept.Substring(8).Split(','));
         Assert.Equal(2, kept.Split(',').Length);
     }
+
+    [Fact]
+    public void TheMonsterNpcsComposeTakesTwoMonstersOfOneGradeFromThePartyManagerForGoldIntoOneOfTheNext()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            // A second monster of the first grade, a fairy grown on the farm.
+            game.NewPlayer("kate", "pw");
+            game.Wait(() => game.Reply("/month_reward") != null && !AutoFade.isFading, "the lobby never settled");
+            game.Tap("LobbyMain", "OnClick_Farm");
+            game.Wait(() => Application.loadedLevelName == "Farm" && GameObject.Find("Skill0") != null, "the farm never opened");
+            game.Tap("Yard0", "OnClick");
+            game.Tap("Seed_Fairy_Light", "OnClick");
+            game.Wait(() => Object.FindObjectsOfType<FarmBubble>().Any(b => b.GetFieldNumber() == 0), "the seed was never planted");
+            Object.FindObjectsOfType<FarmBubble>().First(b => b.GetFieldNumber() == 0).OnClick_Complete();
+            game.Wait(() => game.Popup != null, "the price was never asked");
+            game.Popup.OnOK();
+            game.Wait(() => FarmData.ms_MyYardData.Find(y => y.field_num == 0).left_time <= 0, "the plot never ripened");
+            game.Until(() => false, 5);
+            game.Tap("0", "OnClick");
+            game.Wait(() => PlayerAllyMonList.AllyMonList.Count == 4, "the monster was never harvested");
+            Object.FindObjectOfType<FarmScene>().OnBtnTown();
+            game.Wait(() => Application.loadedLevelName == "Lobby" && !AutoFade.isFading && GameObject.Find("LobbyNPCs/Raisonetranger") != null, "the lobby never came back", 900);
+
+            // The monster NPC's compose button: the party manager with the compose popup over it.
+            game.Tap("LobbyNPCs/Raisonetranger", "onBtnTalk");
+            game.Wait(() => Object.FindObjectOfType<NPCDialogBox>() != null && !AutoFade.isFading, "the NPC's dialog never opened");
+            game.Tap("NPCDialogBox", "OnClick_Func2");
+            game.Wait(() => Object.FindObjectOfType<PopCompMonster>() != null, "the compose popup never opened", 900);
+            game.Wait(() => CharList.InitListData && GameObject.Find("_myAllyList/_scrollView/000000003") != null, "the monsters were never listed");
+            var comp = Object.FindObjectOfType<PopCompMonster>();
+            var icons = Enumerable.Range(0, 4).Select(i => GameObject.Find("_myAllyList/_scrollView/00000000" + i).GetComponent<InvenCharacter>()).ToList();
+            var slimes = icons.Where(i => i._allyActor.Grade == 1).ToList();
+            Assert.Equal(2, slimes.Count);
+            var list = Object.FindObjectOfType<CharList>();
+
+            // A monster of another grade is refused with a message; the two slimes fill the slots.
+            list.OnClickInven(slimes[0]);
+            list.OnClickInven(icons.First(i => i._allyActor.Grade == 2));
+            Assert.NotNull(game.Popup);
+            game.Popup.OnOK();
+            Assert.False(comp._compSlot_r.IsCompMon());
+            list.OnClickInven(slimes[1]);
+            Assert.True(comp._compSlot_r.IsCompMon());
+            string[] used = slimes.Select(s => s._allyActor.UID).ToArray();
+            comp.OnClick_GoldComp();
+            game.Wait(() => Object.FindObjectOfType<popCompMsgBox>() != null, "the compose was never asked");
+            Object.FindObjectOfType<popCompMsgBox>()._okFunc();
+            game.Wait(() => game.Reply("/ally_compose") != null && PlayerAllyMonList.GetMon(used[0]) == null, "the monsters were never composed", 900);
+            Assert.Null(PlayerAllyMonList.GetMon(used[1]));
+            Assert.Contains("\"gold\":0", game.Reply("/ally_compose"));
+            Assert.Contains("\"grade\":2", game.Reply("/ally_compose"));
+            Assert.Equal(0, PlayerHeros.Gold);
+        });
+    }
 }
