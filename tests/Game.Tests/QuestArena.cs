@@ -136,13 +136,14 @@ public class QuestArena
             game.Wait(() => Object.FindObjectOfType<PopArenaParty>() != null && !AutoFade.isFading, "the attack team never showed");
             game.Tap("PopArenaParty", "OnClickEnter");
             game.Wait(() => Application.loadedLevelName == "ArenaBattle", "the fight never started");
-            // The fight runs by itself until a side falls or its time is up.
+            // The fight runs by itself until a side falls or its time is up: the attacker, striking first and harder than
+            // the defence team the server sends, wins by its blows.
             game.Wait(() => game.Reply("/arena_end") != null, "the fight never ended", 6000);
             game.Wait(() => Application.loadedLevelName == "Arena" && game.Reply("/arena_search") != null, "the arena never came back", 900);
             // A ticket taken, and the points of the result.
             game.Wait(() => arena.arena_limit == 4, "the arena record never came back");
-            bool won = game.Logged("onBattleEndDelegator = True");
-            Assert.Equal(won ? 1020 : 990, arena.arena_point);
+            Assert.True(game.Logged("[ DAMAGE_TO_DIE B ]") && game.Logged("onBattleEndDelegator = True"), "the fight wasn't won by a blow");
+            Assert.Equal(1020, arena.arena_point);
             // The fight counts for the arena quest and the daily arena quest.
             game.Wait(() => QuestManager.getQuest("Quest_003").isComplete() && QuestManager.getQuest("Daily_002").isComplete(), "the quests never counted the fight");
             int stones = (PlayerInventory.GetItemByID("Reinforce_Stone") as MaterialItem)?.Count ?? 0;
@@ -158,8 +159,7 @@ public class QuestArena
             game.Wait(() => game.Reply("/arena_rank") != null, "the rank list never came");
             var ranks = PopArenaRank.ArenaRankData["arena_rank"].list;
             Assert.Equal(2, ranks.Count);
-            Assert.Equal(won ? PlayerHeros.Player.Status.CHARID : (string)AppContext.GetData("defender"), ranks[0]["char"]["char_id"].str);
-            AppContext.SetData("won", won);
+            Assert.Equal(PlayerHeros.Player.Status.CHARID, ranks[0]["char"]["char_id"].str);
         });
         device.Run(game =>
         {
@@ -171,18 +171,14 @@ public class QuestArena
             game.Enter("Lobby");
             game.Wait(() => game.Logged("CurrQuestData"), "the quest list never came");
             Arena(game);
-            Assert.Equal((bool)AppContext.GetData("won") ? 990 : 1010, MonoSingleton<ArenaManager>.instance.arena_point);
+            Assert.Equal(990, MonoSingleton<ArenaManager>.instance.arena_point);
             game.Tap("ArenaScene", "OnBtnRecord");
             game.Wait(() => Object.FindObjectOfType<ArenaHistoryUnit>() != null, "the history never showed");
             var history = Assert.Single(PopArenaHistory.ArenaHistroyData["history"].list);
-            Assert.Equal(!(bool)AppContext.GetData("won"), history["battle_result"].b);
-            if (history["battle_result"].b)
-            {
-                // A fight held gives its defence reward once.
-                int gold = PlayerHeros.Gold;
-                Object.FindObjectOfType<ArenaHistoryUnit>().OnBtnReward();
-                game.Wait(() => PlayerHeros.Gold == gold + 200, "the defence reward was never given");
-            }
+            // The defence fell, so its record holds no defence reward.
+            Assert.False(history["battle_result"].b);
+            Object.FindObjectOfType<ArenaHistoryUnit>().OnBtnReward();
+            ShowsServerMessage(game, "/arena_defence_reward");
         });
     }
 
