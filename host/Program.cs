@@ -55,7 +55,7 @@ public static class Program
     /// battle camera's prefab, which the battle places under "Battle": its animated dummy holding the camera.</summary>
     static void BattleUI()
     {
-        ((GameObject)Resources.Load("Prefabs/_Camera/P_Dummy")).transform.Find("A_Dummy/B_Camera");
+        ((GameObject)Resources.Load("Prefabs/_Camera/P_Dummy", typeof(GameObject))).transform.Find("A_Dummy/B_Camera");
         Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast");
     }
 

@@ -148,8 +148,9 @@ public sealed partial class Server
 
     JsonObject CrusadeRow(int id) => Table("CrusadeInfoList").FirstOrDefault(s => (int)s["Crusade"] == id) as JsonObject;
 
-    /// <summary>The stage's opponent: kept once found, else the other account's character nearest the stage's level with
-    /// its party, or the stage's own monsters at its level when nobody else plays.</summary>
+    /// <summary>The stage's opponent: kept once found, else the other account's character nearest the hero's level with
+    /// its party (one nearest the stage's level would leave a new hero no stage to win), or the stage's own monsters at
+    /// its level when nobody else plays.</summary>
     JsonNode CrusadeSearch(JsonObject c, JsonObject k, int id)
     {
         var row = CrusadeRow(id);
@@ -170,7 +171,7 @@ public sealed partial class Server
     JsonObject Rival(JsonObject c, int level)
     {
         var other = accounts.Values.Where(a => !a.Chars.Contains(c)).SelectMany(a => a.Chars)
-            .OrderBy(o => Math.Abs((int)o["info"]["level"] - level)).FirstOrDefault();
+            .OrderBy(o => Math.Abs((int)o["info"]["level"] - (int)c["info"]["level"])).FirstOrDefault();
         var monsters = new JsonArray();
         JsonObject info;
         if (other != null)

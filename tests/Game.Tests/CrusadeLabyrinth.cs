@@ -49,6 +49,22 @@ public class CrusadeLabyrinth
         });
     }
 
+    /// <summary>The first stage's fight from the crusade map with the party, run on auto until its end is sent.</summary>
+    static void FirstStageFight(Game game, IEnumerable<CActor> party)
+    {
+        Crusade(game);
+        game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade") != null && !AutoFade.isFading, "the crusade never opened");
+        Object.FindObjectsOfType<CrusadeStage>().Single(s => s.CrusadeId == 1f).OnClick_Stage();
+        game.Wait(() => Object.FindObjectOfType<PopCrusadeStageInfo>() != null, "the stage's popup never opened");
+        game.Tap("PopCrusadeStageInfo", "OnClick_Enter");
+        game.Wait(() => Object.FindObjectOfType<PopCrusadeParty>() != null && !AutoFade.isFading, "the party popup never opened");
+        foreach (CActor member in party.ToList()) PopParty.CheckAndAddRemove(member, (added, index) => { });
+        game.Tap("PopCrusadeParty", "OnClickEnter");
+        game.Wait(() => Application.loadedLevelName == "CrusadeBattle" && UI_Utill.GetComponentFromRoot<DungeonPanel>(false) != null && game.Logged("Player TURN START"), "the fight never started", 900);
+        UI_Utill.GetComponentFromRoot<DungeonPanel>(false).OnClick_Auto();
+        game.Wait(() => game.Reply("/crusade_end") != null, "the fight never ended", 3000);
+    }
+
     [Fact]
     public void TheCrusadeFightRunsByItselfAndKeepsThePartysLostHp()
     {
@@ -56,21 +72,31 @@ public class CrusadeLabyrinth
         device.Run(game =>
         {
             game.NewPlayer("nora", "pw");
-            Crusade(game);
-            game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade") != null && !AutoFade.isFading, "the crusade never opened");
-            Object.FindObjectsOfType<CrusadeStage>().Single(s => s.CrusadeId == 1f).OnClick_Stage();
-            game.Wait(() => Object.FindObjectOfType<PopCrusadeStageInfo>() != null, "the stage's popup never opened");
-            game.Tap("PopCrusadeStageInfo", "OnClick_Enter");
-            game.Wait(() => Object.FindObjectOfType<PopCrusadeParty>() != null && !AutoFade.isFading, "the party popup never opened");
-            PopParty.CheckAndAddRemove(PlayerHeros.Player, (added, index) => { });
-            game.Tap("PopCrusadeParty", "OnClickEnter");
-            game.Wait(() => Application.loadedLevelName == "CrusadeBattle" && UI_Utill.GetComponentFromRoot<DungeonPanel>(false) != null && game.Logged("Player TURN START"), "the fight never started", 900);
-            UI_Utill.GetComponentFromRoot<DungeonPanel>(false).OnClick_Auto();
-            game.Wait(() => game.Reply("/crusade_end") != null, "the fight never ended", 3000);
+            FirstStageFight(game, new[] { PlayerHeros.Player });
             // The level 1 hero falls to the stage's level 12 monsters; the crusade keeps it fallen.
             Assert.Contains("\"re_hp\":-1", game.Reply("/crusade_end"));
             game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade").Contains("\"re_hp\":-1"), "the crusade never came back", 900);
             Assert.Equal(506, Call(game, r => ClientNet.webServer.REQ_CrusadeStart(Hero, r)).rcode);
+        });
+    }
+
+    [Fact]
+    public void ACrusadeFightWonByItsBlowsClearsTheStageAndOpensTheNext()
+    {
+        using var device = new Device();
+        device.Run(game => game.NewPlayer("otto", "pw"));
+        device.Run(game =>
+        {
+            game.NewPlayer("vera", "pw");
+            // The opponent is the other account's hero, of the hero's level, with two of its monsters; the hero goes
+            // in with two of its own and wins the fight by its blows.
+            FirstStageFight(game, PlayerAllyMonList.AllyMonList.Take(2).Select(m => m.Actor).Prepend(PlayerHeros.Player));
+            Assert.True(game.Logged("[ DAMAGE_TO_DIE B ]"), "no opponent fell to a blow");
+            Assert.Contains("\"gold\"", game.Reply("/crusade_end"));
+            game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade").Contains("\"crusade_clear\":true") && !AutoFade.isFading, "the crusade never came back", 900);
+            var stages = Object.FindObjectsOfType<CrusadeStage>().OrderBy(s => s.CrusadeId).ToList();
+            game.Wait(() => stages[1].stageState == CrusadeStage.StageState.Open, "the next stage never opened");
+            Assert.Equal(CrusadeStage.StageState.Clear, stages[0].stageState);
         });
     }
 
