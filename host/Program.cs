@@ -40,7 +40,7 @@ public static class Program
         EngineLoop.RegisterScene("GuildRaidBattle", () => { Cameras(); Root("BossBattle", "BossBattle"); }, typeof(GuildRaidBattleScene));
         EngineLoop.RegisterScene("Farm", Cameras, typeof(FarmScene));
         EngineLoop.RegisterScene("GachaEffect", Cameras, typeof(GachaEffectScene));
-        EngineLoop.RegisterScene("Tutorial", () => { Cameras(); Root("Field"); Root("Battle"); Root("SceneMain"); }, typeof(TutorialScene));
+        EngineLoop.RegisterScene("Tutorial", () => { Cameras(); Root("Field", "F_Camera"); Root("Battle", "Battle"); Root("SceneMain"); }, typeof(TutorialScene));
         // The effect test and effect tool scenes, which a developer opens by themselves (--scene).
         EngineLoop.RegisterScene("EffectScene", () => { Cameras(); Root("F_Camera"); Root("P_Dummy", "A_Dummy/B_Camera");
             Root("Battle", Enumerable.Range(1, 5).SelectMany(n => new[] { "Battle/pos/lpos_0" + n, "Battle/pos/rpos_0" + n }).ToArray());

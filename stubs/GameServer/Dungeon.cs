@@ -15,6 +15,7 @@ public sealed partial class Server
         routes["/stage_start"] = r => OnChar(r, c => StageStart(r, c));
         routes["/stage_end"] = r => OnChar(r, c => StageEnd(r, c));
         routes["/stage_ticket"] = r => OnChar(r, c => StageTicket(r, c));
+        AddTutorialRoutes();
         routes["/special_stage"] = r => OnChar(r, c => Ok(Special(c)));
         routes["/potion_use"] = r => OnChar(r, c =>
         {

@@ -107,6 +107,7 @@ public sealed partial class Server
         foreach (var g in goals.Where(g => MaterialTypes.Contains((string)g["clear_type"]))) TakeMaterial(c, (string)g["clear_id"], (int)g["clear_count"]);
         quest["state"] = "Complete";
         if ((string)quest["type"] == "Daily") QuestEvent(c, "DailyQuestClear");
+        if ((string)quest["type"] == "Tutorial") TutorialQuestEnd(c, QuestRow(Table("QuestInfoList"), id));
         return Ok(reply);
     }
 

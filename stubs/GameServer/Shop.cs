@@ -256,10 +256,17 @@ public sealed partial class Server
             ShopState(c)["free_" + kind] = ShopDay;
         }
         else if (PayPrice(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
+        reply["gacha_list"] = Draw(c, kind, (int)what["Count"], reply);
+        return Ok(FreeDraws(c, reply));
+    }
+
+    /// <summary>count random equipment or ally monsters from the game data given; the list of what was drawn.</summary>
+    JsonArray Draw(JsonObject c, string kind, int count, JsonObject reply)
+    {
         var pool = kind == "Monster" ? Table("MonsterAllyInfoList").Select(m => ("Monster", m)).ToList()
             : new[] { "Weapon", "Armor" }.SelectMany(t => Table(t + "InfoList").Select(row => (t, row))).ToList();
         var drawn = new JsonArray();
-        for (int i = 0; i < (int)what["Count"]; i++)
+        for (int i = 0; i < count; i++)
         {
             var (t, row) = pool[shopLuck.Next(pool.Count)];
             GiveOne(c, t, (string)row["Id"], 1, reply);
@@ -270,8 +277,7 @@ public sealed partial class Server
                 ["grade"] = t == "Monster" ? (string)null : (string)row["Grade"] ?? "Normal",
             });
         }
-        reply["gacha_list"] = drawn;
-        return Ok(FreeDraws(c, reply));
+        return drawn;
     }
 
     /// <summary>Null when the bag (or the monster list) has room for n more, else the refusal.</summary>
