@@ -30,8 +30,11 @@ public class Tutorial
             game.Tap("panelNewCreate", "OnClick_OK");
             game.Wait(() => Application.loadedLevelName == "Tutorial" && game.Logged("Tutorial Start = 1"), "the tutorial scene never started chapter 1", 900);
             Through(game, () => Application.loadedLevelName == "Lobby" && game.Logged("Tutorial Start = 2"), "chapter 1 never led to the lobby's chapter");
+            Assert.False(ClientNet.webSocket.LobbyIsCompleteEntry);
             Through(game, () => TutorialManager.ms_State == TutorialState.Complete, "chapter 2 never ended");
             game.Wait(() => game.Reply("/quest_end")?.Contains("crystal") == true, "the last chapter's quest never ended");
+            // The chapter's last step loads the lobby again, which is now entered as usual.
+            game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby was never entered after the tutorial", 900);
         });
     }
 }
