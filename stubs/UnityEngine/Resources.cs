@@ -55,19 +55,10 @@ namespace UnityEngine
         }
         static TextAsset ReadText(string file) => new TextAsset { name = Path.GetFileNameWithoutExtension(file), text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
 
-        // Only text files can be listed from a folder, and the missing prefabs that PrefabFolders.txt names (a line
-        // each: the prefab's path, then the names of its children); other assets of a folder are not known.
+        // Only text files can be listed from a folder, and the missing prefabs that a text file each describes there;
+        // other assets of a folder are not known.
         public static T[] LoadAll<T>(string path) where T : Object
         {
-            string list = Path.Combine(EngineLoop.ResourcesPath, "PrefabFolders.txt");
-            if (typeof(T) == typeof(GameObject))
-                return (File.Exists(list) ? File.ReadAllLines(list) : new string[0]).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries))
-                    .Where(w => w.Length > 0 && w[0].StartsWith(path + "/")).Select(w =>
-                    {
-                        var prefab = (GameObject)Load(w[0], typeof(GameObject));
-                        foreach (string child in w.Skip(1)) prefab.transform.Find(child);
-                        return (T)(Object)prefab;
-                    }).ToArray();
             string dir = Path.Combine(EngineLoop.ResourcesPath, path);
             // A folder of missing prefabs, each described by a text file (see Load).
             if (typeof(T) == typeof(GameObject) && Directory.Exists(dir))
