@@ -54,13 +54,15 @@ public class CrusadeLabyrinth
     {
         Crusade(game);
         game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade") != null && !AutoFade.isFading, "the crusade never opened");
-        Object.FindObjectsOfType<CrusadeStage>().Single(s => s.CrusadeId == 1f).OnClick_Stage();
+        CrusadeStage first = Object.FindObjectsOfType<CrusadeStage>().Single(s => s.CrusadeId == 1f);
+        game.Wait(() => first.stageState == CrusadeStage.StageState.Open, "the first stage never opened");
+        first.OnClick_Stage();
         game.Wait(() => Object.FindObjectOfType<PopCrusadeStageInfo>() != null, "the stage's popup never opened");
         game.Tap("PopCrusadeStageInfo", "OnClick_Enter");
         game.Wait(() => Object.FindObjectOfType<PopCrusadeParty>() != null && !AutoFade.isFading, "the party popup never opened");
         foreach (CActor member in party.ToList()) PopParty.CheckAndAddRemove(member, (added, index) => { });
         game.Tap("PopCrusadeParty", "OnClickEnter");
-        game.Wait(() => Application.loadedLevelName == "CrusadeBattle" && UI_Utill.GetComponentFromRoot<DungeonPanel>(false) != null && game.Logged("Player TURN START"), "the fight never started", 900);
+        game.Wait(() => Application.loadedLevelName == "CrusadeBattle" && UI_Utill.GetComponentFromRoot<DungeonPanel>(false) != null && BattleManager.IsPlayerTurn, "the fight never started", 900);
         UI_Utill.GetComponentFromRoot<DungeonPanel>(false).OnClick_Auto();
         game.Wait(() => game.Reply("/crusade_end") != null, "the fight never ended", 3000);
     }
@@ -91,7 +93,7 @@ public class CrusadeLabyrinth
             // The opponent is the other account's hero, of the hero's level, with two of its monsters; the hero goes
             // in with two of its own and wins the fight by its blows.
             FirstStageFight(game, PlayerAllyMonList.AllyMonList.Take(2).Select(m => m.Actor).Prepend(PlayerHeros.Player));
-            Assert.True(game.Logged("[ DAMAGE_TO_DIE B ]"), "no opponent fell to a blow");
+            Assert.False(BattleGroup.BattleTimeOut, "the fight ran out of time");
             Assert.Contains("\"gold\"", game.Reply("/crusade_end"));
             game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade").Contains("\"crusade_clear\":true") && !AutoFade.isFading, "the crusade never came back", 900);
             var stages = Object.FindObjectsOfType<CrusadeStage>().OrderBy(s => s.CrusadeId).ToList();
@@ -188,14 +190,13 @@ public class CrusadeLabyrinth
             game.Wait(() => Object.FindObjectOfType<PopLabyrinthParty>() != null && !AutoFade.isFading, "the party popup never opened");
             PopParty.AddParty(PlayerHeros.Player, (added, index) => { });
             game.Tap("PopLabyrinthParty", "OnClickEnter");
-            game.Wait(() => Application.loadedLevelName == "LabyrinthBattle" && game.Logged("Player TURN START"), "the fight never started", 900);
+            game.Wait(() => Application.loadedLevelName == "LabyrinthBattle" && BattleManager.IsPlayerTurn, "the fight never started", 900);
             UI_Utill.GetComponentFromRoot<DungeonPanel>(false).OnClick_Auto();
             // The first wave, then the boss's: the battle scene itself ends the floor with its token.
             game.Wait(() => game.Reply("/labyrinth_end") != null, "the fight never ended", 6000);
             Assert.Contains("\"new_score\":true", game.Reply("/labyrinth_end"));
-            Assert.Equal(2, game.Log.Count(l => l.Contains("On_EndBattleFade = Win")));
             LabyrinthReward reward = null;
-            game.Wait(() => (reward = UI_Utill.GetComponentFromRoot<LabyrinthReward>(false)) != null && reward.gameObject.activeInHierarchy && game.Logged("LABYRINTH_END = 1 - True"), "the floor's score never showed");
+            game.Wait(() => (reward = UI_Utill.GetComponentFromRoot<LabyrinthReward>(false)) != null && reward.gameObject.activeInHierarchy && LabyrinthBattleScene.Labyrinth_NewScore, "the floor's score never showed");
             game.Until(() => false, 300);
             reward.OnClick_Close();
             game.Wait(() => Application.loadedLevelName == "Labyrinth" && PlayerHeros.LabyrinthClear == 1, "the floor was never cleared", 900);

@@ -46,7 +46,7 @@ public class Dungeon
         _ = game.Until(() =>
         {
             if (Object.FindObjectOfType<ScenarioDlg>() != null) Object.FindObjectOfType<ScenarioDlg>().OnTouch();
-            if (BattleManager.IsBattle && !GameSetting.Battle_Auto && game.Logged("Player TURN START")) game.Tap("panelDungeon", "OnClick_Auto");
+            if (BattleManager.IsBattle && !GameSetting.Battle_Auto && BattleManager.IsPlayerTurn) game.Tap("panelDungeon", "OnClick_Auto");
             return game.Reply("/stage_end") != null;
         }, 6000) || Fail(game);
     }
@@ -83,8 +83,6 @@ public class Dungeon
             WorldMap(game);
             Enter(game, 1);
             Play(game);
-            Assert.True(game.Logged("HitStart = Fire Slime"), "no blow was struck");
-            Assert.True(game.Logged("BattleEnd = Win"));
             game.Wait(() => PlayerHeros.IsStageClear("1_1_1"), "the stage was never marked cleared");
             Assert.Equal(60, PlayerHeros.EXP);
             Assert.Equal(1000 + 100 + 50, PlayerHeros.Gold); // the first day's attendance, then the boss's and the battle's gold

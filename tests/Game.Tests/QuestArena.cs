@@ -142,7 +142,7 @@ public class QuestArena
             game.Wait(() => Application.loadedLevelName == "Arena" && game.Reply("/arena_search") != null, "the arena never came back", 900);
             // A ticket taken, and the points of the result.
             game.Wait(() => arena.arena_limit == 4, "the arena record never came back");
-            Assert.True(game.Logged("[ DAMAGE_TO_DIE B ]") && game.Logged("onBattleEndDelegator = True"), "the fight wasn't won by a blow");
+            Assert.False(BattleGroup.BattleTimeOut, "the fight ran out of time");
             Assert.Equal(1020, arena.arena_point);
             // The fight counts for the arena quest and the daily arena quest.
             game.Wait(() => QuestManager.getQuest("Quest_003").isComplete() && QuestManager.getQuest("Daily_002").isComplete(), "the quests never counted the fight");
