@@ -17,6 +17,13 @@ public class DungeonParty : Panel
         return go.GetComponent<DungeonParty>();
     }
 
+    /// <summary>The slots are made with the panel, as the prefab's are, so they are awake when it is hidden at once.</summary>
+    protected override void Awake()
+    {
+        base.Awake();
+        slots = Slots;
+    }
+
     PartySlot[] Slots
     {
         get

@@ -191,6 +191,8 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 		case "StartTutorialBattle": scene.StartTutorialBattle(); OnNextStep(true); return;
 		case "ActiveSkill": scene.ActiveSkill(); OnNextStep(true); return;
 		case "EnemyWallDestroy": scene.EnemyWallDestroy(); OnNextStep(true); return;
+		case "AutoBattle": global::TutorialBattle.AutoBattle(true); OnNextStep(true); return;
+		case "WaitForGachaReward": OnNextStep(true); return;	// continued once the draw's reward list is closed
 		case "EnemyTargetting1":
 		case "EnemyTargetting2":
 			dialog.Close();

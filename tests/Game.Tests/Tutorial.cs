@@ -7,15 +7,29 @@ namespace Game.Tests;
 
 public class Tutorial
 {
-    /// <summary>Touches the tutorial's talk, or the control its focus step points at, until the condition holds.</summary>
-    static void Through(Game game, Func<bool> done, string what) => game.Wait(() =>
+    /// <summary>Touches the tutorial's talk, or the control its focus step points at, until the condition holds; ready
+    /// holds back touching the talk until the screen its next step points at is there.</summary>
+    static void Through(Game game, Func<bool> done, string what, Func<bool> ready = null) => Assert.True(game.Until(() =>
     {
+        if (AutoFade.isFading) return done();
         var dialog = Object.FindObjectOfType<TutorialDialog>();
-        if (dialog != null && dialog.gameObject.activeSelf && TutorialManager.PrgsConvType == "text") dialog.OnTouch();
+        if (dialog != null && dialog.gameObject.activeSelf && TutorialManager.PrgsConvType == "text" && (ready == null || ready())) dialog.OnTouch();
         var focus = Object.FindObjectOfType<TutorialFocus>();
-        if (focus != null && focus.gameObject.activeSelf && TutorialFocus.IsFocus) focus.SendMessage("OnBtnTouched");
+        if (focus != null && focus.gameObject.activeSelf && TutorialFocus.IsFocus)
+        {
+            string step = TutorialManager.PrgsEvent;
+            focus.SendMessage("OnBtnTouched");
+            // The placeholder controls carry no click wiring: the touched control's own handler, as its button runs it.
+            switch (step)
+            {
+                case "TalkToToby": Object.FindObjectOfType<NPCDialogBox>().OnClick_Func2(); break;
+                case "CristalMirror": Object.FindObjectOfType<LotteryUnit>().OnClickRare(); break;
+                case "OKBtn": game.Popup.OnOK(); break;
+                case "CloseBtn": Object.FindObjectOfType<LotteryUnit>().OnClickBackBtn(); break;
+            }
+        }
         return done();
-    }, what, 3000);
+    }, 3000), what + " (at " + TutorialManager.PrgsEvent + "); the game logged last:\n" + string.Join("\n", game.Log.Where(l => !l.Contains("Atlas")).TakeLast(25)));
 
     [Fact]
     public void ANewCharacterGoesThroughTheTutorialIntoTheLobby()
@@ -29,8 +43,22 @@ public class Tutorial
             game.Wait(() => game.Logged("Selected Class"), "no class selected");
             game.Tap("panelNewCreate", "OnClick_OK");
             game.Wait(() => Application.loadedLevelName == "Tutorial" && game.Logged("Tutorial Start = 1"), "the tutorial scene never started chapter 1", 900);
+            // Chapter 1: the battle of the allies the tutorial lends, fought to its end, then the lobby.
             Through(game, () => Application.loadedLevelName == "Lobby" && game.Logged("Tutorial Start = 2"), "chapter 1 never led to the lobby's chapter");
+            Assert.All(TutorialScene.EnemyTeam, e => Assert.True(e.Status.IsDie));
             Assert.False(ClientNet.webSocket.LobbyIsCompleteEntry);
+            // Chapter 2: Toby's summon button, then the crystal mirror's free draw (/tutorial_monster).
+            Through(game, () => TutorialManager.IsPrgsEvent("TalkToToby"), "the chapter never asked for Toby");
+            LobbyScene.GetNpc("Toby").TalkButton.GetComponentInChildren<UIButton>(true).onClick.ForEach(d => d.Execute());
+            game.Wait(() => Object.FindObjectOfType<NPCDialogBox>()?.lalDialog.text.Length > 0 && !AutoFade.isFading, "Toby never talked");
+            Func<bool> mirror = () => Object.FindObjectOfType<LotteryUnit>() != null;
+            Through(game, () => Application.loadedLevelName == "GachaEffect", "the tutorial's draw never ran", mirror);
+            Assert.StartsWith("{\"rcode\":0,\"data\":{\"monster\":[", game.Reply("/tutorial_monster"));
+            game.Until(() => false, 30);
+            game.Tap("GachaEffectScene", "OnBtnSkip");
+            game.Wait(() => Application.loadedLevelName == "Lobby" && !AutoFade.isFading && Object.FindObjectOfType<popItemGetList>() != null, "the draw never led back to the lobby's list of it", 900);
+            Object.FindObjectOfType<popItemGetList>().OnClickConfirm();
+            Through(game, () => TutorialManager.IsPrgsEvent("MainButton"), "the mirror was never closed", mirror);
             Through(game, () => TutorialManager.ms_State == TutorialState.Complete, "chapter 2 never ended");
             game.Wait(() => game.Reply("/quest_end")?.Contains("crystal") == true, "the last chapter's quest never ended");
             // The chapter's last step loads the lobby again, which is now entered as usual.
