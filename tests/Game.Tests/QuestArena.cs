@@ -134,10 +134,14 @@ public class QuestArena
 
             game.Tap("battleList0", "OnBtnAttack");
             game.Wait(() => Object.FindObjectOfType<PopArenaParty>() != null && !AutoFade.isFading, "the attack team never showed");
+            // Two of the hero's monsters join the attack team, which is kept by the server as the ally popup keeps it.
+            foreach (var m in PlayerAllyMonList.AllyMonList.Take(2)) PopParty.AddParty(m.Actor, (added, index) => { });
+            ClientNet.webServer.REQ_ArenaGroup(PopAllyParty.GetPartyMemberInfo(null, -1, PopParty.GetBattleMembers()), null);
+            game.Wait(() => game.Reply("/arena_group") != null, "the attack team was never kept");
             game.Tap("PopArenaParty", "OnClickEnter");
             game.Wait(() => Application.loadedLevelName == "ArenaBattle", "the fight never started");
-            // The fight runs by itself until a side falls or its time is up: the attacker, striking first and harder than
-            // the defence team the server sends, wins by its blows.
+            // The fight runs by itself until a side falls or its time is up: the attacker, three against the defence's hero
+            // alone, wins by its blows.
             game.Wait(() => game.Reply("/arena_end") != null, "the fight never ended", 6000);
             game.Wait(() => Application.loadedLevelName == "Arena" && game.Reply("/arena_search") != null, "the arena never came back", 900);
             // A ticket taken, and the points of the result.

@@ -22,6 +22,10 @@ public class Tutorial
             // The placeholder controls carry no click wiring: the touched control's own handler, as its button runs it.
             switch (step)
             {
+                case "DungeonButton": LobbyMain.instance.OnClick_Dungeon(); break;
+                case "Dungeon_1_1": GameObject.Find("Concepts/1/1").SendMessage("OnClick"); break;
+                case "DungeonInfo_Enter": Object.FindObjectOfType<DungeonInfoDialog>().OnEnter(); break;
+                case "DungeonEnter": Object.FindObjectOfType<PopDungeonParty>().OnClickEnter(); break;
                 case "TalkToToby": Object.FindObjectOfType<NPCDialogBox>().OnClick_Func2(); break;
                 case "CristalMirror": Object.FindObjectOfType<LotteryUnit>().OnClickRare(); break;
                 case "OKBtn": game.Popup.OnOK(); break;
@@ -43,9 +47,21 @@ public class Tutorial
             game.Wait(() => game.Logged("Selected Class"), "no class selected");
             game.Tap("panelNewCreate", "OnClick_OK");
             game.Wait(() => Application.loadedLevelName == "Tutorial" && game.Logged("Tutorial Start = 1"), "the tutorial scene never started chapter 1", 900);
-            // Chapter 1: the battle of the allies the tutorial lends, fought to its end, then the lobby.
-            Through(game, () => Application.loadedLevelName == "Lobby" && game.Logged("Tutorial Start = 2"), "chapter 1 never led to the lobby's chapter");
+            // Chapter 1: the battle of the allies the tutorial lends, fought to its end, then the lobby's menu, the world
+            // map's first stage and its party popup into the stage.
+            Through(game, () => Application.loadedLevelName == "Lobby" && TutorialManager.IsPrgsEvent("MainButton"), "the battle never led to the lobby");
             Assert.All(TutorialScene.EnemyTeam, e => Assert.True(e.Status.IsDie));
+            Through(game, () => Application.loadedLevelName == "Dungeon_Forest" && TutorialManager.ms_TutorialId == 2, "chapter 1 never led into the first stage",
+                () => Object.FindObjectOfType<PopDungeonParty>() != null || (GameObject.Find("Concepts/1/1") != null && Object.FindObjectOfType<DungeonInfoDialog>() == null));
+            Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));
+            // Out of the stage by the options, back to the lobby by the world map's town button: its chapter starts.
+            game.Wait(() => !AutoFade.isFading && game.Logged("DUNGEON ENTER!!!"), "the stage never started", 900);
+            game.Tap("panelDungeon", "OnClick_Option");
+            game.Tap("LobbyOptionMain", "OnClickExitDungeon");
+            game.Popup.OnOK();
+            game.Wait(() => Application.loadedLevelName == "Worldmap" && !AutoFade.isFading, "the options never led out of the stage", 900);
+            Object.FindObjectOfType<WorldmapScene>().OnBtnTown();
+            game.Wait(() => Application.loadedLevelName == "Lobby" && game.Logged("Tutorial Start = 2"), "the lobby's chapter never started", 900);
             Assert.False(ClientNet.webSocket.LobbyIsCompleteEntry);
             // Chapter 2: Toby's summon button, then the crystal mirror's free draw (/tutorial_monster).
             Through(game, () => TutorialManager.IsPrgsEvent("TalkToToby"), "the chapter never asked for Toby");
