@@ -76,7 +76,14 @@ public static class Program
             {
                 var slot = new GameObject(field.Id.ToString());
                 slot.transform.parent = g;
-                EventDelegate.Add(slot.AddComponent<UIButton>().onClick, () => WorldmapScene.instance.TouchDungeon());
+                // The slot's own button is the one the stage's handler reads, also when the tutorial's focus passes the touch on.
+                var button = slot.AddComponent<UIButton>();
+                EventDelegate.Add(button.onClick, () =>
+                {
+                    UIButton touched = UIButton.current;
+                    UIButton.current = button;
+                    try { WorldmapScene.instance.TouchDungeon(); } finally { UIButton.current = touched; }
+                });
             }
         }
     }

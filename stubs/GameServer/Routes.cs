@@ -163,7 +163,7 @@ public sealed partial class Server
             ["earring_id"] = "", ["necklace_id"] = "", ["bracelet_id"] = "", ["ring_id"] = "", ["costume_body_id"] = "",
             ["attack"] = 10 * level + ((int?)weapon?["attack"] ?? 0), ["defence"] = 5 * level + ((int?)armor?["defence"] ?? 0), ["hp"] = 100 * level,
             ["evade"] = 0, ["cri"] = 0, ["cri_dmg"] = 0, ["battle_point"] = 0, ["leader_skill"] = "",
-            // Unless the Tutorial setting is on, the tutorial counts as done, so a new character goes from creation to the lobby.
+            // With the Tutorial setting off, the tutorial counts as done, so a new character goes from creation to the lobby.
             ["tutorial"] = Tutorial ? 1 : 0, ["tutorial_clear"] = Tutorial ? 0 : 1,
             ["potion"] = 3, ["roulette_coin"] = 1, ["max_stamina"] = 30, ["stamina"] = 30, ["max_friend"] = 20, ["max_inven"] = 50, ["max_ally"] = 20,
             ["guild_force_exit"] = 0, ["labyrinth_clear"] = 0, ["skill_list"] = skills, ["skill_point"] = 10, ["skill_point_max"] = 10, ["head_view"] = true, ["friend_list"] = new JsonArray(),

@@ -6,8 +6,9 @@ namespace GameServer;
 
 public sealed partial class Server
 {
-    /// <summary>New characters start the tutorial (tutorial 1, tutorial_clear 0); off, they are made with it done.</summary>
-    public bool Tutorial;
+    /// <summary>New characters start the tutorial (tutorial 1, tutorial_clear 0), as a real server makes them; off, they
+    /// are made with it done.</summary>
+    public bool Tutorial = true;
 
     void AddTutorialRoutes()
     {

@@ -24,7 +24,8 @@ public sealed class Device : IDisposable
         Root = Directory.CreateTempSubdirectory("game-test-").FullName;
         string patch = Path.Combine(AppContext.BaseDirectory, "patch"), res = Path.Combine(Root, "Resources");
         Assert.True(File.Exists(Path.Combine(patch, "client_game_data.json")), "patch folder missing beside the tests");
-        Server = new GameServer.Server(0, patch) { Log = line => { lock (Served) Served.Add(line); } };
+        // The tests' new characters start past the tutorial; the tutorial's own test switches it back on.
+        Server = new GameServer.Server(0, patch) { Log = line => { lock (Served) Served.Add(line); }, Tutorial = false };
         Server.Start();
         Directory.CreateDirectory(res);
         string built = Path.Combine(AppContext.BaseDirectory, "Resources");

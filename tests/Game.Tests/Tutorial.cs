@@ -23,7 +23,6 @@ public class Tutorial
             switch (step)
             {
                 case "DungeonButton": LobbyMain.instance.OnClick_Dungeon(); break;
-                case "Dungeon_1_1": GameObject.Find("Concepts/1/1").SendMessage("OnClick"); break;
                 case "DungeonInfo_Enter": Object.FindObjectOfType<DungeonInfoDialog>().OnEnter(); break;
                 case "DungeonEnter": Object.FindObjectOfType<PopDungeonParty>().OnClickEnter(); break;
                 case "TalkToToby": Object.FindObjectOfType<NPCDialogBox>().OnClick_Func2(); break;
