@@ -36,7 +36,8 @@ public class TELSAVAN_TestBattleRunLabyrinth : MonoSingleton<TELSAVAN_TestBattle
             LabyrinthScene.instance.OnSelected(LabyrinthMapData.GetData(id));
             while (GameObject.FindObjectOfType<PopLabyrinthInfo>() == null) yield return null;
             LabyrinthScene.instance.OnEnter(id);
-            while (PopLabyrinthParty.g_Inst == null) yield return null;
+            // The party popup opens behind a fade; a scene change asked for during a fade is dropped.
+            while (PopLabyrinthParty.g_Inst == null || AutoFade.isFading) yield return null;
             PopLabyrinthParty.g_Inst.OnClickEnter();
             yield return StartCoroutine(WaitScene("LabyrinthBattle"));
             yield return StartCoroutine(WaitScene("Labyrinth"));

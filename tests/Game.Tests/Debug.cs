@@ -106,7 +106,7 @@ public class Debug
     }
 
     [Fact]
-    public void TheLabyrinthRunSelectsAndStartsTheFloor()
+    public void TheLabyrinthRunSelectsStartsAndFightsTheFloor()
     {
         using var device = new Device();
         device.Server.GameMasters.Add("runner");
@@ -117,6 +117,8 @@ public class Debug
             Say(game, "/dbg runtol 1");
             game.Wait(() => game.Reply("/labyrinth_start") != null, "the run never started the floor", 2000);
             Assert.Contains("\"labyrinth_id\":1", game.Reply("/labyrinth_select"));     // the floor picked, then its party sent in
+            // The run's party fights the floor on auto to its end.
+            game.Wait(() => game.Reply("/labyrinth_end") != null, "the run never ended the floor", 6000);
         });
     }
 }
