@@ -265,6 +265,13 @@ public class LotteryItem : MonoBehaviour
     {
         gachaColor = "Red";
 
+        // The tutorial's rare draw is free: it goes through the tutorial's own request.
+        if (TutorialManager.IsPrgsEvent("RareItem"))
+        {
+            popMsgBox.Pop(LocalizeManager.Translate("크리스탈로 장비를 소환하시겠습니까?"), popMsgBox.MT_OK_CANCEL, onTutorialGacha);
+            return;
+        }
+
         _info = _crystalInfo;
         string msg = string.Empty;
         if (_crystalTicket == false && PlayerHeros.Crystal < _crystalInfo.PriceInfo[0].Price)

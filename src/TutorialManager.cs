@@ -27,6 +27,7 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 	static bool m_bWait = false;
 	static GameObject m_FocusData = null;
 	static Action m_OnEnd = null;
+	static int ms_OwnerAsks = 0;
 
 	// the UIs that point out their controls for a focus step (evt_action)
 	static Dictionary<string, Action<string>> ms_FocusOwners = new Dictionary<string, Action<string>>()
@@ -211,9 +212,25 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 		dialog.ShowDialog(false);
 		Action<string> owner;
 		if (!string.IsNullOrEmpty(conv.evt_action) && ms_FocusOwners.TryGetValue(conv.evt_action, out owner))
-			owner(conv.evt_type);
+			instance.StartCoroutine(AskOwnerOnceOpen(conv, owner));
 		else if (m_FocusData != null)
 			ApplyFocus();
+	}
+
+	/// <summary>
+	/// The popup or scene a focus step points into may still be opening (a summon popup the player opens): its owner
+	/// is asked once it is there, unless the step has gone on or was run again meanwhile.
+	/// </summary>
+	static IEnumerator AskOwnerOnceOpen(TutorialConv conv, Action<string> owner)
+	{
+		int ask = ++ms_OwnerAsks;
+		while (UnityEngine.Object.FindObjectOfType(Type.GetType(conv.evt_action)) == null)
+		{
+			yield return null;
+			if (ask != ms_OwnerAsks || m_CurrentConversation != conv)
+				yield break;
+		}
+		owner(conv.evt_type);
 	}
 
 	public static void ShowTextDialog(TutorialConv conv)

@@ -26,6 +26,7 @@ public class Tutorial
                 case "DungeonInfo_Enter": Object.FindObjectOfType<DungeonInfoDialog>().OnEnter(); break;
                 case "DungeonEnter": Object.FindObjectOfType<PopDungeonParty>().OnClickEnter(); break;
                 case "TalkToToby": Object.FindObjectOfType<NPCDialogBox>().OnClick_Func2(); break;
+                case "RareItem": Object.FindObjectOfType<LotteryItem>().OnClickRare(); break;
                 case "CristalMirror": Object.FindObjectOfType<LotteryUnit>().OnClickRare(); break;
                 case "OKBtn": game.Popup.OnOK(); break;
                 case "CloseBtn": Object.FindObjectOfType<LotteryUnit>().OnClickBackBtn(); break;
@@ -48,8 +49,15 @@ public class Tutorial
             game.Wait(() => Application.loadedLevelName == "Tutorial" && game.Logged("Tutorial Start = 1"), "the tutorial scene never started chapter 1", 900);
             // Chapter 1: the battle of the allies the tutorial lends, fought to its end, then the lobby's menu, the world
             // map's first stage and its party popup into the stage.
-            Through(game, () => Application.loadedLevelName == "Lobby" && TutorialManager.IsPrgsEvent("MainButton"), "the battle never led to the lobby");
+            Through(game, () => Application.loadedLevelName == "Lobby" && TutorialManager.IsPrgsEvent("RareItem"), "the battle never led to the lobby");
             Assert.All(TutorialScene.EnemyTeam, e => Assert.True(e.Status.IsDie));
+            // The lobby's talk asks for Toby's equipment summon, whose rare draw is the tutorial's free one (/tutorial_item).
+            game.Tap("LobbyMain", "OnClick_SummonItem");
+            Through(game, () => Application.loadedLevelName == "GachaEffect", "the tutorial's item draw never ran");
+            Assert.StartsWith("{\"rcode\":0,", game.Reply("/tutorial_item"));
+            game.Wait(() => !AutoFade.isFading, "the draw's scene never faded in", 900);
+            game.Tap("GachaEffectScene", "OnBtnSkip");
+            Through(game, () => Application.loadedLevelName == "Lobby" && TutorialManager.IsPrgsEvent("MainButton"), "the draw never led back to the lobby's chapter");
             Through(game, () => Application.loadedLevelName == "Dungeon_Forest" && TutorialManager.ms_TutorialId == 2, "chapter 1 never led into the first stage",
                 () => Object.FindObjectOfType<PopDungeonParty>() != null || (GameObject.Find("Concepts/1/1") != null && Object.FindObjectOfType<DungeonInfoDialog>() == null));
             Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));
@@ -67,6 +75,11 @@ public class Tutorial
             LobbyScene.GetNpc("Toby").TalkButton.GetComponentInChildren<UIButton>(true).onClick.ForEach(d => d.Execute());
             game.Wait(() => Object.FindObjectOfType<NPCDialogBox>()?.lalDialog.text.Length > 0 && !AutoFade.isFading, "Toby never talked");
             Func<bool> mirror = () => Object.FindObjectOfType<LotteryUnit>() != null;
+            Through(game, () => mirror() && !AutoFade.isFading && TutorialManager.PrgsConvType == "text", "Toby's summon button never opened the mirror", () => false);
+            // Touched before its step asks for it, the mirror draws nothing: in the tutorial only that step draws.
+            Object.FindObjectOfType<LotteryUnit>().OnClickRare();
+            game.Until(() => false, 10);
+            Assert.Null(game.Popup);
             Through(game, () => Application.loadedLevelName == "GachaEffect", "the tutorial's draw never ran", mirror);
             Assert.StartsWith("{\"rcode\":0,\"data\":{\"monster\":[", game.Reply("/tutorial_monster"));
             game.Until(() => false, 30);
