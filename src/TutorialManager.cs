@@ -205,7 +205,7 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 		case "HideObject": ShowObject(conv.evt_action, false); OnNextStep(true); return;
 		case "Pause": PlayerControlManager.Pause(); OnNextStep(true); return;
 		case "Resume": PlayerControlManager.Resume(); OnNextStep(true); return;
-		case "LoadLevel": dialog.Close(); OnNextStep(); AutoFade.LoadLevelAdditive(conv.evt_action, Color.black); return;
+		case "LoadLevel": dialog.Close(); OnNextStep(); instance.StartCoroutine(LoadLevelOnceFaded(conv.evt_action)); return;
 		}
 
 		// a focus step, or a step the game code ends
@@ -231,6 +231,16 @@ public class TutorialManager : MonoSingleton<TutorialManager>
 				yield break;
 		}
 		owner(conv.evt_type);
+	}
+
+	/// <summary>
+	/// AutoFade drops a load asked for while it fades: a touch can end the talk before the last fade has faded in.
+	/// </summary>
+	static IEnumerator LoadLevelOnceFaded(string level)
+	{
+		while (AutoFade.isFading)
+			yield return null;
+		AutoFade.LoadLevelAdditive(level, Color.black);
 	}
 
 	public static void ShowTextDialog(TutorialConv conv)
