@@ -47,8 +47,8 @@ public class Tutorial
             game.Wait(() => game.Logged("Selected Class"), "no class selected");
             game.Tap("panelNewCreate", "OnClick_OK");
             game.Wait(() => Application.loadedLevelName == "Tutorial" && game.Logged("Tutorial Start = 1"), "the tutorial scene never started chapter 1", 900);
-            // Chapter 1: the battle of the allies the tutorial lends, fought to its end, then the lobby's menu, the world
-            // map's first stage and its party popup into the stage.
+            // Chapter 1: the battle of the allies the tutorial lends, fought to its end, then the lobby's equipment draw, its
+            // menu, the world map's first stage and its party popup into the stage.
             Through(game, () => Application.loadedLevelName == "Lobby" && TutorialManager.IsPrgsEvent("RareItem"), "the battle never led to the lobby");
             Assert.All(TutorialScene.EnemyTeam, e => Assert.True(e.Status.IsDie));
             // The lobby's talk asks for Toby's equipment summon, whose rare draw is the tutorial's free one (/tutorial_item).
