@@ -32,6 +32,8 @@ public class TELSAVAN  {
 		}
 	}
 	private static void addQueue(object message){
+		// Web replies log from a worker thread, so the queue is used under its lock.
+		lock (logQueue) {
 		// Checked before enqueue, so the queue holds up to seven entries.
 		if (logQueue.Count > 6) {
 			logQueue.Dequeue ();
@@ -41,17 +43,20 @@ public class TELSAVAN  {
 						str = str.Remove (100, str.Length - 100);
 				}
 		logQueue.Enqueue (str);
+		}
 	}
 	/// <summary>
 	/// Empties the queue while reading it, so each message is returned only once.
 	/// </summary>
 	public static string GetLastLog(){
 		System.Text.StringBuilder str = new System.Text.StringBuilder();
+		lock (logQueue) {
 		int cout = logQueue.Count;
 		for(int i = 0; i < cout; i ++){
 			string message = (string)logQueue.Dequeue();
             if (message !=null)
 			    str.Append(message+"\n");
+		}
 		}
 		return str.ToString();
 	}

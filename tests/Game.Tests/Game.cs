@@ -81,7 +81,7 @@ public sealed class Game : IDisposable
         Served = served;
         EngineLoop.PersistentDataPath = Path.Combine(root, "data");
         EngineLoop.ResourcesPath = Path.Combine(root, "Resources");
-        EngineLoop.LogHook = (type, text) => Log.Add(text);
+        EngineLoop.LogHook = (type, text) => { lock (Log) Log.Add(text); };
         Program.RegisterScenes();
         Application.LoadLevel("Login");
     }
@@ -91,7 +91,7 @@ public sealed class Game : IDisposable
     /// <summary>Runs frames until the condition holds (false if it doesn't within the frames).</summary>
     public bool Until(Func<bool> condition, int frames = 600) => EngineLoop.RunUntil(() =>
     {
-        Log.AddRange(TELSAVAN.GetLastLog().Split('\n', StringSplitOptions.RemoveEmptyEntries));
+        lock (Log) Log.AddRange(TELSAVAN.GetLastLog().Split('\n', StringSplitOptions.RemoveEmptyEntries));
         return condition();
     }, frames);
 
