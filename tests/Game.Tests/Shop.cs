@@ -146,11 +146,12 @@ public class Shop
             PopShopItem.pop("YunaStore");
             game.Wait(() => Object.FindObjectsOfType<BtnItem>().Count(b => b._json != null) == 6, "no store slots");
             var slot = Object.FindObjectsOfType<BtnItem>().First(b => b._json != null && b._json["PriceType"].str == "Gold" && b._json["Price"].n <= 1000);
-            int gold = PlayerHeros.Gold, items = PlayerInventory.InvenItemList.Count;
+            string id = slot._json["Id"].str;
+            int gold = PlayerHeros.Gold, held = PlayerInventory.InvenItemList.Where(i => i.Id == id).Sum(i => i.Count);
             slot.OnClickBuy();
             Assert.Contains("\"rcode\":0", Confirm(game, "/store_buy"));
             game.Wait(() => PlayerHeros.Gold == gold - (int)slot._json["Price"].n, "the price was not taken");
-            Assert.True(PlayerInventory.InvenItemList.Count > items);
+            Assert.Equal(held + (int)slot._json["count"].n, PlayerInventory.InvenItemList.Where(i => i.Id == id).Sum(i => i.Count));
             Assert.True(slot._sprSoldOut.gameObject.activeSelf);
 
             // The same slot again, past the button: the server refuses what is sold.
