@@ -36,15 +36,6 @@ public sealed partial class Server
         routes["/mega_roulette_reward"] = r => ShopChar(r, c => Roulette(r, c, true));
         routes["/roulette_reward"] = r => ShopChar(r, c => RouletteReward(r, c));
         routes["/month_reward_sub"] = r => ShopChar(r, c => MonthRewardMore(c));
-        routes["/time_reward_check"] = r => ShopChar(r, c => Ok(TimeRewards(c)));
-        routes["/time_reward"] = r => ShopChar(r, c => TimeReward(r, c));
-        routes["/level_reward_list"] = r => ShopChar(r, c => Ok(new JsonObject
-        {
-            ["list"] = new JsonArray(ShopList(c, "levels").Select(l => (JsonNode)new JsonObject { ["level"] = (int)l, ["reward"] = true }).ToArray()),
-        }));
-        routes["/level_reward"] = r => ShopChar(r, c => LevelReward(r, c));
-        routes["/today_reward_check"] = r => ShopChar(r, c => Ok(TodayReward(c, false)));
-        routes["/today_reward"] = r => ShopChar(r, c => TodayReward(c, true));
         routes["/vip_slogin"] = r => ShopChar(r, c => VipLogin(c));
     }
 
@@ -58,11 +49,10 @@ public sealed partial class Server
         if ((string)s["day"] != ShopDay)
         {
             s["day"] = ShopDay;
-            s["stamina_bought"] = 0; s["gold_bought"] = 0; s["store_resets"] = 0; s["times"] = new JsonArray();
+            s["stamina_bought"] = 0; s["gold_bought"] = 0; s["store_resets"] = 0;
         }
         return s;
     }
-    static JsonArray ShopList(JsonObject c, string list) => ShopState(c)[list] as JsonArray ?? (JsonArray)(ShopState(c)[list] = new JsonArray());
     static int AddCount(JsonObject s, string key, int n) => (int)(s[key] = ((int?)s[key] ?? 0) + n);
 
     JsonObject ProductRow(string id) => Table("ProductInfoList").FirstOrDefault(p => (string)p["Id"] == id) as JsonObject;
@@ -344,64 +334,6 @@ public sealed partial class Server
         if ((string)s["month_more"] == ShopDay) return Error(405, "today's extra reward is already taken");
         s["month_more"] = ShopDay;
         return Ok(new JsonObject { ["gold"] = AddCount(c["info"].AsObject(), "gold", MonthGold((int)c["month_days"])) });
-    }
-
-    /// <summary>The time rewards not taken today, with the seconds until each one's hours start and end.</summary>
-    JsonObject TimeRewards(JsonObject c)
-    {
-        int now = (int)(DateTime.Now - DateTime.Today).TotalSeconds;
-        var taken = ShopState(c)["times"].AsArray().Select(t => (string)t).ToList();
-        return new JsonObject
-        {
-            ["reset_prog_time"] = ToNextDay,
-            ["time_reward_info"] = new JsonArray(Table("TimeRewardInfoList").Where(t => !taken.Contains((string)t["Id"])).Select(t => (JsonNode)new JsonObject
-            { ["id"] = (string)t["Id"], ["start_prog_time"] = (int)t["StartTime"] * 3600 - now, ["end_prog_time"] = (int)t["EndTime"] * 3600 - now }).ToArray()),
-        };
-    }
-
-    JsonNode TimeReward(Request r, JsonObject c)
-    {
-        var row = Table("TimeRewardInfoList").FirstOrDefault(t => (string)t["Id"] == r["time_reward_id"]);
-        if (row == null) return Error(404, "no such reward");
-        var taken = ShopState(c)["times"].AsArray();
-        if (taken.Any(t => (string)t == (string)row["Id"])) return Error(405, "the reward is already taken");
-        if (DateTime.Now.Hour < (int)row["StartTime"] || DateTime.Now.Hour >= (int)row["EndTime"]) return Error(406, "not the reward's hours");
-        var reply = new JsonObject();
-        if (GiveRewardRow(c, row["Reward"], reply) is JsonNode refused) return refused;
-        taken.Add((string)row["Id"]);
-        return Ok(reply);
-    }
-
-    JsonNode LevelReward(Request r, JsonObject c)
-    {
-        var row = Table("LevelUpEventInfoList").FirstOrDefault(l => ((int)l["Level"]).ToString() == r["level"]);
-        if (row == null) return Error(404, "no such level reward");
-        var taken = ShopList(c, "levels");
-        if (taken.Any(l => (int)l == (int)row["Level"])) return Error(405, "the reward is already taken");
-        if ((int)c["info"]["level"] < (int)row["Level"]) return Error(406, "the level is not reached");
-        var reply = new JsonObject();
-        foreach (var reward in row["Reward"] as JsonArray ?? new JsonArray())
-            if (GiveRewardRow(c, reward, reply) is JsonNode refused) return refused;
-        taken.Add((int)row["Level"]);
-        return Ok(reply);
-    }
-
-    /// <summary>The day's login reward, gold growing with the days taken; the next one comes the next day.</summary>
-    JsonNode TodayReward(JsonObject c, bool take)
-    {
-        var s = ShopState(c);
-        JsonObject Reward(int day) => new() { ["id"] = "Gold", ["type"] = "Gold", ["count"] = 100 * day, ["expire_hour"] = 0 };
-        int days = (int?)s["today_days"] ?? 0;
-        bool done = (string)s["today_last"] == ShopDay;
-        if (!take) return new JsonObject { ["reward"] = Reward(days + 1), ["prog_time"] = done ? ToNextDay : 0 };
-        if (done) return Error(405, "today's reward is already taken");
-        s["today_last"] = ShopDay;
-        s["today_days"] = ++days;
-        return Ok(new JsonObject
-        {
-            ["reward"] = new JsonArray(Reward(days)), ["next_reward"] = Reward(days + 1), ["prog_time"] = ToNextDay,
-            ["gold"] = AddCount(c["info"].AsObject(), "gold", 100 * days),
-        });
     }
 
     /// <summary>The VIP login of the day: VIP exp by the days logged in a row, once a day (later logins get no "day").</summary>

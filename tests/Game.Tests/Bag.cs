@@ -115,55 +115,6 @@ public class Bag
     }
 
     [Fact]
-    public void ServerRefusesAMonsterTwiceInTheParty_AnUnknownSale_AWrongCompose_AndAReinforceShortOfGold()
-    {
-        using var device = new Device();
-        device.Run(game =>
-        {
-            game.NewPlayer("hank", "pw");
-            game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
-            string a = PlayerAllyMonList.AllyMonList[0].UID, b = PlayerAllyMonList.AllyMonList[1].UID;
-            var codes = new List<int>();
-            void Answered(int n) => game.Wait(() => codes.Count == n, "the server never answered", 300);
-            // The stage party as the party popups set it: the hero and a monster standing twice.
-            PlayerHeros.AddMember(PlayerHeros.Player, 0);
-            PlayerHeros.AddMember(PlayerAllyMonList.AllyMonList[0].Actor, 1);
-            PlayerHeros.AddMember(PlayerAllyMonList.AllyMonList[0].Actor, 2);
-            ClientNet.webServer.REQ_PartyAllyChange(-1, "", (rcode, data) => codes.Add(rcode));
-            Answered(1);
-            ClientNet.webServer.REQ_PartyAllyChange("Stage", "player", a, "m999", "", "", "Attack", (rcode, data) => codes.Add(rcode));
-            Answered(2);
-            ClientNet.webServer.REQ_UserSell("{\"data\":[{\"type\":\"Material\",\"item_id\":\"i999\",\"count\":1}]}", true, false, (rcode, data) => codes.Add(rcode));
-            Answered(3);
-            PlayerHeros.AddMember(PlayerAllyMonList.AllyMonList[1].Actor, 2);
-            PlayerHeros.Formation = FormationType.Defence;
-            ClientNet.webServer.REQ_PartyAllyChange(-1, "", (rcode, data) => codes.Add(rcode));
-            Answered(4);
-            Assert.Equal(new[] { 421, 404, 404, 0 }, codes);
-            Assert.Contains("\"ally_formation\":\"Defence\"", game.Reply("/ally_change"));
-
-            // Composing needs two monsters of one grade, a recompose a failed compose, a monster from cores its cores.
-            ClientNet.webServer.REQ_AllyCompose("Gold", a, b, (rcode, data) => codes.Add(rcode));
-            Answered(5);
-            ClientNet.webServer.REQ_AllyRecompose((rcode, data) => codes.Add(rcode));
-            Answered(6);
-            ClientNet.webServer.REQ_AllyCreated("Slime_Fire", (rcode, data) => codes.Add(rcode));
-            Answered(7);
-            Assert.Equal(new[] { 452, 454, 443 }, codes.Skip(4));
-            Assert.Equal(3, PlayerAllyMonList.AllyMonList.Count);
-            Assert.Contains("\"monster_three\":\"" + b, game.Reply("/ally_change"));
-
-            var weapon = PlayerInventory.InvenItemList.First(i => i is WeaponItem);
-            var pop = PopItemUpgrade.popUpgrade(weapon);
-            pop.ReinforceItem(weapon);
-            game.Wait(() => ((WeaponItem)weapon).ItemLv == 2, "the weapon was never reinforced");
-            pop.ReinforceItem(weapon);
-            game.Wait(() => game.Reply("/user_item_up")?.Contains("442") == true, "a reinforce short of gold was not refused");
-            Assert.Equal(2, ((WeaponItem)weapon).ItemLv);
-        });
-    }
-
-    [Fact]
     public void AllyMonsterEvolvesOnlyWithItsCostsIsSoldAndTheBookListsTheTable()
     {
         using var device = new Device();

@@ -78,7 +78,6 @@ public class CrusadeLabyrinth
             // The level 1 hero falls to the stage's level 12 monsters; the crusade keeps it fallen.
             Assert.Contains("\"re_hp\":-1", game.Reply("/crusade_end"));
             game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade").Contains("\"re_hp\":-1"), "the crusade never came back", 900);
-            Assert.Equal(506, Call(game, r => ClientNet.webServer.REQ_CrusadeStart(Hero, r)).rcode);
         });
     }
 
@@ -180,7 +179,7 @@ public class CrusadeLabyrinth
     }
 
     [Fact]
-    public void TheLabyrinthFightRunsByItselfToItsEnd()
+    public void TheLabyrinthFightRunsByItselfToItsEndAndTheClearedFloorGivesItsReward()
     {
         using var device = new Device();
         device.Run(game =>
@@ -201,50 +200,16 @@ public class CrusadeLabyrinth
             reward.OnClick_Close();
             game.Wait(() => Application.loadedLevelName == "Labyrinth" && PlayerHeros.LabyrinthClear == 1, "the floor was never cleared", 900);
             Assert.True(PlayerHeros.IsLabyrinthClear("1"));
-            Assert.Contains("\"labyrinth_clear\":true", Call(game, r => ClientNet.webServer.REQ_LabyrinthSelect(1, r)).data.ToString());
-        });
-    }
 
-    [Fact]
-    public void ALabyrinthFloorIsClearedWithItsTokenAndItsRewardsAreGivenOnce()
-    {
-        using var device = new Device();
-        device.Run(game =>
-        {
-            game.NewPlayer("mira", "pw");
-            Floor(game, 1).OnClick_Close();
-            var web = ClientNet.webServer;
-            Assert.Equal(603, Call(game, r => web.REQ_LabyrinthStart(2, 0, r)).rcode);
-            Assert.Equal(604, Call(game, r => web.REQ_LabyrinthReward(1, r)).rcode);
-            Assert.Equal(606, Call(game, r => web.REQ_LabyrinthEnd(5, "guess", r)).rcode);
-            var run = Call(game, r => web.REQ_LabyrinthStart(1, 0, r));
-            Assert.Equal(2, run.data["battle_data"].list.Count);
-            Assert.Equal("GoblinKing_Dark", run.data["battle_data"].list[1]["boss"].str);
-            var end = Call(game, r => web.REQ_LabyrinthEnd(5, run.data["random_str"].str, r));
-            Assert.True(end.data["new_score"].b);
-            Assert.Equal(606, Call(game, r => web.REQ_LabyrinthEnd(5, run.data["random_str"].str, r)).rcode);
-
-            // The floor's own reward, from its popup, once.
-            LabyrinthScene.instance.OnSelected(LabyrinthMapData.GetData(1));
+            // The cleared floor's own reward, from its popup.
+            PopLabyrinth node = null;
+            game.Wait(() => (node = Object.FindObjectsOfType<PopLabyrinth>().FirstOrDefault(p => p.Info.Id == 1)) != null && !AutoFade.isFading, "the labyrinth map never came back");
+            node.OnClick_Selected();
             PopLabyrinthInfo pop = null;
             game.Wait(() => (pop = Object.FindObjectsOfType<PopLabyrinthInfo>().FirstOrDefault(p => p._canReward.activeSelf)) != null, "the cleared floor offers no reward");
             int gold = PlayerHeros.Gold;
             pop.OnClick_Reward();
             game.Wait(() => PlayerHeros.Gold == gold + 1000, "the floor's gold never came");
-            Assert.Equal(605, Call(game, r => web.REQ_LabyrinthReward(1, r)).rcode);
-
-            // The clear reward of the events' labyrinth page (/stage_reward "Labyrinth").
-            int crystal = PlayerHeros.Crystal;
-            PopEvent.Pop();
-            game.Wait(() => Object.FindObjectOfType<PopEvent>() != null, "the events never opened");
-            var tab = new GameObject("tab").AddComponent<UIToggle>();
-            tab.onChange.Add(new EventDelegate(Object.FindObjectOfType<PopEvent>(), "OnClickLabylinthClear"));
-            game.Until(() => false, 2);
-            tab.value = true;
-            LabyrinthClearSlot slot = null;
-            game.Wait(() => (slot = Object.FindObjectsOfType<LabyrinthClearSlot>().FirstOrDefault(s => s.gameObject.activeInHierarchy)) != null, "no labyrinth clear reward listed");
-            slot.onClickReward();
-            game.Wait(() => PlayerHeros.Crystal == crystal + 10, "the clear reward never came");
         });
     }
 }

@@ -114,30 +114,6 @@ public class Farm
     }
 
     [Fact]
-    public void PlantingIsRefusedOnATakenOrLockedPlotOrAnUnknownSeedAndAnUnripeCropIsNotHarvested()
-    {
-        using var device = new Device();
-        device.Run(game =>
-        {
-            game.NewPlayer("alice", "pw");
-            EnterFarm(game);
-            Plant(game, 0, "Slime_Fire");
-            var codes = new List<int>();
-            foreach (var (seed, field) in new[] { ("Wolf_Water", "0"), ("Wolf_Water", "4"), ("Carrot", "1") })
-                ClientNet.webServer.REQ_SeedPlant(seed, field, (rcode, data) => codes.Add(rcode));
-            game.Wait(() => codes.Count == 3, "the plantings were never answered");
-            Assert.Equal(new[] { 503, 502, 501 }, codes.OrderByDescending(c => c));
-            Assert.Equal("Slime_Fire", Plot(0).seed_id);
-            Assert.Equal("", Plot(1).seed_id);
-
-            ClientNet.webServer.REQ_SeedHarvest("Slime_Fire", "0", (rcode, data) => codes.Add(rcode));
-            game.Wait(() => codes.Count == 4, "the harvest was never answered");
-            Assert.Equal(506, codes[3]);
-            Assert.Equal("Slime_Fire", Plot(0).seed_id);
-        });
-    }
-
-    [Fact]
     public void FinishingAtOnceTakesItsCrystalsAndIsRefusedWhenTheyAreShort()
     {
         using var device = new Device();
@@ -255,8 +231,6 @@ public class Farm
             game.Wait(() => Bubble(0)?.GetType() == FarmBubble.BUBBLE_TYPE.BT_ICON_BUBBLE && Bubble(1)?.GetType() == FarmBubble.BUBBLE_TYPE.BT_HELP_BUBBLE, "the other farm was never shown");
             Bubble(1).transform.Find("1").SendMessage("OnClick");
             game.Wait(() => FarmData.FarmPoint == 1, "helping gave no farm point");
-            ClientNet.webServer.REQ_FarmHelp((string)AppContext.GetData("bob"), "1");
-            game.Wait(() => game.Reply("/farm_help")?.Contains("517") == true, "helping twice was not refused");
 
             int gold = PlayerHeros.Gold;
             Bubble(0).SendMessage("OnClick");

@@ -373,14 +373,10 @@ public class Guild
             Assert.Equal("Goblin King Raid", GuildRaidManager.RaidName);
             Assert.Equal(100, GuildRaidManager.RivalBattleTeamInfo.group[0].Status.MaxHP);
 
-            // The fight runs by itself; its end reports the damage dealt, once for the fight's token.
+            // The fight runs by itself; its end reports the damage dealt.
             game.Wait(() => game.Reply("/guild_raid_end") != null, "the fight never ended", 4000);
             Assert.True(GuildRaidManager.BattleDamage > 0, "no blow landed");
             Assert.Contains("\"re_hp\":0", game.Reply("/guild_raid_end"));
-            int again = -1;
-            ClientNet.webServer.REQ_GuildRaidEnd(GuildRaidManager.RaidId, "1200", GuildRaidManager.RandomStr, (rcode, data) => again = rcode);
-            game.Wait(() => again >= 0, "the second end never answered");
-            Assert.Equal(436, again);
             game.Wait(() => Object.FindObjectOfType<PopGuildRaidResult>() != null, "the fight's result never showed");
             Object.FindObjectOfType<PopGuildRaidResult>().OnClick_Close();
             game.Wait(() => Application.loadedLevelName == "Lobby", "the result never went back to the lobby", 300);

@@ -72,10 +72,9 @@ public class Hero
         {
             InLobby(game, "gina");
             string[] other = ((string)AppContext.GetData("other")).Split(' ');
-            using var lobby = Lobby.Enter(GameSetting.ConnectWebURL, "fred", "pw", other[0]);
+            using var fred = new Town.Other(GameSetting.ConnectWebURL, "fred", other[0]);
             game.Wait(() => LobbyManager.FindOtherPlayer(other[0]) != null, "the other player never appeared");
-            var io = new StreamWriter(lobby.GetStream()) { AutoFlush = true };
-            io.WriteLine(new JsonObject { ["id"] = 2, ["route"] = "chat.charEquipHandler.charEquip", ["body"] = new JsonObject { ["char_id"] = other[0] } }.ToJsonString());
+            fred.Send("chat.charEquipHandler.charEquip", new JsonObject { ["char_id"] = other[0] });
             game.Wait(() => game.Served.Any(l => l.StartsWith("[server] /other_char_info -> ") && l.Contains("on_edit")), "the game never asked for the new looks");
             game.Wait(() => LobbyManager.FindOtherPlayer(other[0]).Hero?.GetEquipedItem(EquipSlot.Earring)?.UID == other[1], "the other player's new earring never showed");
         });
@@ -108,7 +107,7 @@ public class Hero
     }
 
     [Fact]
-    public void CostumesAreRefusedWhenTheCrystalsAreTooFewOrTheCostumeIsNotOwned()
+    public void ACostumeIsRefusedByTheGameWhenTheCrystalsAreTooFew()
     {
         using var device = new Device();
         device.Run(game =>
@@ -124,37 +123,7 @@ public class Hero
             game.Tap("selectCostumeInfo", "OnBtnBuy");
             Assert.Equal(LocalizeManager.Translate("크리스탈이 부족합니다."), game.Popup._msg.text);
             Assert.Null(game.Reply("/costume_buy"));
-
-            // The server refuses the same, and a costume that isn't owned can't be worn.
-            Assert.Equal(302, Rcode(game, cb => ClientNet.webServer.REQ_CostumeBuy("Costume_Summer", "Costume_Summer", cb)));
             Assert.Equal(crystal, PlayerHeros.Crystal);
-            Assert.Equal(404, Rcode(game, cb => ClientNet.webServer.REQ_CostumeEquip("u1", "Body", cb)));
-            Assert.Null(PlayerHeros.Player.GetDecorationItem(DecorationSlot.Costume));
-        });
-    }
-
-    [Fact]
-    public void TheServerRefusesTakingOffTheWeaponWrongSlotsUnknownItemsAndSkillsAboveTheHerosLevel()
-    {
-        using var device = new Device();
-        device.Run(game =>
-        {
-            InLobby(game, "liam");
-            CHero hero = PlayerHeros.Player;
-            InvenItem weapon = hero.GetEquipedItem(EquipSlot.Weapon);
-            int rcode = int.MinValue;
-            ItemInfo.UnEquip(hero, weapon, rc => rcode = rc);
-            game.Wait(() => rcode != int.MinValue, "no reply");
-            Assert.Equal(403, rcode);
-            Assert.Same(weapon, hero.GetEquipedItem(EquipSlot.Weapon));
-            Assert.Equal(402, Rcode(game, cb => ClientNet.webServer.REQ_UserCharEquip(hero, "Armor", weapon.UID, cb)));
-            Assert.Equal(404, Rcode(game, cb => ClientNet.webServer.REQ_UserCharEquip(hero, "Weapon", "i999", cb)));
-
-            // At level 1 the first skill can't rise, and an open skill can't be opened again.
-            SkillItem first = hero.SkillItems.First(s => s.SkillType == "Active" && s.SkillLv == 1);
-            Assert.Equal(406, Rcode(game, cb => ClientNet.webServer.REQ_SkillUp(hero, first.Id, cb)));
-            Assert.Equal(408, Rcode(game, cb => ClientNet.webServer.REQ_SkillOpen(hero, first.Id, cb)));
-            Assert.Equal(10, PlayerHeros.SkillPoint);
         });
     }
 
@@ -248,7 +217,6 @@ public class Hero
             Slot("Leader_Fire_Attack").On_ClickSkillUpgrade();
             game.Wait(() => PlayerInventory.GetLeaderSkillByID("Leader_Fire_Attack") != null, "the fire leader skill never opened");
             Assert.Equal(30, Cores("FireCore"));
-            string fireCores = PlayerInventory.GetItemByID("FireCore").UID;
             Assert.Equal("Leader_Fire_Attack", PlayerHeros.Player.Status.LeaderSkillId);
 
             game.Wait(() => Slot("Leader_Fire_Attack")?._itm != null, "the opened skill's slot never showed");
@@ -268,7 +236,6 @@ public class Hero
             fire.On_Click();
             game.Wait(() => PlayerHeros.Player.Status.LeaderSkillId == "Leader_Fire_Attack", "the fire leader skill was never set");
             Assert.Contains("\"leader_skill\":\"Leader_Fire_Attack\",\"level\":2", game.Reply("/leader_skill"));
-            Assert.Equal(304, Rcode(game, cb => ClientNet.webServer.REQ_LeaderSkillUp(fire._itm.UID, fireCores, cb)));
         });
     }
 

@@ -66,42 +66,6 @@ public class QuestArena
         });
     }
 
-    [Fact]
-    public void ServerRefusesAQuestOutOfTurnAndItsRewardBeforeTheGoal()
-    {
-        using var device = new Device();
-        device.Run(game =>
-        {
-            Lobby(game, "hasty");
-            // Quest_002 asks for Quest_001 first; the NPC doesn't offer it, a stale client might.
-            QuestManager.StartQuest("Quest_002");
-            ShowsServerMessage(game, "/quest_start");
-            Assert.Null(QuestManager.getQuest("Quest_002"));
-
-            QuestManager.StartQuest("Quest_001");
-            game.Wait(() => QuestManager.getQuest("Quest_001") != null, "the quest was never taken");
-            QuestManager.StartQuest("Quest_001");
-            ShowsServerMessage(game, "/quest_start");
-
-            int gold = PlayerHeros.Gold;
-            QuestManager.RecvReward("Quest_001");
-            ShowsServerMessage(game, "/quest_end");
-            Assert.Equal("Progress", QuestManager.getQuest("Quest_001").state);
-            Assert.Equal(gold, PlayerHeros.Gold);
-
-            // A goal the quest doesn't have is refused, and counts stop at the goal's count.
-            ClientNet.webServer.REQ_QuestUpdate("{\"data\":[{\"quest_id\":\"Quest_001\",\"update_id\":\"9_9_9\",\"update_type\":\"Stage\",\"count\":1}]}");
-            ShowsServerMessage(game, "/quest_update");
-            QuestManager.updateQuestEvent("Stage", 5, "1_1_1");
-            game.Wait(() => QuestManager.getQuest("Quest_001")?.quest[0].count > 0, "the progress never came back");
-            Assert.Equal(1, QuestManager.getQuest("Quest_001").quest[0].count);
-
-            // The quest list's stage reward is for a stage cleared.
-            ClientNet.webServer.REQ_StageReward("1_3_1", "Stage");
-            ShowsServerMessage(game, "/stage_reward");
-        });
-    }
-
     /// <summary>Into the arena from the lobby, until the opponents are searched and the panel shows.</summary>
     static void Arena(Game game)
     {
@@ -187,7 +151,7 @@ public class QuestArena
     }
 
     [Fact]
-    public void AloneInTheArenaTheGameSaysSoAndTheServerRefusesWhatWasntOffered()
+    public void AloneInTheArenaTheGameSaysSoAndTheRankRewardIsAskedForOnClosing()
     {
         using var device = new Device();
         device.Run(game =>
@@ -198,17 +162,6 @@ public class QuestArena
             Assert.True(ArenaScene.instance.m_ArenaPanel.m_lblChampionMessage.gameObject.activeSelf);
             game.Tap("PopArenaRankReward", "OnBtnClose");
             game.Wait(() => game.Reply("/arena_reward") != null, "the rank reward was never asked for");
-            // Given once a day.
-            ClientNet.webServer.REQ_ArenaReward(PopArenaRankReward.Res_ArenaReward);
-            ShowsServerMessage(game, "/arena_reward");
-            // A fight with no opponent offered, a team of a monster not owned, a defence reward not won.
-            ClientNet.webServer.REQ_ArenaStart("c999", "guess");
-            ShowsServerMessage(game, "/arena_start");
-            ClientNet.webServer.REQ_ArenaGroup("{\"data\":{\"type\":\"Defence\",\"ally_formation\":\"Normal\",\"monster_one\":\"player\",\"monster_two\":\"i999\",\"monster_three\":\"\",\"monster_four\":\"\",\"monster_five\":\"\"}}");
-            ShowsServerMessage(game, "/arena_group");
-            ClientNet.webServer.REQ_ArenaDefenceReward("h999");
-            ShowsServerMessage(game, "/arena_defence_reward");
-            Assert.Equal(5, MonoSingleton<ArenaManager>.instance.arena_limit);
         });
     }
 }

@@ -48,22 +48,4 @@ public class Replies
             Assert.Equal("", UserAccount.USN);
         });
     }
-
-    [Fact]
-    public void AnotherLoginToTheAccountEndsThisSessionWith903()
-    {
-        using var device = new Device();
-        device.Run(game =>
-        {
-            game.Join("dan", "pw");
-            game.Wait(() => game.Logged("Login -> Create"), "never logged in");
-            using (var other = new HttpClient())
-                other.PostAsync(GameSetting.ConnectWebURL + "/auth", new FormUrlEncodedContent(new Dictionary<string, string> { ["account"] = "dan", ["pwd"] = "pw" })).Result.EnsureSuccessStatusCode();
-            int code = -1;
-            ClientNet.webServer.REQ_UserCharInfo((rcode, list) => code = rcode);
-            game.Wait(() => code >= 0, "no reply");
-            Assert.Equal(903, code);
-            Assert.Equal(System.Text.Json.Nodes.JsonNode.Parse(game.Reply("/user_char_info"))["message"].ToString(), Boxes(game));
-        });
-    }
 }

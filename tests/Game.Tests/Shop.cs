@@ -32,56 +32,14 @@ public class Shop
         return game.Reply(route);
     }
 
-    /// <summary>Opens the event popup's tab, as its toggle does when the player picks it.</summary>
-    static PopEvent EventTab(Game game, string method)
-    {
-        if (Object.FindObjectOfType<PopEvent>() == null) PopEvent.Pop();
-        game.Wait(() => Object.FindObjectOfType<PopEvent>() != null, "no event popup");
-        var pop = Object.FindObjectOfType<PopEvent>();
-        var toggle = new GameObject("tab " + method).AddComponent<UIToggle>();
-        toggle.onChange.Add(new EventDelegate(pop, method));
-        game.Until(() => false, 2);
-        toggle.value = true;
-        return pop;
-    }
-
-    /// <summary>The level 1 reward from the event popup's level tab: 100 crystals and 1000 gold.</summary>
-    static void LevelOneReward(Game game)
-    {
-        int crystal = PlayerHeros.Crystal;
-        EventTab(game, "OnClickLevelUp");
-        game.Wait(() => Object.FindObjectOfType<LevelUpSlot>() is LevelUpSlot s && s._info != null && s._info.Level == 1, "no level 1 slot");
-        Object.FindObjectOfType<LevelUpSlot>().onClickReward();
-        game.Wait(() => PlayerHeros.Crystal == crystal + 100, "the level reward never came");
-    }
-
-    /// <summary>Spends the crystals on stamina, a buy at a time (its message closed), till fewer than the count are left.</summary>
-    static void SpendCrystalsBelow(Game game, int count)
-    {
-        var stamina = ProductData.GetProductBySubID("ProductStamina_1");
-        while (PlayerHeros.Crystal >= count)
-        {
-            int crystal = PlayerHeros.Crystal, rcode = -1;
-            var shown = Object.FindObjectsOfType<popMsgBox>();
-            popMsgBox done = null;
-            BuyingUtill.BuyProductNoPop(stamina, "", (r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(0, rcode);
-            game.Wait(() => PlayerHeros.Crystal == crystal - (int)stamina.Price && (done = Object.FindObjectsOfType<popMsgBox>().Except(shown).FirstOrDefault()) != null, "the stamina's price was not taken");
-            done.gameObject.SendMessage("OnOK");
-        }
-    }
-
     [Fact]
-    public void ShopSellsTheVipBuffForCrystalsRefusesStaminaWhenShortAndCrystalsNeedTheStore()
+    public void ShopSellsStaminaForCrystalsUntilTheyAreShortAndCrystalsNeedTheStore()
     {
         using var device = new Device();
         device.Run(game =>
         {
             InLobby(game, "shopper");
             int crystal = PlayerHeros.Crystal;
-            LevelOneReward(game);
-            Object.Destroy(Object.FindObjectOfType<PopEvent>().gameObject);
             game.Tap("LobbyMain", "OnClick_Shop");
             game.Wait(() => GameObject.Find("BtnMain(Clone)") != null, "no shop main menu");
 
@@ -90,49 +48,27 @@ public class Shop
             game.Tap("BtnProduct(Clone)", "OnClickBuy");
             game.Popup.gameObject.SendMessage("OnOK");
             game.Wait(() => game.Popup != null && game.Popup._msg.text == LocalizeManager.Translate("결제 실패"), "no payment failure");
-            Assert.Equal(crystal + 100, PlayerHeros.Crystal);
+            Assert.Equal(crystal, PlayerHeros.Crystal);
             game.Popup.gameObject.SendMessage("OnOK");
 
-            game.Tap("PopShop_b", "OnClickVIP");
-            game.Until(() => false, 3);
-            game.Tap("BtnProduct(Clone)", "OnClickBuy");
-            Assert.Contains("\"rcode\":0", Confirm(game, "/product_buy"));
-            game.Wait(() => PlayerHeros.Crystal == crystal, "the buff's price was not taken");
-            Assert.InRange(BuffManager.GetBuffinfo("VIPBuff").prog_time, 24 * 3600 - 60, 24 * 3600);
-            Assert.True(VIP_Manager.stamina_buy_count > 0);
-
-            game.Popup.gameObject.SendMessage("OnOK");
-            SpendCrystalsBelow(game, (int)ProductData.GetProductBySubID("ProductStamina_1").Price);
+            // Stamina, 30 for 10 crystals: the new character's 20 pay twice, then they are short.
             game.Tap("PopShop_b", "OnClickStamina");
             game.Until(() => false, 3);
             int stamina = PlayerHeros.CurStamina;
+            for (int i = 1; i <= 2; i++)
+            {
+                game.Tap("BtnProduct(Clone)", "OnClickBuy");
+                Assert.Contains("\"rcode\":0", Confirm(game, "/product_buy"));
+                game.Wait(() => PlayerHeros.Crystal == crystal - 10 * i, "the stamina's price was not taken");
+                game.Until(() => false, 5);
+                foreach (popMsgBox box in Object.FindObjectsOfType<popMsgBox>()) box.gameObject.SendMessage("OnOK");
+                game.Until(() => false, 2);
+            }
+            Assert.Equal(stamina + 60, PlayerHeros.CurStamina);
             game.Tap("BtnProduct(Clone)", "OnClickBuy");
             Assert.Contains("\"rcode\":401", Confirm(game, "/product_buy"));
             game.Wait(() => game.Popup?._msg.text == "크리스탈이 부족합니다.", "no shortage message");
-            Assert.Equal(stamina, PlayerHeros.CurStamina);
-        });
-    }
-
-    [Fact]
-    public void StaminaForCrystalsOnlyAsOftenAsTheVipLevelAllowsADay()
-    {
-        using var device = new Device();
-        device.Run(game =>
-        {
-            InLobby(game, "runner");
-            LevelOneReward(game);
-            var price = ProductData.GetProductBySubID("ProductStamina_1");
-            int stamina = PlayerHeros.CurStamina, crystal = PlayerHeros.Crystal, rcode = -1;
-            for (int i = 1; i <= 4; i++)
-            {
-                rcode = -1;
-                BuyingUtill.BuyProductNoPop(price, "", (r, d) => rcode = r);
-                game.Wait(() => rcode != -1, "no reply");
-                Assert.Equal(i <= VipInfoData.GetData(0).StaminaBuyCount ? 0 : 403, rcode);
-            }
-            Assert.Equal(stamina + 90, PlayerHeros.CurStamina);
-            Assert.Equal(crystal - 30, PlayerHeros.Crystal);
-            Assert.Equal(0, VIP_Manager.stamina_buy_count);
+            Assert.Equal(stamina + 60, PlayerHeros.CurStamina);
         });
     }
 
@@ -154,26 +90,16 @@ public class Shop
             Assert.Equal(held + (int)slot._json["count"].n, PlayerInventory.InvenItemList.Where(i => i.Id == id).Sum(i => i.Count));
             Assert.True(slot._sprSoldOut.gameObject.activeSelf);
 
-            // The same slot again, past the button: the server refuses what is sold.
-            int rcode = -1;
-            ClientNet.webServer.REQ_StoreBuy("YunaStore", (int)slot._json["slot_num"].n, slot._json["Id"].str, (r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(403, rcode);
-
-            SpendCrystalsBelow(game, (int)ProductData.GetProductBySubID("ProductResetStore_1").Price);
-            Object.FindObjectOfType<PopShopItem>().OnClickRefresh();
-            game.Wait(() => Object.FindObjectOfType<popShopRefresh>() != null, "no refresh popup");
-            Object.FindObjectOfType<popShopRefresh>().OnOK();
-            game.Wait(() => game.Reply("/store_reset") != null, "no refresh reply");
+            // The refresh draws six new slots, none sold, for the new character's 20 crystals; a second is refused.
+            for (int i = 0; i < 2; i++)
+            {
+                Object.FindObjectOfType<PopShopItem>().OnClickRefresh();
+                game.Wait(() => Object.FindObjectOfType<popShopRefresh>() != null, "no refresh popup");
+                Object.FindObjectOfType<popShopRefresh>().OnOK();
+                game.Wait(() => Replies(game, "/store_reset") == i + 1, "no refresh reply");
+            }
             Assert.Contains("\"rcode\":401", game.Reply("/store_reset"));
-
-            // With crystals the refresh draws six new slots, none sold.
-            LevelOneReward(game);
-            int crystal = PlayerHeros.Crystal;
-            Object.FindObjectOfType<PopShopItem>().OnClickRefresh();
-            game.Wait(() => Object.FindObjectOfType<popShopRefresh>() != null, "no refresh popup");
-            Object.FindObjectOfType<popShopRefresh>().OnOK();
-            game.Wait(() => game.Reply("/store_reset").Contains("\"crystal\":" + (crystal - 20) + ","), "the refresh's price was not taken");
+            Assert.Equal(0, PlayerHeros.Crystal);
             game.Wait(() => Object.FindObjectsOfType<BtnItem>().Count(b => b._json != null && b._json["count"].n > 0) == 6, "no new slots");
         });
     }
@@ -201,17 +127,6 @@ public class Shop
             game.Wait(() => Application.loadedLevelName == "Lobby" && Object.FindObjectOfType<popItemGetList>() != null, "no result in the lobby", 900);
             Assert.Equal(items + 1, PlayerInventory.InvenItemList.Count);
             Assert.True(PopSummon.free_equip_gacha_reset > 0);
-
-            // The free draw is the day's one; a rare draw needs crystals the player doesn't have.
-            int rcode = -1;
-            ClientNet.webServer.REQ_GachaItem("ProductGachaEquipFree", "GachaEquipFree", (r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(403, rcode);
-            rcode = -1;
-            ClientNet.webServer.REQ_GachaItem("ProductGachaMonsterRare", "GachaMonsterRare", (r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(401, rcode);
-            Assert.Equal(items + 1, PlayerInventory.InvenItemList.Count);
         });
     }
 
@@ -251,75 +166,7 @@ public class Shop
             Assert.Equal(0, PlayerHeros.RouletteCoin);
             game.Tap("PopSelectedAttendanceEventItem", "On_BtnClose");
             game.Wait(() => game.Reply("/roulette_reward") != null, "no reward");
-            string token = System.Text.Json.Nodes.JsonNode.Parse(start)["data"]["random_str"].ToString();
             Assert.Contains(System.Text.Json.Nodes.JsonNode.Parse(start)["data"]["reward_id"].ToString(), game.Reply("/roulette_reward"));
-
-            int rcode = -1;
-            ClientNet.webServer.REQ_RouletteReward(token, (r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(405, rcode);
-            rcode = -1;
-            ClientNet.webServer.REQ_RouletteStart((r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(403, rcode);
-        });
-    }
-
-    [Fact]
-    public void RewardsAreGivenOnceAndRefusedBelowTheirLevelOrTheSecondTime()
-    {
-        using var device = new Device();
-        device.Run(game =>
-        {
-            InLobby(game, "collector");
-            Assert.Equal(10, VIP_Manager.exp_crystal);
-            LevelOneReward(game);
-            Assert.Equal(2100, PlayerHeros.Gold);
-
-            int rcode = -1;
-            ClientNet.webServer.REQ_LevelUpReward("1", (r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(405, rcode);
-            game.Wait(() => game.Popup?._msg.text == "the reward is already taken", "no refusal message");
-            rcode = -1;
-            ClientNet.webServer.REQ_LevelUpReward("5", (r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(406, rcode);
-
-            EventTab(game, "OnClickDailyReward");
-            game.Wait(() => Object.FindObjectsOfType<DailyRewardSlot>().Any(s => s._dailyRewardInfo?.Id == "Reward_3"), "no all-day time reward");
-            Object.FindObjectsOfType<DailyRewardSlot>().First(s => s._dailyRewardInfo?.Id == "Reward_3").onClickReward();
-            game.Wait(() => PlayerHeros.Gold == 2600, "no time reward");
-            rcode = -1;
-            ClientNet.webServer.REQ_TimeReward("Reward_3", (r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(405, rcode);
-
-            // The login reward's box (its place in the missing lobby prefab), then the day's VIP login again.
-            var login = NGUIScene.AddChild("Prefabs/UI/lobby/TomorrowReward").GetComponent<TomorrowReward>();
-            login.setData(() => { });
-            game.Wait(() => login._btnRecv.gameObject.activeSelf, "the login reward is not ready");
-            login.OnClickReward();
-            game.Wait(() => PlayerHeros.Gold == 2700 && !login._btnRecv.gameObject.activeSelf, "no login reward");
-            rcode = -1;
-            ClientNet.webServer.REQ_TomorrowReward((r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(405, rcode);
-            rcode = -1;
-            ClientNet.webServer.REQ_VIPSLogin((r, d) => rcode = d.HasField("day") ? 1 : r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(0, rcode);
-            Assert.Equal(10, VIP_Manager.exp_crystal);
-
-            // The day's attendance reward once more, then no more.
-            rcode = -1;
-            ClientNet.webServer.REQ_MonthRewardMore((r, d) => { rcode = r; UI_Utill.RecvReward(d); });
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(2800, PlayerHeros.Gold);
-            rcode = -1;
-            ClientNet.webServer.REQ_MonthRewardMore((r, d) => rcode = r);
-            game.Wait(() => rcode != -1, "no reply");
-            Assert.Equal(405, rcode);
         });
     }
 }

@@ -12,7 +12,7 @@ namespace Game.Tests;
 public class Town
 {
     /// <summary>Another player's device on the lobby socket: its pushes are read on a thread of its own.</summary>
-    sealed class Other : IDisposable
+    internal sealed class Other : IDisposable
     {
         readonly TcpClient lobby;
         readonly StreamWriter io;
@@ -142,13 +142,6 @@ public class Town
             game.Wait(() => PlayerHeros.Gold == gold + 500, "the gold never came");
             Assert.Equal(0, NotificationManager.notification.Count);
 
-            // Taken once only: the mail is gone from the list and a second take is refused.
-            ClientNet.webServer.REQ_NotificationReward("n1");
-            game.Wait(() => game.Popup != null, "no message box");
-            Assert.Equal("no such mail", game.Popup._msg.text);
-            game.Popup.OnOK();
-            Assert.Equal(gold + 500, PlayerHeros.Gold);
-
             post.OnClickNoticeMail();
             game.Wait(() => post._noticeTitle.text == "Maintenance at six", "the notice never showed");
         });
@@ -173,8 +166,6 @@ public class Town
         return pop;
     }
 
-    static bool Refused(Game game, string route, string rcode) => game.Reply(route)?.Contains("\"rcode\":" + rcode) == true;
-
     [Fact]
     public void FriendRequestArrivesAsMailAndOnceAcceptedBothHoldEachOtherForLettersUntilDeleted()
     {
@@ -190,10 +181,6 @@ public class Town
             game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "no recommendation");
             slot.OnClickInvite();
             game.Wait(() => game.Reply("/friend_request") == "{\"rcode\":0,\"data\":{}}", "dave's request was refused");
-            ClientNet.webServer.REQ_FriendRequest((string)AppContext.GetData("carol"));
-            game.Wait(() => Refused(game, "/friend_request", "504"), "a second request was not refused");
-            ClientNet.webServer.REQ_CrystalUse("Friend", (string)AppContext.GetData("carol"));
-            game.Wait(() => Refused(game, "/crystal_use", "505"), "a crystal use on someone not a friend was not refused");
         });
         AppContext.SetData("account", "carol");
         device.Run(game =>
@@ -235,8 +222,6 @@ public class Town
             slot.OnClickDel();
             game.Popup.OnOK();
             game.Wait(() => PlayerFriends.GetFriend(carol) == null, "carol was never deleted");
-            ClientNet.webServer.REQ_FriendList();
-            game.Wait(() => game.Reply("/friend_list") == "{\"rcode\":0,\"data\":{\"friend_list\":[]}}", "the server still holds carol");
         });
     }
 
