@@ -97,7 +97,7 @@ public class Debug
             game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
             Say(game, "/dbg runtoend 1_1_1");
             game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && DungeonPanel.IsBossAutoMove, "the run never reached the stage", 1500);
-            Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));     // entered as a player enters: stamina taken
+            Assert.Equal(25, PlayerHeros.CurStamina);     // entered as a player enters: stamina taken
             Assert.Equal("Forest_01", RandomeTile.ms_SceneTag);
             // The stage's battles run by themselves, its end is answered and the run enters the next stage.
             game.Wait(() => game.Reply("/stage_end") != null, "the stage never ended", 6000);

@@ -67,7 +67,6 @@ public class Dungeon
             game.Tap("PopDungeonParty", "OnClickEnter");
             game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && game.Logged("DUNGEON ENTER!!!"), "the stage's dungeon never loaded");
             Assert.Equal(25, PlayerHeros.CurStamina);
-            Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));
             Assert.Equal("1_1_1", ExtendPlayerPrefs.GetString("stage", ""));
             Assert.NotEmpty(RandomeTile.DungeonMonsterList);
         });

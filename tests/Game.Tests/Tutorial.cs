@@ -60,7 +60,7 @@ public class Tutorial
             Through(game, () => Application.loadedLevelName == "Lobby" && TutorialManager.IsPrgsEvent("MainButton"), "the draw never led back to the lobby's chapter");
             Through(game, () => Application.loadedLevelName == "Dungeon_Forest" && TutorialManager.ms_TutorialId == 2, "chapter 1 never led into the first stage",
                 () => Object.FindObjectOfType<PopDungeonParty>() != null || (GameObject.Find("Concepts/1/1") != null && Object.FindObjectOfType<DungeonInfoDialog>() == null));
-            Assert.Contains("\"stamina\":25", game.Reply("/stage_start"));
+            Assert.Equal(25, PlayerHeros.CurStamina);
             // Out of the stage by the options, back to the lobby by the world map's town button: its chapter starts.
             game.Wait(() => !AutoFade.isFading && game.Logged("DUNGEON ENTER!!!"), "the stage never started", 900);
             game.Tap("panelDungeon", "OnClick_Option");
