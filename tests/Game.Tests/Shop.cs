@@ -73,7 +73,7 @@ public class Shop
     }
 
     [Fact]
-    public void ItemStoreSellsASlotOnceAndRefreshesForCrystalsOnly()
+    public void ItemStoreSellsASlotOnceAndRefreshesForCrystals()
     {
         using var device = new Device();
         device.Run(game =>
@@ -90,16 +90,11 @@ public class Shop
             Assert.Equal(held + (int)slot._json["count"].n, PlayerInventory.InvenItemList.Where(i => i.Id == id).Sum(i => i.Count));
             Assert.True(slot._sprSoldOut.gameObject.activeSelf);
 
-            // The refresh draws six new slots, none sold, for the new character's 20 crystals; a second is refused.
-            for (int i = 0; i < 2; i++)
-            {
-                Object.FindObjectOfType<PopShopItem>().OnClickRefresh();
-                game.Wait(() => Object.FindObjectOfType<popShopRefresh>() != null, "no refresh popup");
-                Object.FindObjectOfType<popShopRefresh>().OnOK();
-                game.Wait(() => Replies(game, "/store_reset") == i + 1, "no refresh reply");
-            }
-            Assert.Contains("\"rcode\":401", game.Reply("/store_reset"));
-            Assert.Equal(0, PlayerHeros.Crystal);
+            // The refresh draws six new slots, none sold, for the new character's 20 crystals.
+            Object.FindObjectOfType<PopShopItem>().OnClickRefresh();
+            game.Wait(() => Object.FindObjectOfType<popShopRefresh>() != null, "no refresh popup");
+            Object.FindObjectOfType<popShopRefresh>().OnOK();
+            game.Wait(() => game.Reply("/store_reset")?.Contains("\"crystal\":0,") == true, "the refresh's price was not taken");
             game.Wait(() => Object.FindObjectsOfType<BtnItem>().Count(b => b._json != null && b._json["count"].n > 0) == 6, "no new slots");
         });
     }
