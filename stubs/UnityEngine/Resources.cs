@@ -95,7 +95,8 @@ namespace UnityEngine
     // fields are filled as the missing asset would fill them: a public or [SerializeField] field of a
     // component, GameObject or Transform type gets a child object carrying it (named after the field,
     // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt names what they hold (it also names
-    // the script of a prefab named otherwise), lists empty, strings empty, other assets blank. What the code asks
+    // the script of a prefab named otherwise, and where a field's object is: "MyGuild._guildInfo ../_guildInfo"
+    // puts it beside the script's object), lists empty, strings empty, other assets blank. What the code asks
     // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
     internal static class Placeholders
     {
@@ -160,10 +161,13 @@ namespace UnityEngine
 
         static void Fill(object target, Transform host, int depth)
         {
-            // An object-reference slot of the asset: a child object carrying it, named after the slot.
+            // An object-reference slot of the asset: a child object carrying it, named after the slot; a name "../name"
+            // puts it under the script's parent object instead (a panel the prefab holds beside the script's own).
             object Slot(Type t, string name)
             {
-                GameObject child = Build(name, t, host, depth + 1, out Component made);
+                Transform under = host;
+                for (; name.StartsWith("../"); name = name.Substring(3)) under = under.parent ? under.parent : under;
+                GameObject child = Build(name, t, under, depth + 1, out Component made);
                 return t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : made;
             }
             bool IsSlot(Type t) => t == typeof(GameObject) || t == typeof(Transform) || Makeable(t);
@@ -184,7 +188,7 @@ namespace UnityEngine
                 else if (IsSlot(t))
                 {
                     if (depth >= MaxDepth) continue;
-                    v = Slot(t, f.Name);
+                    v = Slot(t, names?[0] ?? f.Name);
                 }
                 else if (typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)) v = Resources.Blank(t, f.Name);
                 else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !t.FullName.StartsWith("System.") && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)
@@ -193,7 +197,7 @@ namespace UnityEngine
             }
         }
 
-        // The objects a missing asset's array field holds ("Script.field name name ..." lines of Resources/PrefabSlots.txt), else null.
+        // The objects a missing asset's field holds ("Script.field name name ..." lines of Resources/PrefabSlots.txt), else null.
         static string[] SlotNames(string field)
         {
             string file = Path.Combine(EngineLoop.ResourcesPath, "PrefabSlots.txt");
