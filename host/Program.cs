@@ -5,7 +5,7 @@
 //   tap <object> [method [arg]]  sends the method (default OnClick) to the object, as a button wired to it would
 //                           (<object> may be name#n, the n-th object of that name, e.g. a list's rows); a
 //                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
-//                           pressed first), any other the text
+//                           pressed first; one that takes nothing, the toggle pressed), any other the text
 //   type <object> <text>    types the text into the object's UIInput ("type keyboard <text>": on the device keyboard the game opened)
 //   wait <text>             waits (up to 20 s) until the game logs a line holding the text
 //   list                    lists the active objects, each label's or input's text beside it
@@ -194,7 +194,7 @@ public static class Program
                 string[] m = (w.Length > 2 ? w[2] : "OnClick").Split(' ', 2);
                 object arg = m.Length > 1 ? m[1] : null;
                 if (m.Length > 1 && target.GetComponents<MonoBehaviour>().Select(c => c.GetType().GetMethod(m[0])).FirstOrDefault(x => x != null)
-                    ?.GetParameters().FirstOrDefault()?.ParameterType == typeof(GameObject))
+                    ?.GetParameters() is { } p && (p.Length == 0 || p[0].ParameterType == typeof(GameObject)))
                 {
                     GameObject button = target.transform.Find(m[1])?.gameObject;
                     button?.GetComponent<UIToggle>()?.SendMessage("OnClick");
