@@ -92,7 +92,7 @@ public class Guild
             game.Tap("_guildSearch", "OnClickGuildSearchWithKeword");
             game.Wait(() => game.Reply("/guild_search") != null, "the search never answered");
             game.Until(() => false, 5);
-            UI_Utill.GetComponentFromRoot<GuildInfo>().OnClickJoin();
+            game.Tap("_guildInfo", "OnClickJoin");
             Ok(game, "/guild_request");
         });
         device.Run(game =>
@@ -262,7 +262,7 @@ public class Guild
         {
             Login(game, "bob");
             Open(game);
-            UI_Utill.GetComponentFromRoot<GuildInfo>().OnClickExit();
+            game.Tap("_guildInfo", "OnClickExit");
             Ok(game, "/guild_exit");
             Assert.Null(GuildManager._myGuildInfo);
             Assert.True(game.Logged("REQ_GuildLeave " + Id(game)));
@@ -272,7 +272,7 @@ public class Guild
             Login(game, "alice");
             Assert.Equal(1, GuildManager._myGuildInfo.people);
             Open(game);
-            UI_Utill.GetComponentFromRoot<GuildInfo>().OnClickExit();
+            game.Tap("_guildInfo", "OnClickExit");
             Ok(game, "/guild_gone");
             Assert.Null(GuildManager._myGuildInfo);
             Press(game, "GuildPop", "OnClickGuildList", "checkGuildList");
@@ -301,7 +301,7 @@ public class Guild
             Assert.Equal("you have cheered this member today", Message(game));
 
             Open(game);
-            UI_Utill.GetComponentFromRoot<GuildInfo>().OnClickLevelUp();
+            game.Tap("_guildInfo", "OnClickLevelUp");
             Assert.Equal(LocalizeManager.Translate("guild lv up limit"), Message(game));
         });
         device.Run(game =>
@@ -309,7 +309,7 @@ public class Guild
             Login(game, "alice");
             Assert.Equal(10, GuildManager._myGuildInfo.point);
             Open(game);
-            UI_Utill.GetComponentFromRoot<GuildInfo>().OnClickLevelUp();
+            game.Tap("_guildInfo", "OnClickLevelUp");
             Ok(game, "/guild_level");
             Assert.Equal(2, GuildManager._myGuildInfo.level);
             Assert.Equal(0, GuildManager._myGuildInfo.point);
