@@ -121,7 +121,7 @@ public sealed partial class Server
             return Ok();
         }, false);
         routes["/guild_request_list"] = InGuild((r, c, g) => Grade(g, c) == "Normal" ? Error(414, "only the master or vice-master may")
-            : Ok(new JsonObject { ["request_list"] = new JsonArray(g.Requests.Select(q => q.DeepClone()).ToArray()) }));
+            : Ok(new JsonObject { ["request_list"] = new JsonArray(g.Requests.Select(q => { var o = q.DeepClone(); o["created"] = NowSeconds - (long)q["created"]; return o; }).ToArray()) }));
         routes["/guild_request_ok"] = InGuild((r, c, g) =>
         {
             var q = g.Requests.FirstOrDefault(o => (string)o["request_id"] == r["request_id"]);
