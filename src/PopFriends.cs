@@ -145,7 +145,8 @@ public class PopFriends : MonoBehaviour
         // 팝업 반짝 오픈
         UI_Tweener.TweenAlpha(this.gameObject, 0.7f, 0.0f, 1.0f);
 
-        // Setting the tab here does not load rows; the list stays empty until SetData is called.
+        // Setting the tab here loads no rows itself; the sort list's first value, chosen as the list starts,
+        // calls OnSortChange, which loads them.
         _tabState = 0;
     }
 

@@ -97,6 +97,10 @@ namespace UnityEngine
     // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt names what they hold (it also names
     // the script of a prefab named otherwise), lists empty, strings empty, other assets blank. What the code asks
     // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
+    // A "wire Script child[:Component...] Widget.event method [item...]" line of PrefabSlots.txt is an event of a
+    // widget that the asset wires to a method of its script (or of a script derived from it): the child at that path
+    // gets the components named, then the widget, whose event list (onClick, onChange, onFinished) gets the call,
+    // and a popup list the items; a tween so wired is left disabled until the script plays it.
     internal static class Placeholders
     {
         const int MaxDepth = 5;
@@ -190,6 +194,29 @@ namespace UnityEngine
                 else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !t.FullName.StartsWith("System.") && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)
                     Fill(v = Activator.CreateInstance(t), host, depth + 1);
                 if (v != null) f.SetValue(target, v);
+            }
+            if (target is MonoBehaviour script) Wire(script, host);
+        }
+
+        // The "wire" lines of Resources/PrefabSlots.txt for the script (see above).
+        static void Wire(MonoBehaviour script, Transform host)
+        {
+            string file = Path.Combine(EngineLoop.ResourcesPath, "PrefabSlots.txt");
+            if (!File.Exists(file)) return;
+            foreach (string[] w in File.ReadLines(file).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)))
+            {
+                if (w.Length < 5 || w[0] != "wire") continue;
+                Type t = script.GetType();
+                while (t != null && t.Name != w[1]) t = t.BaseType;
+                if (t == null) continue;
+                string[] path = w[2].Split(':'), ev = w[3].Split('.');
+                GameObject widget = host.Find(path[0]).gameObject;
+                foreach (string c in path.Skip(1)) widget.GetComponent(c);
+                Component comp = widget.GetComponent(ev[0]);
+                var calls = (System.Collections.IList)comp.GetType().GetField(ev[1]).GetValue(comp);
+                calls.Add(Activator.CreateInstance(calls.GetType().GetGenericArguments()[0], script, w[4]));
+                if (w.Length > 5) comp.GetType().GetField("items").SetValue(comp, w.Skip(5).ToList());
+                if (ev[1] == "onFinished") ((Behaviour)comp).enabled = false;
             }
         }
 

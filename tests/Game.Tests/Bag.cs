@@ -246,7 +246,7 @@ public class Bag
             // Closing the list saves the party; the formation's toggle saves it again.
             game.Tap("PopAllyParty", "OnClickClose");
             game.Wait(() => game.Reply("/ally_change")?.Contains(mon.UID) == true, "the party was never saved");
-            party.SetFormation(FormationType.Defence);
+            game.Tap("4btnToggleDefence", "OnClick");
             game.Wait(() => game.Reply("/ally_change")?.Contains("\"ally_formation\":\"Defence\"") == true, "the formation was never saved");
             return mon.UID;
         });

@@ -131,12 +131,21 @@ public class CrusadeLabyrinth
             }
             // Stage 5 waits for the chest after stage 4.
             Assert.Equal(503, Call(game, r => web.REQ_CrusadeSearch(5, r)).rcode);
-            // The chest after stage 4, opened on the map: its gold, and three cards to pick from.
+            // The chest after stage 4, opened on the map: its gold, and three cards to pick from once it has opened; the
+            // card picked shows the drawn reward and the map the chest taken.
             CrusadeMap.instance.SetOpenStage(4f, true, false);
-            Object.FindObjectsOfType<CrusadeStage>().Single(s => s.CrusadeId == 4.1f).OnClick_Stage();
+            game.Tap("stage 4", "OnClick_Stage");
             game.Wait(() => game.Reply("/crusade_reward") != null && PlayerHeros.Gold == gold + 8000, "the chest gave no gold");
             Assert.Equal(3, CrusadeManager.m_CardRewards.Count);
             Assert.Contains(CrusadeManager.RewardCardId, new[] { "Reinforce_Stone", "Evolve_Stone" });
+            game.Wait(() => Object.FindObjectOfType<CrusadeGachaCard>() != null, "the cards never showed");
+            game.Until(() => false, 120);
+            game.Tap("Crusade_GachaCard", "OnClick_Card01");
+            game.Wait(() => Object.FindObjectOfType<popItemGetList>() != null, "the drawn reward never showed");
+            Assert.Equal(CrusadeManager.RewardCardId, CrusadeManager.SelectedChestId);
+            var map = Object.FindObjectsOfType<CrusadeStage>().OrderBy(s => s.CrusadeId).ToList();
+            Assert.Equal(CrusadeStage.StageState.Clear, map[4].stageState);
+            Assert.Equal(CrusadeStage.StageState.Open, map[5].stageState);
             Assert.Equal(509, Call(game, r => web.REQ_CrusadeReward(4, r)).rcode);
             Assert.Equal(0, Call(game, r => web.REQ_CrusadeSearch(5, r)).rcode);
 

@@ -134,10 +134,11 @@ public class QuestArena
 
             game.Tap("battleList0", "OnBtnAttack");
             game.Wait(() => Object.FindObjectOfType<PopArenaParty>() != null && !AutoFade.isFading, "the attack team never showed");
-            // Two of the hero's monsters join the attack team, which is kept by the server as the ally popup keeps it.
+            // Two of the hero's monsters join the attack team, which the formation's toggle has the server keep.
             foreach (var m in PlayerAllyMonList.AllyMonList.Take(2)) PopParty.AddParty(m.Actor, (added, index) => { });
-            ClientNet.webServer.REQ_ArenaGroup(PopAllyParty.GetPartyMemberInfo(null, -1, PopParty.GetBattleMembers()), null);
+            game.Tap("3btnToggleBalance", "OnClick");
             game.Wait(() => game.Reply("/arena_group") != null, "the attack team was never kept");
+            Assert.Equal(FormationType.Balance, arena.MyAttackTeamInfo.formation);
             game.Tap("PopArenaParty", "OnClickEnter");
             game.Wait(() => Application.loadedLevelName == "ArenaBattle", "the fight never started");
             // The fight runs by itself until a side falls or its time is up: the attacker, three against the defence's hero

@@ -185,7 +185,7 @@ public class Town
         {
             LogIn(game);
             var pop = Friends(game);
-            pop.OnClickRecommend();
+            game.Tap("PopFriends", "OnClickRecommend");
             Friend_Slot slot = null;
             game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "no recommendation");
             slot.OnClickInvite();
@@ -222,16 +222,16 @@ public class Town
             game.Wait(() => NotificationManager.notification.Count == 0, "the letter was never deleted");
             post.OnClickClose();
 
+            // The popup lists the friends as it opens.
             var pop = Friends(game);
+            Friend_Slot slot = null;
+            game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "carol is not in the list");
             Assert.NotNull(PlayerFriends.GetFriend(carol));
             // Calling a friend back from its rest takes a crystal a started half hour (the starting 20 are enough).
             int crystal = PlayerHeros.Crystal;
             ClientNet.webServer.REQ_CrystalUse("Friend", carol);
             game.Wait(() => game.Reply("/crystal_use") == $"{{\"rcode\":0,\"data\":{{\"crystal\":{crystal - 1}}}}}", "the friend's call took no crystal");
             for (int i = 0; i < 5 && game.Popup != null; i++) { game.Popup.OnOK(); game.Until(() => false, 2); }
-            pop.SetData();
-            Friend_Slot slot = null;
-            game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "carol is not in the list");
             slot.OnClickDel();
             game.Popup.OnOK();
             game.Wait(() => PlayerFriends.GetFriend(carol) == null, "carol was never deleted");

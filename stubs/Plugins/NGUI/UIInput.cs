@@ -1,5 +1,5 @@
 // Part of the NGUI replacement: UIInput (a text field: keeps its value, runs onChange when it changes and
-// onSubmit on Submit) and UIPopupList (a drop-down list: keeps its items and the chosen value).
+// onSubmit on Submit) and UIPopupList (a drop-down list: keeps its items and the chosen value, the first at start).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -49,5 +49,11 @@ public class UIPopupList : MonoBehaviour
 			mSelectedItem = value;
 			EventDelegate.Execute(onChange);
 		}
+	}
+
+	/// As NGUI's does when it starts: with nothing chosen, the first item is chosen, which runs onChange.
+	protected virtual void Start ()
+	{
+		if (string.IsNullOrEmpty(mSelectedItem) && items.Count > 0) value = items[0];
 	}
 }
