@@ -131,8 +131,8 @@ public class CrusadeLabyrinth
             }
             // Stage 5 waits for the chest after stage 4.
             Assert.Equal(503, Call(game, r => web.REQ_CrusadeSearch(5, r)).rcode);
-            // The chest after stage 4, opened on the map: its gold, and three cards to pick from once it has opened; the
-            // card picked shows the drawn reward and the map the chest taken.
+            // The chest after stage 4, opened on the map: its gold, and once it has opened three cards, which take a pick
+            // 3.5 s after they show; the card picked shows the drawn reward and the map the chest taken.
             CrusadeMap.instance.SetOpenStage(4f, true, false);
             game.Tap("stage 4", "OnClick_Stage");
             game.Wait(() => game.Reply("/crusade_reward") != null && PlayerHeros.Gold == gold + 8000, "the chest gave no gold");
