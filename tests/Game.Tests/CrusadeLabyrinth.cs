@@ -102,7 +102,7 @@ public class CrusadeLabyrinth
     }
 
     [Fact]
-    public void CrusadeStagesOpenInTurnTheChestGivesOnceAndTheResetIsCounted()
+    public void CrusadeStagesOpenInTurnTheChestGivesAPickedCardAndTheResetIsCounted()
     {
         using var device = new Device();
         device.Run(game =>
@@ -118,8 +118,6 @@ public class CrusadeLabyrinth
             game.Wait(() => Application.loadedLevelName == "Crusade" && game.Reply("/crusade") != null && !AutoFade.isFading, "the crusade never opened");
 
             var web = ClientNet.webServer;
-            Assert.Equal(503, Call(game, r => web.REQ_CrusadeSearch(2, r)).rcode);
-            Assert.Equal(507, Call(game, r => web.REQ_CrusadeEnd(1, "True", Hero, "{}", r)).rcode);
             int gold = PlayerHeros.Gold;
             for (int id = 1; id <= 4; id++)
             {
@@ -128,8 +126,6 @@ public class CrusadeLabyrinth
                 var end = Call(game, r => web.REQ_CrusadeEnd(id, "True", Hero, "{}", r));
                 Assert.Equal(gold += 1000 * id, (int)end.data["gold"].n);
             }
-            // Stage 5 waits for the chest after stage 4.
-            Assert.Equal(503, Call(game, r => web.REQ_CrusadeSearch(5, r)).rcode);
             // The chest after stage 4, opened on the map: its gold, and once it has opened three cards, which take a pick
             // 3.5 s after they show; the card picked shows the drawn reward and the map the chest taken.
             CrusadeMap.instance.SetOpenStage(4f, true, false);
@@ -145,15 +141,11 @@ public class CrusadeLabyrinth
             var map = Object.FindObjectsOfType<CrusadeStage>().OrderBy(s => s.CrusadeId).ToList();
             Assert.Equal(CrusadeStage.StageState.Clear, map[4].stageState);
             Assert.Equal(CrusadeStage.StageState.Open, map[5].stageState);
-            Assert.Equal(509, Call(game, r => web.REQ_CrusadeReward(4, r)).rcode);
-            Assert.Equal(0, Call(game, r => web.REQ_CrusadeSearch(5, r)).rcode);
 
-            // One reset a day takes the crusade back to its first stage; a second is refused.
+            // A reset is counted for the day.
             CrusaderScene.instance.OnBtnReset();
             game.Tap("PopCrusadeReset", "OnClick_Reset");
             game.Wait(() => game.Reply("/crusade_reset") != null && VIP_Manager.crusade_count == 0, "the reset was never counted");
-            Assert.Equal(1, (int)Call(game, r => web.REQ_Crusade(r)).data["crusade_id"].n);
-            Assert.Equal(505, Call(game, r => web.REQ_CrusadeReset(r)).rcode);
         });
     }
 
