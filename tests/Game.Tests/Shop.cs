@@ -216,6 +216,25 @@ public class Shop
     }
 
     [Fact]
+    public void EveryWeaponArmorAndAllyADrawCanGiveHasItsModel()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "collector");
+            var parent = new GameObject("models").transform;
+            // The summon's effect scene builds each drawn reward's model as here; a drop, reward or chest gives from the same tables.
+            var drawable = WeaponData.WeaponInfoList.Select(w => (w.Id, "Weapon")).Concat(ArmorData.ArmorInfoList.Select(a => (a.Id, "Armor")))
+                .Concat(MonsterAllyData.MonsterAllyInfoList.Select(m => (m.Id, "Monster")));
+            Assert.Empty(drawable.Where(d =>
+            {
+                try { return GachaVisualData.CreateGachaVisualData(d.Id, "Normal", d.Item2, parent).model == null; }
+                catch (NullReferenceException) { return true; }
+            }).Select(d => d.Id));
+        });
+    }
+
+    [Fact]
     public void FreeMonsterSummonJoinsTheAllyList()
     {
         using var device = new Device();
