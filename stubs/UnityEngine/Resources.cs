@@ -94,9 +94,10 @@ namespace UnityEngine
     // Placeholders stand for prefabs and scene objects that are not here. A placeholder's serialized
     // fields are filled as the missing asset would fill them: a public or [SerializeField] field of a
     // component, GameObject or Transform type gets a child object carrying it (named after the field,
-    // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt names what they hold (it also names
-    // the script of a prefab named otherwise), lists empty, strings empty, other assets blank. What the code asks
-    // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
+    // to MaxDepth levels, and always for a script asked of it); arrays empty unless Resources/PrefabSlots.txt names
+    // what they hold (it also names the script of a prefab named otherwise, and where a field's object is:
+    // "Script.field a/field"), lists empty, strings empty, other assets blank. What the code asks of a placeholder
+    // it has: GetComponent makes a missing component, Transform.Find a missing child.
     internal static class Placeholders
     {
         const int MaxDepth = 5;
@@ -142,7 +143,8 @@ namespace UnityEngine
             foreach (Component old in go.components.Where(o => o.made && type.IsSubclassOf(o.GetType())).ToList()) EngineLoop.DestroyNow(old);
             Component c = go.AddRaw(type);
             c.made = true;
-            Fill(c, go.transform, go.placeholder);
+            // A script the code asks for is the missing prefab's own: its fields are set before its Awake, at any depth.
+            Fill(c, go.transform, Math.Min(go.placeholder, MaxDepth - 1));
             EngineLoop.Refresh(go);
             return c;
         }
@@ -160,10 +162,13 @@ namespace UnityEngine
 
         static void Fill(object target, Transform host, int depth)
         {
-            // An object-reference slot of the asset: a child object carrying it, named after the slot.
+            // An object-reference slot of the asset: a child object carrying it, named after the slot; a path "a/b" puts
+            // it under the host's child a (an earlier slot's object, as the prefab groups a panel's part under it).
             object Slot(Type t, string name)
             {
-                GameObject child = Build(name, t, host, depth + 1, out Component made);
+                Transform under = host;
+                for (int cut; (cut = name.IndexOf('/')) >= 0; name = name.Substring(cut + 1)) under = under.Find(name.Substring(0, cut));
+                GameObject child = Build(name, t, under, depth + 1, out Component made);
                 return t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : made;
             }
             bool IsSlot(Type t) => t == typeof(GameObject) || t == typeof(Transform) || Makeable(t);
@@ -184,7 +189,7 @@ namespace UnityEngine
                 else if (IsSlot(t))
                 {
                     if (depth >= MaxDepth) continue;
-                    v = Slot(t, f.Name);
+                    v = Slot(t, names?[0] ?? f.Name);
                 }
                 else if (typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)) v = Resources.Blank(t, f.Name);
                 else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !t.FullName.StartsWith("System.") && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)
@@ -193,7 +198,7 @@ namespace UnityEngine
             }
         }
 
-        // The objects a missing asset's array field holds ("Script.field name name ..." lines of Resources/PrefabSlots.txt), else null.
+        // The objects a missing asset's field holds ("Script.field name name ..." lines of Resources/PrefabSlots.txt), else null.
         static string[] SlotNames(string field)
         {
             string file = Path.Combine(EngineLoop.ResourcesPath, "PrefabSlots.txt");

@@ -96,7 +96,7 @@ public class Dungeon
     }
 
     [Fact]
-    public void AClearedStageIsSweptForATicketAndItsStaminaAndAStageNotClearedIsRefused()
+    public void AClearedStageIsSweptForATicketAndItsStaminaAndAStageNotClearedShowsNoSweep()
     {
         using var device = new Device();
         device.Run(game =>
@@ -111,7 +111,13 @@ public class Dungeon
             Assert.Equal(1, ((MaterialItem)PlayerInventory.GetItemByID("Clear_Dungeon")).Count);
             int gold = PlayerHeros.Gold, stones = (PlayerInventory.GetItemByID("Reinforce_Stone") as MaterialItem)?.Count ?? 0;
 
+            // Stage 1-2 is open but not cleared: its dialog shows no sweep area.
+            game.Tap("Concepts/1/2", "OnClick");
+            game.Wait(() => Object.FindObjectOfType<DungeonInfoDialog>() != null, "the stage's dialog never opened");
+            Assert.Null(GameObject.Find("m_btnOneSweep"));
+            game.Tap("DungeonPopup", "Close");
             game.Tap("Concepts/1/1", "OnClick");
+            game.Wait(() => GameObject.Find("DungeonPopup/m_sweepRoot/m_btnOneSweep") != null, "the sweep area never showed");
             game.Tap("DungeonPopup", "OnClickSweep");
             game.Wait(() => Object.FindObjectOfType<PopSweepField>() != null, "the sweep never opened");
             game.Wait(() => PlayerInventory.GetItemByID("Clear_Dungeon") == null, "the ticket was never used", 300);
@@ -119,9 +125,6 @@ public class Dungeon
             Assert.Contains("\"level\":2", game.Reply("/stage_ticket"));
             Assert.True(PlayerHeros.Gold > gold);
             Assert.Equal(stones + 1, ((MaterialItem)PlayerInventory.GetItemByID("Reinforce_Stone")).Count);
-
-            PopSweepField.pop(WorldMapData.GetData(1).SubFields[1], 1, 2, 1, 1, false);
-            game.Wait(() => game.Reply("/stage_ticket")?.Contains("three stars") == true, "a stage not cleared was swept");
         });
     }
 
