@@ -150,6 +150,16 @@ public static class Program
         EngineLoop.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
         RegisterScenes();
         EngineLoop.LogHook = (type, text) => logged.Enqueue(text);
+        // The game's own log queue keeps seven lines: it is read after each script's step, and its lines go to the
+        // console too once the game stops printing them itself.
+        EngineLoop.ScriptHook = () =>
+        {
+            foreach (string text in TELSAVAN.GetLastLog().Split('\n', StringSplitOptions.RemoveEmptyEntries))
+            {
+                logged.Enqueue(text);
+                if (!TELSAVAN.isLog()) Console.WriteLine(text);
+            }
+        };
         var input = new ConcurrentQueue<string>();
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Enqueue(line); }) { IsBackground = true }.Start();
         Application.LoadLevel(Array.IndexOf(args, "--scene") is int k && k >= 0 ? args[k + 1] : "Login");
@@ -165,12 +175,6 @@ public static class Program
                 pending = null;
             }
             EngineLoop.Run(1);
-            // The game's own log queue: its lines go to the console too once the game stops printing them itself.
-            foreach (string text in TELSAVAN.GetLastLog().Split('\n', StringSplitOptions.RemoveEmptyEntries))
-            {
-                logged.Enqueue(text);
-                if (!TELSAVAN.isLog()) Console.WriteLine(text);
-            }
             if (Application.loadedLevelName != scene) Console.WriteLine("[host] scene " + (scene = Application.loadedLevelName));
         }
     }

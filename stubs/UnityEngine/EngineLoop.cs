@@ -19,6 +19,8 @@ namespace UnityEngine
         public static string PersistentDataPath { get; set; } = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) is string home && home != "" ? home : Path.GetTempPath(), "UnityStandIn");
         public static Action<LogType, string> LogHook { get; set; }
+        // Called after each script message and coroutine step, so the host can read what the game keeps in its own log.
+        public static Action ScriptHook { get; set; }
         public static bool QuitRequested { get; internal set; }
         public static int Frame { get; private set; }
         // Every object in the scene, active or not.
@@ -227,6 +229,7 @@ namespace UnityEngine
             try { if (m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg }) is IEnumerator e) StartRoutine(mb, e, null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             catch (ArgumentException e) { Debug.LogException(e); }
+            ScriptHook?.Invoke();
         }
 
         internal static Coroutine[] Routines(MonoBehaviour mb) => routines.Where(c => c.owner == (object)mb && !c.done).ToArray();
@@ -256,6 +259,7 @@ namespace UnityEngine
                 y = c.routine.Current;
             }
             catch (Exception e) { Debug.LogException(e); c.done = true; return; }
+            finally { ScriptHook?.Invoke(); }
             c.frame = Frame;
             c.tick = tick;
             if (y is IEnumerator nested) { Coroutine n = StartRoutine(c.owner, nested, null); if (n != null) n.nestedIn = c; y = n; }

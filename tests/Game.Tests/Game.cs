@@ -82,6 +82,7 @@ public sealed class Game : IDisposable
         EngineLoop.PersistentDataPath = Path.Combine(root, "data");
         EngineLoop.ResourcesPath = Path.Combine(root, "Resources");
         EngineLoop.LogHook = (type, text) => { lock (Log) Log.Add(text); };
+        EngineLoop.ScriptHook = () => { lock (Log) Log.AddRange(TELSAVAN.GetLastLog().Split('\n', StringSplitOptions.RemoveEmptyEntries)); };
         Program.RegisterScenes();
         Application.LoadLevel("Login");
     }
@@ -89,11 +90,7 @@ public sealed class Game : IDisposable
     public void Dispose() => EngineLoop.Reset();
 
     /// <summary>Runs frames until the condition holds (false if it doesn't within the frames).</summary>
-    public bool Until(Func<bool> condition, int frames = 600) => EngineLoop.RunUntil(() =>
-    {
-        lock (Log) Log.AddRange(TELSAVAN.GetLastLog().Split('\n', StringSplitOptions.RemoveEmptyEntries));
-        return condition();
-    }, frames);
+    public bool Until(Func<bool> condition, int frames = 600) => EngineLoop.RunUntil(condition, frames);
 
     /// <summary>Runs frames until the condition holds, else fails with what the game logged last.</summary>
     public void Wait(Func<bool> condition, string what, int frames = 600) =>
