@@ -94,10 +94,11 @@ namespace UnityEngine
     // Placeholders stand for prefabs and scene objects that are not here. A placeholder's serialized
     // fields are filled as the missing asset would fill them: a public or [SerializeField] field of a
     // component, GameObject or Transform type gets a child object carrying it (named after the field,
-    // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt names what they hold (it also names
-    // the script of a prefab named otherwise, and where a field's object is: "MyGuild._guildInfo ../_guildInfo"
-    // puts it beside the script's object), lists empty, strings empty, other assets blank. What the code asks
-    // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
+    // to MaxDepth levels, and always for a script asked of it); arrays empty unless Resources/PrefabSlots.txt names
+    // what they hold (it also names the script of a prefab named otherwise, and where a field's object is:
+    // "Script.field a/field" puts it under the host's child a, "MyGuild._guildInfo ../_guildInfo" beside the script's
+    // object), lists empty, strings empty, other assets blank. What the code asks of a placeholder it has:
+    // GetComponent makes a missing component, Transform.Find a missing child.
     // A "wire Script child[:Component...] Widget.event method [item...]" line of PrefabSlots.txt is an event of a
     // widget that the asset wires to a method of its script (or of a script derived from it): the child at that path
     // gets the components named, then the widget, whose event list (onClick, onChange, onFinished) gets the call,
@@ -147,7 +148,8 @@ namespace UnityEngine
             foreach (Component old in go.components.Where(o => o.made && type.IsSubclassOf(o.GetType())).ToList()) EngineLoop.DestroyNow(old);
             Component c = go.AddRaw(type);
             c.made = true;
-            Fill(c, go.transform, go.placeholder);
+            // A script the code asks for is the missing prefab's own: its fields are set before its Awake, at any depth.
+            Fill(c, go.transform, Math.Min(go.placeholder, MaxDepth - 1));
             EngineLoop.Refresh(go);
             return c;
         }
@@ -166,11 +168,13 @@ namespace UnityEngine
         static void Fill(object target, Transform host, int depth)
         {
             // An object-reference slot of the asset: a child object carrying it, named after the slot; a name "../name"
-            // puts it under the script's parent object instead (a panel the prefab holds beside the script's own).
+            // puts it under the script's parent object instead (a panel the prefab holds beside the script's own), a
+            // path "a/b" under the host's child a (an earlier slot's object, as the prefab groups a panel's part under it).
             object Slot(Type t, string name)
             {
                 Transform under = host;
                 for (; name.StartsWith("../"); name = name.Substring(3)) under = under.parent ? under.parent : under;
+                for (int cut; (cut = name.IndexOf('/')) >= 0; name = name.Substring(cut + 1)) under = under.Find(name.Substring(0, cut));
                 GameObject child = Build(name, t, under, depth + 1, out Component made);
                 return t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : made;
             }
