@@ -7,7 +7,7 @@
 //                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
 //                           pressed first; one that takes nothing, the toggle pressed), any other the text
 //   type <object> <text>    types the text into the object's UIInput ("type keyboard <text>": on the device keyboard the game opened)
-//   wait <text>             waits (up to 20 s) until the game logs a line holding the text
+//   wait <text>             waits (up to 20 s) until the game logs a line holding the text (since the last other command)
 //   list                    lists the active objects, each label's or input's text beside it
 //   pause / resume          the application goes to the background / comes back (OnApplicationPause)
 //   quit                    quits the game
@@ -167,8 +167,12 @@ public static class Program
         int waited = 0;
         for (int n = 0; !EngineLoop.QuitRequested && (frames < 0 || n < frames); n++)
         {
-            if (pending == null && input.TryDequeue(out pending)) waited = 0;
-            if (pending == null) logged.Clear();
+            if (pending == null && input.TryDequeue(out pending))
+            {
+                waited = 0;
+                // A wait looks at the lines logged since the last other command was taken, up to the line it waits for.
+                if (!pending.TrimStart().StartsWith("wait ")) logged.Clear();
+            }
             if (pending != null && (Command(pending.Trim()) || ++waited > 600))
             {
                 if (waited > 600) Console.WriteLine("[host] gave up: " + pending);
@@ -212,9 +216,8 @@ public static class Program
                 target.GetComponent<UIInput>().value = w.Length > 2 ? w[2] : "";
                 return true;
             case "wait":
-                bool seen = false;
-                while (logged.TryDequeue(out string text)) seen |= text.Contains(line.Substring(5));
-                return seen;
+                while (logged.TryDequeue(out string text)) if (text.Contains(line.Substring(5))) return true;
+                return false;
             case "list":
                 foreach (GameObject g in EngineLoop.AllObjects.Where(g => g.activeInHierarchy)) Console.WriteLine("[host] " + PathOf(g.transform) + Text(g));
                 return true;
