@@ -85,12 +85,12 @@ public class CrusadeLabyrinth
     public void ACrusadeFightWonByItsBlowsClearsTheStageAndOpensTheNext()
     {
         using var device = new Device();
-        device.Run(game => game.NewPlayer("otto", "pw"));
+        device.Run(game => game.NewPlayer("otto", "pw", "Magician"));
         device.Run(game =>
         {
-            game.NewPlayer("vera", "pw");
+            game.NewPlayer("vera", "pw", "Gunner");
             // The opponent is the other account's hero, of the hero's level, with two of its monsters; the hero goes
-            // in with two of its own and wins the fight by its blows.
+            // in with two of its own and wins the fight by its blows (a Defender's stun could turn it, so neither is one).
             FirstStageFight(game, PlayerAllyMonList.AllyMonList.Take(2).Select(m => m.Actor).Prepend(PlayerHeros.Player));
             Assert.False(BattleGroup.BattleTimeOut, "the fight ran out of time");
             Assert.Contains("\"gold\"", game.Reply("/crusade_end"));

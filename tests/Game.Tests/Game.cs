@@ -130,12 +130,14 @@ public sealed class Game : IDisposable
         Tap("PopCreateAccount", "OnBtnJoin");
     }
 
-    /// <summary>A new player: new account, then the character made in the Create scene, into the lobby.</summary>
-    public void NewPlayer(string id, string pw)
+    /// <summary>A new player: new account, then the character made in the Create scene (of the class drawn, or the
+    /// one given, as its class button picks it), into the lobby.</summary>
+    public void NewPlayer(string id, string pw, string heroClass = null)
     {
         Join(id, pw);
         Enter("Create");
         Wait(() => Logged("Selected Class"), "no class selected");
+        if (heroClass != null) Find("panelNewCreate").SendMessage("OnSelectedClass", heroClass);
         Tap("panelNewCreate", "OnClick_OK");
         Wait(() => Application.loadedLevelName == "Lobby", "Create never led to the lobby");
     }

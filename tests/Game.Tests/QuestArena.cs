@@ -10,9 +10,9 @@ namespace Game.Tests;
 public class QuestArena
 {
     /// <summary>A new player in the lobby once the quest list has come.</summary>
-    static void Lobby(Game game, string id)
+    static void Lobby(Game game, string id, string heroClass = null)
     {
-        game.NewPlayer(id, "pw");
+        game.NewPlayer(id, "pw", heroClass);
         game.Wait(() => game.Logged("CurrQuestData"), "the quest list never came");
     }
 
@@ -80,7 +80,7 @@ public class QuestArena
         using var device = new Device();
         AppContext.SetData("defender", device.Run(game =>
         {
-            Lobby(game, "defender");
+            Lobby(game, "defender", "Magician");     // no Defender, whose stun could turn the fight
             return PlayerHeros.Player.Status.CHARID;
         }));
         device.Run(game =>
