@@ -27,7 +27,7 @@ public static class Program
         EngineLoop.RegisterScene("Create", Cameras, typeof(NewCreateScene));
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
             Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei");
-            Root("ChatObject").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene));
+            Root("ChatObject", "allChatView/ChatList", "guildChatView/ChatList").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene));
         EngineLoop.RegisterScene("Worldmap", () => { Cameras(); StageSlots(); Root("Unitparty"); }, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", () => { Cameras(); Root("Unitparty"); }, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); }, typeof(ArenaBattleScene));
@@ -125,9 +125,10 @@ public static class Program
     /// named children (spawn points) the scene places in it.</summary>
     static GameObject Root(string name, params string[] children)
     {
-        var root = (GameObject)Object.Instantiate(Resources.Load(name));
+        var prefab = (GameObject)Resources.Load(name);
+        foreach (string child in children) prefab.transform.Find(child);
+        var root = (GameObject)Object.Instantiate(prefab);
         root.name = name;
-        foreach (string child in children) root.transform.Find(child);
         return root;
     }
 

@@ -1,6 +1,6 @@
 // Part of the Unity engine stand-in: GameObject, a named holder of components in the object tree.
-// A placeholder (an object standing for a missing asset, see Placeholders) makes a component asked
-// of it on first asking.
+// A placeholder (an object standing for a missing asset, see Placeholders) makes an engine or add-on
+// component asked of it on first asking; a game script it doesn't carry is null.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,7 +80,7 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public Component GetComponentInChildren(Type type, bool includeInactive = false) =>
-            Found(type, includeInactive).FirstOrDefault() ?? (placeholder >= 0 ? Placeholders.Make(Placeholders.Child(transform, type.Name).gameObject, type) : null);
+            Found(type, includeInactive).FirstOrDefault() ?? (placeholder >= 0 && !Placeholders.GameScript(type) ? Placeholders.Child(transform, type.Name).gameObject.GetComponent(type) : null);
         public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Found(typeof(T), includeInactive).Cast<T>().ToArray();
         IEnumerable<Component> Found(Type type, bool includeInactive) =>

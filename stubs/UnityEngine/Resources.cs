@@ -33,16 +33,7 @@ namespace UnityEngine
             else if (type == typeof(GameObject))
             {
                 o = Placeholders.Prefab(path.Substring(path.LastIndexOf('/') + 1));
-                // A text file of the prefab's path describes the missing prefab: each line a child path it holds, with an
-                // engine component ("A_Dummy/B_Camera:Camera") and a local position ("1 -4 0 2") where it has them.
-                if (file != null)
-                    foreach (string[] w in File.ReadAllLines(file).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0))
-                    {
-                        string[] part = w[0].Split(':');
-                        Transform child = ((GameObject)o).transform.Find(part[0]);
-                        if (part.Length > 1 && child.GetComponent(part[1]) == null) child.gameObject.AddComponent(Type.GetType("UnityEngine." + part[1]));
-                        if (w.Length == 4) child.localPosition = new Vector3(float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture), float.Parse(w[3], CultureInfo.InvariantCulture));
-                    }
+                if (file != null) Placeholders.Describe((GameObject)o, file);
             }
             else if (type == typeof(Object) || typeof(Component).IsAssignableFrom(type))
             {
@@ -95,8 +86,9 @@ namespace UnityEngine
     // fields are filled as the missing asset would fill them: a public or [SerializeField] field of a
     // component, GameObject or Transform type gets a child object carrying it (named after the field,
     // to MaxDepth levels); arrays empty unless Resources/PrefabSlots.txt names what they hold (it also names
-    // the script of a prefab named otherwise), lists empty, strings empty, other assets blank. What the code asks
-    // of a placeholder it has: GetComponent makes a missing component, Transform.Find a missing child.
+    // what a field holds, and the script of an object named otherwise), lists empty, strings empty, other assets
+    // blank. What the code asks of a placeholder it has: GetComponent makes a missing engine or add-on component,
+    // Transform.Find a missing child; a game script is there only where the asset carries it.
     internal static class Placeholders
     {
         const int MaxDepth = 5;
@@ -122,20 +114,51 @@ namespace UnityEngine
         internal static GameObject Prefab(string name)
         {
             // A prefab named otherwise than its script: a "prefab script" line of PrefabSlots.txt names the script.
-            GameObject go = Build(name, Script(name) ?? Script(SlotNames(name)?[0]), null, 0, out _);
+            GameObject go = Build(name, Carried(name), null, 0, out _);
             go.assetRoot = true;
             return go;
         }
-        // A scene root: built whole, then its life cycle runs.
-        internal static GameObject SceneRoot(Type type) => Build(type.Name, type, null, 0, out _);
+        // The script an object of that name carries: the script of that name, or the one its "prefab script" line names.
+        static Type Carried(string name) => Script(name) ?? Script(SlotNames(name)?[0]);
+        // A scene root: built whole (a text file of its script's name describes it as one of a prefab does), then its life cycle runs.
+        internal static GameObject SceneRoot(Type type)
+        {
+            GameObject go = Build(type.Name, type, null, 0, out _);
+            string file = Path.Combine(EngineLoop.ResourcesPath, type.Name + ".txt");
+            if (File.Exists(file)) Describe(go, file);
+            return go;
+        }
 
+        // A text file of the prefab's path describes the missing prefab: each line a child path it holds ("." the prefab
+        // itself), with an engine component or a game script ("A_Dummy/B_Camera:Camera") and a local position ("1 -4 0 2")
+        // where it has them.
+        internal static void Describe(GameObject go, string file)
+        {
+            foreach (string[] w in File.ReadAllLines(file).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0))
+            {
+                string[] part = w[0].Split(':');
+                Transform child = part[0] == "." ? go.transform : go.transform.Find(part[0]);
+                if (part.Length > 1 && child.GetComponent(part[1]) == null)
+                {
+                    if (Script(part[1]) is Type script) Add(child.gameObject, script);
+                    else child.gameObject.AddComponent(Type.GetType("UnityEngine." + part[1]));
+                }
+                if (w.Length == 4) child.localPosition = new Vector3(float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture), float.Parse(w[3], CultureInfo.InvariantCulture));
+            }
+        }
+
+        // A child found by name carries the script of its name, as a prefab does.
         internal static Transform Child(Transform parent, string name)
         {
-            GameObject go = Build(name, null, parent, parent.gameObject.placeholder + 1, out _);
+            GameObject go = Build(name, Carried(name), parent, parent.gameObject.placeholder + 1, out _);
             EngineLoop.Refresh(go);
             return go.transform;
         }
-        internal static Component Make(GameObject go, Type type)
+        // A game script (a MonoBehaviour of the game's own assembly) is there only where the asset carries it: asked of a
+        // placeholder that doesn't, it is null, as in Unity. Engine and add-on components are made on asking.
+        internal static bool GameScript(Type t) => typeof(MonoBehaviour).IsAssignableFrom(t) && t.Assembly.GetName().Name == "Assembly-CSharp";
+        internal static Component Make(GameObject go, Type type) => GameScript(type) ? null : Add(go, type);
+        static Component Add(GameObject go, Type type)
         {
             if (!Makeable(type)) return null;
             // The missing asset holds one script: one made earlier when a base class of it was asked for stood for it.
@@ -163,7 +186,7 @@ namespace UnityEngine
             // An object-reference slot of the asset: a child object carrying it, named after the slot.
             object Slot(Type t, string name)
             {
-                GameObject child = Build(name, t, host, depth + 1, out Component made);
+                GameObject child = Build(name, t == typeof(GameObject) || t == typeof(Transform) ? Carried(name) ?? t : t, host, depth + 1, out Component made);
                 return t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : made;
             }
             bool IsSlot(Type t) => t == typeof(GameObject) || t == typeof(Transform) || Makeable(t);
@@ -184,7 +207,8 @@ namespace UnityEngine
                 else if (IsSlot(t))
                 {
                     if (depth >= MaxDepth) continue;
-                    v = Slot(t, f.Name);
+                    // A field that PrefabSlots.txt names holds the prefab of that name, an asset outside the scene.
+                    v = names != null && t == typeof(GameObject) ? Prefab(names[0]) : Slot(t, f.Name);
                 }
                 else if (typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)) v = Resources.Blank(t, f.Name);
                 else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !t.FullName.StartsWith("System.") && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)

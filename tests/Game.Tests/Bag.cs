@@ -1,6 +1,4 @@
 // The bag, the party manager and the ally monsters (issue 12), each through the game's own screens from the lobby.
-// Where a list's slot would hand its tap to its owner, the test calls the owner's method that the tap reaches:
-// asked by the slot for other owner kinds, a placeholder prefab makes them, and the tap would go astray.
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -20,7 +18,7 @@ public class Bag
             game.Tap("LobbyMain", "OnClick_MyBag");
             game.Wait(() => GameObject.Find("_myAllyList/_scrollView/000000002") != null, "the ally monsters were never listed");
             var slot = GameObject.Find("_myAllyList/_scrollView/000000000").GetComponent<InvenCharacter>();
-            Object.FindObjectOfType<CharList>().OnClickInven(slot);
+            slot.onClick();
             AllyMonster mon = slot._allyActor;
             Assert.Same(mon.Actor, PopPartyManager.g_Inst._actor);
             game.Tap("PopPartyManager", "OnClick_Reinforce");
@@ -67,7 +65,7 @@ public class Bag
             bag.SetData("CheckEquip");
             game.Wait(() => bag._InvenItemUIList.Count == 4, "the equipment was never listed again");
             var armor = bag._InvenItemUIList.First(i => i._invenItem is ArmorItem);
-            bag.OnClickInven(armor);
+            armor.onClick();
             game.Tap("_itemInfo", "OnClickSell");
             game.Popup.OnOK();
             game.Until(() => false, 30);
@@ -175,7 +173,7 @@ public class Bag
             game.Wait(() => GameObject.Find("_myAllyList/_scrollView/000000002") != null, "the ally monsters were never listed");
             var slot = Enumerable.Range(0, 3).Select(i => GameObject.Find("_myAllyList/_scrollView/00000000" + i).GetComponent<InvenCharacter>())
                 .First(s => s._allyActor.Grade == 1);
-            Object.FindObjectOfType<CharList>().OnClickInven(slot);
+            slot.onClick();
             AllyMonster mon = slot._allyActor;
 
             // The evolution shows the next grade; with no evolve stones nor cores the game asks nothing,
@@ -201,10 +199,13 @@ public class Bag
             game.Wait(() => PlayerAllyMonList.GetMon(mon.UID) == null, "the monster was never sold");
             Assert.DoesNotContain(mon.UID, game.Reply("/user_sell"));
 
-            // The book lists every monster of the table.
+            // The book lists every monster of the table; a row tapped shows its monster.
             PopBook3 book = PopBook3.Pop();
             game.Wait(() => book.bookMonList.GetFirstMon() != null && book.bookMonList.grid.transform.childCount == MonsterAllyData.MonsterAllyInfoList.Count,
                 "the book never listed the monsters");
+            var row = book.bookMonList.grid.transform.GetChild(1).GetComponent<InvenCharacter>();
+            row.onClick();
+            Assert.Equal(row._monAllyInfo.Name, book.bookMonInfo._labelName.text);
         });
     }
 
@@ -233,14 +234,14 @@ public class Bag
             AllyMonster mon = PlayerAllyMonList.AllyMonList[0];
             var icon = list.GetItem(mon.Actor.Status.ID);
             Assert.True(mon.Actor.GetBattlePoint() > 0);
-            list.OnClickInven(icon);
+            icon.onClick();
             Assert.Equal(2, PlayerHeros.PlayMember.Count(m => m != null));
             Assert.EndsWith(" " + (hero + mon.Actor.GetBattlePoint()).ToString("N0") + "   ", party._lblStat.text);
-            list.OnClickInven(icon);
+            icon.onClick();
             Assert.Equal(1, PlayerHeros.PlayMember.Count(m => m != null));
             Assert.EndsWith(" " + hero.ToString("N0") + "   ", party._lblStat.text);
-            list.OnClickInven(icon);
-            list.OnClickInven(list.GetItem(PlayerAllyMonList.AllyMonList[1].Actor.Status.ID));
+            icon.onClick();
+            list.GetItem(PlayerAllyMonList.AllyMonList[1].Actor.Status.ID).onClick();
             Assert.Equal(3, PlayerHeros.PlayMember.Count(m => m != null));
 
             // Closing the list saves the party; the formation's toggle saves it again.
@@ -299,15 +300,14 @@ public class Bag
             var icons = Enumerable.Range(0, 4).Select(i => GameObject.Find("_myAllyList/_scrollView/00000000" + i).GetComponent<InvenCharacter>()).ToList();
             var slimes = icons.Where(i => i._allyActor.Grade == 1).ToList();
             Assert.Equal(2, slimes.Count);
-            var list = Object.FindObjectOfType<CharList>();
 
             // A monster of another grade is refused with a message; the two slimes fill the slots.
-            list.OnClickInven(slimes[0]);
-            list.OnClickInven(icons.First(i => i._allyActor.Grade == 2));
+            slimes[0].onClick();
+            icons.First(i => i._allyActor.Grade == 2).onClick();
             Assert.NotNull(game.Popup);
             game.Popup.OnOK();
             Assert.False(comp._compSlot_r.IsCompMon());
-            list.OnClickInven(slimes[1]);
+            slimes[1].onClick();
             Assert.True(comp._compSlot_r.IsCompMon());
             string[] used = slimes.Select(s => s._allyActor.UID).ToArray();
             comp.OnClick_GoldComp();

@@ -164,7 +164,7 @@ public class Dungeon
             Assert.Contains("\"potion\":2", game.Reply("/potion_use"));
 
             int crystal = PlayerHeros.Crystal;
-            Resources.FindObjectsOfTypeAll(typeof(LoseRewardPanel)).Cast<LoseRewardPanel>().First().OnClick_retry();
+            Resources.FindObjectsOfTypeAll(typeof(LoseRewardPanel)).Cast<LoseRewardPanel>().First(p => p.On_Retry != null).OnClick_retry();
             game.Wait(() => Object.FindObjectsOfType<popMsgBox>().Any(p => p._msg.text == "not enough crystals"), "revival without crystals was not refused");
             Assert.Equal(crystal, PlayerHeros.Crystal);
         });
