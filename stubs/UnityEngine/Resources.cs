@@ -153,10 +153,11 @@ namespace UnityEngine
             }
         }
 
-        // A child found by name carries the script of its name, as a prefab does.
+        // A child found by name carries the script of its name, as a prefab does; its fields are set before its Awake, at
+        // any depth, as a script's asked of a placeholder are (see Add).
         internal static Transform Child(Transform parent, string name)
         {
-            GameObject go = Build(name, Carried(name), parent, parent.gameObject.placeholder + 1, out _);
+            GameObject go = Build(name, Carried(name), parent, Math.Min(parent.gameObject.placeholder + 1, MaxDepth - 1), out _);
             EngineLoop.Refresh(go);
             return go.transform;
         }
