@@ -95,7 +95,7 @@ public class Debug
         {
             game.NewPlayer("runner", "pw");
             game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
-            Say(game, "/dbg hp");       // the party's HP kept full: a battle lost at random would stop the run
+            Say(game, "/dbg hp");       // the party's HP kept full: the boss's critical hit can kill a level-1 hero, and a lost battle stops the run
             Say(game, "/dbg runtoend 1_1_1");
             game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && DungeonPanel.IsBossAutoMove, "the run never reached the stage", 1500);
             Assert.Equal(25, PlayerHeros.CurStamina);     // entered as a player enters: stamina taken

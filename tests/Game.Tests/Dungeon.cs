@@ -78,7 +78,7 @@ public class Dungeon
         using var device = new Device();
         device.Run(game =>
         {
-            game.NewPlayer("gina", "pw");
+            game.NewPlayer("gina", "pw", "Defender");      // a Defender: the boss's critical hit can kill another class at level 1
             WorldMap(game);
             Enter(game, 1);
             Play(game);
@@ -100,7 +100,7 @@ public class Dungeon
         using var device = new Device();
         device.Run(game =>
         {
-            game.NewPlayer("hugo", "pw");
+            game.NewPlayer("hugo", "pw", "Defender");      // a Defender, as above
             WorldMap(game);
             Enter(game, 1);
             Play(game);
