@@ -185,7 +185,7 @@ public class CrusadeLabyrinth
         using var device = new Device();
         device.Run(game =>
         {
-            game.NewPlayer("tara", "pw");
+            game.NewPlayer("tara", "pw", "Defender");      // a Defender: the floor's monsters can kill a level-1 Magician
             Floor(game, 1).OnClick_Enter();
             game.Wait(() => Object.FindObjectOfType<PopLabyrinthParty>() != null && !AutoFade.isFading, "the party popup never opened");
             PopParty.AddParty(PlayerHeros.Player, (added, index) => { });

@@ -113,7 +113,7 @@ public class Debug
         device.Server.GameMasters.Add("runner");
         device.Run(game =>
         {
-            game.NewPlayer("runner", "pw");
+            game.NewPlayer("runner", "pw", "Defender");    // a Defender: the floor's monsters can kill a level-1 Magician
             game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
             Say(game, "/dbg runtol 1");
             game.Wait(() => game.Reply("/labyrinth_start") != null, "the run never started the floor", 2000);
