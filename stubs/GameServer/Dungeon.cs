@@ -107,6 +107,7 @@ public sealed partial class Server
         }
         if (grade == null) return Error(401, "no such stage");
         int energy = (int)grade["Energy"];
+        Stamina(c["info"]);
         if ((int)c["info"]["stamina"] < energy) return Error(404, "not enough stamina");
         c["info"]["stamina"] = (int)c["info"]["stamina"] - energy;
         var monsters = grade["Monsters"].AsArray();
@@ -126,7 +127,7 @@ public sealed partial class Server
         };
         return Ok(new JsonObject
         {
-            ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["name"] = (string)field["Name"], ["random_str"] = random,
+            ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = Stamina(c["info"]), ["name"] = (string)field["Name"], ["random_str"] = random,
             ["field_item_data"] = new JsonArray(), ["field_battle_data"] = battles,
             ["boss_battle_data"] = new JsonObject
             {
@@ -246,6 +247,7 @@ public sealed partial class Server
         var limit = StageInfo(c, stage);
         if ((int)limit["max_limit"] > 0 && (int)limit["limit"] < count) return Error(403, "no entries left today");
         int energy = (int)grade["Energy"] * count;
+        Stamina(c["info"]);
         if ((int)c["info"]["stamina"] < energy) return Error(404, "not enough stamina");
         var ticket = c["data"]["material"].AsArray().FirstOrDefault(m => (string)m["id"] == "Clear_Dungeon");
         if (r["type"] == "Crystal")

@@ -227,7 +227,7 @@ public sealed partial class Server
             g.Point += stamina;
             var target = FindChar(r["target_id"]);
             target["cheer_gold"] = ((int?)target["cheer_gold"] ?? 0) + (int)lv["CheerGoldFree"];
-            var data = new JsonObject { ["stamina"] = (int)c["info"]["stamina"], ["vip_info"] = GuildVip(c, g, done.Count) };
+            var data = new JsonObject { ["stamina"] = (int)c["info"]["stamina"], ["vip_info"] = GuildVip(r, g, done.Count) };
             if (pay != null) data[pay] = (int)c["info"][pay];
             return Ok(data);
         });
@@ -255,14 +255,11 @@ public sealed partial class Server
         return Ok();
     }
 
-    /// <summary>The VIP counters a cheer reply carries; the cheers are today's, out of the other members.</summary>
-    static JsonObject GuildVip(JsonObject c, GuildState g, int cheers)
+    /// <summary>The VIP counters a cheer reply carries (the character's, as /vip_check answers them); the cheers are
+    /// today's, out of the other members.</summary>
+    JsonObject GuildVip(Request r, GuildState g, int cheers)
     {
-        var vip = new JsonObject();
-        foreach (string k in new[] { "vip_lv", "exp_crystal", "stamina_buy_count", "max_stamina_buy_count", "gold_buy_count", "max_gold_buy_count",
-            "dungeon_reset_count", "max_dungeon_reset_count", "arena_reset_count", "max_arena_reset_count", "revive_count", "max_revive_count",
-            "guild_mine_gather_count", "max_guild_mine_gather_count", "crusade_count", "max_crusade_count", "reset_prog_time" })
-            vip[k] = (int?)c["vip"]?[k] ?? 0;
+        var vip = (JsonObject)routes["/vip_check"](r)["data"].DeepClone();
         vip["worship_count"] = cheers;
         vip["max_worship_count"] = g.Grades.Count - 1;
         return vip;

@@ -50,7 +50,7 @@ public sealed partial class Server
         // The lobby's first requests: the selected character's timers, notices, quests, guild and attendance.
         routes["/user_char_stamina"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(new JsonObject
         {
-            ["stamina"] = (int)c["info"]["stamina"], ["stamina_prog_time"] = 0, ["skill_point_prog_time"] = SkillPoints(c["info"]), ["skill_point"] = (int)c["info"]["skill_point"],
+            ["stamina_prog_time"] = Stamina(c["info"]), ["stamina"] = (int)c["info"]["stamina"], ["skill_point_prog_time"] = SkillPoints(c["info"]), ["skill_point"] = (int)c["info"]["skill_point"],
         }) : Error(202, "no such character"));
         routes["/month_data"] = r => Authed(r, a => Char(a, r["char_id"]) is JsonObject c ? Ok(Month(c)) : Error(202, "no such character"));
         routes["/month_reward"] = r => Authed(r, a =>
@@ -104,6 +104,19 @@ public sealed partial class Server
         }).ToArray()),
     };
     static int MonthGold(int day) => 100 * day;
+
+    /// <summary>Seconds the server's clock runs ahead of the real one where stamina comes back (a test moves it rather than wait).</summary>
+    public long ClockAhead;
+
+    /// <summary>Stamina comes back one point each 360 seconds up to the most (more, bought or given, stays); the seconds to the next one.</summary>
+    int Stamina(JsonNode info)
+    {
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ClockAhead, at = (long?)info["stamina_at"] ?? now;
+        int max = (int)info["max_stamina"], points = (int)info["stamina"], back = (int)((now - at) / 360);
+        if (points < max) info["stamina"] = points = Math.Min(max, points + back);
+        info["stamina_at"] = at = points >= max ? now : at + 360L * back;
+        return points >= max ? 0 : (int)(360 - (now - at));
+    }
 
     JsonNode Create(Request r)
     {

@@ -336,11 +336,12 @@ public sealed partial class Server
         return Ok(new JsonObject { ["gold"] = AddCount(c["info"].AsObject(), "gold", MonthGold((int)c["month_days"])) });
     }
 
-    /// <summary>The VIP login of the day: VIP exp by the days logged in a row, once a day (later logins get no "day").</summary>
+    /// <summary>The VIP login of the day: VIP exp by the days logged in a row, once a day (later logins get no "day"),
+    /// and the VIP counters at every login.</summary>
     JsonNode VipLogin(JsonObject c)
     {
         var s = ShopState(c);
-        if ((string)s["vip_login"] == ShopDay) return Ok();
+        if ((string)s["vip_login"] == ShopDay) return Ok(new JsonObject { ["vip_info"] = VipState(c) });
         int day = (string)s["vip_login"] == DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") ? ((int?)s["vip_day"] ?? 0) + 1 : 1;
         var rows = Table("VipLoginExpRewardInfoList");
         var row = rows.LastOrDefault(v => (int)v["Day"] <= day) ?? rows.FirstOrDefault();
