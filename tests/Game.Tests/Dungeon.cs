@@ -54,9 +54,10 @@ public class Dungeon
     static bool Fail(Game game) => throw new Exception("the stage never ended:\n" + string.Join("\n", game.Log.Where(l => !l.Contains("tamina") && !l.Contains("Atlas")).TakeLast(60)));
 
     [Fact]
-    public void AStageOfTheWorldMapIsEnteredForItsStamina()
+    public void AStageOfTheWorldMapIsEnteredForItsStaminaWhichComesBackOverTime()
     {
         using var device = new Device();
+        AppContext.SetData("server", device.Server);
         device.Run(game =>
         {
             game.NewPlayer("erin", "pw");
@@ -67,6 +68,12 @@ public class Dungeon
             game.Tap("PopDungeonParty", "OnClickEnter");
             game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && game.Logged("DUNGEON ENTER!!!"), "the stage's dungeon never loaded");
             Assert.Equal(25, PlayerHeros.CurStamina);
+            // The next point's clock counts from six minutes; six minutes on (in one tick, as after a pause) the game
+            // asks again, and the point is back.
+            Assert.InRange(PlayerHeros.NextStaminaTime, 300, 360);
+            ((GameServer.Server)AppContext.GetData("server")).ClockAhead = 360;
+            EventManager.dispatchEvent("SecTimer", new ZEvent(360));
+            game.Wait(() => PlayerHeros.CurStamina == 26 && PlayerHeros.NextStaminaTime > 300, "no stamina came back");
             Assert.Equal("1_1_1", ExtendPlayerPrefs.GetString("stage", ""));
             Assert.NotEmpty(RandomeTile.DungeonMonsterList);
         });

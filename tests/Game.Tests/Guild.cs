@@ -296,6 +296,8 @@ public class Guild
             game.Until(() => false, 5);
             Assert.Equal(stamina + 10, PlayerHeros.CurStamina);
             Assert.Equal(gold - 100, PlayerHeros.Gold);
+            // The cheer's reply carries bob's VIP counters: his level's three stamina buys and crusade reset.
+            Assert.Equal((3, 1), (VIP_Manager.stamina_buy_count, VIP_Manager.crusade_count));
             PopGuildSupport.pop(master).onClickFree();
             game.Until(() => game.Reply("/guild_cheer").Contains("cheered"), 60);
             Assert.Equal("you have cheered this member today", Message(game));
