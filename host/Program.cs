@@ -24,7 +24,9 @@ public static class Program
     {
         EngineLoop.RegisterScene("Login", Cameras, typeof(LoginScene));
         EngineLoop.RegisterScene("Loading", Cameras, typeof(LoadingScene));
-        EngineLoop.RegisterScene("Create", Cameras, typeof(NewCreateScene));
+        // The creation scene's camera moves between the class step and the style step with its "camera_step" clip.
+        EngineLoop.RegisterScene("Create", () => { Cameras(); Camera.main.gameObject.AddComponent<Animation>().AddClip(new AnimationClip { length = 1f }, "camera_step"); },
+            typeof(NewCreateScene));
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
             Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei");
             Root("ChatObject", "allChatView/ChatList", "guildChatView/ChatList").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene));

@@ -104,6 +104,9 @@ public sealed partial class Server
         string id = r["product_id"];
         if (id == "ProductStamina" && (int)vip["stamina_buy_count"] <= 0 || id == "ProductGold" && (int)vip["gold_buy_count"] <= 0)
             return Error(403, "구매회수 소진");
+        // Skill points are sold from the VIP level whose row allows it (SkillPointBuy).
+        if (id == "ProductSkillPoint" && (bool?)Table("VipInfoList").FirstOrDefault(v => (int)v["Lv"] == (int)vip["vip_lv"])?["SkillPointBuy"] != true)
+            return Error(403, "the VIP level is too low");
         var reply = new JsonObject();
         if (PayPrice(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
         if (id == "ProductStamina") AddCount(s, "stamina_bought", 1);
