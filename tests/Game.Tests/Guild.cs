@@ -122,6 +122,13 @@ public class Guild
             Open(game);
             Assert.Equal(new[] { "Master", "Normal" }, GuildManager.guild_people_list.Select(m => m.grade).OrderBy(g => g));
             Assert.Equal("Normal", GuildManager.GetGuildMemberInfo(Id(game)).grade);
+            // The master's row shows her hero, which the server sends as she is not in the lobby.
+            Slot(game, "길드원");
+            MemberSlot master = null;
+            game.Wait(() => (master = Object.FindObjectsOfType<MemberSlot>().FirstOrDefault(m => m._userInfo?.grade == "Master" && m._actor != null)) != null, "the master's row never showed her hero");
+            master.OnClickInfo();
+            Assert.Equal(master._userInfo.char_id, Object.FindObjectOfType<PopCharInfo>()._charInfo._actor.Status.CHARID);
+            Assert.Contains(master._userInfo.char_id, game.Reply("/other_char_info"));
         });
     }
 

@@ -161,7 +161,7 @@ public class Hero
     public void ALevelFiveHeroOpensItsSecondSkillAndRaisesItsFirstForASkillPointAndGold()
     {
         using var device = new Device();
-        Veteran(device.Server.WebURL, "jack", 5);
+        Veteran(device.Server, "jack", 5);
         device.Run(game =>
         {
             game.Ready();
@@ -239,18 +239,100 @@ public class Hero
         });
     }
 
-    /// <summary>An account with a Gunner of the level, made over the web API as another device would.</summary>
-    static void Veteran(string web, string account, int level)
+    [Fact]
+    public void AHeroInfoSlotListsItsItemsWornFirstAndEquipsOneAndASlotWithNothingListsNothing()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            InLobby(game, "lily");
+            game.Tap("LobbyMain", "OnClick_MyBag");
+            game.Wait(() => Object.FindObjectOfType<PopPartyManager>()?._myHeroInfo._actor == PlayerHeros.Player, "the party screen never showed the hero");
+            game.Tap("_myHeroInfo", "onClickWeapon");
+            ItemSelectList list = null;
+            game.Wait(() => (list = Object.FindObjectOfType<ItemSelectList>())?._InvenItemUIList.Count == 2, "the weapon list never showed");
+            Assert.Equal(PlayerHeros.Player.GetEquipedItem(EquipSlot.Weapon), list._InvenItemUIList[0]._invenItem);
+            InvenItem other = list._InvenItemUIList[1]._invenItem;
+            list._InvenItemUIList[1].onClick();
+            Object.FindObjectOfType<PopItemInfoAndList>()._itemInfo.OnClickEquip();
+            game.Wait(() => PlayerHeros.Player.GetEquipedItem(EquipSlot.Weapon) == other, "the weapon was never equipped");
+            Assert.Contains("\"item_id\":\"" + other.UID + "\"", game.Reply("/user_char_equip"));
+
+            // The hero owns no ring: its slot's list is empty.
+            game.Wait(() => Object.FindObjectOfType<PopItemInfoAndList>() == null, "the list never closed");
+            game.Tap("_myHeroInfo", "onClickRing");
+            game.Wait(() => Object.FindObjectOfType<ItemSelectList>() != null, "the ring list never opened");
+            game.Until(() => false, 5);
+            Assert.Empty(Object.FindObjectOfType<ItemSelectList>()._InvenItemUIList);
+        });
+    }
+
+    /// <summary>The account's start into the lobby; the attendance closed asks the day's VIP login, which tells the VIP
+    /// level. The skills tab then shows the buy button of a hero with no skill points left, which is pressed.</summary>
+    static void BuySkillPoints(Game game)
+    {
+        game.Ready();
+        game.Tap("LoginScene", "OnBtnLogin");
+        game.Type("inputID", (string)AppContext.GetData("account"));
+        game.Type("inputPW", "pw");
+        game.Tap("PopIDAndPW", "OnBtnLogin");
+        game.Enter("Lobby");
+        game.Tap("PopAttendance", "OnBtnClose");
+        game.Wait(() => game.Reply("/vip_slogin") != null, "no VIP login");
+        game.Tap("LobbyMain", "OnClick_MyBag");
+        game.Tap("PopPartyManager", "OnClick_TabSkills");
+        SkillList list = Object.FindObjectOfType<PopPartyManager>()._tabSkill.GetComponent<SkillList>();
+        game.Wait(() => list._btnBuyngSkillPoint.gameObject.activeSelf, "the buy button never showed");
+        Assert.Equal(0, PlayerHeros.SkillPoint);
+        list.OnClickBuySkillpoint();
+        game.Wait(() => game.Popup != null, "no message box");
+    }
+
+    [Fact]
+    public void SkillPointsAreBoughtWhenNoneAreLeftFromTheVipLevelThatAllowsItAndRefusedBelowIt()
+    {
+        using var device = new Device();
+        string[] raises = Enumerable.Repeat("Gunner_Skill_01", 5).Concat(Enumerable.Repeat("Gunner_Passive_01", 5)).ToArray();
+        Veteran(device.Server, "lee", 6, raises);
+        Veteran(device.Server, "max", 6, raises);
+        device.Server.Command("vip max 100");
+        AppContext.SetData("account", "lee");
+        device.Run(game =>
+        {
+            BuySkillPoints(game);
+            Assert.Equal(LocalizeManager.Translate("VIP {0} 레벨 이상부터, 스킬 포인트 구매 가능합니다.", 1), game.Popup._msg.text);
+            Assert.Null(game.Reply("/product_buy"));
+        });
+        AppContext.SetData("account", "max");
+        device.Run(game =>
+        {
+            BuySkillPoints(game);
+            int crystal = PlayerHeros.Crystal;
+            game.Popup.OnOK();
+            game.Wait(() => PlayerHeros.SkillPoint == 10, "the skill points were never bought");
+            Assert.Equal(crystal - ProductData.GetProductBySubID("ProductSkillPoint_10").Price, PlayerHeros.Crystal);
+            Assert.Contains("\"skill_point\":10", game.Reply("/product_buy"));
+        });
+    }
+
+    /// <summary>An account with a Gunner of the level, made over the web API as another device would; the skills named
+    /// are then raised a level each, with the gold of the operators' gift mail.</summary>
+    static void Veteran(GameServer.Server server, string account, int level, params string[] raises)
     {
         using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
         JsonNode Post(string route, Dictionary<string, string> form) =>
-            JsonNode.Parse(http.PostAsync(web + route, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
+            JsonNode.Parse(http.PostAsync(server.WebURL + route, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result);
         Post("/create", new() { ["account"] = account, ["pwd"] = "pw" });
         var auth = Post("/auth", new() { ["account"] = account, ["pwd"] = "pw" })["data"];
-        Post("/user_char_add", new()
+        var who = new Dictionary<string, string> { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"] };
+        who["char_id"] = (string)Post("/user_char_add", new(who)
         {
-            ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"], ["level"] = level.ToString(), ["char_class"] = "Gunner", ["class"] = "Attack",
+            ["level"] = level.ToString(), ["char_class"] = "Gunner", ["class"] = "Attack",
             ["gender"] = "Man", ["face_type"] = "Face_01", ["hair_style"] = "Hair_01", ["hair_color"] = "Black",
-        });
+        })["data"]["char_id"];
+        if (raises.Length == 0) return;
+        server.Command($"mail {account} 7000");
+        Post("/notification_reward_all", who);
+        foreach (string skill in raises) Assert.Equal(0, (int)Post("/skill_up", new(who) { ["monster_id"] = "", ["skill_id"] = skill })["rcode"]);
     }
 }

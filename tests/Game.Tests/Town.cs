@@ -196,6 +196,14 @@ public class Town
             post.SendMessage("OnSubmitText");
             post.OnWriteSend();
             game.Wait(() => game.Reply("/notification_write") == "{\"rcode\":0,\"data\":{}}", "the letter was refused");
+            // Dave's row in her friends shows his hero in place of the list.
+            post.OnClickClose();
+            var pop = Friends(game);
+            Friend_Slot slot = null;
+            game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault(f => f._actor != null)) != null, "dave is not in the list");
+            slot.OnClickGo();
+            Assert.Equal(dave, Object.FindObjectOfType<PopCharInfo>()._charInfo._actor.Status.CHARID);
+            Assert.False(pop.gameObject.activeSelf);
         });
         AppContext.SetData("account", "dave");
         device.Run(game =>
@@ -283,6 +291,7 @@ public class Town
             game.Wait(() => (menu = Object.FindObjectOfType<CharMenu>()) != null, "carol's menu never opened");
             menu.OnClick_CharInfo();
             Assert.StartsWith(" Lv.1 ", Object.FindObjectOfType<PopCharInfo>()._charInfo._labelClassLevel.text);
+            Object.FindObjectOfType<PopCharInfo>().OnClickClose();
             menu.OnClick_AddFriend();
             game.Wait(() => game.Reply("/friend_request") == "{\"rcode\":0,\"data\":{}}", "the friend request was refused");
 
@@ -293,15 +302,22 @@ public class Town
             carol.Send("chat.moveToHandler.moveByJoystick", new JsonObject { ["location"] = new JsonObject { ["pos1"] = new JsonArray(me.x + 1, me.z + 1, 0) } });
             game.Wait(() => LobbyManager.FindOtherPlayer(carol.CharId).Position is var at && Mathf.Abs(at.x - me.x - 1) < 0.01f && Mathf.Abs(at.z - me.z - 1) < 0.01f, "carol's joystick move never came");
 
-            // Her name in the chat opens the user menu, whose whisper button starts a whisper to her.
+            // Her name in the chat opens the user menu: its friend button asks her (again, so the server refuses), its
+            // whisper button starts a whisper to her, its info button shows her hero.
             carol.Send("chat.chatHandler.chatTo", new JsonObject { ["message"] = "over here", ["type"] = "1" });
             ChatMessage line = null;
             game.Wait(() => (line = Object.FindObjectsOfType<ChatMessage>().FirstOrDefault(m => m.userChat.GetComponentInChildren<UILabel>(true).text == "carol : over here")) != null, "carol's line never showed");
             line.OnClickName();
             var select = Object.FindObjectOfType<PopUserSelect>();
             Assert.Equal("carol", select.name.text);
+            select.On_BtnAddFriend();
+            game.Wait(() => game.Reply("/friend_request").Contains("\"rcode\":504"), "the second request never reached the server");
             select.On_BtnWhisper();
             Assert.Equal("/w carol ", ChatObject._instance.mInput.value);
+            line.OnClickName();
+            game.Until(() => false, 2);
+            Object.FindObjectOfType<PopUserSelect>().On_BtnUserInfo();
+            game.Wait(() => Object.FindObjectOfType<PopCharInfo>()?._charInfo._actor == hero && Object.FindObjectOfType<PopUserSelect>() == null, "her hero's info never showed");
 
             carol.Dispose();
             game.Wait(() => LobbyManager.FindOtherPlayer(carol.CharId) == null, "carol never went");
