@@ -53,6 +53,8 @@ public sealed partial class Server
         }
         return s;
     }
+    /// <summary>VIP exp as bought crystals count it. The store stand-in sells none, so only a test's own call gives it.</summary>
+    public void AddVipExp(string account, int exp) { lock (gate) AddCount(ShopState(accounts[account].Chars.First()), "vip_exp", exp); }
     static int AddCount(JsonObject s, string key, int n) => (int)(s[key] = ((int?)s[key] ?? 0) + n);
 
     JsonObject ProductRow(string id) => Table("ProductInfoList").FirstOrDefault(p => (string)p["Id"] == id) as JsonObject;

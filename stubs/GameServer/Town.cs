@@ -1,5 +1,5 @@
 // Stand-in for the game server: the lobby town's routes (friends, mail and notices) and the operator's console
-// lines (notice, channel, mail, vip), answered from the request and the in-memory state.
+// lines (notice, channel, mail), answered from the request and the in-memory state.
 using System.Text.Json.Nodes;
 
 namespace GameServer;
@@ -166,23 +166,16 @@ public sealed partial class Server
                 foreach (var p in there) p.Push("onChannelMsg", new JsonObject { ["data"] = new JsonObject { ["msg"] = m[2], ["char_id"] = "" } });
                 return $"channel message sent; players in channel {m[1]}: {there.Count}";
             }
-            // Characters get their nick name in the tutorial, which new ones skip here: the login name finds them too.
-            var c = m.Length < 3 ? null : accounts.Values.SelectMany(a => a.Chars).FirstOrDefault(x => (string)x["info"]["nick_name"] == m[1])
-                ?? (accounts.TryGetValue(m[1], out var byId) ? byId.Chars.FirstOrDefault() : null);
             if (m.Length == 3 && m[0] == "mail" && int.TryParse(m[2], out int gold) && gold > 0)
             {
+                // Characters get their nick name in the tutorial, which new ones skip here: the login name finds them too.
+                var c = accounts.Values.SelectMany(a => a.Chars).FirstOrDefault(x => (string)x["info"]["nick_name"] == m[1])
+                    ?? (accounts.TryGetValue(m[1], out var byId) ? byId.Chars.FirstOrDefault() : null);
                 if (c == null) return "no player named " + m[1];
                 Send(Owner((string)c["info"]["char_id"]), "Gift", null, "A gift from the operators", new JsonObject { ["reward_type"] = "Gold", ["reward_id"] = "Gold", ["count"] = gold });
                 return $"mail with {gold} gold sent to {m[1]}";
             }
-            // The operators' grant of VIP exp, as crystals bought would count (the store stand-in sells none); the game learns it at its next VIP check.
-            if (m.Length == 3 && m[0] == "vip" && int.TryParse(m[2], out int exp) && exp > 0)
-            {
-                if (c == null) return "no player named " + m[1];
-                AddCount(ShopState(c), "vip_exp", exp);
-                return $"{m[1]} has {VipState(c)["exp_crystal"]} VIP exp: VIP level {VipState(c)["vip_lv"]}";
-            }
-            return "commands: notice <text> | channel <n> <text> | mail <nick> <gold> | vip <nick> <exp>";
+            return "commands: notice <text> | channel <n> <text> | mail <nick> <gold>";
         }
     }
 }

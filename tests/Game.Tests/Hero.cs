@@ -295,7 +295,7 @@ public class Hero
         string[] raises = Enumerable.Repeat("Gunner_Skill_01", 5).Concat(Enumerable.Repeat("Gunner_Passive_01", 5)).ToArray();
         Veteran(device.Server, "lee", 6, raises);
         Veteran(device.Server, "max", 6, raises);
-        device.Server.Command("vip max 100");
+        device.Server.AddVipExp("max", 100);
         AppContext.SetData("account", "lee");
         device.Run(game =>
         {
