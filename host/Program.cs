@@ -26,7 +26,9 @@ public static class Program
         EngineLoop.RegisterScene("Loading", Cameras, typeof(LoadingScene));
         EngineLoop.RegisterScene("Create", Cameras, typeof(NewCreateScene));
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
-            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei");
+            // The NPCs stand where the hero starts, the shop's (CraftWorker) a walk away, on the ground.
+            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei", "CraftWorker").transform.Find("CraftWorker").localPosition = new Vector3(0f, 0f, 8f);
+            Ground(null);
             Root("ChatObject", "allChatView/ChatList", "guildChatView/ChatList").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene));
         EngineLoop.RegisterScene("Worldmap", () => { Cameras(); StageSlots(); Root("Unitparty"); }, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", () => { Cameras(); Root("Unitparty"); }, typeof(ArenaScene));
@@ -100,8 +102,14 @@ public static class Program
             for (int i = 1; i <= 4; i++) field.Find("Monster_Dummy/Mob_" + i).localPosition = new Vector3(0f, 0f, 20f * i);
             field.Find("Boss_Dummy").localPosition = new Vector3(0f, 0f, 100f);
         }
+        Ground(root);
+    }
+
+    /// <summary>A flat ground (the C_Ground layer the heroes stand on) under the parent.</summary>
+    static void Ground(Transform parent)
+    {
         var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("C_Ground") }.AddComponent<BoxCollider>();
-        ground.transform.parent = root;
+        ground.transform.parent = parent;
         ground.center = new Vector3(0f, -0.5f, 0f);
         ground.size = new Vector3(1000f, 1f, 1000f);
     }
@@ -234,10 +242,12 @@ public static class Program
         return true;
     }
 
-    /// <summary>What the object's input or label shows, quoted, or nothing (GetComponents makes no placeholder's component).</summary>
+    /// <summary>What the object's input or label shows, quoted, or its bar's value (a slider, a scroll bar), or nothing
+    /// (GetComponents makes no placeholder's component).</summary>
     static string Text(GameObject g) =>
         g.GetComponents<UIInput>().FirstOrDefault() is UIInput input ? $"  \"{input.value}\""
-        : g.GetComponents<UILabel>().FirstOrDefault() is UILabel label ? $"  \"{label.text}\"" : "";
+        : g.GetComponents<UILabel>().FirstOrDefault() is UILabel label ? $"  \"{label.text}\""
+        : g.GetComponents<UIProgressBar>().FirstOrDefault() is UIProgressBar bar ? $"  {bar.value}" : "";
 
     static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 }

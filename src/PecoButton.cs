@@ -17,6 +17,7 @@ public class PecoButton : MonoBehaviour {
 
         pecoNotifyUI.On_OpenedEvent += OnOpendPecoUI;
         pecoNotifyUI.On_HidedEvent += OnHidedPecoUI;
+        GetComponent<PecoInputCheckTimer>().eventTimeOver = OnTimerEnd;
 
         // A notification queued before this button existed is picked up here, since only later
         // ones raise the event.

@@ -199,6 +199,8 @@ namespace UnityEngine
                 Transform under = host;
                 for (; name.StartsWith("../"); name = name.Substring(3)) under = under.parent ? under.parent : under;
                 for (int cut; (cut = name.IndexOf('/')) >= 0; name = name.Substring(cut + 1)) under = under.Find(name.Substring(0, cut));
+                // The script's own object placed beside it by an earlier slot of the prefab (one panel two scripts hold).
+                if (under != host && under.children.FirstOrDefault(c => c.name == name)?.gameObject.components.FirstOrDefault(t.IsInstanceOfType) is Component had) return had;
                 GameObject child = Build(name, t == typeof(GameObject) || t == typeof(Transform) ? Carried(name) ?? t : t, under, depth + 1, out Component made);
                 return t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : made;
             }
