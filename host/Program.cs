@@ -5,10 +5,11 @@
 //   tap <object> [method [arg]]  sends the method (default OnClick) to the object, as a button wired to it would
 //                           (<object> may be name#n, the n-th object of that name, e.g. a list's rows); a
 //                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
-//                           pressed first; one that takes nothing, the toggle pressed), any other the text
+//                           pressed first; one that takes nothing, the toggle pressed; "/a/b", the object at that path
+//                           from the scene's root), any other the text
 //   type <object> <text>    types the text into the object's UIInput ("type keyboard <text>": on the device keyboard the game opened)
 //   wait <text>             waits (up to 20 s) until the game logs a line holding the text (since the last other command)
-//   list                    lists the active objects, each label's or input's text beside it
+//   list                    lists the active objects, each label's or input's text (a bar's value) beside it
 //   pause / resume          the application goes to the background / comes back (OnApplicationPause)
 //   quit                    quits the game
 // Usage: dotnet run --project host [-- --frames N] [--scene <first scene>]
@@ -213,8 +214,10 @@ public static class Program
                 if (m.Length > 1 && target.GetComponents<MonoBehaviour>().Select(c => c.GetType().GetMethod(m[0])).FirstOrDefault(x => x != null)
                     ?.GetParameters() is { } p && (p.Length == 0 || p[0].ParameterType == typeof(GameObject)))
                 {
-                    GameObject button = target.transform.Find(m[1])?.gameObject;
-                    button?.GetComponent<UIToggle>()?.SendMessage("OnClick");
+                    // "/a/b" is an object anywhere, by its path from the scene's root (another player's hero), not a toggle.
+                    bool rooted = m[1].StartsWith('/');
+                    GameObject button = rooted ? GameObject.Find(m[1]) : target.transform.Find(m[1])?.gameObject;
+                    if (!rooted) button?.GetComponent<UIToggle>()?.SendMessage("OnClick");
                     arg = button;
                 }
                 target.SendMessage(m[0], arg);

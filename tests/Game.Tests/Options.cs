@@ -130,6 +130,10 @@ public class Options
             game.Tap("PopIDAndPW", "OnBtnLogin");
             game.Enter("Lobby");
             Assert.Equal(charId, PlayerHeros.Player.Status.CHARID);
+            // The achievements answer an account that is not a Google one with the text table's line.
+            game.Tap("LobbyMain", "OnClick_Option");
+            game.Tap("LobbyOptionMain", "OnBtnAchievement");
+            Assert.Equal("구글 계정으로 로그인해야 업적을 볼 수 있습니다.", game.Popup._msg.text);
         });
     }
 

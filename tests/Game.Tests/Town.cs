@@ -1,5 +1,6 @@
-// The lobby town (issue 10): channels, chat, whispers and notices, friends, mail and notices, NPCs. The other
-// player is a second account of the same server: made by an earlier start, then in the lobby socket by hand.
+// The lobby town (issue 10): channels, chat, whispers and notices, friends, mail and notices, NPCs; Peco and the VIP
+// popup's walk (issue 33). The other player is a second account of the same server: made by an earlier start, then
+// in the lobby socket by hand.
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
@@ -283,6 +284,9 @@ public class Town
             game.Wait(() => (menu = Object.FindObjectOfType<CharMenu>()) != null, "carol's menu never opened");
             menu.OnClick_CharInfo();
             Assert.StartsWith(" Lv.1 ", Object.FindObjectOfType<PopCharInfo>()._charInfo._labelClassLevel.text);
+            menu.OnClick_VS();
+            Assert.Equal("나중에 이용해 주세요.", game.Popup._msg.text);
+            game.Popup.OnOK();
             menu.OnClick_AddFriend();
             game.Wait(() => game.Reply("/friend_request") == "{\"rcode\":0,\"data\":{}}", "the friend request was refused");
 
@@ -305,6 +309,43 @@ public class Town
 
             carol.Dispose();
             game.Wait(() => LobbyManager.FindOtherPlayer(carol.CharId) == null, "carol never went");
+        });
+    }
+
+    /// <summary>The NPC's talk button shows: the hero stands by it.</summary>
+    static bool By(string npc) => LobbyScene.GetNpc(npc).TalkButton.activeSelf;
+
+    [Fact]
+    public void VipPopupWalksToTheShopsNpcAndPecoTellsTheNewsLeadsBackAndAdvisesWhenLeftAlone()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("gil", "pw");
+            game.Wait(() => game.Logged("CurrQuestData") && !AutoFade.isFading, "the lobby never settled");
+            // The VIP popup's cards step a level to the right; its charge walks the hero to the shop's NPC.
+            game.Tap("LobbyMain", "OnClick_VIP");
+            var vip = Object.FindObjectOfType<PopVIP>();
+            game.Until(() => false, 10);
+            vip.OnClickVipRightBtn();
+            game.Wait(() => vip._scrollView.horizontalScrollBar.value == 0.5f, "the cards never stepped");
+            vip.OnClickCharge();
+            game.Wait(() => By("CraftWorker") && !By("Roadwin"), "the hero never reached the shop's NPC");
+
+            // Peco's news: the new character's two quests, its empty farm and the farm's expansion, one after another.
+            game.Tap("pecoButton", "OnClick_Show");
+            var news = Object.FindObjectOfType<PecoNewsPanel>();
+            Assert.Equal("[Roadwin]의 전언이야.  (1/4)", news.pecoMsgLabel.text);
+            news.OnBtnNextNews();
+            Assert.Equal("Come and prove yourself in the arena.", news.npcMsgLabel.text);
+            news.OnBtnMove();
+            game.Wait(() => By("Hougenwuei") && !By("CraftWorker"), "the news never led back to Hougenwuei");
+
+            // Left alone for half a minute (sped up here), Peco opens its advice by itself.
+            Time.timeScale = 10f;
+            var advice = LobbyMain.instance.pecoNotifyUI.GetComponentInChildren<PecoAdvicePanel>(true);
+            game.Wait(() => advice.gameObject.activeInHierarchy, "the advice never opened by itself");
+            Assert.Contains(advice.textLable.text, PecoMessageData.GetInfosOfType("Advice").Select(a => a.Message));
         });
     }
 }
