@@ -5,10 +5,11 @@
 //   tap <object> [method [arg]]  sends the method (default OnClick) to the object, as a button wired to it would
 //                           (<object> may be name#n, the n-th object of that name, e.g. a list's rows); a
 //                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
-//                           pressed first; one that takes nothing, the toggle pressed), any other the text
+//                           pressed first; one that takes nothing, the toggle pressed; "/a/b", the object at that path
+//                           from the scene's root), any other the text
 //   type <object> <text>    types the text into the object's UIInput ("type keyboard <text>": on the device keyboard the game opened)
 //   wait <text>             waits (up to 20 s) until the game logs a line holding the text (since the last other command)
-//   list                    lists the active objects, each label's or input's text beside it
+//   list                    lists the active objects, each label's or input's text (a bar's value) beside it
 //   pause / resume          the application goes to the background / comes back (OnApplicationPause)
 //   quit                    quits the game
 // Usage: dotnet run --project host [-- --frames N] [--scene <first scene>]
@@ -28,7 +29,9 @@ public static class Program
         EngineLoop.RegisterScene("Create", () => { Cameras(); Camera.main.gameObject.AddComponent<Animation>().AddClip(new AnimationClip { length = 1f }, "camera_step"); },
             typeof(NewCreateScene));
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
-            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei");
+            // The NPCs stand where the hero starts, the shop's (CraftWorker) a walk away, on the ground.
+            Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei", "CraftWorker").transform.Find("CraftWorker").localPosition = new Vector3(0f, 0f, 8f);
+            Ground(null);
             Root("ChatObject", "allChatView/ChatList", "guildChatView/ChatList").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene));
         EngineLoop.RegisterScene("Worldmap", () => { Cameras(); StageSlots(); Root("Unitparty"); }, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", () => { Cameras(); Root("Unitparty"); }, typeof(ArenaScene));
@@ -102,8 +105,14 @@ public static class Program
             for (int i = 1; i <= 4; i++) field.Find("Monster_Dummy/Mob_" + i).localPosition = new Vector3(0f, 0f, 20f * i);
             field.Find("Boss_Dummy").localPosition = new Vector3(0f, 0f, 100f);
         }
+        Ground(root);
+    }
+
+    /// <summary>A flat ground (the C_Ground layer the heroes stand on) under the parent.</summary>
+    static void Ground(Transform parent)
+    {
         var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("C_Ground") }.AddComponent<BoxCollider>();
-        ground.transform.parent = root;
+        ground.transform.parent = parent;
         ground.center = new Vector3(0f, -0.5f, 0f);
         ground.size = new Vector3(1000f, 1f, 1000f);
     }
@@ -207,8 +216,10 @@ public static class Program
                 if (m.Length > 1 && target.GetComponents<MonoBehaviour>().Select(c => c.GetType().GetMethod(m[0])).FirstOrDefault(x => x != null)
                     ?.GetParameters() is { } p && (p.Length == 0 || p[0].ParameterType == typeof(GameObject)))
                 {
-                    GameObject button = target.transform.Find(m[1])?.gameObject;
-                    button?.GetComponent<UIToggle>()?.SendMessage("OnClick");
+                    // "/a/b" is an object anywhere, by its path from the scene's root (another player's hero), not a toggle.
+                    bool rooted = m[1].StartsWith('/');
+                    GameObject button = rooted ? GameObject.Find(m[1]) : target.transform.Find(m[1])?.gameObject;
+                    if (!rooted) button?.GetComponent<UIToggle>()?.SendMessage("OnClick");
                     arg = button;
                 }
                 target.SendMessage(m[0], arg);
@@ -236,10 +247,12 @@ public static class Program
         return true;
     }
 
-    /// <summary>What the object's input or label shows, quoted, or nothing (GetComponents makes no placeholder's component).</summary>
+    /// <summary>What the object's input or label shows, quoted, or its bar's value (a slider, a scroll bar), or nothing
+    /// (GetComponents makes no placeholder's component).</summary>
     static string Text(GameObject g) =>
         g.GetComponents<UIInput>().FirstOrDefault() is UIInput input ? $"  \"{input.value}\""
-        : g.GetComponents<UILabel>().FirstOrDefault() is UILabel label ? $"  \"{label.text}\"" : "";
+        : g.GetComponents<UILabel>().FirstOrDefault() is UILabel label ? $"  \"{label.text}\""
+        : g.GetComponents<UIProgressBar>().FirstOrDefault() is UIProgressBar bar ? $"  {bar.value}" : "";
 
     static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 }
