@@ -1,6 +1,7 @@
 // Part of the Unity engine stand-in: legacy Animation with its clips and states, and Animator. Plain: nothing
 // is sampled; a playing state's time runs with Time.time at its speed, and a clip that plays once stops
-// (and rewinds) when its time passes the clip's length, having sent its events whose time it passed to its object.
+// (and rewinds) when its time passes the clip's length, having sent its events whose time it passed to its object
+// (each frame, after Update). The default clip plays automatically whenever the object is shown.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,11 +26,22 @@ namespace UnityEngine
         public WrapMode wrapMode;
         public AnimationEvent[] events = new AnimationEvent[0];
         public void AddEvent(AnimationEvent e) { events = events.Append(e).OrderBy(x => x.time).ToArray(); }
+
+        // A missing asset's clip as its stand-in data gives it: "name length [time function parameter]...".
+        internal static AnimationClip Parse(string line)
+        {
+            string[] w = line.Split(' ');
+            var clip = new AnimationClip { name = w[0], length = float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) };
+            for (int i = 2; i + 2 < w.Length; i += 3)
+                clip.AddEvent(new AnimationEvent { time = float.Parse(w[i], System.Globalization.CultureInfo.InvariantCulture), functionName = w[i + 1], stringParameter = w[i + 2] });
+            return clip;
+        }
     }
 
     [Serializable]
     public class AnimationState
     {
+        static readonly HashSet<AnimationState> running = new HashSet<AnimationState>();
         float t0, clock0;
         int fired;                                  // the clip's events sent since it started
         bool run;
@@ -46,8 +58,11 @@ namespace UnityEngine
         float Now => run ? t0 + speed * (Time.time - clock0) : t0;
         public float time { get { Settle(); return Now; } set { t0 = value; clock0 = Time.time; } }
         internal bool playing { get { Settle(); return run; } }
-        internal void Start() { if (!run) { clock0 = Time.time; run = enabled = true; fired = 0; } }
-        internal void Stop() { run = enabled = false; t0 = 0f; }
+        internal void Start() { if (!run) { clock0 = Time.time; run = enabled = true; fired = 0; running.Add(this); } }
+        internal void Stop() { run = enabled = false; t0 = 0f; running.Remove(this); }
+        // Each frame the playing clips go on, whether or not a script asks about them.
+        internal static void Tick() { foreach (AnimationState s in running.ToArray()) if (s.owner) s.Settle(); else running.Remove(s); }
+        internal static void Reset() => running.Clear();
         // A clip that plays once ends at its end (or at its start when played backwards).
         void Settle()
         {
@@ -68,6 +83,16 @@ namespace UnityEngine
         readonly Queue<string> queued = new Queue<string>();
         public AnimationClip clip { get; set; }
         public AnimationCullingType cullingType;
+        public bool playAutomatically = true;
+        [NonSerialized] bool shown;
+
+        // The default clip plays from its start each time the object is shown.
+        internal void Sync()
+        {
+            bool now = enabled && gameObject.activeInHierarchy;
+            if (now && !shown && playAutomatically && clip != null) { this[clip.name]?.Stop(); Play(clip.name); }
+            shown = now;
+        }
 
         // On a placeholder (an object standing for a missing asset) a state asked for by name is
         // there: it is made on first asking, with a blank clip.

@@ -85,6 +85,7 @@ namespace UnityEngine
                     else Send(i.owner, i.method);
                 }
             Resume(Phase.Update);
+            AnimationState.Tick();
             Each("LateUpdate");
             Resume(Phase.EndOfFrame);
             foreach (var d in destroyQueue.Where(d => Time.time >= d.at).ToArray()) { destroyQueue.Remove(d); DestroyNow(d.obj); }
@@ -123,7 +124,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject g in objects.Where(g => g.transform.parentT == null).ToArray()) DestroyNow(g);
-            objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroyQueue.Clear(); scenes.Clear(); Resources.cache.Clear();
+            objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroyQueue.Clear(); scenes.Clear(); Resources.cache.Clear(); AnimationState.Reset();
             QuitRequested = false;
             TouchScreenKeyboard.last = null;
             Frame = tick = 0;
@@ -160,7 +161,10 @@ namespace UnityEngine
         {
             if (!root.InScene) return;
             foreach (Transform t in root.transform.Tree().ToArray())
+            {
                 foreach (MonoBehaviour mb in t.gameObject.components.OfType<MonoBehaviour>().ToArray()) Sync(mb);
+                foreach (Animation a in t.gameObject.components.OfType<Animation>().ToArray()) a.Sync();
+            }
         }
         internal static void Sync(MonoBehaviour mb)
         {

@@ -92,9 +92,11 @@ namespace UnityEngine
     // a placeholder it has: GetComponent makes a missing engine or add-on component, Transform.Find a missing child; a
     // game script is there only where the asset carries it.
     // A "wire Script child[:Component...] Widget.event method [item...]" line of PrefabSlots.txt is an event of a
-    // widget that the asset wires to a method of its script (or of a script derived from it): the child at that path
-    // gets the components named, then the widget, whose event list (onClick, onChange, onFinished) gets the call,
-    // and a popup list the items; a tween so wired is left disabled until the script plays it.
+    // widget that the asset wires to a method of its script (or of a script derived from it; Script may be the prefab's
+    // name instead, for that prefab only): the child at that path ("." the script's own object) gets the components
+    // named, then the widget, whose event list (onClick, onChange, onFinished) gets the call, and a popup list the
+    // items; a tween so wired is left disabled until the script plays it, or with the item "enabled" plays as its
+    // object is shown, as a tween enabled in the asset does.
     internal static class Placeholders
     {
         const int MaxDepth = 5;
@@ -120,9 +122,7 @@ namespace UnityEngine
         internal static GameObject Prefab(string name)
         {
             // A prefab named otherwise than its script: a "prefab script" line of PrefabSlots.txt names the script.
-            GameObject go = Build(name, Carried(name), null, 0, out _);
-            go.assetRoot = true;
-            return go;
+            return Build(name, Carried(name), null, 0, out _, true);
         }
         // The script an object of that name carries: the script of that name, or the one its "prefab script" line names.
         static Type Carried(string name) => Script(name) ?? Script(SlotNames(name)?[0]);
@@ -137,11 +137,18 @@ namespace UnityEngine
 
         // A text file of the prefab's path describes the missing prefab: each line a child path it holds ("." the prefab
         // itself), with an engine component or a game script ("A_Dummy/B_Camera:Camera") and a local position ("1 -4 0 2")
-        // where it has them.
+        // where it has them; a line "~clip length [time function parameter]..." is the prefab's default animation clip,
+        // with its events.
         internal static void Describe(GameObject go, string file)
         {
             foreach (string[] w in File.ReadAllLines(file).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(w => w.Length > 0))
             {
+                if (w[0].StartsWith("~"))
+                {
+                    AnimationClip clip = AnimationClip.Parse(string.Join(" ", w).Substring(1));
+                    go.GetComponent<Animation>().AddClip(go.GetComponent<Animation>().clip = clip, clip.name);
+                    continue;
+                }
                 string[] part = w[0].Split(':');
                 Transform child = part[0] == "." ? go.transform : go.transform.Find(part[0]);
                 if (part.Length > 1 && child.GetComponent(part[1]) == null)
@@ -180,9 +187,10 @@ namespace UnityEngine
         static bool Makeable(Type t) => t != null && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform)
             && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour);
 
-        static GameObject Build(string name, Type type, Transform parent, int depth, out Component made)
+        // A prefab (asset) is outside the scene from the start: what it is filled with doesn't run.
+        static GameObject Build(string name, Type type, Transform parent, int depth, out Component made, bool asset = false)
         {
-            var go = new GameObject(name) { placeholder = depth };
+            var go = new GameObject(name) { placeholder = depth, assetRoot = asset };
             if (parent) go.transform.SetParentRaw(parent);
             made = Makeable(type) ? go.AddRaw(type) : null;
             if (made) Fill(made, go.transform, depth);
@@ -242,15 +250,15 @@ namespace UnityEngine
                 if (w.Length < 5 || w[0] != "wire") continue;
                 Type t = script.GetType();
                 while (t != null && t.Name != w[1]) t = t.BaseType;
-                if (t == null) continue;
+                if (t == null && (host.name != w[1] || Carried(w[1]) != script.GetType())) continue;
                 string[] path = w[2].Split(':'), ev = w[3].Split('.');
-                GameObject widget = host.Find(path[0]).gameObject;
+                GameObject widget = path[0] == "." ? host.gameObject : host.Find(path[0]).gameObject;
                 foreach (string c in path.Skip(1)) widget.GetComponent(c);
                 Component comp = widget.GetComponent(ev[0]);
                 var calls = (System.Collections.IList)comp.GetType().GetField(ev[1]).GetValue(comp);
                 calls.Add(Activator.CreateInstance(calls.GetType().GetGenericArguments()[0], script, w[4]));
-                if (w.Length > 5) comp.GetType().GetField("items").SetValue(comp, w.Skip(5).ToList());
-                if (ev[1] == "onFinished") ((Behaviour)comp).enabled = false;
+                if (ev[1] == "onFinished") ((Behaviour)comp).enabled = w.Length > 5 && w[5] == "enabled";
+                else if (w.Length > 5) comp.GetType().GetField("items").SetValue(comp, w.Skip(5).ToList());
             }
         }
 

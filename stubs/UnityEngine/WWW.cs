@@ -99,11 +99,8 @@ namespace UnityEngine
                     // "~clip length [time function parameter]...": a clip of the asset's Animation, with its events.
                     if (path.StartsWith("~"))
                     {
-                        string[] w = path.Substring(1).Split(' ');
-                        var clip = new AnimationClip { name = w[0], length = float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) };
-                        for (int i = 2; i + 2 < w.Length; i += 3)
-                            clip.AddEvent(new AnimationEvent { time = float.Parse(w[i], System.Globalization.CultureInfo.InvariantCulture), functionName = w[i + 1], stringParameter = w[i + 2] });
-                        go.GetComponent<Animation>().AddClip(clip, w[0]);
+                        AnimationClip clip = AnimationClip.Parse(path.Substring(1));
+                        go.GetComponent<Animation>().AddClip(clip, clip.name);
                         continue;
                     }
                     string[] part = path.Split(':');
