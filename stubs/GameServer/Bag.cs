@@ -96,7 +96,7 @@ public sealed partial class Server
     }
 
     /// <summary>Two owned monsters of one grade composed: both are taken and the price paid; by the grade's rate a
-    /// monster of the next grade (a random one of the table) is made, else the failure is kept for a recompose.</summary>
+    /// monster of the next grade (a random one of the table) is made; the compose is kept for one recompose.</summary>
     JsonNode Compose(Request r, JsonObject c)
     {
         var ids = Data(r["monster_id"]).Select(i => (string)i).ToList();
@@ -111,24 +111,27 @@ public sealed partial class Server
         if (!Pay(c, reply, crystal ? "crystal" : "gold", (int)row["Price"][crystal ? 1 : 0]["Value"]))
             return crystal ? Error(441, "not enough crystal") : Error(442, "not enough gold");
         foreach (var m in ms) Dismiss(c, m);
-        c["failed_compose"] = grade;
         if (Random.Shared.Next(100) < (int)row["Rate"]) reply["monster"] = Composed(c, grade);
+        c["last_compose"] = new JsonObject { ["grade"] = grade, ["monster"] = (string)reply["monster"]?["item_id"] };
         return Ok(reply);
     }
 
+    /// <summary>The last compose once more, sure to succeed, for crystals: the monster it made, if any, gives way to the
+    /// new one (the game drops it from its list at the retry).</summary>
     JsonNode Recompose(JsonObject c)
     {
-        var row = Table("ComposeMonsterInfoList").FirstOrDefault(t => (int)t["Grade"] == ((int?)c["failed_compose"] ?? 0));
-        if (row == null) return Error(454, "no failed compose to retry");
+        var row = Table("ComposeMonsterInfoList").FirstOrDefault(t => (int)t["Grade"] == ((int?)c["last_compose"]?["grade"] ?? 0));
+        if (row == null) return Error(454, "no compose to retry");
         var reply = new JsonObject();
         if (!Pay(c, reply, "crystal", (int)row["Price"][1]["Value"])) return Error(441, "not enough crystal");
+        if (Find(c, "monster", (string)c["last_compose"]["monster"]) is JsonObject made) Dismiss(c, made);
+        c.Remove("last_compose");
         reply["monster"] = Composed(c, (int)row["Grade"]);
         return Ok(reply);
     }
 
     JsonNode Composed(JsonObject c, int grade)
     {
-        c.Remove("failed_compose");
         var rows = Table("MonsterAllyInfoList").Where(t => ((int?)t["Grade"] ?? 1) == grade).ToList();
         if (rows.Count == 0) rows = Table("MonsterAllyInfoList").ToList();
         var m = Monster(rows[Random.Shared.Next(rows.Count)], (string)c["info"]["char_id"]);
