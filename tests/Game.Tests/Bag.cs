@@ -263,12 +263,20 @@ public class Bag
             string[] used = slimes.Select(s => s._allyActor.UID).ToArray();
             comp.OnClick_GoldComp();
             game.Wait(() => Object.FindObjectOfType<popCompMsgBox>() != null, "the compose was never asked");
-            Object.FindObjectOfType<popCompMsgBox>()._okFunc();
+            Object.FindObjectOfType<popCompMsgBox>().OnOK();
             game.Wait(() => game.Reply("/ally_compose") != null && PlayerAllyMonList.GetMon(used[0]) == null, "the monsters were never composed", 900);
             Assert.Null(PlayerAllyMonList.GetMon(used[1]));
             Assert.Contains("\"gold\":0", game.Reply("/ally_compose"));
             Assert.Contains("\"grade\":2", game.Reply("/ally_compose"));
             Assert.Equal(0, PlayerHeros.Gold);
+
+            // The success's effect ends with its buttons; its retry composes once more for crystals.
+            game.Wait(() => GameObject.Find("CompPrefab/btn_back") != null, "the compose's buttons never came", 900);
+            game.Tap("CompPrefab", "OnClick_RetryComp");
+            Object.FindObjectOfType<popCompMsgBox>().OnOK();
+            game.Wait(() => game.Reply("/ally_recompose") != null, "the retry never went through", 900);
+            Assert.Contains("\"crystal\":4", game.Reply("/ally_recompose"));
+            Assert.Contains("\"grade\":2", game.Reply("/ally_recompose"));
         });
     }
 }

@@ -88,6 +88,11 @@ public class Dungeon
             Assert.NotNull(PlayerInventory.GetItemByID("Reinforce_Stone"));
             Assert.NotNull(PlayerInventory.GetItemByID("Sword_Newbie"));
             game.Wait(() => Object.FindObjectOfType<RewardPanel>()?.gameObject.activeSelf == true, "no reward screen", 900);
+            // The panel's tweens go on: the gold and stars, the exp, the drops (the sword), then the button row.
+            var reward = Object.FindObjectOfType<RewardPanel>();
+            game.Wait(() => reward.btnRoot.activeSelf, "the reward panel's buttons never came", 900);
+            Assert.Equal("50", reward.accGold.text);
+            Assert.Equal(1, reward.gridSlot.transform.childCount);
             game.Tap("panelReward", "OnEnd");
             game.Wait(() => Application.loadedLevelName == "Worldmap", "the run's end never led back to the world map", 900);
             Assert.Equal("opened", WorldmapScene.GetOpenType(1, 2, 1));
