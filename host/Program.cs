@@ -7,8 +7,9 @@
 //                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
 //                           pressed first; one that takes nothing, the toggle pressed), any other the text
 //   type <object> <text>    types the text into the object's UIInput ("type keyboard <text>": on the device keyboard the game opened)
+//   slide <object> <value>  drags the object's UISlider to the value (0 to 1)
 //   wait <text>             waits (up to 20 s) until the game logs a line holding the text (since the last other command)
-//   list                    lists the active objects, each label's or input's text beside it
+//   list                    lists the active objects, each label's or input's text (a bar's or slider's value) beside it
 //   pause / resume          the application goes to the background / comes back (OnApplicationPause)
 //   quit                    quits the game
 // Usage: dotnet run --project host [-- --frames N] [--scene <first scene>]
@@ -216,6 +217,10 @@ public static class Program
                 if (target == null || target.GetComponent<UIInput>() == null) return false;
                 target.GetComponent<UIInput>().value = w.Length > 2 ? w[2] : "";
                 return true;
+            case "slide":
+                if (target == null || target.GetComponent<UISlider>() == null || w.Length < 3) return false;
+                target.GetComponent<UISlider>().value = float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture);
+                return true;
             case "wait":
                 while (logged.TryDequeue(out string text)) if (text.Contains(line.Substring(5))) return true;
                 return false;
@@ -234,10 +239,11 @@ public static class Program
         return true;
     }
 
-    /// <summary>What the object's input or label shows, quoted, or nothing (GetComponents makes no placeholder's component).</summary>
+    /// <summary>What the object's input or label shows, quoted, or a bar's or slider's value, or nothing (GetComponents makes no placeholder's component).</summary>
     static string Text(GameObject g) =>
         g.GetComponents<UIInput>().FirstOrDefault() is UIInput input ? $"  \"{input.value}\""
-        : g.GetComponents<UILabel>().FirstOrDefault() is UILabel label ? $"  \"{label.text}\"" : "";
+        : g.GetComponents<UILabel>().FirstOrDefault() is UILabel label ? $"  \"{label.text}\""
+        : g.GetComponents<UIProgressBar>().FirstOrDefault() is UIProgressBar bar && bar is not UIScrollBar ? $"  {bar.value}" : "";
 
     static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 }
