@@ -212,7 +212,7 @@ public class Farm
     }
 
     [Fact]
-    public void OnAnotherPlayersFarmARipePlotIsStolenFromAndAGrowingOneHelpedAndTheOwnerSendsTheThiefAwayAndTrapsHim()
+    public void OnAnotherPlayersFarmARipePlotIsStolenFromAndAGrowingOneHelpedAndTheOwnerSendsTheThiefAwayAndTrapsHimAndTheMyFarmButtonGoesBack()
     {
         using var device = new Device();
         AppContext.SetData("bob", device.Run(game =>
@@ -261,6 +261,8 @@ public class Farm
             game.Wait(() => game.Popup != null, "the trap's refusal was never shown");
             Assert.Contains("514", game.Reply("/farm_thief"));
             Assert.Equal(gold, PlayerHeros.Gold);
+            game.Tap("FarmScene", "OnBtnMyFarm");
+            game.Wait(() => game.Reply("/farm_start").Contains($"\"char_id\":\"{PlayerHeros.Player.Status.CHARID}\"") && Bubble(0) == null, "never back on her own farm");
         });
     }
 

@@ -125,6 +125,55 @@ public class Guild
         });
     }
 
+    static string Selected() => Object.FindObjectOfType<GuildInfo>()._lblGuildTitle.text;
+
+    [Fact]
+    public void ARequestFromTheConditionSearchIsRefusedTheMasterWritesTheNoticeAndTheRankingFindsOnesOwnGuild()
+    {
+        using var device = new Device();
+        device.Run(game => { NewPlayer(game, "alice"); Create(game, "Wolves"); });
+        device.Run(game =>
+        {
+            NewPlayer(game, "bob");
+            Open(game);
+            Press(game, "GuildPop", "OnClickGuildSearch", "checkGuildSearch");
+            game.Tap("checkLv2", "OnClick");
+            game.Tap("_guildSearch", "OnClickGuildSearchWithCondition");
+            game.Wait(() => Message(game) == LocalizeManager.Translate("검색된 길드가 없습니다."), "a level 2 guild was found");
+            game.Tap("checkLv2", "OnClick");
+            game.Tap("checkLv1", "OnClick");
+            game.Tap("_guildSearch", "OnClickGuildSearchWithCondition");
+            game.Wait(() => Selected().Contains("Wolves"), "no level 1 guild was found");
+            game.Tap("_guildInfo", "OnClickJoin");
+            Ok(game, "/guild_request");
+        });
+        device.Run(game =>
+        {
+            Login(game, "alice");
+            Open(game);
+            game.Tap("_guildInfo", "OnClickChangeNotice");
+            game.Type("_uiInput", "Wolves hunt at dawn");
+            game.Tap("popInputBox", "OnOK");
+            game.Wait(() => Object.FindObjectOfType<GuildInfo>()._lblNotice.text == "Wolves hunt at dawn", "the notice was never changed");
+            Slot(game, "길드원");
+            Press(game, "_guildMember", "OnClickIncruitList", "checkGuildIncruit");
+            game.Wait(() => Object.FindObjectsOfType<MemberSlot>().Any(m => m._requestUserInfo != null), "no request listed");
+            Object.FindObjectsOfType<MemberSlot>().First(m => m._requestUserInfo != null).onClickRefuse();
+            Ok(game, "/guild_request_ok");
+            Assert.DoesNotContain(Object.FindObjectsOfType<MemberSlot>(), m => m._requestUserInfo != null);
+        });
+        device.Run(game =>
+        {
+            Login(game, "bob");
+            Assert.Null(GuildManager._myGuildInfo);
+            Create(game, "Bears");
+            Press(game, "GuildPop", "OnClickGuildList", "checkGuildList");
+            game.Wait(() => Selected().Contains("Wolves"), "the ranking never showed its first guild");
+            game.Tap("_guildRank", "OnClickMyGuildRank");
+            game.Wait(() => Selected().Contains("Bears"), "the ranking never found bob's guild");
+        });
+    }
+
     [Fact]
     public void CreationRefusesBelowTheGuildLevelAnEmptyOrTakenNameAndTooLittleGold()
     {

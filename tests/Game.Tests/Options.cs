@@ -38,7 +38,7 @@ public class Options
     }
 
     [Fact]
-    public void SoundAndPushChoicesAreKeptAcrossStarts()
+    public void SoundAndPushChoicesAndTheVolumesAreKeptAcrossStarts()
     {
         using var device = new Device();
         device.Run(game =>
@@ -49,6 +49,8 @@ public class Options
             game.Tap("_toggleBgm", "OnClick");
             game.Tap("GameOptionLobby", "OnClickBgmToggle");
             Assert.True(AudioLive.muteBgm);
+            GameObject.Find("_bgmSlider").GetComponent<UISlider>().value = 0.5f;
+            GameObject.Find("_sfxSlider").GetComponent<UISlider>().value = 0.25f;
             game.Tap("GameOptionLobby", "OnClickPush");
             game.Tap("pushStaminaMax", "OnClick");
             game.Tap("PopPushOption", "OnClickClose");
@@ -58,6 +60,7 @@ public class Options
         {
             game.Ready();
             Assert.True(AudioLive.muteBgm);
+            Assert.Equal((0.5f, 0.25f), (AudioLive.bgmVolume, AudioLive.fxVolume));
             Assert.False(ExtendPlayerPrefs.GetBool("pushStaminaMax", true));
             Assert.True(ExtendPlayerPrefs.GetBool("pushSkillPointMax", true));
         });
