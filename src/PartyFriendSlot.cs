@@ -28,12 +28,13 @@ public class PartyFriendSlot : MonoBehaviour
 
 	public void onClick()
 	{
-		// A dimmed slot ignores clicks; a slot on cooldown is always dimmed.
-		if(_userIcon.isDimmed())
+		// A dimmed slot ignores clicks, but for one on cooldown (always dimmed): its friend is offered for crystals.
+		bool isUsed = _actor.Status.LastStageSec > 0;
+		if(_userIcon.isDimmed() && !isUsed)
 			return;
 
 		FriendList friendList = UI_Utill.GetComponentFromRoot<FriendList>();
-		friendList.SetSelected(this, false);
+		friendList.SetSelected(this, isUsed);
 	}
 
 	public void setSelect(bool isSelect)

@@ -108,6 +108,7 @@ public sealed partial class Server
         if (grade == null) return Error(401, "no such stage");
         int energy = (int)grade["Energy"];
         if ((int)c["info"]["stamina"] < energy) return Error(404, "not enough stamina");
+        if (TakeHelper(c, r["target_id"]) is JsonNode resting) return resting;
         c["info"]["stamina"] = (int)c["info"]["stamina"] - energy;
         var monsters = grade["Monsters"].AsArray();
         var battles = new JsonArray();

@@ -65,9 +65,10 @@ public sealed partial class Server
         routes["/other_char_info"] = r => Authed(r, a => Ok(new JsonObject
         {
             ["type"] = r["type"],
-            // The ids come as {"data":[char_id, ...]}.
+            // The ids come as {"data":[char_id, ...]}; each with the rest left after helping the asker in a stage.
             ["info"] = new JsonArray(((JsonNode.Parse(r["other_char_id"] == "" ? "{}" : r["other_char_id"])["data"] as JsonArray) ?? new JsonArray())
-                .Select(id => FindChar((string)id) is JsonObject c ? Looks(c) : null).Where(c => c != null).ToArray()),
+                .Select(id => FindChar((string)id) is JsonObject c ? Looks(c) : null).Where(c => c != null)
+                .Select(c => { c["last_stage_time"] = Char(a, r["char_id"]) is JsonObject me ? RestLeft(me, (string)c["char_id"]) : 0; return c; }).ToArray()),
         }));
         AddTownRoutes();
         AddHeroRoutes();

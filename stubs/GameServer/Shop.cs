@@ -49,7 +49,7 @@ public sealed partial class Server
         if ((string)s["day"] != ShopDay)
         {
             s["day"] = ShopDay;
-            s["stamina_bought"] = 0; s["gold_bought"] = 0; s["store_resets"] = 0;
+            s["stamina_bought"] = 0; s["gold_bought"] = 0; s["store_resets"] = 0; s["arena_resets"] = 0;
         }
         return s;
     }
@@ -85,7 +85,7 @@ public sealed partial class Server
             ["stamina_buy_count"] = Of("StaminaBuyCount") - (int)s["stamina_bought"], ["max_stamina_buy_count"] = Of("StaminaBuyCount"),
             ["gold_buy_count"] = golds - (int)s["gold_bought"], ["max_gold_buy_count"] = golds,
             ["dungeon_reset_count"] = Of("DungeonResetCount"), ["max_dungeon_reset_count"] = Of("DungeonResetCount"),
-            ["arena_reset_count"] = Of("ArenaResetCount"), ["max_arena_reset_count"] = Of("ArenaResetCount"),
+            ["arena_reset_count"] = Of("ArenaResetCount") - (int)s["arena_resets"], ["max_arena_reset_count"] = Of("ArenaResetCount"),
             ["revive_count"] = Of("ReviveCount"), ["max_revive_count"] = Of("ReviveCount"),
             ["store_reset_count"] = Of("StoreResetCount") - (int)s["store_resets"], ["max_store_reset_count"] = Of("StoreResetCount"),
             ["guild_mine_gather_count"] = 0, ["max_guild_mine_gather_count"] = 0, ["worship_count"] = 0, ["max_worship_count"] = 0,
@@ -93,7 +93,7 @@ public sealed partial class Server
         };
     }
 
-    /// <summary>Stamina, gold, potions, skill points and buffs for crystals or gold, each within today's count.</summary>
+    /// <summary>Stamina, gold, potions, skill points, buffs and the arena's tries for crystals or gold, each within today's count.</summary>
     JsonNode ProductBuy(Request r, JsonObject c)
     {
         var price = PriceRow(r["product_id"], r["sub_id"]);
@@ -104,10 +104,14 @@ public sealed partial class Server
         string id = r["product_id"];
         if (id == "ProductStamina" && (int)vip["stamina_buy_count"] <= 0 || id == "ProductGold" && (int)vip["gold_buy_count"] <= 0)
             return Error(403, "구매회수 소진");
+        bool arenaReset = r["sub_id"].StartsWith("ProductResetArena_");
+        if (arenaReset && (int)vip["arena_reset_count"] <= 0) return Error(403, "오늘 초기화 모두 소진");
         var reply = new JsonObject();
         if (PayPrice(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
         if (id == "ProductStamina") AddCount(s, "stamina_bought", 1);
         if (id == "ProductGold") AddCount(s, "gold_bought", 1);
+        // The arena's tries of the day given back, within the VIP level's resets a day.
+        if (arenaReset) { AddCount(s, "arena_resets", 1); reply["arena_limit"] = (int)(Record(c)["limit"] = ArenaTickets); }
         foreach (var p in price["Product"] as JsonArray ?? new JsonArray())
         {
             string type = (string)p["ProductType"];

@@ -1,5 +1,5 @@
 // Stand-in for the game server: the lobby town's routes (friends, mail and notices) and the operator's console
-// lines (notice, channel, mail), answered from the request and the in-memory state.
+// lines (notice, channel, mail, vip), answered from the request and the in-memory state.
 using System.Text.Json.Nodes;
 
 namespace GameServer;
@@ -11,6 +11,7 @@ public sealed partial class Server
     readonly Dictionary<string, List<JsonObject>> mailBoxes = new();
     readonly JsonArray notices = new();
     int nextMail = 1;
+    const int FriendRest = 3600;   // a friend's hero rests an hour after helping in a stage
 
     List<JsonObject> MailBox(Account a) => mailBoxes.TryGetValue(a.Usn, out var m) ? m : mailBoxes[a.Usn] = new();
     Account Owner(string charId) => accounts.Values.FirstOrDefault(a => Char(a, charId) != null);
@@ -30,7 +31,7 @@ public sealed partial class Server
     /// <summary>Adds a mail's attachment to the character; the reply fields hold the new totals.</summary>
     static void Give(JsonObject c, JsonObject reward, JsonObject reply)
     {
-        string field = (string)reward["reward_id"] switch { "Gold" => "gold", "Crystal" => "crystal", "Friend" => "friend_point", "Potion" => "potion", "Stamina" => "stamina", _ => null };
+        string field = (string)reward["reward_id"] switch { "Gold" => "gold", "Crystal" => "crystal", "Friend" => "friend_point", "Potion" => "potion", "Stamina" => "stamina", "RouletteCoin" => "roulette_coin", _ => null };
         if (field == null) return;
         c["info"][field] = ((int?)c["info"][field] ?? 0) + (int)reward["count"];
         reply[field] = (int)c["info"][field];
@@ -132,11 +133,27 @@ public sealed partial class Server
         {
             if (Char(a, r["char_id"]) is not JsonObject c) return Error(202, "no such character");
             if (FindChar(r["target_id"]) is not JsonObject f || !Friends(c).Any(x => (string)x == r["target_id"])) return Error(505, "not a friend");
-            int price = ((int?)f["info"]["last_stage_time"] ?? 0) / 1800 + 1;
+            int price = RestLeft(c, r["target_id"]) / 1800 + 1;
             if ((int)c["info"]["crystal"] < price) return Error(302, "not enough crystal");
             c["info"]["crystal"] = (int)c["info"]["crystal"] - price;
+            (c["friend_rest"] as JsonObject)?.Remove(r["target_id"]);
             return Ok(new JsonObject { ["crystal"] = (int)c["info"]["crystal"] });
         });
+
+    /// <summary>Seconds the friend's hero still rests after helping the character in a stage (the party's friend list
+    /// counts them down as its last_stage_time).</summary>
+    static int RestLeft(JsonObject c, string friendId) =>
+        Math.Max(0, (int)(((long?)c["friend_rest"]?[friendId] ?? 0) - DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
+
+    /// <summary>A friend's hero taken as a stage's helper rests from now on; refused while it still rests (null when taken).</summary>
+    static JsonNode TakeHelper(JsonObject c, string friendId)
+    {
+        if (friendId == "") return null;
+        if (RestLeft(c, friendId) > 0) return Error(414, "the friend still rests");
+        var rest = c["friend_rest"] as JsonObject ?? (JsonObject)(c["friend_rest"] = new JsonObject());
+        rest[friendId] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + FriendRest;
+        return null;
+    }
 
     /// <summary>Runs the handler on the account's mail that the request names, or refuses an unknown one.</summary>
     JsonNode MailOf(Request r, Account a, Func<JsonObject, JsonNode> handler, bool taken = false) =>
@@ -146,8 +163,8 @@ public sealed partial class Server
     static JsonArray Friends(JsonObject c) => c["info"]["friend_list"] as JsonArray ?? (JsonArray)(c["info"]["friend_list"] = new JsonArray());
 
     /// <summary>An operator's console line: "notice text" pushes a system message to every player in the lobby and
-    /// keeps it in the notice list, "channel n text" tells the players in that channel, "mail nick gold" sends that
-    /// player a gift mail. Returns what was done.</summary>
+    /// keeps it in the notice list, "channel n text" tells the players in that channel, "mail nick count [type]" sends that
+    /// player a gift mail (gold unless another type is named), "vip nick exp" adds VIP exp. Returns what was done.</summary>
     public string Command(string line)
     {
         string[] w = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
@@ -166,16 +183,21 @@ public sealed partial class Server
                 foreach (var p in there) p.Push("onChannelMsg", new JsonObject { ["data"] = new JsonObject { ["msg"] = m[2], ["char_id"] = "" } });
                 return $"channel message sent; players in channel {m[1]}: {there.Count}";
             }
-            if (m.Length == 3 && m[0] == "mail" && int.TryParse(m[2], out int gold) && gold > 0)
+            string[] n = m.Length == 3 ? m[2].Split(' ', StringSplitOptions.RemoveEmptyEntries) : Array.Empty<string>();
+            if (m.Length == 3 && (m[0] == "mail" && n.Length <= 2 || m[0] == "vip" && n.Length == 1) && int.TryParse(n[0], out int count) && count > 0)
             {
                 // Characters get their nick name in the tutorial, which new ones skip here: the login name finds them too.
                 var c = accounts.Values.SelectMany(a => a.Chars).FirstOrDefault(x => (string)x["info"]["nick_name"] == m[1])
                     ?? (accounts.TryGetValue(m[1], out var byId) ? byId.Chars.FirstOrDefault() : null);
                 if (c == null) return "no player named " + m[1];
-                Send(Owner((string)c["info"]["char_id"]), "Gift", null, "A gift from the operators", new JsonObject { ["reward_type"] = "Gold", ["reward_id"] = "Gold", ["count"] = gold });
-                return $"mail with {gold} gold sent to {m[1]}";
+                // VIP exp otherwise comes from crystals bought in the store, which never pays here; the game reads it at
+                // the day's VIP login or the next purchase.
+                if (m[0] == "vip") return $"{m[1]} has {AddCount(ShopState(c), "vip_exp", count)} VIP exp";
+                string type = n.Length == 2 ? n[1] : "Gold";
+                Send(Owner((string)c["info"]["char_id"]), "Gift", null, "A gift from the operators", new JsonObject { ["reward_type"] = type, ["reward_id"] = type, ["count"] = count });
+                return $"mail with {count} {type} sent to {m[1]}";
             }
-            return "commands: notice <text> | channel <n> <text> | mail <nick> <gold>";
+            return "commands: notice <text> | channel <n> <text> | mail <nick> <count> [Gold|Crystal|RouletteCoin] | vip <nick> <exp>";
         }
     }
 }
