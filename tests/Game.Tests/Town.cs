@@ -167,7 +167,7 @@ public class Town
     }
 
     [Fact]
-    public void FriendRequestArrivesAsMailAndOnceAcceptedBothHoldEachOtherForLettersUntilDeleted()
+    public void FriendRequestArrivesAsMailAndOnceAcceptedBothHoldEachOtherForLettersAndStageHelpUntilDeleted()
     {
         using var device = new Device();
         AppContext.SetData("carol", Player(device, "carol"));
@@ -209,16 +209,45 @@ public class Town
             game.Wait(() => NotificationManager.notification.Count == 0, "the letter was never deleted");
             post.OnClickClose();
 
+            // Carol's hero, taken from the party popup's friends, helps in a stage; taken again, it still rests, and is
+            // called back for a crystal a started half hour of its rest (2 of the hour).
+            game.Tap("LobbyMain", "OnClick_Dungeon");
+            for (int run = 0; run < 2; run++)
+            {
+                game.Wait(() => Application.loadedLevelName == "Worldmap" && !AutoFade.isFading, "the world map never opened", 900);
+                game.Until(() => false, 15);
+                game.Tap("Concepts/1/1", "OnClick");
+                game.Tap("DungeonPopup", "OnEnter");
+                game.Wait(() => Object.FindObjectOfType<PopDungeonParty>() != null && !AutoFade.isFading, "the party popup never opened");
+                game.Tap("PartyPanel(Clone)", "OnShortClick");
+                game.Tap("btnToggleFriend", "OnClick");
+                PartyFriendSlot helper = null;
+                game.Wait(() => (helper = Object.FindObjectsOfType<PartyFriendSlot>().FirstOrDefault(f => f._actor != null)) != null, "carol is not among the helpers");
+                int crystal = PlayerHeros.Crystal;
+                helper.onClick();
+                if (run == 1)
+                {
+                    game.Popup.OnOK();
+                    game.Wait(() => game.Reply("/crystal_use") == $"{{\"rcode\":0,\"data\":{{\"crystal\":{crystal - 2}}}}}", "the resting friend was not called back for 2 crystals");
+                }
+                game.Wait(() => PlayerHeros.PlayMember.Contains(helper._actor), "carol's hero never joined the party");
+                game.Tap("PopAllyParty", "OnClickClose");
+                game.Tap("PopDungeonParty", "OnClickEnter");
+                game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && !AutoFade.isFading, "the stage never started", 900);
+                Assert.True(game.Logged("stage_start  {target_id:" + carol), "carol's hero never went in as the helper");
+                game.Tap("panelDungeon", "OnClick_Option");
+                game.Tap("LobbyOptionMain", "OnClickExitDungeon");
+                game.Popup.OnOK();
+            }
+            game.Wait(() => Application.loadedLevelName == "Worldmap" && !AutoFade.isFading, "the options never led out of the stage", 900);
+            Object.FindObjectOfType<WorldmapScene>().OnBtnTown();
+            game.Wait(() => Application.loadedLevelName == "Lobby" && !AutoFade.isFading, "the lobby never came back", 900);
+
             // The popup lists the friends as it opens.
             var pop = Friends(game);
             Friend_Slot slot = null;
             game.Wait(() => (slot = pop.GetComponentsInChildren<Friend_Slot>().FirstOrDefault()) != null, "carol is not in the list");
             Assert.NotNull(PlayerFriends.GetFriend(carol));
-            // Calling a friend back from its rest takes a crystal a started half hour (the starting 20 are enough).
-            int crystal = PlayerHeros.Crystal;
-            ClientNet.webServer.REQ_CrystalUse("Friend", carol);
-            game.Wait(() => game.Reply("/crystal_use") == $"{{\"rcode\":0,\"data\":{{\"crystal\":{crystal - 1}}}}}", "the friend's call took no crystal");
-            for (int i = 0; i < 5 && game.Popup != null; i++) { game.Popup.OnOK(); game.Until(() => false, 2); }
             slot.OnClickDel();
             game.Popup.OnOK();
             game.Wait(() => PlayerFriends.GetFriend(carol) == null, "carol was never deleted");
