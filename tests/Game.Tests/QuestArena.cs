@@ -151,6 +151,61 @@ public class QuestArena
         });
     }
 
+    static int Replies(Game game, string route) { lock (game.Served) return game.Served.Count(l => l.StartsWith("[server] " + route + " -> ")); }
+
+    [Fact]
+    public void TheDefenceTeamIsKeptANewRivalSearchedAndTheDaysTriesUsedUpAreGivenBackForCrystals()
+    {
+        using var device = new Device();
+        AppContext.SetData("server", device.Server);
+        device.Run(game =>
+        {
+            Lobby(game, "champion", "Magician");     // in the arena first, so ranked first
+            Arena(game);
+        });
+        device.Run(game =>
+        {
+            Lobby(game, "challenger");
+            // The reset is a VIP level 2 right: the operators' VIP exp, read at the day's VIP login.
+            ((GameServer.Server)AppContext.GetData("server")).Command("vip challenger 500");
+            game.Tap("PopAttendance", "OnBtnClose");
+            game.Wait(() => VIP_Manager.vip_lv == 2, "the VIP level never came");
+            Arena(game);
+            var arena = MonoSingleton<ArenaManager>.instance;
+            game.Tap("ArenaScene", "OnBtnDefenceFormation");
+            game.Wait(() => Object.FindObjectOfType<PopArenaParty>() != null && !AutoFade.isFading, "the defence team never showed");
+            game.Tap("PartyPanel(Clone)", "OnShortClick");
+            game.Tap("invenCharacter(Clone)", "onClick");
+            game.Tap("PopAllyParty", "OnClickClose");
+            game.Wait(() => game.Reply("/arena_group") != null, "the defence team was never kept");
+            Assert.Equal(2, arena.MyDefenceTeamInfo.GetMemberCount());
+            game.Tap("PopArenaParty", "OnClickBackBtn");
+            game.Wait(() => ArenaScene.instance.m_ArenaPanel.gameObject.activeSelf && !AutoFade.isFading, "the arena never came back");
+            int searched = Replies(game, "/arena_search");
+            game.Tap("m_ArenaPanel", "OnBtnRefresh");
+            game.Wait(() => Replies(game, "/arena_search") > searched, "no new rival was searched");
+
+            // Five fights use up the day's tries; the reset gives them back for 20 crystals, and a sixth fight starts.
+            for (int fight = 1; fight <= 6; fight++)
+            {
+                if (fight == 6)
+                {
+                    Assert.Equal(0, arena.arena_limit);
+                    int crystal = PlayerHeros.Crystal;
+                    game.Tap("m_ArenaPanel", "OnBtnInitLimit");
+                    game.Popup.OnOK();
+                    game.Wait(() => PlayerHeros.Crystal == crystal - 20, "the reset's price was not taken");
+                    Assert.Contains("\"arena_limit\":5", game.Reply("/product_buy"));
+                }
+                game.Tap("battleList0", "OnBtnAttack");
+                game.Wait(() => Object.FindObjectOfType<PopArenaParty>() != null && !AutoFade.isFading, "the attack team never showed");
+                game.Tap("PopArenaParty", "OnClickEnter");
+                game.Wait(() => game.Reply("/arena_start")?.Contains("\"arena_limit\":" + (fight == 6 ? 4 : 5 - fight) + ",") == true, "fight " + fight + " never started");
+                game.Wait(() => Application.loadedLevelName == "Arena" && Replies(game, "/arena_search") > searched + fight && !AutoFade.isFading, "the arena never came back", 6000);
+            }
+        });
+    }
+
     [Fact]
     public void AloneInTheArenaTheGameSaysSoAndTheRankRewardIsAskedForOnClosing()
     {
