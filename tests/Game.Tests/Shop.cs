@@ -164,23 +164,41 @@ public class Shop
     }
 
     [Fact]
-    public void RouletteSpinGivesTheServersSlotOnceForTheCoin()
+    public void RouletteSpinGivesTheServersSlotOnceForTheCoinAndASecondCoinRaisesASpinToTheMegaRoulette()
     {
         using var device = new Device();
+        AppContext.SetData("server", device.Server);
         device.Run(game =>
         {
             InLobby(game, "spinner");
             Assert.Equal(1, PlayerHeros.RouletteCoin);
+            // Two more coins, mailed by the operators, for a spin raised to the mega roulette below.
+            ((GameServer.Server)AppContext.GetData("server")).Command("mail spinner 2 RouletteCoin");
+            game.Tap("LobbyMain", "OnClick_Post");
+            game.Tap("PostPop", "OnClickReward");
+            game.Wait(() => PlayerHeros.RouletteCoin == 3, "the mailed coins never came");
+            game.Tap("PostPop", "OnClickClose");
             game.Tap("LobbyMain", "OnClick_Roulette");
             game.Wait(() => Object.FindObjectOfType<PopAttendanceEvent>() != null, "no roulette");
             game.Until(() => false, 2);
             game.Tap("PopAttendanceEvent", "On_BtnSpin");
             game.Wait(() => Object.FindObjectOfType<PopSelectedAttendanceEventItem>() != null, "the wheel never stopped", 1200);
             string start = game.Reply("/roulette_start");
-            Assert.Equal(0, PlayerHeros.RouletteCoin);
+            Assert.Equal(2, PlayerHeros.RouletteCoin);
             game.Tap("PopSelectedAttendanceEventItem", "On_BtnClose");
             game.Wait(() => game.Reply("/roulette_reward") != null, "no reward");
             Assert.Contains(System.Text.Json.Nodes.JsonNode.Parse(start)["data"]["reward_id"].ToString(), game.Reply("/roulette_reward"));
+
+            // The next spin raised to the mega roulette for a further coin: its slot (50 crystals or 10000 gold) given at once.
+            game.Wait(() => Object.FindObjectOfType<PopSelectedAttendanceEventItem>() == null, "the prize popup stayed");
+            int crystal = PlayerHeros.Crystal, gold = PlayerHeros.Gold;
+            game.Tap("PopAttendanceEvent", "On_BtnSpin");
+            game.Wait(() => Object.FindObjectOfType<PopSelectedAttendanceEventItem>() != null, "the wheel never stopped", 1200);
+            game.Tap("PopSelectedAttendanceEventItem", "On_BtnMegaRoulette");
+            game.Tap("PopAttendanceEvent", "On_BtnSpin");
+            game.Wait(() => PlayerHeros.Crystal == crystal + 50 || PlayerHeros.Gold == gold + 10000, "the mega roulette gave nothing", 1200);
+            Assert.Contains("\"reward_id\":\"MegaRoulette_", game.Reply("/mega_roulette_reward"));
+            Assert.Equal(0, PlayerHeros.RouletteCoin);
         });
     }
 }
