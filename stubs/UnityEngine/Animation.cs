@@ -1,6 +1,7 @@
 // Part of the Unity engine stand-in: legacy Animation with its clips and states, and Animator. Plain: nothing
 // is sampled; a playing state's time runs with Time.time at its speed, and a clip that plays once stops
 // (and rewinds) when its time passes the clip's length, having sent its events whose time it passed to its object.
+// An Animator's states only time their events.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -113,9 +114,18 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => states.ToArray().GetEnumerator();
     }
 
+    // An Animator plays its controller's states, each once, sending their events to the scripts of its object: the first
+    // state as the object is made, then the state a trigger names (a missing controller's states: Resources.cs).
     public class Animator : Behaviour
     {
-        readonly HashSet<string> triggers = new HashSet<string>();
-        public void SetTrigger(string name) => triggers.Add(name);
+        internal readonly List<AnimationClip> states = new List<AnimationClip>();
+        public void SetTrigger(string name) => Play(states.Find(s => s.name == name));
+        internal void Play(AnimationClip state)
+        {
+            if (state == null) return;
+            foreach (AnimationEvent e in state.events)
+                foreach (MonoBehaviour mb in gameObject.GetComponents<MonoBehaviour>().Where(mb => EngineLoop.Method(mb.GetType(), e.functionName) != null))
+                    EngineLoop.invokes.Add(new EngineLoop.Invocation { owner = mb, method = e.functionName, at = Time.time + e.time });
+        }
     }
 }

@@ -199,6 +199,9 @@ namespace UnityEngine
                 Transform under = host;
                 for (; name.StartsWith("../"); name = name.Substring(3)) under = under.parent ? under.parent : under;
                 for (int cut; (cut = name.IndexOf('/')) >= 0; name = name.Substring(cut + 1)) under = under.Find(name.Substring(0, cut));
+                // The name of an earlier slot's object: the prefab's one object holds both, and carries this component too.
+                for (int i = 0; i < under.childCount; i++)
+                    if (Makeable(t) && under.GetChild(i).name == name && under.GetChild(i).gameObject.placeholder >= 0) return Add(under.GetChild(i).gameObject, t);
                 GameObject child = Build(name, t == typeof(GameObject) || t == typeof(Transform) ? Carried(name) ?? t : t, under, depth + 1, out Component made);
                 return t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : made;
             }
@@ -230,6 +233,19 @@ namespace UnityEngine
                 if (v != null) f.SetValue(target, v);
             }
             if (target is MonoBehaviour script) Wire(script, host);
+            // "animator <object> <state> <length> [<time> <function>]..." lines: the states of a missing controller.
+            if (target is Animator animator)
+            {
+                string file = Path.Combine(EngineLoop.ResourcesPath, "PrefabSlots.txt");
+                foreach (string[] w in File.Exists(file) ? File.ReadLines(file).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)) : Enumerable.Empty<string[]>())
+                {
+                    if (w.Length < 4 || w[0] != "animator" || w[1] != host.name) continue;
+                    var clip = new AnimationClip { name = w[2], length = float.Parse(w[3], CultureInfo.InvariantCulture) };
+                    for (int i = 4; i + 1 < w.Length; i += 2) clip.AddEvent(new AnimationEvent { time = float.Parse(w[i], CultureInfo.InvariantCulture), functionName = w[i + 1] });
+                    animator.states.Add(clip);
+                }
+                if (animator.states.Count > 0) animator.Play(animator.states[0]);
+            }
         }
 
         // The "wire" lines of Resources/PrefabSlots.txt for the script (see above).

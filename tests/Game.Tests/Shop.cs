@@ -100,9 +100,10 @@ public class Shop
     }
 
     [Fact]
-    public void FreeSummonDrawsEquipmentShownInTheEffectSceneThenTheTimerRuns()
+    public void FreeSummonDrawsEquipmentShownInTheEffectSceneThenTheTimerRunsAndTenAreShownOneByOne()
     {
         using var device = new Device();
+        AppContext.SetData("server", device.Server);
         device.Run(game =>
         {
             InLobby(game, "summoner");
@@ -122,6 +123,27 @@ public class Shop
             game.Wait(() => Application.loadedLevelName == "Lobby" && Object.FindObjectOfType<popItemGetList>() != null, "no result in the lobby", 900);
             Assert.Equal(items + 1, PlayerInventory.InvenItemList.Count);
             Assert.True(PopSummon.free_equip_gacha_reset > 0);
+
+            // Ten at once for the 900 crystals the operators mail: the effect scene shows them one by one, its next
+            // button going on as each has been shown, and after the last back to the lobby's list of the ten.
+            ((GameServer.Server)AppContext.GetData("server")).Command("mail summoner 900 Crystal");
+            game.Tap("popItemGetList", "OnClickConfirm");
+            game.Tap("LobbyMain", "OnClick_Post");
+            game.Tap("PostPop", "OnClickReward");
+            game.Wait(() => PlayerHeros.Crystal >= 900, "the mailed crystals never came");
+            game.Tap("PostPop", "OnClickClose");
+            Settle(game);
+            game.Tap("LotteryItem", "OnClick10Serial");
+            game.Popup.OnOK();
+            game.Wait(() => Application.loadedLevelName == "GachaEffect", "no summon effect scene");
+            Assert.Equal(10, GachaEffectScene.GachaResult.m_ListData.Count);
+            for (int shown = 1; shown <= 10; shown++)
+            {
+                game.Wait(() => GachaEffectScene.Instance?.m_NextButton.activeSelf == true, "draw " + shown + " was never shown", 900);
+                game.Tap("GachaEffectScene", "OnBtnNext");
+            }
+            game.Wait(() => Application.loadedLevelName == "Lobby" && Object.FindObjectOfType<popItemGetList>() != null, "no result in the lobby", 900);
+            Assert.Equal(items + 11, PlayerInventory.InvenItemList.Count);
         });
     }
 
