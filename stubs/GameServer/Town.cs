@@ -190,9 +190,8 @@ public sealed partial class Server
                 var c = accounts.Values.SelectMany(a => a.Chars).FirstOrDefault(x => (string)x["info"]["nick_name"] == m[1])
                     ?? (accounts.TryGetValue(m[1], out var byId) ? byId.Chars.FirstOrDefault() : null);
                 if (c == null) return "no player named " + m[1];
-                // VIP exp otherwise comes from crystals bought in the store, which never pays here; the game reads it at
-                // the day's VIP login or the next purchase.
-                if (m[0] == "vip") return $"{m[1]} has {AddCount(ShopState(c), "vip_exp", count)} VIP exp";
+                // VIP exp counts the crystals bought for money, which only the store's payment sells.
+                if (m[0] == "vip") return $"{m[1]} has {AddCount(ShopState(c), "vip_exp", count)} VIP exp, VIP level {VipState(c)["vip_lv"]}";
                 string type = n.Length == 2 ? n[1] : "Gold";
                 Send(Owner((string)c["info"]["char_id"]), "Gift", null, "A gift from the operators", new JsonObject { ["reward_type"] = type, ["reward_id"] = type, ["count"] = count });
                 return $"mail with {count} {type} sent to {m[1]}";

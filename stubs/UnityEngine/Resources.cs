@@ -199,9 +199,6 @@ namespace UnityEngine
                 Transform under = host;
                 for (; name.StartsWith("../"); name = name.Substring(3)) under = under.parent ? under.parent : under;
                 for (int cut; (cut = name.IndexOf('/')) >= 0; name = name.Substring(cut + 1)) under = under.Find(name.Substring(0, cut));
-                // The name of an earlier slot's object: the prefab's one object holds both, and carries this component too.
-                for (int i = 0; i < under.childCount; i++)
-                    if (Makeable(t) && under.GetChild(i).name == name && under.GetChild(i).gameObject.placeholder >= 0) return Add(under.GetChild(i).gameObject, t);
                 GameObject child = Build(name, t == typeof(GameObject) || t == typeof(Transform) ? Carried(name) ?? t : t, under, depth + 1, out Component made);
                 return t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : made;
             }
@@ -225,7 +222,10 @@ namespace UnityEngine
                     if (depth >= MaxDepth) continue;
                     // A GameObject field that PrefabSlots.txt names by a plain name holds the prefab of that name, an asset
                     // outside the scene; other names are the place of the field's object.
-                    v = names != null && t == typeof(GameObject) && !names[0].Contains('/') ? Prefab(names[0]) : Slot(t, names?[0] ?? f.Name);
+                    // A component's place named as an earlier slot's object: the prefab's one object holds both.
+                    GameObject same = names == null || !Makeable(t) ? null : Enumerable.Range(0, host.childCount).Select(i => host.GetChild(i).gameObject)
+                        .FirstOrDefault(g => g.name == names[0] && g.placeholder >= 0);
+                    v = same != null ? Add(same, t) : names != null && t == typeof(GameObject) && !names[0].Contains('/') ? Prefab(names[0]) : Slot(t, names?[0] ?? f.Name);
                 }
                 else if (typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)) v = Resources.Blank(t, f.Name);
                 else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !t.FullName.StartsWith("System.") && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)
