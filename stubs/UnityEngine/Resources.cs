@@ -232,7 +232,10 @@ namespace UnityEngine
                     if (depth >= MaxDepth) continue;
                     // A GameObject field that PrefabSlots.txt names by a plain name holds the prefab of that name, an asset
                     // outside the scene; other names are the place of the field's object.
-                    v = names != null && t == typeof(GameObject) && !names[0].Contains('/') ? Prefab(names[0]) : Slot(t, names?[0] ?? f.Name);
+                    // A component's place named as an earlier slot's object: the prefab's one object holds both.
+                    GameObject same = names == null || !Makeable(t) ? null : Enumerable.Range(0, host.childCount).Select(i => host.GetChild(i).gameObject)
+                        .FirstOrDefault(g => g.name == names[0] && g.placeholder >= 0);
+                    v = same != null ? Add(same, t) : names != null && t == typeof(GameObject) && !names[0].Contains('/') ? Prefab(names[0]) : Slot(t, names?[0] ?? f.Name);
                 }
                 else if (typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t)) v = Resources.Blank(t, f.Name);
                 else if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !t.FullName.StartsWith("System.") && t.GetConstructor(Type.EmptyTypes) != null && depth < MaxDepth)
@@ -240,6 +243,19 @@ namespace UnityEngine
                 if (v != null) f.SetValue(target, v);
             }
             if (target is MonoBehaviour script) Wire(script, host);
+            // "animator <object> <state> <length> [<time> <function>]..." lines: the states of a missing controller.
+            if (target is Animator animator)
+            {
+                string file = Path.Combine(EngineLoop.ResourcesPath, "PrefabSlots.txt");
+                foreach (string[] w in File.Exists(file) ? File.ReadLines(file).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)) : Enumerable.Empty<string[]>())
+                {
+                    if (w.Length < 4 || w[0] != "animator" || w[1] != host.name) continue;
+                    var clip = new AnimationClip { name = w[2], length = float.Parse(w[3], CultureInfo.InvariantCulture) };
+                    for (int i = 4; i + 1 < w.Length; i += 2) clip.AddEvent(new AnimationEvent { time = float.Parse(w[i], CultureInfo.InvariantCulture), functionName = w[i + 1] });
+                    animator.states.Add(clip);
+                }
+                if (animator.states.Count > 0) animator.Play(animator.states[0]);
+            }
         }
 
         // The "wire" lines of Resources/PrefabSlots.txt for the script (see above).
