@@ -28,7 +28,7 @@ public static class Program
         EngineLoop.RegisterScene("Lobby", () => { Cameras(); Root("Lobby"); Root("SceneMain"); Root("Unitparty");
             Root("NPC_Dummy", "Roadwin", "Ortar", "Toby", "Nike", "Warehousekeeper", "Raisonetranger", "Hougenwuei");
             Root("ChatObject", "allChatView/ChatList", "guildChatView/ChatList").transform.parent = GameObject.Find("UI Root").transform; }, typeof(LobbyScene));
-        EngineLoop.RegisterScene("Worldmap", () => { Cameras(); StageSlots(); Root("Unitparty"); }, typeof(WorldmapScene));
+        EngineLoop.RegisterScene("Worldmap", () => { Cameras(); StageSlots(); ModeToggles(); Root("Unitparty"); }, typeof(WorldmapScene));
         EngineLoop.RegisterScene("Arena", () => { Cameras(); Root("Unitparty"); }, typeof(ArenaScene));
         EngineLoop.RegisterScene("ArenaBattle", () => { Cameras(); Root("Battle"); Root("SceneMain"); Panels("BattleStart", "ResultWin", "ResultLose", "UseSkillToast"); }, typeof(ArenaBattleScene));
         EngineLoop.RegisterScene("Crusade", () => { Cameras(); Root("Unitparty"); }, typeof(CrusaderScene));
@@ -85,6 +85,23 @@ public static class Program
                     try { WorldmapScene.instance.TouchDungeon(); } finally { UIButton.current = touched; }
                 });
             }
+        }
+    }
+
+    /// <summary>The world map's normal and hero mode toggles (UI Root/m_ToggleNormalMode, m_ToggleHeroMode): one group,
+    /// each with its sprite and its mode's name on its label, a change calling the world map's handler of the toggle.</summary>
+    static void ModeToggles()
+    {
+        foreach (var (name, mode) in new[] { ("m_ToggleNormalMode", "일반모드"), ("m_ToggleHeroMode", "영웅모드") })
+        {
+            var toggle = new GameObject(name).AddComponent<UIToggle>();
+            toggle.transform.parent = GameObject.Find("UI Root").transform;
+            toggle.gameObject.AddComponent<UISprite>();
+            toggle.group = 1;
+            var label = new GameObject("UILabel").AddComponent<UILabel>();
+            label.transform.parent = toggle.transform;
+            label.text = LocalizeManager.Translate(mode);
+            EventDelegate.Add(toggle.onChange, () => WorldmapScene.instance.SendMessage(name.Replace("m_Toggle", "OnToggle")));
         }
     }
 

@@ -67,6 +67,15 @@ public sealed partial class Server
         return new JsonObject { ["limit"] = limited ? HeroStageLimit - used : -1, ["max_limit"] = limited ? HeroStageLimit : -1 };
     }
 
+    bool IsHeroStage(string stage) => stage.Split('_') is [var group, var sub, var grade] && grade != "1" && Stage(group, sub, grade, out _) != null;
+
+    /// <summary>The hero stage's entries of the day given back; the reset row that the stage's dialog reads.</summary>
+    static JsonArray StageReset(JsonObject c, string stage)
+    {
+        (c["stage_limit"] as JsonObject)?.Remove(stage);
+        return new JsonArray(new JsonObject { ["id"] = stage, ["count"] = HeroStageLimit });
+    }
+
     /// <summary>A monster of the stage with its stats from its class stat row, by its level and its StatValue.</summary>
     JsonObject Monster(JsonNode m)
     {

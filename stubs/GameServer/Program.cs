@@ -2,7 +2,7 @@
 // Usage: dotnet run --project stubs/GameServer [port] [--gm account]... [--no-tutorial]   (web API and patch files on 127.0.0.1:port, lobby
 // socket on a free port; each --gm account is an operator account, answered with grade 1 at /auth;
 // --no-tutorial: new characters are made with the tutorial done)
-// Typed lines are the operator's commands: notice <text>, channel <n> <text>, mail <nick> <gold>.
+// Typed lines are the operator's commands: notice <text>, channel <n> <text>, mail <nick> <gold>, vip <nick> <exp>.
 namespace GameServer;
 
 public static class Program

@@ -93,7 +93,7 @@ public sealed partial class Server
         };
     }
 
-    /// <summary>Stamina, gold, potions, skill points and buffs for crystals or gold, each within today's count.</summary>
+    /// <summary>Stamina, gold, potions, skill points, buffs and resets for crystals or gold, each within today's count.</summary>
     JsonNode ProductBuy(Request r, JsonObject c)
     {
         var price = PriceRow(r["product_id"], r["sub_id"]);
@@ -104,8 +104,12 @@ public sealed partial class Server
         string id = r["product_id"];
         if (id == "ProductStamina" && (int)vip["stamina_buy_count"] <= 0 || id == "ProductGold" && (int)vip["gold_buy_count"] <= 0)
             return Error(403, "구매회수 소진");
+        // A hero stage's reset names the stage (its param), whose entries of the day come back in drop_item.reset.
+        bool stageReset = r["sub_id"].StartsWith("ProductResetStage_");
+        if (stageReset && !IsHeroStage(r["param"])) return Error(401, "no such hero stage");
         var reply = new JsonObject();
         if (PayPrice(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
+        if (stageReset) reply["drop_item"] = new JsonObject { ["reset"] = StageReset(c, r["param"]) };
         if (id == "ProductStamina") AddCount(s, "stamina_bought", 1);
         if (id == "ProductGold") AddCount(s, "gold_bought", 1);
         foreach (var p in price["Product"] as JsonArray ?? new JsonArray())

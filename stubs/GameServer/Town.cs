@@ -1,5 +1,5 @@
 // Stand-in for the game server: the lobby town's routes (friends, mail and notices) and the operator's console
-// lines (notice, channel, mail), answered from the request and the in-memory state.
+// lines (notice, channel, mail, vip), answered from the request and the in-memory state.
 using System.Text.Json.Nodes;
 
 namespace GameServer;
@@ -166,16 +166,18 @@ public sealed partial class Server
                 foreach (var p in there) p.Push("onChannelMsg", new JsonObject { ["data"] = new JsonObject { ["msg"] = m[2], ["char_id"] = "" } });
                 return $"channel message sent; players in channel {m[1]}: {there.Count}";
             }
-            if (m.Length == 3 && m[0] == "mail" && int.TryParse(m[2], out int gold) && gold > 0)
+            if (m.Length == 3 && (m[0] == "mail" || m[0] == "vip") && int.TryParse(m[2], out int count) && count > 0)
             {
                 // Characters get their nick name in the tutorial, which new ones skip here: the login name finds them too.
                 var c = accounts.Values.SelectMany(a => a.Chars).FirstOrDefault(x => (string)x["info"]["nick_name"] == m[1])
                     ?? (accounts.TryGetValue(m[1], out var byId) ? byId.Chars.FirstOrDefault() : null);
                 if (c == null) return "no player named " + m[1];
-                Send(Owner((string)c["info"]["char_id"]), "Gift", null, "A gift from the operators", new JsonObject { ["reward_type"] = "Gold", ["reward_id"] = "Gold", ["count"] = gold });
-                return $"mail with {gold} gold sent to {m[1]}";
+                // VIP exp counts the crystals bought for money, which only the store's payment sells.
+                if (m[0] == "vip") return $"{m[1]} has {AddCount(ShopState(c), "vip_exp", count)} VIP exp, VIP level {VipState(c)["vip_lv"]}";
+                Send(Owner((string)c["info"]["char_id"]), "Gift", null, "A gift from the operators", new JsonObject { ["reward_type"] = "Gold", ["reward_id"] = "Gold", ["count"] = count });
+                return $"mail with {count} gold sent to {m[1]}";
             }
-            return "commands: notice <text> | channel <n> <text> | mail <nick> <gold>";
+            return "commands: notice <text> | channel <n> <text> | mail <nick> <gold> | vip <nick> <exp>";
         }
     }
 }

@@ -88,7 +88,8 @@ namespace UnityEngine
     // to MaxDepth levels, and always for a script asked of it); arrays empty unless Resources/PrefabSlots.txt names
     // what they hold (it also names the script of an object named otherwise, the prefab a GameObject field holds, and
     // where a field's object is: "Script.field a/field" puts it under the host's child a, "MyGuild._guildInfo
-    // ../_guildInfo" beside the script's object), lists empty, strings empty, other assets blank. What the code asks of
+    // ../_guildInfo" beside the script's object, "/Concepts" is the scene's object of that name), lists empty,
+    // strings empty, other assets blank. What the code asks of
     // a placeholder it has: GetComponent makes a missing engine or add-on component, Transform.Find a missing child; a
     // game script is there only where the asset carries it.
     // A "wire Script child[:Component...] Widget.event method [item...]" line of PrefabSlots.txt is an event of a
@@ -196,6 +197,9 @@ namespace UnityEngine
             // path "a/b" under the host's child a (an earlier slot's object, as the prefab groups a panel's part under it).
             object Slot(Type t, string name)
             {
+                // A name "/name" is an object the scene made before the script's, which the scene file's slot refers to.
+                if (name[0] == '/' && GameObject.Find(name.Substring(1)) is GameObject found)
+                    return t == typeof(GameObject) ? found : t == typeof(Transform) ? found.transform : found.GetComponent(t);
                 Transform under = host;
                 for (; name.StartsWith("../"); name = name.Substring(3)) under = under.parent ? under.parent : under;
                 for (int cut; (cut = name.IndexOf('/')) >= 0; name = name.Substring(cut + 1)) under = under.Find(name.Substring(0, cut));

@@ -1,4 +1,6 @@
-// The world map, its stages and the dungeon run (issue 13), each through the game's own screens from the lobby.
+// The world map, its stages and the dungeon run (issues 13 and 34), each through the game's own screens from the lobby.
+using System.Net;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -192,6 +194,71 @@ public class Dungeon
             game.Wait(() => Object.FindObjectsOfType<popMsgBox>().Any(p => p._msg.text == lack), "no message about the stamina");
             Assert.Null(game.Reply("/stage_start"));
             Assert.Equal("Worldmap", Application.loadedLevelName);
+        });
+    }
+
+    /// <summary>An account whose character has cleared the three normal stages and then hero stage 1-1 as many times
+    /// as a day allows, sent to the server's routes as the game sends them.</summary>
+    static void HeroStageUsedUp(string web, string account)
+    {
+        using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        JsonNode Post(string route, Dictionary<string, string> form) =>
+            JsonNode.Parse(http.PostAsync(web + route, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result)["data"];
+        Post("/create", new() { ["account"] = account, ["pwd"] = "pw" });
+        var auth = Post("/auth", new() { ["account"] = account, ["pwd"] = "pw" });
+        Dictionary<string, string> Form(params string[] kv)
+        {
+            var form = new Dictionary<string, string> { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"] };
+            for (int i = 0; i < kv.Length; i += 2) form[kv[i]] = kv[i + 1];
+            return form;
+        }
+        string id = (string)Post("/user_char_add", Form("char_class", "Defender", "class", "Defence", "gender", "Man", "face_type", "Face_01", "hair_style", "Hair_01", "hair_color", "Black"))["char_id"];
+        foreach (string stage in new[] { "1_1_1", "1_2_1", "1_3_1", "1_1_2", "1_1_2", "1_1_2" })
+        {
+            string[] n = stage.Split('_');
+            var run = Post("/stage_start", Form("char_id", id, "type", "World", "map_group", n[0], "map_sub", n[1], "grade_num", n[2]));
+            Post("/stage_end", Form("char_id", id, "random_str", (string)run["random_str"], "drop_data", "", "score", "3"));
+        }
+    }
+
+    [Fact]
+    public void TheWorldMapsChaptersAndModesAndAHeroStageUsedUpIsResetForCrystalsAndEnteredAgain()
+    {
+        using var device = new Device();
+        HeroStageUsedUp(device.Server.WebURL, "kate");
+        device.Run(game =>
+        {
+            game.Ready();
+            game.Tap("LoginScene", "OnBtnLogin");
+            game.Type("inputID", "kate");
+            game.Type("inputPW", "pw");
+            game.Tap("PopIDAndPW", "OnBtnLogin");
+            game.Enter("Lobby");
+            WorldMap(game);
+            game.Tap("WorldmapScene", "OnBtnPrevConcept");  // the first chapter: nothing before it
+            game.Tap("WorldmapScene", "OnBtnNextConcept");  // the game asks the chapter's tenth stage cleared
+            Assert.Equal(LocalizeManager.Translate("{0}챕터를 완료해야 합니다.", 1), Object.FindObjectOfType<popSmallNotice>()?._msg.text);
+            game.Tap("m_ToggleHeroMode", "OnClick");
+            game.Tap("m_ToggleNormalMode", "OnClick");
+            Assert.False(GameObject.Find("m_sprDifficultyBG")?.activeSelf == true);
+            game.Tap("m_ToggleHeroMode", "OnClick");
+            game.Until(() => false, 40);
+            game.Tap("Concepts/1/1", "OnClick");
+            game.Wait(() => game.Reply("/stage_check") != null && Object.FindObjectOfType<DungeonInfoDialog>() != null, "the hero stage's dialog never opened");
+            Assert.Equal(2, DungeonScene.ms_DungeonGradeID);
+            Assert.Equal(0, DungeonInfoDialog._curCount);
+
+            VIP_Manager.vip_lv = 2;     // as a player of the VIP level that the reset asks for, with its resets of the day
+            VIP_Manager.dungeon_reset_count = VIP_Manager.max_dungeon_reset_count = 2;
+            game.Tap("DungeonPopup", "OnClickInitLimit");
+            game.Popup.OnOK();
+            game.Wait(() => DungeonInfoDialog._curCount == 3, "the stage's entries never came back");
+            Assert.Equal(0, PlayerHeros.Crystal);
+            game.Tap("DungeonPopup", "OnEnter");
+            game.Wait(() => Object.FindObjectOfType<PopDungeonParty>() != null && !AutoFade.isFading, "the party popup never opened");
+            game.Tap("PopDungeonParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "Dungeon_Forest", "the reset stage was never entered again");
+            Assert.Contains("\"rcode\":0", game.Reply("/stage_start"));
         });
     }
 }
