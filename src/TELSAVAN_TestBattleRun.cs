@@ -87,7 +87,7 @@ public class TELSAVAN_TestBattleRun : MonoSingleton<TELSAVAN_TestBattleRun>
             field = 1;
             group++;
         }
-        return group <= WorldmapScene.maxGroup;
+        return group <= WorldmapScene.maxGroup && WorldMapData.GetDungeonInfo(group, field) != null;
     }
 
     void Update()

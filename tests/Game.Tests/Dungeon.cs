@@ -242,7 +242,7 @@ public class Dungeon
             game.Tap("m_ToggleNormalMode", "OnClick");
             Assert.False(GameObject.Find("m_sprDifficultyBG")?.activeSelf == true);
             game.Tap("m_ToggleHeroMode", "OnClick");
-            game.Until(() => false, 40);
+            game.Until(() => false, 30);    // the map's move to the hero grade's chapter
             game.Tap("Concepts/1/1", "OnClick");
             game.Wait(() => game.Reply("/stage_check") != null && Object.FindObjectOfType<DungeonInfoDialog>() != null, "the hero stage's dialog never opened");
             Assert.Equal(2, DungeonScene.ms_DungeonGradeID);
@@ -259,6 +259,86 @@ public class Dungeon
             game.Tap("PopDungeonParty", "OnClickEnter");
             game.Wait(() => Application.loadedLevelName == "Dungeon_Forest", "the reset stage was never entered again");
             Assert.Contains("\"rcode\":0", game.Reply("/stage_start"));
+        });
+    }
+
+    [Fact]
+    public void InBattleTheSpeedAnAllysSkillOnAChosenAllyAndThePausesExitAndALostStageLeadsToTheCrystalShop()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("lena", "pw", "Defender");
+            WorldMap(game);
+            Party(game, 1);
+            Object.FindObjectOfType<PopDungeonParty>()._partyPanels.First(p => p._actor == null).OnShortClick();
+            game.Wait(() => PopAllyParty.InitMonsterData, "the monsters were never listed");
+            Object.FindObjectOfType<AllyList>().GetItem("Golem_Earth").onClick();   // its skill raises an ally's defence
+            game.Tap("PopAllyParty", "OnClickClose");
+            game.Tap("PopDungeonParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && !AutoFade.isFading, "the stage's dungeon never loaded");
+            game.Tap("panelDungeon", "OnClick_AutoMove");
+            game.Wait(() => BattleManager.IsBattle && BattleManager.IsPlayerTurn, "no battle began", 3000);
+
+            game.Tap("panelDungeon", "OnClick_Speed");
+            Assert.Equal("x2", Object.FindObjectOfType<DungeonPanel>().speedLabel.text);
+            PartySlot[] slots = Object.FindObjectsOfType<PartySlot>().Where(s => s.pActor != null).ToArray();
+            PartySlot golem = slots.Single(s => s.pActor is CMonster), hero = slots.Single(s => s.pActor == PlayerHeros.Player);
+            golem.OnClick_UseSkill();
+            game.Wait(() => PlayerGroup.ReadyTargetAlly, "the skill never asked for an ally");
+            hero.OnClick_Face();
+            game.Wait(() => PlayerHeros.Player.StateEffectList.Any(e => e.Id == "DefenceUp"), "the chosen ally never got the skill's defence", 900);
+
+            game.Tap("panelDungeon", "OnClick_Pause");
+            Assert.Equal(0f, Time.timeScale);
+            game.Tap("PopBattlePause", "OnClickExitDungeon");  // leaving the battle leaves the stage
+            MapShown(game);
+
+            // A stage lost: the event popup's OK leads to the lobby's crystal shop.
+            Enter(game, 1);
+            game.Tap("panelDungeon", "OnClick_AutoMove");
+            game.Wait(() => BattleManager.IsBattle && BattleManager.IsPlayerTurn, "no battle began", 3000);
+            game.Tap("panelDungeon", "OnClick_Auto");
+            // The party's HP kept at 1 and its attack at 0 until the monsters have beaten it (the boss's talk touched through).
+            game.Until(() =>
+            {
+                Object.FindObjectOfType<ScenarioDlg>()?.OnTouch();
+                foreach (PartySlot s in Object.FindObjectsOfType<PartySlot>().Where(s => s.pActor != null && !s.pActor.Status.IsDie)) (s.pActor.Status.HP, s.pActor.Status.ATK) = (1, 0);
+                return Object.FindObjectOfType<LoseRewardPanel>()?.gameObject.activeSelf == true;
+            }, 4000);
+            Assert.True(Object.FindObjectOfType<LoseRewardPanel>()?.gameObject.activeSelf == true, "DBG " + string.Join("|", game.Log.Where(l => !l.Contains("tamina") && !l.Contains("Atlas") && !l.Contains("skill_point")).TakeLast(60)));
+            game.Tap("panelRewardLose", "OnEnd");
+            game.Tap("EventPopup", "OnBtnOK");
+            game.Wait(() => Application.loadedLevelName == "Lobby" && game.Reply("/crystal_data_load") != null, "the crystal shop never opened", 900);
+        });
+    }
+
+    [Fact]
+    public void AnItemsDropPlacesListItsStagesAndAnOpenOneLeadsToItsStageOnTheWorldMap()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("mia", "pw");
+            game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
+            game.Tap("LobbyMain", "OnClick_Item");
+            var bag = Object.FindObjectOfType<PopMyBag>();
+            bag.SetData("CheckEtc");
+            game.Wait(() => bag._InvenItemUIList.Count == 1, "the stones were never listed");
+            bag._InvenItemUIList[0].onClick();
+            game.Tap("_itemInfo", "OnClickGoPlace");
+            // The stones drop in stage 1-1 and its hero grade; the hero one is not open yet.
+            PlaceSlot[] places = Object.FindObjectsOfType<PlaceSlot>();
+            Assert.Equal(2, places.Length);
+            PlaceSlot hero = places.Single(p => p._title.text.StartsWith(LocalizeManager.Translate("영웅")));
+            hero.on_Click();
+            Assert.Contains(Object.FindObjectsOfType<popMsgBox>(), p => p._msg.text == LocalizeManager.Translate("해당던전은 아직 클리어하지 않은 던전입니다."));
+            places.Single(p => p != hero).on_Click();
+            MapShown(game);
+            game.Until(() => false, 30);    // the map's move to the stage's chapter
+            game.Tap("Concepts/1/1", "OnClick");
+            game.Wait(() => Object.FindObjectOfType<DungeonInfoDialog>() != null, "the stage's dialog never opened");
+            Assert.Equal((1, 1), (DungeonScene.ms_DungeonSubID, DungeonScene.ms_DungeonGradeID));
         });
     }
 }
