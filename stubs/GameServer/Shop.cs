@@ -95,7 +95,7 @@ public sealed partial class Server
         };
     }
 
-    /// <summary>Stamina, gold, potions, skill points, buffs and the arena's tries for crystals or gold, each within today's count.</summary>
+    /// <summary>Stamina, gold, potions, skill points, buffs, the arena's tries and hero stages' resets for crystals or gold, each within today's count.</summary>
     JsonNode ProductBuy(Request r, JsonObject c)
     {
         var price = PriceRow(r["product_id"], r["sub_id"]);
@@ -111,8 +111,12 @@ public sealed partial class Server
             return Error(403, "the VIP level is too low");
         bool arenaReset = r["sub_id"].StartsWith("ProductResetArena_");
         if (arenaReset && (int)vip["arena_reset_count"] <= 0) return Error(403, "오늘 초기화 모두 소진");
+        // A hero stage's reset names the stage (its param), whose entries of the day come back in drop_item.reset.
+        bool stageReset = r["sub_id"].StartsWith("ProductResetStage_");
+        if (stageReset && !IsHeroStage(r["param"])) return Error(401, "no such hero stage");
         var reply = new JsonObject();
         if (PayPrice(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
+        if (stageReset) reply["drop_item"] = new JsonObject { ["reset"] = StageReset(c, r["param"]) };
         if (id == "ProductStamina") AddCount(s, "stamina_bought", 1);
         if (id == "ProductGold") AddCount(s, "gold_bought", 1);
         // The arena's tries of the day given back, within the VIP level's resets a day.

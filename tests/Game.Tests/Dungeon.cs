@@ -1,4 +1,6 @@
-// The world map, its stages and the dungeon run (issue 13), each through the game's own screens from the lobby.
+// The world map, its stages and the dungeon run (issues 13 and 34), each through the game's own screens from the lobby.
+using System.Net;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -204,6 +206,151 @@ public class Dungeon
             game.Wait(() => Object.FindObjectsOfType<popMsgBox>().Any(p => p._msg.text == lack), "no message about the stamina");
             Assert.Null(game.Reply("/stage_start"));
             Assert.Equal("Worldmap", Application.loadedLevelName);
+        });
+    }
+
+    /// <summary>An account whose character has cleared the three normal stages and then hero stage 1-1 as many times
+    /// as a day allows, sent to the server's routes as the game sends them.</summary>
+    static void HeroStageUsedUp(string web, string account)
+    {
+        using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        JsonNode Post(string route, Dictionary<string, string> form) =>
+            JsonNode.Parse(http.PostAsync(web + route, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result)["data"];
+        Post("/create", new() { ["account"] = account, ["pwd"] = "pw" });
+        var auth = Post("/auth", new() { ["account"] = account, ["pwd"] = "pw" });
+        Dictionary<string, string> Form(params string[] kv)
+        {
+            var form = new Dictionary<string, string> { ["usn"] = (string)auth["usn"], ["auth_token"] = (string)auth["auth_token"] };
+            for (int i = 0; i < kv.Length; i += 2) form[kv[i]] = kv[i + 1];
+            return form;
+        }
+        string id = (string)Post("/user_char_add", Form("char_class", "Defender", "class", "Defence", "gender", "Man", "face_type", "Face_01", "hair_style", "Hair_01", "hair_color", "Black"))["char_id"];
+        foreach (string stage in new[] { "1_1_1", "1_2_1", "1_3_1", "1_1_2", "1_1_2", "1_1_2" })
+        {
+            string[] n = stage.Split('_');
+            var run = Post("/stage_start", Form("char_id", id, "type", "World", "map_group", n[0], "map_sub", n[1], "grade_num", n[2]));
+            Post("/stage_end", Form("char_id", id, "random_str", (string)run["random_str"], "drop_data", "", "score", "3"));
+        }
+    }
+
+    [Fact]
+    public void TheWorldMapsChaptersAndModesAndAHeroStageUsedUpIsResetForCrystalsAndEnteredAgain()
+    {
+        using var device = new Device();
+        HeroStageUsedUp(device.Server.WebURL, "kate");
+        device.Run(game =>
+        {
+            game.Ready();
+            game.Tap("LoginScene", "OnBtnLogin");
+            game.Type("inputID", "kate");
+            game.Type("inputPW", "pw");
+            game.Tap("PopIDAndPW", "OnBtnLogin");
+            game.Enter("Lobby");
+            WorldMap(game);
+            game.Tap("WorldmapScene", "OnBtnPrevConcept");  // the first chapter: nothing before it
+            game.Tap("WorldmapScene", "OnBtnNextConcept");  // the game asks the chapter's tenth stage cleared
+            Assert.Equal(LocalizeManager.Translate("{0}챕터를 완료해야 합니다.", 1), Object.FindObjectOfType<popSmallNotice>()?._msg.text);
+            game.Tap("m_ToggleHeroMode", "OnClick");
+            game.Tap("m_ToggleNormalMode", "OnClick");
+            Assert.False(GameObject.Find("m_sprDifficultyBG")?.activeSelf == true);
+            game.Tap("m_ToggleHeroMode", "OnClick");
+            game.Until(() => false, 30);    // the map's move to the hero grade's chapter
+            game.Tap("Concepts/1/1", "OnClick");
+            game.Wait(() => game.Reply("/stage_check") != null && Object.FindObjectOfType<DungeonInfoDialog>() != null, "the hero stage's dialog never opened");
+            Assert.Equal(2, DungeonScene.ms_DungeonGradeID);
+            Assert.Equal(0, DungeonInfoDialog._curCount);
+
+            VIP_Manager.vip_lv = 2;     // as a player of the VIP level that the reset asks for, with its resets of the day
+            VIP_Manager.dungeon_reset_count = VIP_Manager.max_dungeon_reset_count = 2;
+            game.Tap("DungeonPopup", "OnClickInitLimit");
+            game.Popup.OnOK();
+            game.Wait(() => DungeonInfoDialog._curCount == 3, "the stage's entries never came back");
+            Assert.Equal(0, PlayerHeros.Crystal);
+            game.Tap("DungeonPopup", "OnEnter");
+            game.Wait(() => Object.FindObjectOfType<PopDungeonParty>() != null && !AutoFade.isFading, "the party popup never opened");
+            game.Tap("PopDungeonParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "Dungeon_Forest", "the reset stage was never entered again");
+            Assert.Contains("\"rcode\":0", game.Reply("/stage_start"));
+        });
+    }
+
+    [Fact]
+    public void InBattleTheSpeedAnAllysSkillOnAChosenAllyAndThePausesExitAndALostStageLeadsToTheCrystalShop()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("lena", "pw", "Defender");
+            WorldMap(game);
+            Party(game, 1);
+            Object.FindObjectOfType<PopDungeonParty>()._partyPanels.First(p => p._actor == null).OnShortClick();
+            game.Wait(() => PopAllyParty.InitMonsterData, "the monsters were never listed");
+            Object.FindObjectOfType<AllyList>().GetItem("Golem_Earth").onClick();   // its skill raises an ally's defence
+            game.Tap("PopAllyParty", "OnClickClose");
+            game.Tap("PopDungeonParty", "OnClickEnter");
+            game.Wait(() => Application.loadedLevelName == "Dungeon_Forest" && !AutoFade.isFading, "the stage's dungeon never loaded");
+            game.Tap("panelDungeon", "OnClick_AutoMove");
+            game.Wait(() => BattleManager.IsBattle && BattleManager.IsPlayerTurn, "no battle began", 3000);
+
+            game.Tap("panelDungeon", "OnClick_Speed");
+            Assert.Equal("x2", Object.FindObjectOfType<DungeonPanel>().speedLabel.text);
+            PartySlot[] slots = Object.FindObjectsOfType<PartySlot>().Where(s => s.pActor != null).ToArray();
+            PartySlot golem = slots.Single(s => s.pActor is CMonster), hero = slots.Single(s => s.pActor == PlayerHeros.Player);
+            golem.OnClick_UseSkill();
+            game.Wait(() => PlayerGroup.ReadyTargetAlly, "the skill never asked for an ally");
+            hero.OnClick_Face();
+            game.Wait(() => PlayerHeros.Player.StateEffectList.Any(e => e.Id == "DefenceUp"), "the chosen ally never got the skill's defence", 900);
+
+            game.Tap("panelDungeon", "OnClick_Pause");
+            Assert.Equal(0f, Time.timeScale);
+            game.Tap("PopBattlePause", "OnClickExitDungeon");  // leaving the battle leaves the stage
+            MapShown(game);
+
+            // A stage lost: the event popup's OK leads to the lobby's crystal shop.
+            Enter(game, 1);
+            game.Tap("panelDungeon", "OnClick_AutoMove");
+            game.Wait(() => BattleManager.IsBattle && BattleManager.IsPlayerTurn, "no battle began", 3000);
+            game.Tap("panelDungeon", "OnClick_Auto");
+            // The party's HP kept at 1 and its attack at 0 until the monsters have beaten it (the boss's talk touched through).
+            game.Until(() =>
+            {
+                Object.FindObjectOfType<ScenarioDlg>()?.OnTouch();
+                foreach (PartySlot s in Object.FindObjectsOfType<PartySlot>().Where(s => s.pActor != null && !s.pActor.Status.IsDie)) (s.pActor.Status.HP, s.pActor.Status.ATK) = (1, 0);
+                return Object.FindObjectOfType<LoseRewardPanel>()?.gameObject.activeSelf == true;
+            }, 4000);
+            Assert.True(Object.FindObjectOfType<LoseRewardPanel>()?.gameObject.activeSelf == true, "DBG " + string.Join("|", game.Log.Where(l => !l.Contains("tamina") && !l.Contains("Atlas") && !l.Contains("skill_point")).TakeLast(60)));
+            game.Tap("panelRewardLose", "OnEnd");
+            game.Tap("EventPopup", "OnBtnOK");
+            game.Wait(() => Application.loadedLevelName == "Lobby" && game.Reply("/crystal_data_load") != null, "the crystal shop never opened", 900);
+        });
+    }
+
+    [Fact]
+    public void AnItemsDropPlacesListItsStagesAndAnOpenOneLeadsToItsStageOnTheWorldMap()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("mia", "pw");
+            game.Wait(() => game.Reply("/month_reward") != null, "the day's reward never came");
+            game.Tap("LobbyMain", "OnClick_Item");
+            var bag = Object.FindObjectOfType<PopMyBag>();
+            bag.SetData("CheckEtc");
+            game.Wait(() => bag._InvenItemUIList.Count == 1, "the stones were never listed");
+            bag._InvenItemUIList[0].onClick();
+            game.Tap("_itemInfo", "OnClickGoPlace");
+            // The stones drop in stage 1-1 and its hero grade; the hero one is not open yet.
+            PlaceSlot[] places = Object.FindObjectsOfType<PlaceSlot>();
+            Assert.Equal(2, places.Length);
+            PlaceSlot hero = places.Single(p => p._title.text.StartsWith(LocalizeManager.Translate("영웅")));
+            hero.on_Click();
+            Assert.Contains(Object.FindObjectsOfType<popMsgBox>(), p => p._msg.text == LocalizeManager.Translate("해당던전은 아직 클리어하지 않은 던전입니다."));
+            places.Single(p => p != hero).on_Click();
+            MapShown(game);
+            game.Until(() => false, 30);    // the map's move to the stage's chapter
+            game.Tap("Concepts/1/1", "OnClick");
+            game.Wait(() => Object.FindObjectOfType<DungeonInfoDialog>() != null, "the stage's dialog never opened");
+            Assert.Equal((1, 1), (DungeonScene.ms_DungeonSubID, DungeonScene.ms_DungeonGradeID));
         });
     }
 }
