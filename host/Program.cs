@@ -1,7 +1,8 @@
 // The start: does Unity's part and no more. It points the engine stand-in at the built Resources folder,
 // registers the scene list (scene name to the root components its scene holds), loads "Login" and runs the
 // frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
-// commands from standard input, one a line, each waiting (up to 20 s) until its object is there:
+// commands from standard input, one a line, each waiting (up to 20 s) until its object is there (a tap, also until the
+// game takes UI input again, which a fade turns off):
 //   tap <object> [method [arg]]  sends the method (default OnClick) to the object, as a button wired to it would
 //                           (<object> may be name#n, the n-th object of that name, e.g. a list's rows); a
 //                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
@@ -199,7 +200,8 @@ public static class Program
         switch (w[0])
         {
             case "tap":
-                if (target == null) return false;
+                // A finger's tap lands only while the game takes UI input (a fade turns it off: the UI camera's eventType World_3D).
+                if (target == null || Object.FindObjectsOfType<UICamera>().Any(c => c.eventType == UICamera.EventType.World_3D)) return false;
                 string[] m = (w.Length > 2 ? w[2] : "OnClick").Split(' ', 2);
                 object arg = m.Length > 1 ? m[1] : null;
                 if (m.Length > 1 && target.GetComponents<MonoBehaviour>().Select(c => c.GetType().GetMethod(m[0])).FirstOrDefault(x => x != null)
