@@ -271,12 +271,7 @@ public class Hero
     /// level. The skills tab then shows the buy button of a hero with no skill points left, which is pressed.</summary>
     static void BuySkillPoints(Game game)
     {
-        game.Ready();
-        game.Tap("LoginScene", "OnBtnLogin");
-        game.Type("inputID", (string)AppContext.GetData("account"));
-        game.Type("inputPW", "pw");
-        game.Tap("PopIDAndPW", "OnBtnLogin");
-        game.Enter("Lobby");
+        Town.LogIn(game);
         game.Tap("PopAttendance", "OnBtnClose");
         game.Wait(() => game.Reply("/vip_slogin") != null, "no VIP login");
         game.Tap("LobbyMain", "OnClick_MyBag");

@@ -149,7 +149,7 @@ public class Town
     }
 
     /// <summary>A start that logs in to the account by the login popup, into the lobby.</summary>
-    static void LogIn(Game game)
+    internal static void LogIn(Game game)
     {
         game.Ready();
         game.Tap("LoginScene", "OnBtnLogin");
