@@ -76,27 +76,29 @@ public sealed partial class Server : IDisposable
     {
         string path = ctx.Request.Url.AbsolutePath;
         byte[] body;
+        int status = 200;
         try
         {
             if (path.StartsWith("/patch/")) body = PatchFile(path.Substring(7));
             else body = Encoding.UTF8.GetBytes(Api(ctx, path));
-            if (body == null) ctx.Response.StatusCode = 404;
+            if (body == null) status = 404;
         }
         catch (Exception e)
         {
             Log($"[server] {path} failed: {e.Message}");
-            ctx.Response.StatusCode = 500;
+            status = 500;
             body = null;
         }
         body ??= Array.Empty<byte>();
-        // The caller may be gone, or the server stopped, by the time the answer is written.
+        // The caller may be gone, or the server stopped (the response then aborted), by the time the answer is written.
         try
         {
+            ctx.Response.StatusCode = status;
             ctx.Response.ContentLength64 = body.Length;
             ctx.Response.OutputStream.Write(body, 0, body.Length);
             ctx.Response.Close();
         }
-        catch (Exception e) when (e is HttpListenerException or ObjectDisposedException or IOException) { }
+        catch (Exception e) when (e is HttpListenerException or ObjectDisposedException or IOException or InvalidOperationException) { }
     }
 
     string Api(HttpListenerContext ctx, string path)
