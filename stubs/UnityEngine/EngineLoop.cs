@@ -266,6 +266,9 @@ namespace UnityEngine
             finally { ScriptHook?.Invoke(); }
             c.frame = Frame;
             c.tick = tick;
+            // As in Unity, the coroutines ready in a frame resume in the order they yielded (not the one they started in).
+            routines.Remove(c);
+            routines.Add(c);
             if (y is IEnumerator nested) { Coroutine n = StartRoutine(c.owner, nested, null); if (n != null) n.nestedIn = c; y = n; }
             if (y is Coroutine sub) { if (sub.done) y = null; else sub.waiter = c; }
             else if (y is WaitForSeconds w) c.until = Time.time + w.seconds;

@@ -109,6 +109,25 @@ public class Dungeon
     }
 
     [Fact]
+    public void ABossThatFindsThePlayerAsItSetsOffOnAStrollPlaysItsIntroIntoTheBattle()
+    {
+        using var device = new Device();
+        device.Run(game =>
+        {
+            game.NewPlayer("ivan", "pw", "Defender");
+            WorldMap(game);
+            Enter(game, 1);
+            CMonster boss = Object.FindObjectsOfType<CMonster>().Single(m => m.Status.IsBOSS);
+            // The player stands by the boss as the boss sets off again (as the field's monsters do after each won
+            // battle): its stroll's first step finds the player and the intro starts as that step ends.
+            PlayerHeros.Player.transform.position = boss.transform.position + new Vector3(0f, 0f, 2f);
+            boss.StrollAndFind();
+            game.Wait(() => game.Logged("boss effect created!!!!"), "the boss never found the player");
+            game.Wait(() => game.Logged("booss battle"), "the boss's intro never led into its battle", 300);
+        });
+    }
+
+    [Fact]
     public void AClearedStageIsSweptForATicketAndItsStaminaAndAStageNotClearedShowsNoSweep()
     {
         using var device = new Device();
