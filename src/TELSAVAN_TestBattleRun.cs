@@ -96,7 +96,13 @@ public class TELSAVAN_TestBattleRun : MonoSingleton<TELSAVAN_TestBattleRun>
         {
             foreach (CActor member in PlayerHeros.PlayMember)
             {
-                if (member != null && !member.Status.IsDie) member.Status.HP = member.Status.HP_t = member.Status.MaxHP;
+                // HP kept full, and the predicted HP that decides a death as a hit starts kept out of reach, as the
+                // effect test's fighters keep theirs: a hit above a hero's whole HP doesn't kill it either.
+                if (member != null && !member.Status.IsDie)
+                {
+                    member.Status.HP = member.Status.MaxHP;
+                    member.Status.HP_t = 10000000;
+                }
             }
         }
         if (IsSuperPower(SuperPower.Speed))

@@ -107,6 +107,29 @@ public class Debug
     }
 
     [Fact]
+    public void UnlimitedHpKeepsTheHeroAliveThroughAHitAboveItsWholeHp()
+    {
+        using var device = new Device();
+        device.Server.GameMasters.Add("runner");
+        device.Run(game =>
+        {
+            game.NewPlayer("runner", "pw", "Defender");
+            game.Wait(() => ClientNet.webSocket.LobbyIsCompleteEntry && !AutoFade.isFading, "the lobby never settled");
+            Say(game, "/dbg hp");
+            Say(game, "/dbg runtoend 1_1_1");
+            game.Wait(() => BattleManager.IsBattle, "the run's first battle never began", 3000);
+            // The monsters last a few rounds, and each of their hits is far above the hero's whole HP.
+            foreach (CMonster monster in Object.FindObjectsOfType<CMonster>())
+            {
+                monster.Status.ATK = 100000;
+                monster.Status.MaxHP = monster.Status.HP = monster.Status.HP_t = 150;
+            }
+            game.Wait(() => game.Logged("BattleEnd = "), "the battle never ended", 3000);
+            Assert.True(game.Logged("BattleEnd = Win"));
+        });
+    }
+
+    [Fact]
     public void TheLabyrinthRunSelectsStartsAndFightsTheFloor()
     {
         using var device = new Device();
