@@ -53,6 +53,7 @@ public class FarmScene : Scene
 
 	void Visit(string char_id)
 	{
+		m_Field = -1;
 		ClientNet.webServer.REQ_FarmStart(char_id, On_FarmStart);
 	}
 

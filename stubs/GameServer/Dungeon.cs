@@ -59,11 +59,19 @@ public sealed partial class Server
         return group == 1 || ClearOf(c, $"{group - 1}_{LastField(group - 1)}_{grade}") != null;
     }
 
+    /// <summary>Entries used today, by stage: a new day starts them again.</summary>
+    static JsonObject StageLimits(JsonObject c)
+    {
+        string today = DateTime.Today.ToString("yyyy-MM-dd");
+        if ((string)c["stage_limit_day"] != today) { c["stage_limit_day"] = today; c["stage_limit"] = new JsonObject(); }
+        return (JsonObject)c["stage_limit"];
+    }
+
     /// <summary>Entries left today: harder grades have a few a day, normal stages no limit (-1).</summary>
     static JsonObject StageInfo(JsonObject c, string stage)
     {
         bool limited = !stage.EndsWith("_1");
-        int used = (int?)c["stage_limit"]?[stage] ?? 0;
+        int used = (int?)StageLimits(c)[stage] ?? 0;
         return new JsonObject { ["limit"] = limited ? HeroStageLimit - used : -1, ["max_limit"] = limited ? HeroStageLimit : -1 };
     }
 
@@ -72,7 +80,7 @@ public sealed partial class Server
     /// <summary>The hero stage's entries of the day given back; the reset row that the stage's dialog reads.</summary>
     static JsonArray StageReset(JsonObject c, string stage)
     {
-        (c["stage_limit"] as JsonObject)?.Remove(stage);
+        StageLimits(c).Remove(stage);
         return new JsonArray(new JsonObject { ["id"] = stage, ["count"] = HeroStageLimit });
     }
 
@@ -171,7 +179,7 @@ public sealed partial class Server
                 Cleared(c).Add(new JsonObject { ["stage_clear"] = stage, ["score"] = score, ["reward"] = false, ["event_reward"] = false });
                 info["crystal"] = (int)c["info"]["crystal"];
             }
-            if (!stage.EndsWith("_1")) (c["stage_limit"] ??= new JsonObject())[stage] = ((int?)c["stage_limit"][stage] ?? 0) + 1;
+            if (!stage.EndsWith("_1")) StageLimits(c)[stage] = ((int?)StageLimits(c)[stage] ?? 0) + 1;
         }
         else c["daily_used"] = ((int?)c["daily_used"] ?? 0) + 1;
         Earn(c, info, (int)run["exp"], gold);
@@ -268,7 +276,7 @@ public sealed partial class Server
         else if (ticket == null || (int)ticket["count"] < count) return Error(409, "not enough sweep tickets");
         else ticket["count"] = (int)ticket["count"] - count;
         c["info"]["stamina"] = (int)c["info"]["stamina"] - energy;
-        if ((int)limit["max_limit"] > 0) (c["stage_limit"] ??= new JsonObject())[stage] = ((int?)c["stage_limit"][stage] ?? 0) + count;
+        if ((int)limit["max_limit"] > 0) StageLimits(c)[stage] = ((int?)StageLimits(c)[stage] ?? 0) + count;
         var monsters = grade["Monsters"].AsArray();
         int exp = monsters.Sum(m => 20 * (int)m["Level"]), gold = monsters.Sum(m => 10 * (int)m["Level"]) + 10 * (int)monsters[0]["Level"];
         var drops = Drops(c, grade, count);

@@ -49,7 +49,7 @@ public sealed partial class Server
         if ((string)s["day"] != ShopDay)
         {
             s["day"] = ShopDay;
-            s["stamina_bought"] = 0; s["gold_bought"] = 0; s["store_resets"] = 0; s["arena_resets"] = 0;
+            s["stamina_bought"] = 0; s["gold_bought"] = 0; s["store_resets"] = 0; s["arena_resets"] = 0; s["dungeon_resets"] = 0;
         }
         return s;
     }
@@ -86,7 +86,7 @@ public sealed partial class Server
             ["vip_lv"] = Of("Lv"), ["exp_crystal"] = exp,
             ["stamina_buy_count"] = Of("StaminaBuyCount") - (int)s["stamina_bought"], ["max_stamina_buy_count"] = Of("StaminaBuyCount"),
             ["gold_buy_count"] = golds - (int)s["gold_bought"], ["max_gold_buy_count"] = golds,
-            ["dungeon_reset_count"] = Of("DungeonResetCount"), ["max_dungeon_reset_count"] = Of("DungeonResetCount"),
+            ["dungeon_reset_count"] = Of("DungeonResetCount") - (int)s["dungeon_resets"], ["max_dungeon_reset_count"] = Of("DungeonResetCount"),
             ["arena_reset_count"] = Of("ArenaResetCount") - (int)s["arena_resets"], ["max_arena_reset_count"] = Of("ArenaResetCount"),
             ["revive_count"] = Of("ReviveCount"), ["max_revive_count"] = Of("ReviveCount"),
             ["store_reset_count"] = Of("StoreResetCount") - (int)s["store_resets"], ["max_store_reset_count"] = Of("StoreResetCount"),
@@ -114,9 +114,11 @@ public sealed partial class Server
         // A hero stage's reset names the stage (its param), whose entries of the day come back in drop_item.reset.
         bool stageReset = r["sub_id"].StartsWith("ProductResetStage_");
         if (stageReset && !IsHeroStage(r["param"])) return Error(401, "no such hero stage");
+        if (stageReset && (int)vip["dungeon_reset_count"] <= 0) return Error(403, "오늘 초기화 모두 소진");
         var reply = new JsonObject();
         if (PayPrice(c, (string)price["PriceType"], (int)(double)price["Price"], reply) is JsonNode refused) return refused;
-        if (stageReset) reply["drop_item"] = new JsonObject { ["reset"] = StageReset(c, r["param"]) };
+        // A hero stage's entries of the day given back, within the VIP level's resets a day.
+        if (stageReset) { AddCount(s, "dungeon_resets", 1); reply["drop_item"] = new JsonObject { ["reset"] = StageReset(c, r["param"]) }; }
         if (id == "ProductStamina") AddCount(s, "stamina_bought", 1);
         if (id == "ProductGold") AddCount(s, "gold_bought", 1);
         // The arena's tries of the day given back, within the VIP level's resets a day.

@@ -257,6 +257,7 @@ public class Dungeon
     {
         using var device = new Device();
         HeroStageUsedUp(device.Server.WebURL, "kate");
+        device.Server.AddVipExp("kate", 500);   // the VIP level that the reset asks for, with its two resets a day
         device.Run(game =>
         {
             game.Ready();
@@ -265,6 +266,8 @@ public class Dungeon
             game.Type("inputPW", "pw");
             game.Tap("PopIDAndPW", "OnBtnLogin");
             game.Enter("Lobby");
+            game.Tap("PopAttendance", "OnBtnClose");
+            game.Wait(() => VIP_Manager.vip_lv == 2, "the VIP level never came");
             WorldMap(game);
             game.Tap("WorldmapScene", "OnBtnPrevConcept");  // the first chapter: nothing before it
             game.Tap("WorldmapScene", "OnBtnNextConcept");  // the game asks the chapter's tenth stage cleared
@@ -279,11 +282,10 @@ public class Dungeon
             Assert.Equal(2, DungeonScene.ms_DungeonGradeID);
             Assert.Equal(0, DungeonInfoDialog._curCount);
 
-            VIP_Manager.vip_lv = 2;     // as a player of the VIP level that the reset asks for, with its resets of the day
-            VIP_Manager.dungeon_reset_count = VIP_Manager.max_dungeon_reset_count = 2;
             game.Tap("DungeonPopup", "OnClickInitLimit");
             game.Popup.OnOK();
             game.Wait(() => DungeonInfoDialog._curCount == 3, "the stage's entries never came back");
+            Assert.Equal(1, VIP_Manager.dungeon_reset_count);   // one of the day's two resets used
             Assert.Equal(0, PlayerHeros.Crystal);
             game.Tap("DungeonPopup", "OnEnter");
             game.Wait(() => Object.FindObjectOfType<PopDungeonParty>() != null && !AutoFade.isFading, "the party popup never opened");

@@ -254,6 +254,8 @@ public class Farm
         {
             LogIn(game, "alice", "pw");
             EnterFarm(game);
+            game.Wait(() => Plot(0) != null, "her plots were never shown");
+            game.Tap("Yard0", "OnClick");   // an empty plot of her own chosen before the visit
             game.Tap("FarmScene", "OnBtnRandom");
             game.Wait(() => Bubble(0)?.GetType() == BUBBLE_ICON, "the other farm was never shown");
             int gold = PlayerHeros.Gold;
@@ -261,6 +263,8 @@ public class Farm
             game.Wait(() => game.Popup != null, "the trap's refusal was never shown");
             Assert.Contains("514", game.Reply("/farm_thief"));
             Assert.Equal(gold, PlayerHeros.Gold);
+            game.Tap("Seed_Wolf_Water", "OnClick");     // on his farm a seed plants nothing
+            Assert.False(game.Logged("REQ_SeedPlant"));
             game.Tap("FarmScene", "OnBtnMyFarm");
             game.Wait(() => game.Reply("/farm_start").Contains($"\"char_id\":\"{PlayerHeros.Player.Status.CHARID}\"") && Bubble(0) == null, "never back on her own farm");
         });
