@@ -1,8 +1,8 @@
 // The start: does Unity's part and no more. It points the engine stand-in at the built Resources folder,
 // registers the scene list (scene name to the root components its scene holds), loads "Login" and runs the
 // frame loop until the game quits or the optional frame limit passes. As Unity's input would, it reads typed
-// commands from standard input, one a line, each waiting (up to 20 s) until its object is there (a tap, also until the
-// game takes UI input again, which a fade turns off):
+// commands from standard input, one a line, each waiting (up to 20 s) until its object is there (a tap, also until its
+// scripts have started and the game takes UI input again, which a fade turns off):
 //   tap <object> [method [arg]]  sends the method (default OnClick) to the object, as a button wired to it would
 //                           (<object> may be name#n, the n-th object of that name, e.g. a list's rows); a
 //                           method that takes a GameObject gets the object's child of that name (a tab's toggle,
@@ -96,7 +96,8 @@ public static class Program
     }
 
     /// <summary>The world map's normal and hero mode toggles (UI Root/m_ToggleNormalMode, m_ToggleHeroMode): one group,
-    /// each with its sprite and its mode's name on its label, a change calling the world map's handler of the toggle.</summary>
+    /// each with its sprite and its mode's name on its label, a change calling the world map's handler of the toggle;
+    /// and the hero background (UI Root/m_sprDifficultyBG).</summary>
     static void ModeToggles()
     {
         foreach (var (name, mode) in new[] { ("m_ToggleNormalMode", "일반모드"), ("m_ToggleHeroMode", "영웅모드") })
@@ -110,6 +111,10 @@ public static class Program
             label.text = LocalizeManager.Translate(mode);
             EventDelegate.Add(toggle.onChange, () => WorldmapScene.instance.SendMessage(name.Replace("m_Toggle", "OnToggle")));
         }
+        // The hero grade's background, hidden until a hero grade shows it.
+        var background = new GameObject("m_sprDifficultyBG").AddComponent<UISprite>();
+        background.transform.parent = GameObject.Find("UI Root").transform;
+        background.gameObject.SetActive(false);
     }
 
     /// <summary>A dungeon scene's fields under "Field": the scene's own field and one per stage tag that the world map
@@ -230,7 +235,8 @@ public static class Program
         {
             case "tap":
                 // A finger's tap lands only while the game takes UI input (a fade turns it off: the UI camera's eventType World_3D).
-                if (target == null || Object.FindObjectsOfType<UICamera>().Any(c => c.eventType == UICamera.EventType.World_3D)) return false;
+                // As in Unity, where a touch is handled in a frame's Update, it reaches the object's scripts after their Start.
+                if (target == null || !EngineLoop.Started(target) || Object.FindObjectsOfType<UICamera>().Any(c => c.eventType == UICamera.EventType.World_3D)) return false;
                 string[] m = (w.Length > 2 ? w[2] : "OnClick").Split(' ', 2);
                 object arg = m.Length > 1 ? m[1] : null;
                 if (m.Length > 1 && target.GetComponents<MonoBehaviour>().Select(c => c.GetType().GetMethod(m[0])).FirstOrDefault(x => x != null)

@@ -43,6 +43,8 @@ namespace UnityEngine
         internal class Invocation { internal MonoBehaviour owner; internal string method; internal float at, rate; }
 
         internal static IEnumerable<GameObject> Live() => objects.Where(g => g.InScene);
+        // Whether the object's active scripts have had their Start.
+        public static bool Started(GameObject g) => g.components.OfType<MonoBehaviour>().All(mb => !mb.live || mb.started);
         // Game objects and components of the type: in the scene on active objects, or (all) everywhere.
         internal static IEnumerable<Object> SceneObjects(Type type, bool all) =>
             objects.Where(g => all ? !g.destroyed : g.InScene && g.activeInHierarchy).SelectMany(g => g.components.Prepend<Object>(g)).Where(type.IsInstanceOfType);

@@ -205,8 +205,9 @@ namespace UnityEngine
             // path "a/b" under the host's child a (an earlier slot's object, as the prefab groups a panel's part under it).
             object Slot(Type t, string name)
             {
-                // A name "/name" is an object the scene made before the script's, which the scene file's slot refers to.
-                if (name[0] == '/' && GameObject.Find(name.Substring(1)) is GameObject found)
+                // A name "/name" is an object the scene made before the script's, which the scene file's slot refers to (also
+                // one the scene holds hidden).
+                if (name[0] == '/' && EngineLoop.Live().FirstOrDefault(g => g.name == name.Substring(1)) is GameObject found)
                     return t == typeof(GameObject) ? found : t == typeof(Transform) ? found.transform : found.GetComponent(t);
                 Transform under = host;
                 for (; name.StartsWith("../"); name = name.Substring(3)) under = under.parent ? under.parent : under;
