@@ -62,8 +62,7 @@ public sealed partial class Server
     /// <summary>Entries used today, by stage: a new day starts them again.</summary>
     static JsonObject StageLimits(JsonObject c)
     {
-        string today = DateTime.Today.ToString("yyyy-MM-dd");
-        if ((string)c["stage_limit_day"] != today) { c["stage_limit_day"] = today; c["stage_limit"] = new JsonObject(); }
+        if ((string)c["stage_limit_day"] != Today) { c["stage_limit_day"] = Today; c["stage_limit"] = new JsonObject(); }
         return (JsonObject)c["stage_limit"];
     }
 
