@@ -151,7 +151,7 @@ public class ActorInfo : MonoBehaviour
 		for (int i = 0; i < 4; ++i) _skillIcons[i].SetEmpty();
 
         int index = 0;
-        for (int i = 0; i < 5; ++i)
+        for (int i = 0; i < 5 && index < 4; ++i)
         {
             if (i >= skills.Count)
                 break;

@@ -208,7 +208,7 @@ public class BookMonInfo : MonoBehaviour
 			this._skillIcons[i].SetEmpty();
 		}
 		int slot = 0;
-		for (int j = 0; j < 5; j++)
+		for (int j = 0; j < 5 && slot < 4; j++)
 		{
 			if (j >= skills.Count)
 			{

@@ -314,9 +314,9 @@ public class CharInfo : MonoBehaviour
 			_skillSlots[i]._icon.SetEmpty();
 
 		int skillIdx = 0;
-		// Only the first five skills are looked at, and only Active and Passive ones take a slot;
-		// more than four matches among them would overrun the four slots.
-		for (int i = 0; i < 5; ++i)
+		// Only the first five skills are looked at, and only Active and Passive ones take a slot,
+		// up to the four slots.
+		for (int i = 0; i < 5 && skillIdx < 4; ++i)
 		{
 			if (i >= skills.Count)
 				break;
@@ -341,7 +341,7 @@ public class CharInfo : MonoBehaviour
 		}
 		
 		int skillIdx = 0;
-		for (int i = 0; i < 5; ++i)
+		for (int i = 0; i < 5 && skillIdx < 4; ++i)
 		{
 			if (i >= skills.Count)
 				break;
