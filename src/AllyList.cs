@@ -184,8 +184,8 @@ public class AllyList : MonoBehaviour {
 	{
 		bool isPartyMember = false;
 		
-		// In this branch the membership result is computed but never given to any icon; only icons
-		// with no actor change.
+		// In this branch each icon is marked by membership of the party used in the current scene;
+		// icons with no actor are cleared.
 		if(isAllGroup)
 		{
 			for(int i = 0; i < _iconList.Count; i++)
@@ -211,6 +211,7 @@ public class AllyList : MonoBehaviour {
 						isPartyMember = PlayerPartyManager.IsExist( _iconList[i]._allyActor.Actor, true );
 						break;
 					}
+					_iconList[i].setCheck(isPartyMember);
 				}
 			}
 		}
