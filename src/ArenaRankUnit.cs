@@ -13,6 +13,7 @@ public class ArenaRankUnit : ArenaGroup
             {
                 m_lblRank.text = string.Empty;
                 m_RankImg.spriteName = "rank" + rank;
+                m_RankImg.gameObject.SetActive(true);
             }
             else
             {
