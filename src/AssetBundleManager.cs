@@ -100,7 +100,7 @@ public class AssetBundleManager : MonoSingleton<AssetBundleManager>
 
         if (bundle != null)
         {
-            bundle.Unload(true);
+            bundle.Unload(option);
         }
     }
 
