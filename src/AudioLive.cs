@@ -276,8 +276,10 @@ public class AudioLive : MonoSingleton<AudioLive> {
 	}
 
 	public static void StopBgMusic() {
-		if (AudioLive.instance.bgMusicSource.isPlaying)
+		if (AudioLive.instance.bgMusicSource.isPlaying) {
 			AudioLive.instance.bgMusicSource.Stop();
+			AudioLive.instance.bgMusicSource.clip = null;
+		}
 	}
 
 	private float _inTime;
