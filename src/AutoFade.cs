@@ -103,6 +103,9 @@ public class AutoFade : MonoBehaviour {
             DrawQuad(color, t);
         }
 
+        // Reset before any scene change is requested, so only a load requested from here on counts.
+        Scene.isWasLoaded = false;
+
         if (onFade != null) {
             TELSAVAN.Log("OnFade");
             onFade();
@@ -140,7 +143,8 @@ public class AutoFade : MonoBehaviour {
             }
         }
 
-        // Cleared here so that a later fade does not see a load left over from this one.
+        // Cleared once the wait is over; a load that ends after this is cleared again by the next
+        // fade before it asks for its scene.
         Scene.isWasLoaded = false;
  
         while (t > 0.0f) {      
