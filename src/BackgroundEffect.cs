@@ -20,6 +20,8 @@ public class BackgroundEffect : MonoBehaviour
     /// </summary>
     static BackgroundEffect instance;
 
+    Coroutine dimFade;
+
     public void Awake()
     {
         instance = this;
@@ -182,8 +184,8 @@ public class BackgroundEffect : MonoBehaviour
         if (instance == null)
             return;
 
-        // Stops any running fade so two fades never write colours at once; EndEffect does not stop
-        // them.
+        // Stops any running fade so two fades never write colours at once; EndEffect does the
+        // same.
         instance.StopAllCoroutines();
         instance.StartCoroutine(instance.Effect(true, time));
     }
@@ -193,6 +195,7 @@ public class BackgroundEffect : MonoBehaviour
         if (instance == null)
             return;
 
+        instance.StopAllCoroutines();
         instance.StartCoroutine(instance.Effect(false, time));
     }
 
@@ -202,13 +205,14 @@ public class BackgroundEffect : MonoBehaviour
             return;
 
         instance.StopAllCoroutines();
-        instance.StartCoroutine(instance.Effect(true, time));
+        instance.dimFade = instance.StartCoroutine(instance.Effect(true, time));
         // Dims, holds 1.2 s, then brightens over the same time.
         instance.StartCoroutine(instance.WaitOnce(_attacker, time));
     }
 
     protected IEnumerator WaitOnce(CActor _attacker, float time)
     {
+        yield return dimFade;
         yield return StartCoroutine(ReleaseEffect(_attacker));
         StartCoroutine(Effect(false, time));
     }
