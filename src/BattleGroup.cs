@@ -794,7 +794,7 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 		return null;
 	}
 	/// <summary>
-	/// Builds a window of useRange living enemies, in entry order, that always ends at or contains
+	/// Builds a window of useRange living members of the target's side, in entry order, that always ends at or contains
 	/// the target. Members are queued until the target is reached. If too many are queued, the
 	/// oldest are dropped so the target is last. If too few are queued, later members are appended
 	/// after it. For example, with five living enemies A to E, target D and range 2, the result is
@@ -804,10 +804,11 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	private System.Collections.Generic.Queue<CActor> GetTargetMembersInUseRange (int useRange, CActor _attacker, CActor _target)
 	{
 		System.Collections.Generic.Queue<CActor> queue = new System.Collections.Generic.Queue<CActor> ();
-		for (int i = 0; i < matchGroup.entryMembers.Count; i++) {
-			if (IsValidBattleMember (matchGroup.entryMembers [i])) {
-				queue.Enqueue (matchGroup.entryMembers [i]);
-				if (matchGroup.entryMembers [i] == _target) {
+		System.Collections.Generic.List<CActor> members = entryMembers.Contains (_target) ? entryMembers : matchGroup.entryMembers;
+		for (int i = 0; i < members.Count; i++) {
+			if (IsValidBattleMember (members [i])) {
+				queue.Enqueue (members [i]);
+				if (members [i] == _target) {
 					if (queue.Count == useRange) {
 						break;
 					}
@@ -825,8 +826,8 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 						// window can come out short near dead members or at the end of the list.
 						int num3 = useRange - queue.Count + num2;
 						for (int k = num2; k < num3; k++) {
-							if (k < matchGroup.entryMembers.Count && IsValidBattleMember (matchGroup.entryMembers [k])) {
-								queue.Enqueue (matchGroup.entryMembers [k]);
+							if (k < members.Count && IsValidBattleMember (members [k])) {
+								queue.Enqueue (members [k]);
 							}
 						}
 						break;
