@@ -56,6 +56,7 @@ public class BookMonInfo : MonoBehaviour
 	public void SetData(MonsterAllyInfo _monInfo)
 	{
 		this.monInfo = _monInfo;
+		this.thisMon = null;
 		this.SetBasicData();
 		this.SetStat();
 		this.setSkillSlot(this.monInfo.SkillList);
