@@ -13,6 +13,7 @@ public class BookMonList : MonoBehaviour {
 	public UIScrollView scrollView;
 
 	private MonsterAllyInfo curMonInfo;
+	private Coroutine fillRoutine;
 
 	List<InvenCharacter> bookMonItemList = new List<InvenCharacter>();
 
@@ -66,9 +67,11 @@ public class BookMonList : MonoBehaviour {
 			break;
 		}
 		
-		// Each call starts a new coroutine; one still running from an earlier call keeps adding
-		// its items to the same list.
-		StartCoroutine(UpdateMonInfoList(allyInfoList));
+		// Each call starts a new coroutine; one still running from an earlier call is stopped
+		// first so it adds nothing to the new list.
+		if (fillRoutine != null)
+			StopCoroutine(fillRoutine);
+		fillRoutine = StartCoroutine(UpdateMonInfoList(allyInfoList));
 	}
 	
 	IEnumerator UpdateMonInfoList(List<MonsterAllyInfo> allyInfoList) {

@@ -59,6 +59,7 @@ namespace UnityEngine
             return m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }) is IEnumerator e ? EngineLoop.StartRoutine(this, e, methodName) : null;
         }
         public void StopCoroutine(string methodName) { foreach (Coroutine c in EngineLoop.Routines(this).Where(c => c.name == methodName)) c.Stop(); }
+        public void StopCoroutine(Coroutine routine) => routine.Stop();
         public void StopAllCoroutines() { foreach (Coroutine c in EngineLoop.Routines(this)) c.Stop(); }
 
         public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, 0f);
