@@ -145,6 +145,7 @@ public class BtnSkillSlot : MonoBehaviour
 
 		_owner = owner;
 
+		_lv = lv;
 		_passInfo = null;
 		_actInfo = null;
 
@@ -177,6 +178,7 @@ public class BtnSkillSlot : MonoBehaviour
 
 		_owner = owner;
 
+		_lv = lv;
 		_passInfo = null;
 		_actInfo = info;
 
@@ -265,6 +267,7 @@ public class BtnSkillSlot : MonoBehaviour
 
 		_owner = owner;
 
+		_lv = lv;
 		_actInfo = null;
 		_passInfo = info;
 
