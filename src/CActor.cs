@@ -1257,8 +1257,10 @@ public class CActor : MonoBehaviour {
         bkCru_Turn = Cru_Turn;
 
         SkillItem actItem = GetActionSkill();
-        // Throws if no action skill exists; CalcCrusadeStat only logs in that case.
-        actItem.CurTurn = actItem.MaxTurn - Cru_Turn;
+        // Without an action skill only HP is restored; GetActionSkill logs that case.
+        if ( actItem != null ) {
+            actItem.CurTurn = actItem.MaxTurn - Cru_Turn;
+        }
         if ( Cru_HP >= 0 ) {
             Status.HP = Status.MaxHP - Cru_HP;
         }
@@ -2444,9 +2446,9 @@ public class CActor : MonoBehaviour {
             ChangeWeapon( enItem );
         }
 
-        // Only weapon or armor changes alter the face portrait; other slots clear the refresh
-        // flag.
-        bNeedFaceSnapRefresh = slot == EquipSlot.Weapon || slot == EquipSlot.Armor;
+        // Only weapon or armor changes alter the face portrait; other slots leave the refresh
+        // flag as it is.
+        bNeedFaceSnapRefresh = bNeedFaceSnapRefresh || slot == EquipSlot.Weapon || slot == EquipSlot.Armor;
 
         if ( isRefreshStat ) {
             CalcEquipedStat();
@@ -3491,8 +3493,10 @@ public class CActor : MonoBehaviour {
                     }
                 }
 
-                // HUPStatus is dereferenced without a null check here and in DetachStateEffect.
-                HUPStatus.UpdateSlots();
+                // HUPStatus is checked for null here and in DetachStateEffect.
+                if ( HUPStatus != null ) {
+                    HUPStatus.UpdateSlots();
+                }
             }
         }
         else {
@@ -3513,7 +3517,9 @@ public class CActor : MonoBehaviour {
 
         stateEffect.DropOnEffect();
         StateEffectList.Remove( stateEffect );
-        HUPStatus.UpdateSlots();
+        if ( HUPStatus != null ) {
+            HUPStatus.UpdateSlots();
+        }
     }
 
     public CStateEffect FindStateEffect( string id ) {
