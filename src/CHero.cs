@@ -334,8 +334,8 @@ public class CHero : CActor
 		lastSyncTime = delayTime;
 		// Extrapolates the received position by the time between the last two packets. Example:
 		// pos (0,0,0), velocity (2,0,0), packets at 1.0 and 1.5 give syncDelay 0.5 and a target of
-		// (1,0,0).
-		syncPosition = pos + (velocity * syncDelay);
+		// (1,0,0). The first packet, with none before it, is not extrapolated.
+		syncPosition = pos + (velocity * (syncDelay != delayTime ? syncDelay : 0));
 		syncRotation = rot;
 		executeState = State_NETCharMove;
 	}
@@ -1615,12 +1615,12 @@ public class CHero : CActor
 		
 		InvenItem orgItem = DecorationItems[slot];
 		DecorationItems[slot] = null;
-		// CostumeId is cleared for any slot, so the armor, hair and face reattached below show
-		// normally again.
-		Feature.CostumeId = string.Empty;
 		
 		if(slot == DecorationSlot.Costume)
 		{
+			// CostumeId is cleared, so the armor, hair and face reattached below show
+			// normally again.
+			Feature.CostumeId = string.Empty;
 			ChangeArmor(Feature.ArmorId);
 			ChangeHairStyle(Feature.HairStyle);
 			ChangeHairColor(Feature.HairColor);
@@ -2365,6 +2365,7 @@ public class CHero : CActor
 				if(strCollectAnim == "mining_01") {
 					Transform rHand = dummys.GetDummy("rhand");
 					rHand.Find("PickAx").gameObject.SetActive(false);
+					rHand.Find("rhand").gameObject.SetActive(true);
 				}
 				
 				SetWeaponVisible(true);
