@@ -390,6 +390,9 @@ public class CMonster : CActor
 				animation.enabled = true;
 			}
 
+			if (executeState != State_FindAttack)
+				break;
+			
 			Vector3 targetPosition = PlayerHeros.Player.CurPosition;
 			if(Vector3.Distance(transform.position, targetPosition) > keepDistance)
 			{
