@@ -314,6 +314,8 @@ public class CNPC : CActor
 	
 	private Action On_StepCompleted;
 	
+	private static int sequenceRun;
+	
 	private void State_PCamera_Reset()
 	{
 		SequenceStep = PCameraStep.Reset;
@@ -326,6 +328,8 @@ public class CNPC : CActor
 	{
 		SequenceStep = PCameraStep.Step1;
 		IsSequence = true;
+		int run = sequenceRun;
+		this.On_StepCompleted = On_StepCompleted;
 
 		// The pose is saved here as well, so a Reset after Step1 returns to the pose from just
 		// before this step.
@@ -339,14 +343,17 @@ public class CNPC : CActor
 		float len = pAnimation["camera_01"].length; 
 		while (true)
 		{
+			if (run != sequenceRun)
+				yield break;
 			time += Time.deltaTime;
 			if (time >= len)
 			{
 				IsSequence = false;
-				if (On_StepCompleted != null)
+				Action callback = this.On_StepCompleted;
+				this.On_StepCompleted = null;
+				if (callback != null)
 				{
-					On_StepCompleted();
-					On_StepCompleted = null;
+					callback();
 				}
 				
 				break;
@@ -360,6 +367,8 @@ public class CNPC : CActor
 	{
 		SequenceStep = PCameraStep.Step2;
 		IsSequence = true;
+		int run = sequenceRun;
+		this.On_StepCompleted = On_StepCompleted;
 		
 		Animation pAnimation = pcamera.GetComponent<Animation>();
 		pAnimation["camera_02"].speed = 1f;
@@ -369,14 +378,17 @@ public class CNPC : CActor
 		float len = pAnimation["camera_02"].length; 
 		while (true)
 		{
+			if (run != sequenceRun)
+				yield break;
 			time += Time.deltaTime;
 			if (time >= len)
 			{
 				IsSequence = false;
-			if (On_StepCompleted != null)
+			Action callback = this.On_StepCompleted;
+			this.On_StepCompleted = null;
+			if (callback != null)
 			{
-				On_StepCompleted();
-				On_StepCompleted = null;
+				callback();
 			}
 									
 			break;
@@ -390,6 +402,8 @@ public class CNPC : CActor
 	{
 		SequenceStep = PCameraStep.Step2_r;
 		IsSequence = true;
+		int run = sequenceRun;
+		this.On_StepCompleted = On_StepCompleted;
 		
 		Animation pAnimation = pcamera.GetComponent<Animation>();
 		// Step2_r plays "camera_02" backwards from its end and finishes when its time reaches 0.
@@ -400,14 +414,17 @@ public class CNPC : CActor
 		float time = 0f;
 		while (true)
 		{
+			if (run != sequenceRun)
+				yield break;
 			time = pAnimation["camera_02"].time;
 			if (time <= 0f)
 			{
 				IsSequence = false;
-				if (On_StepCompleted != null)
+				Action callback = this.On_StepCompleted;
+				this.On_StepCompleted = null;
+				if (callback != null)
 				{
-					On_StepCompleted();
-					On_StepCompleted = null;
+					callback();
 				}
 				
 				break;
@@ -493,6 +510,9 @@ public class CNPC : CActor
 		// IsSequence is cleared before Reset so the request is not absorbed by a step that is
 		// still running.
 		IsSequence = false;
+		sequenceRun++;
+		if (SequenceNPC != null)
+			SequenceNPC.pcamera.GetComponent<Animation>().Stop();
 		CameraSequence(PCameraStep.Reset);
 		SequenceStep = PCameraStep.None;
 		SequenceNPC = null;
