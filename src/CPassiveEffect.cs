@@ -162,8 +162,9 @@ public class CPassiveEffect
 	public void SetStatUp(string etype)
 	{
 		effectType = EffectType.StatUp;
+		EffectValue = EffectInfo.Effect_Value;
 		//A way to increase Passive-value from Skill Level
-		float sValue = (SkillInfo.SkillLv - 1) * EffectInfo.GrowValue;
+		float sValue = SkillInfo != null ? (SkillInfo.SkillLv - 1) * EffectInfo.GrowValue : 0f;
 
 		switch (etype)
 		{
