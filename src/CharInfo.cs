@@ -384,7 +384,7 @@ public class CharInfo : MonoBehaviour
 	public void onClickArmor()
 	{
 		// Another player's hero opens no gear popup; the player's hero and monsters do.
-		if (_actor is CHero && _actor != PlayerHeros.Player)
+		if (_actor == null || (_actor is CHero && _actor != PlayerHeros.Player))
 			return;
 
 		PopItemInfoAndList.pop("Armor", _actor.Status.CLASS, _actor);
@@ -392,7 +392,7 @@ public class CharInfo : MonoBehaviour
 	
 	public void onClickWeapon()
 	{
-		if (_actor is CHero && _actor != PlayerHeros.Player)
+		if (_actor == null || (_actor is CHero && _actor != PlayerHeros.Player))
 			return;
 
 		PopItemInfoAndList.pop("Weapon", _actor.Status.CLASS, _actor);
@@ -400,7 +400,7 @@ public class CharInfo : MonoBehaviour
 	
 	public void onClickEarring()
 	{
-		if (_actor is CHero && _actor != PlayerHeros.Player)
+		if (_actor == null || (_actor is CHero && _actor != PlayerHeros.Player))
 			return;
 		
 		PopItemInfoAndList.pop("Earring", _actor.Status.CLASS, _actor);
@@ -408,7 +408,7 @@ public class CharInfo : MonoBehaviour
 	
 	public void onClickNecklace()
 	{
-		if (_actor is CHero && _actor != PlayerHeros.Player)
+		if (_actor == null || (_actor is CHero && _actor != PlayerHeros.Player))
 			return;
 		
 		PopItemInfoAndList.pop("Necklace", _actor.Status.CLASS, _actor);
@@ -416,7 +416,7 @@ public class CharInfo : MonoBehaviour
 
 	public void onClickBracelet()
 	{
-		if (_actor is CHero && _actor != PlayerHeros.Player)
+		if (_actor == null || (_actor is CHero && _actor != PlayerHeros.Player))
 			return;
 		
 		PopItemInfoAndList.pop("Bracelet", _actor.Status.CLASS, _actor);
@@ -424,7 +424,7 @@ public class CharInfo : MonoBehaviour
 
 	public void onClickRing()
 	{
-		if (_actor is CHero && _actor != PlayerHeros.Player)
+		if (_actor == null || (_actor is CHero && _actor != PlayerHeros.Player))
 			return;
 		
 		PopItemInfoAndList.pop("Ring", _actor.Status.CLASS, _actor);
