@@ -12,6 +12,8 @@ public class ChatList : MonoBehaviour {
 
 	private const int chatHeightGap = 5;
 
+	private int addedHeight = 0;
+
 	public void Init() {
 		if(showType == ShowType.DownScroll) {
 			transform.localPosition = new Vector3(-260f, 296f, 0);
@@ -50,6 +52,7 @@ public class ChatList : MonoBehaviour {
 			// 25 pixels.
 			transform.localPosition -= new Vector3(0, afterHeight + chatHeightGap, 0);
 		}
+		addedHeight += afterHeight + chatHeightGap;
 		transform.parent.GetComponent<UIScrollView>().UpdateScrollbars();
 	}
 	
@@ -88,11 +91,19 @@ public class ChatList : MonoBehaviour {
 
 	/// <summary>
 	/// Destroyed children stay in the hierarchy until the end of the frame, so the loop still
-	/// visits every child; the list height is not reset here.
+	/// visits every child; the list height and position are restored to their state before any
+	/// message was added.
 	/// </summary>
 	public void Clear() {
 		for (int i = 0; i < this.transform.childCount; i++) {
 			Destroy(transform.GetChild(i).gameObject);
 		}
+		GetComponent<UIWidget>().height -= addedHeight;
+		if(showType == ShowType.UpScroll) {
+			transform.localPosition -= new Vector3(0, addedHeight, 0);
+		} else if(showType == ShowType.DownScroll) {
+			transform.localPosition += new Vector3(0, addedHeight, 0);
+		}
+		addedHeight = 0;
 	}
 }
