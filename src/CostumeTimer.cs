@@ -22,8 +22,8 @@ public class CostumeTimer : MonoBehaviour
 
     void Update()
     {
-        // Divided by timeScale so rental time runs on real time, even when the game is slowed.
-        float dt = Time.deltaTime / Time.timeScale;
+        // Unscaled delta so rental time runs on real time, even when the game is slowed.
+        float dt = Time.unscaledDeltaTime;
         foreach (CostumeItem item in PlayerInventory.CostumeItemList)
         {
             if (item.isTimeOver || item.isUnlimited)
