@@ -89,7 +89,7 @@ public class CrusadeMap : Panel
     
     /// <summary>
     /// Stages after 4, 8 and 12 hold a chest node. With id 4 and clear set, the chest opens; if
-    /// chest is also set, stage 5 opens. Clearing stage 13 indexes past the list.
+    /// chest is also set, stage 5 opens. Clearing stage 13 opens no further node.
     /// </summary>
     public int SetOpenStage(float id, bool clear, bool chest)
     {
@@ -130,7 +130,8 @@ public class CrusadeMap : Panel
                     if (clear)
                     {
                         CrusadeStageList[i].stageState = CrusadeStage.StageState.Clear;
-                        CrusadeStageList[i + 1].stageState = CrusadeStage.StageState.Open;
+                        if (i + 1 < CrusadeStageList.Count)
+                            CrusadeStageList[i + 1].stageState = CrusadeStage.StageState.Open;
                     }
                     else
                     {

@@ -141,6 +141,9 @@ public class CrusadeLabyrinth
             var map = Object.FindObjectsOfType<CrusadeStage>().OrderBy(s => s.CrusadeId).ToList();
             Assert.Equal(CrusadeStage.StageState.Clear, map[4].stageState);
             Assert.Equal(CrusadeStage.StageState.Open, map[5].stageState);
+            // The last stage cleared opens nothing further.
+            CrusadeMap.instance.SetOpenStage(13f, true, false);
+            Assert.Equal(CrusadeStage.StageState.Clear, map[15].stageState);
 
             // A reset is counted for the day.
             CrusaderScene.instance.OnBtnReset();
