@@ -17,6 +17,11 @@ public class CrusadePanel : MonoBehaviour
         EventManager.dispatchEvent( "OnCloseCrusade", null );
     }
 
+    private void OnDestroy()
+    {
+        Destroy();
+    }
+
     public static void SetDimmed( bool active )
     {
     }
