@@ -111,10 +111,10 @@ public class CrusaderBattleScene : MonoBehaviour
 
 		mem = super.group;
 		// Rival members that are null or have Cru_HP of -1 are left out of the battle;
-		// ActivateMembers below still runs over the whole group.
+		// ActivateMembers below runs only over the members that take part.
 		EnEntryInfo.Members = mem.Where(m => (m != null && m.Cru_HP != -1)).ToList();
 		EnEntryInfo.Formation = super.formation;
-		ActivateMembers(mem);
+		ActivateMembers(EnEntryInfo.Members.ToArray());
 		PopParty.UpdateLeaderSkillStat(EnEntryInfo.Members);
 	}
 
