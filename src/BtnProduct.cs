@@ -335,7 +335,8 @@ public class BtnProduct : MonoBehaviour
 					}
 					else if(_priceInfo.Event[i].EventType == "Material") {
 						MaterialInfo mInfo = MaterialData.GetData(_priceInfo.Event[i].Id);
-						bonusText += "+" + mInfo.Name + " " + _priceInfo.Event[i].Count.ToString();
+						if (mInfo != null)
+							bonusText += "+" + mInfo.Name + " " + _priceInfo.Event[i].Count.ToString();
 					}
 				}
 				else {

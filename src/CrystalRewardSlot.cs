@@ -53,7 +53,8 @@ public class CrystalRewardSlot : MonoBehaviour
                     else if (_info.Event[i].EventType == "Material")
                     {
                         MaterialInfo mi = MaterialData.GetData(_info.Event[i].Id);
-                        eventMsg += "+" + mi.Name + " " + _info.Event[i].Count.ToString();
+                        if (mi != null)
+                            eventMsg += "+" + mi.Name + " " + _info.Event[i].Count.ToString();
                     }
                 }
                 else
