@@ -16,13 +16,14 @@ public class DelayedCallStub : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Waits only one fixed step. If the count, which Update also raises, is below nCount, the
-	/// coroutine ends without calling and the stub stays.
+	/// Waits one fixed step, then until the count, which Update also raises, reaches nCount,
+	/// before calling.
 	/// </summary>
 	public IEnumerator FrameCountCall<T>(Action<T> func, T data, int nCount)
 	{
 		yield return new WaitForFixedUpdate();
 		++_nframeCount;
+		while (_nframeCount < nCount) yield return null;
 		if (_nframeCount >= nCount)
 		{
 			DestroyImmediate(this);
@@ -33,6 +34,7 @@ public class DelayedCallStub : MonoBehaviour
 	{
 		yield return new WaitForFixedUpdate();
 		++_nframeCount;
+		while (_nframeCount < nCount) yield return null;
 		if (_nframeCount >= nCount)
 		{
 			DestroyImmediate(this);
