@@ -460,9 +460,11 @@ public class DungeonInfoDialog : MonoBehaviour
 		{
 			string aType = item.Value;
 			List<string> aIds = item.Key;
-			// Only five slots exist; more than five drop ids in total would run past the array.
+			// Only five slots exist; drop ids beyond them are not shown.
 			foreach (string id in aIds)
 			{
+				if (nCount >= m_DropItemSlots.Length)
+					break;
 				m_DropItemSlots[nCount].gameObject.SetActive(true);
 				m_DropItemSlots[nCount].SetData(id, aType, 1, gameObject, "icon");
 				m_DropItemSlots[nCount].setEquip_able(true);
