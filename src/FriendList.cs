@@ -211,6 +211,7 @@ public class FriendList : MonoBehaviour
         {
             _selectedSlot.setSelect(false);
             _selectedSlot = null;
+            _selectedActor = null;
 
             PopParty.RemoveParty(slot._actor , ( bool isAdd,  int index) =>
             {
