@@ -19,6 +19,7 @@ public class GachaItemCard : MonoBehaviour
 
     int m_RotationCount = 1;
     bool m_isShowBackCover = false;
+    bool m_UseItemIcon = false;
     static float RotationTime = 0.5f;
 
     public static GachaItemCard Create(GachaVisualData data)
@@ -58,6 +59,7 @@ public class GachaItemCard : MonoBehaviour
             default:
                 break;
         }
+        m_UseItemIcon = _itemIcon.gameObject.activeSelf;
         m_NamePart.SetActive(isShowName);
         if(isShowName == false) { 
             // Without the name part the icon moves to the card centre.
@@ -287,6 +289,6 @@ public class GachaItemCard : MonoBehaviour
         m_isShowBackCover = isShow;
         m_BackCover.gameObject.SetActive(isShow);
         // The back cover and the icon are never shown together.
-        _itemIcon.gameObject.SetActive (!isShow);
+        _itemIcon.gameObject.SetActive (!isShow && m_UseItemIcon);
     }
 }
