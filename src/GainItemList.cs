@@ -56,6 +56,10 @@ public class GainItemList : MonoBehaviour
 		}
 
 		GainItem gainItem = GetGainItem( type );
+		if ( gainItem == null )
+		{
+			return null;
+		}
 		
 		// When hidden, the count is set directly instead of animated, since an inactive object
 		// cannot run its animation.

@@ -57,6 +57,10 @@ public class ItemGainEffect : MonoBehaviour
 		{
 			return;
 		}
+		if (GainItemList.GetGainItem(gainType) == null)
+		{
+			return;
+		}
 
 		GameObject go = (GameObject)Resources.Load("Prefabs/UI/etc/Item_Drop_Effect");
 		go = (GameObject)Instantiate( go );
