@@ -32,6 +32,12 @@ public class GetItemDlg : MonoBehaviour {
 			// fixed atlas per type.
 			case "Material":
 				MaterialInfo info = MaterialData.GetData(_id);
+
+				if( info == null)
+				{
+					TELSAVAN.Log( "Can`t find item info : "+_id );
+					return;
+				}
 				InvenItemInfo.getIcon(info, out iconAtlas, out iconSpriteName);
 
                 // A count of 1 or less shows only the name; above 1 it appends " x N", e.g. 3
