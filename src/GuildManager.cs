@@ -48,6 +48,7 @@ public class GuildManager
     static void GuildInit()
     {
         _myGuildInfo = null;
+        guild_people_list.Clear();
         PlayerHeros.Player.Status.GuildName = string.Empty;
         PlayerHeros.Player.UpdateNickname();
 
