@@ -97,7 +97,11 @@ public class GuildMember : MonoBehaviour
         GuildManager.guild_people_list.Sort(
             delegate(GuildMemberInfo a, GuildMemberInfo b) 
             {
-                if (a.char_id == GuildManager._myGuildInfo.char_id)
+                if (a.char_id == b.char_id)
+                {
+                    return 0;
+                }
+                else if (a.char_id == GuildManager._myGuildInfo.char_id)
                 {
                     return -1;
                 }
@@ -151,6 +155,11 @@ public class GuildMember : MonoBehaviour
     void RecvRequestList(ZEvent e)
     {
         EventManager.removeEventListener("recvRequestList", RecvRequestList);
+
+        if (_tabState != 1)
+        {
+            return;
+        }
 
         removeSlot();
 
