@@ -37,7 +37,7 @@ public class GuildRaidBattleScene : MonoBehaviour
 
         ClientNet.InitNet();
 
-        StartCoroutine(InitScene());
+        StartCoroutine(WaitForAssetDownload());
 
         AnalyticsManager.Get().SendView("GuildRaidBattleScene");
     }
