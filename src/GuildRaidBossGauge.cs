@@ -33,9 +33,9 @@ public class GuildRaidBossGauge : Panel {
         {
             CalcBoassGauge();
         }
-        if (Input.GetKeyDown(KeyCode.P)) 
+        if (bossMonster != null && Input.GetKeyDown(KeyCode.P)) 
 		{
-			// The P key takes 40 HP from the boss; without a boss set, bossMonster is null here.
+			// The P key takes 40 HP from the boss once a boss is set.
 			bossMonster.Status.HP -= 40;
 		}
 	}
@@ -117,6 +117,7 @@ public class GuildRaidBossGauge : Panel {
 
         if (index > 0)
         {
+            _sprForeground.gameObject.SetActive(true);
             _sprForeground.color = gaugeColors[index];
             _sprBackground.color = gaugeColors[index - 1];
         }
