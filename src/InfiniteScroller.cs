@@ -174,6 +174,7 @@ public class InfiniteScroller : MonoBehaviour
 		// running.
 		if (immediate)
 		{
+            StopCoroutine("SetDataCo");
             this.RefreshPool();
 			for (int i = 0, j = _startIndex; j < _dataList.Count; i++, j++)
 			{
@@ -205,7 +206,7 @@ public class InfiniteScroller : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Spreads the fill over frames. Indices below _columns fill at once. At _columns the whole
+	/// Spreads the fill over frames. Pool slots below _columns fill at once. At _columns the whole
 	/// pool is laid out, and every later item is then placed one per frame.
 	/// </summary>
 	private IEnumerator SetDataCo()
@@ -228,11 +229,11 @@ public class InfiniteScroller : MonoBehaviour
 
 			j++;
 
-			if (i < _columns)
+			if (j - 1 < _columns)
 			{
 				continue;
 			}
-			else if (i == _columns)
+			else if (j - 1 == _columns)
 			{
 					
 				yield return null;
@@ -243,7 +244,7 @@ public class InfiniteScroller : MonoBehaviour
 			}
 			else
 			{
-				RepositionItem(item, i);
+				RepositionItem(item, j - 1);
 				
 				yield return null;
 			}
@@ -490,6 +491,8 @@ public class InfiniteScroller : MonoBehaviour
 		// Visible items plus the buffer. For example, a 600 high clip with height 94 and 2 columns
 		// gives 600 / 47 = 12, plus 12, so 24.
 		int newSize = (int)(_draggablePanel.panel.baseClipRegion.w / ( _cellHeight / _table.columns)) + _extraBuffer;
+		// Rounded up to whole rows so recycled views keep their column.
+		newSize += (_table.columns - newSize % _table.columns) % _table.columns;
 		
 		// Views are rebuilt only when the size changes. Otherwise existing views are hidden and
 		// their slot numbers and names reset.
