@@ -81,9 +81,9 @@ public class InstantCharInfo : MonoBehaviour
         }
         if (_lastUnderHeight < _standardMinHeight)
         {
-            // This subtracts the min plus the bottom edge. With a bottom edge of -400 it becomes y
-            // -= (-360 + -400), which raises y by 760 rather than by the 40 of overflow.
-            newPos.y -= (_standardMinHeight + _lastUnderHeight);
+            // This raises y by the overflow below the min. With a bottom edge of -400 it becomes y
+            // += (-360 - -400), which raises y by 40.
+            newPos.y += _standardMinHeight - _lastUnderHeight;
         }
 
         _inst.transform.localPosition = newPos;
