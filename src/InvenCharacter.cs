@@ -128,8 +128,9 @@ public class InvenCharacter : MonoBehaviour {
 	public void setCruStat(bool active) {
 		// Without an actor there is no crusade health to show, so the slider is hidden and the
 		// dimmed state is left unchanged.
-		if (_actor == null && _sldHP != null) {
-			_sldHP.gameObject.SetActive(false);
+		if (_actor == null || _sldHP == null) {
+			if (_sldHP != null)
+				_sldHP.gameObject.SetActive(false);
 			return;
 		}
 		
@@ -556,19 +557,32 @@ public class InvenCharacter : MonoBehaviour {
 		}
 		else {
 			onRecvCallback = onRecv;
+			_subType = subType;
 			if (!_waitingUserIcon.ContainsKey(char_id)) {
 				_waitingUserIcon[char_id] = new List<InvenCharacter>();
+				_waitingUserIcon[char_id].Add(this);
 				// The first request for a char_id creates the waiting list and starts the single
 				// server load; later calls for the same id only join the list, so one hero is
 				// fetched once however many icons show it.
 				PlayerHeros.CreateHeroFromServer(char_id, (CActor actor) => {
-					// On success only this first icon is set up from the loaded actor; the entry
-					// stays in _waitingUserIcon and the other queued icons are not touched here.
+					// On success every icon queued under that id is set up from the loaded actor,
+					// its onRecvCallback is called and cleared, and the entry is dropped.
 					if (actor != null) {
 						_actor = actor;
 						
-						SetActor (_actor, owner, subType);
+						List<InvenCharacter> waiting = _waitingUserIcon[char_id];
+						_waitingUserIcon.Remove(char_id);
+						for (int i = 0; i < waiting.Count; ++i) {
+							waiting[i]._actor = actor;
+							waiting[i].SetActor (actor, waiting[i]._owner, waiting[i]._subType);
+						}
 						_actor.SetActive(false);
+						for (int i = 0; i < waiting.Count; ++i) {
+							if (waiting[i].onRecvCallback != null)
+								waiting[i].onRecvCallback(actor);
+							
+							waiting[i].onRecvCallback = null;
+						}
 					} else {
 						// On failure the callback uses _char_id of the icon that started the load,
 						// so every icon queued under that id gets its onRecvCallback called with
@@ -585,11 +599,10 @@ public class InvenCharacter : MonoBehaviour {
 						_waitingUserIcon.Remove(_char_id);
 					}
 				});
+			} else {
+				// Later icons for the same id join the list of the load already running.
+				_waitingUserIcon[char_id].Add(this);
 			}
-			
-			// Added after the load is started, so this icon is queued even when the server answers
-			// at once.
-			_waitingUserIcon[char_id].Add(this);
 		}		
 	}
 	#endregion
