@@ -287,6 +287,7 @@ public class ItemInfo : MonoBehaviour
             TELSAVAN.LogError("Equip Failed - ItemType Mismatch!!!");
             return;
         }
+        _equipType = string.Empty;
         ClientNet.webServer.REQ_UserCharEquip(_curActor, _invItem.Type, _invItem.UID, On_CharEquip);
     }
     private void On_CharEquip(int rcode, JSONObject data)
