@@ -62,6 +62,8 @@ public class ItemReinforceInfo : MonoBehaviour {
 			rePrice = Mathf.RoundToInt(rePrice - rePrice * (hotTimeData.Value/100f)); 
 		}
 
+		_isGoldOK = true;
+		_isMaterailOK = true;
 		if ( PlayerHeros.Gold < rePrice ) {
 			_isGoldOK = false;
 		}
