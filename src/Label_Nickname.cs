@@ -34,10 +34,12 @@ public class Label_Nickname : MonoBehaviour {
 
 	
 	void Update() {
-		// Destroy takes effect at frame end, so the rest of Update still runs and
-		// IsNPCBecameVisible would dereference the null actor.
-		if(thisActor == null)
+		// Destroy takes effect at frame end, so return here rather than let the rest of Update
+		// reach IsNPCBecameVisible with a null actor.
+		if(thisActor == null) {
 			Destroy(gameObject);
+			return;
+		}
 
 		// Hidden while talking to an NPC, during battle, or while an NPC is off camera.
 		if (CNPC.talkto || BattleManager.IsBattle || !IsNPCBecameVisible())
