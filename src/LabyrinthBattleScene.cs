@@ -380,7 +380,7 @@ public class LabyrinthBattleScene : Scene
     }
 
     /// <summary>
-    /// On failure no popup opens and the scene stays on the cleared battlefield.
+    /// On failure no popup opens and the scene returns to the labyrinth without granting the clear.
     /// </summary>
     void On_GetReward(int rcode, JSONObject data)
     {
@@ -398,10 +398,12 @@ public class LabyrinthBattleScene : Scene
         else if (data != null)
         {
             TELSAVAN.Log("clear failed! = " + data.ToString());
+            AutoFade.LoadLevelAdditive("Labyrinth", Color.black, On_EndScene);
         }
         else
         {
             TELSAVAN.Log("clear failed! = ????");
+            AutoFade.LoadLevelAdditive("Labyrinth", Color.black, On_EndScene);
         }
     }
 
