@@ -81,9 +81,10 @@ public class LevelUpSlot : MonoBehaviour
 		_sprProgress.gameObject.SetActive(false);
 		_sprComplete.gameObject.SetActive(false);
 
-		// setData runs last and sets the button again from the player's level, overriding the hide
-		// above.
+		// setData sets the button again from the player's level, so the button is hidden once more
+		// afterwards.
 		setData(evtData);
+		_btnReward.gameObject.SetActive(false);
 	}
 	
 	public void onClickReward()
