@@ -141,8 +141,11 @@ public class LobbyCostume : Panel
         BackKeyManager.Unsubscribe(BackKeyManager.BackKeyAction.ClosePopup, On_BtnClose);
         // The hero is put back at the pose recorded in SetData, undoing any drag rotation or
         // preview move.
-        PlayerHeros.Player.transform.position = _position;
-        PlayerHeros.Player.transform.rotation = _rotation;
+        if (_poseSaved)
+        {
+            PlayerHeros.Player.transform.position = _position;
+            PlayerHeros.Player.transform.rotation = _rotation;
+        }
         instance = null;
     }
 
@@ -191,6 +194,7 @@ public class LobbyCostume : Panel
         /// 원래 캐릭터 위치 저장
         _position = PlayerHeros.Player.transform.position;
         _rotation = PlayerHeros.Player.transform.rotation;
+        _poseSaved = true;
         costumeList.SetData();
 
         /// 현재 장착한 코스튬 표시
@@ -339,6 +343,7 @@ public class LobbyCostume : Panel
 
     Vector3 _position;
     Quaternion _rotation;
+    bool _poseSaved = false;
     Vector3 _dragOrigin = Vector3.zero;
 
     void Update()
@@ -369,6 +374,7 @@ public class LobbyCostume : Panel
 
             if (obj != null)
                 obj.Rotate(Vector3.up, -pos.x * RotateFalf);
+            _dragOrigin = Input.mousePosition;
      
         }
         else
