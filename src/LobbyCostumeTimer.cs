@@ -24,10 +24,9 @@ public class LobbyCostumeTimer : MonoBehaviour {
 
     void Update()
     {
-        // Dividing by timeScale turns scaled frame time back into real seconds, so costume time
-        // keeps running while the game is slowed; at timeScale 0 this division gives infinity or
-        // NaN.
-        float fFrame = Time.deltaTime / Time.timeScale;
+        // Unscaled frame time is real seconds, so costume time keeps running while the game is
+        // slowed or paused.
+        float fFrame = Time.unscaledDeltaTime;
 
         foreach (CostumeItem costumeItem in PlayerInventory.CostumeItemList)
         {
