@@ -428,6 +428,7 @@ public class LobbyMain : Panel {
         else 
         {
             EventManager.addEventListener("onLobbyScene", (ZEvent e)=>{
+                EventManager.removeEventListener(e);
 
                 CNPC npc = LobbyScene.GetNpc("Toby");
                 PlayerHeros.Player.TalkToNPC(npc, () =>{
@@ -466,6 +467,7 @@ public class LobbyMain : Panel {
         else 
         {
             EventManager.addEventListener ("onLobbyScene", ( ZEvent e ) => {
+                EventManager.removeEventListener(e);
                 CNPC npcObj = LobbyScene.GetNpc("Toby");
                 PlayerHeros.Player.TalkToNPC(npcObj, () => {
                     NPCDialogBox in_game_D = UI_Utill.GetComponentFromRoot<NPCDialogBox>(false);  
@@ -502,6 +504,7 @@ public class LobbyMain : Panel {
         else 
         {
             EventManager.addEventListener ("onLobbyScene", ( ZEvent e ) => {
+                EventManager.removeEventListener(e);
                 CNPC npcObj = LobbyScene.GetNpc("Toby");
                 PlayerHeros.Player.TalkToNPC(npcObj, ()=>{
                     NPCDialogBox in_game_D = UI_Utill.GetComponentFromRoot<NPCDialogBox>(false);
