@@ -134,11 +134,12 @@ public class LobbyMyBag : MonoBehaviour
 		else if(Input.GetMouseButton(0))
 		{
 			// A drag origin of Vector3.zero means no drag is active. The rotation is measured from
-			// the press point, not from the last frame, so it grows while the drag goes on.
+			// the last frame's point, so holding still does not turn the hero.
 			if(_dragOrigin != Vector3.zero)
 			{
 				float speed = 20f;
 				Vector3 pos = _camera.ScreenToViewportPoint(Input.mousePosition - _dragOrigin);
+				_dragOrigin = Input.mousePosition;
 				Transform hero = null;
                 if (PlayerHeros.Player.gameObject.activeSelf)
                     hero = PlayerHeros.Player.transform;
