@@ -91,7 +91,10 @@ public class LoseRewardPanel : RewardPanel
 					{
 						TELSAVAN.LogError( "WeaponInfo is null = "+data.Id );
 					}
-					iconSpriteName = weapon.Icon;
+					else
+					{
+						iconSpriteName = weapon.Icon;
+					}
 					break;
 				case "Armor":
 					iconAtlas = "iconDefence";
@@ -100,7 +103,10 @@ public class LoseRewardPanel : RewardPanel
 					{
 						TELSAVAN.LogError( "ArmorInfo is null = "+data.Id );
 					}
-					iconSpriteName = armor.Icon;
+					else
+					{
+						iconSpriteName = armor.Icon;
+					}
 					break;
 				case "Accessory":
 					iconAtlas = "iconAccessory";
@@ -109,7 +115,10 @@ public class LoseRewardPanel : RewardPanel
 					{
 						TELSAVAN.LogError( "AccessoryInfo is null = "+data.Id );
 					}
-					iconSpriteName = accessory.Icon;
+					else
+					{
+						iconSpriteName = accessory.Icon;
+					}
 					break;
 				case "Material":
 					MaterialInfo info = MaterialData.GetData(data.Id);
@@ -123,11 +132,11 @@ public class LoseRewardPanel : RewardPanel
 					}
 					// Core materials take their specific material type as the entry's type, so
 					// later code sees e.g. "MonsterCore" instead of "Material".
-					if( info.Type == "LeaderSkillCore"
+					if( info != null && ( info.Type == "LeaderSkillCore"
 					   || info.Type == "MonsterCore"
 					   || info.Type == "WeaponCore"
 					   || info.Type == "ArmorCore"
-					   || info.Type == "AccessoryCore")
+					   || info.Type == "AccessoryCore"))
 					{
 						data.type = info.Type;
 					}
@@ -140,7 +149,7 @@ public class LoseRewardPanel : RewardPanel
 						TELSAVAN.LogError( "MonsterAllyInfo is null = "+data.Id );
 					}
 
-					switch( monsterAllyInfo.Grade )
+					switch( monsterAllyInfo == null ? 0 : monsterAllyInfo.Grade )
 					{
 						case 4: //게임판
 							iconSpriteName = "gold_core";
