@@ -25,6 +25,7 @@ public class MiniMapRenderer : MonoBehaviour
         foreach (var kv in _mbMarks)
         {
             MonoBehaviour mb = kv.Value;
+            if (mb == null) continue;
             var target = mb.gameObject;
             var mark = kv.Key;
             if (target == null) continue;
