@@ -351,9 +351,11 @@ public class MyBagItemList : MonoBehaviour
 			InvenItem iobj = PlayerInventory.GetItem(itemui._invenItem);
 			if (iobj == null)
 			{
-				// Remove takes the row out of this list during the loop, so the row that moves
-				// into index i is skipped this pass.
+				// Remove takes the row out of this list during the loop, so the index steps back
+				// to visit the row that moves into index i.
 				Remove(itemui._invenItem.UID);
+				if (!_InvenItemUIList.Contains(itemui))
+					i--;
 				continue;
 			}
        

@@ -357,7 +357,7 @@ public class PopMyBag : MonoBehaviour
 
   /// <summary>
   /// Rows are rebound to the live inventory entry. A row whose item is gone is removed and the loop
-  /// moves on.
+  /// visits the row that moves into its place.
   /// </summary>
   public void UpdateCount()
   {
@@ -368,6 +368,7 @@ public class PopMyBag : MonoBehaviour
       if (realInfo == null)
       {
         Remove(infoUI._invenItem.UID);
+        i--;
         continue;
       }
 
