@@ -63,8 +63,7 @@ public class NPCDialogBox : Panel
 		this.player = player;
 		this.npc = npc;
 
-        // With no talk data only an error is logged. Further down talkInfo is used without a null
-        // check.
+        // With no talk data an error is logged and the normal speech setup below is skipped.
         talkInfo = NPCTalkData.GetData(npc.name);
         if (talkInfo != null)
         {
@@ -85,7 +84,7 @@ public class NPCDialogBox : Panel
 
 		// A pending or completable quest takes over the dialog. Normal speech and function buttons
 		// are set up only when there is none.
-		if (!checkQuestAndSet())
+		if (!checkQuestAndSet() && talkInfo != null)
 		{
 			int speechIndex = 0;
 			
@@ -151,7 +150,8 @@ public class NPCDialogBox : Panel
 				FuncBtn2.gameObject.SetActive(false);
 			}
             
-			setText(talkInfo.SpeechList[speechIndex], false);
+			if (talkInfo.SpeechList.Count > 0)
+				setText(talkInfo.SpeechList[speechIndex], false);
 
             if (npc.name == "Toby" && TutorialManager.IsPrgsTutorial(TutoChapterName.Tuto_SummonMonster))
             {
