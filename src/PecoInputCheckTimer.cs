@@ -67,7 +67,8 @@ public class PecoInputCheckTimer : MonoBehaviour {
             if (!this.Enable)
                 break;
 
-            currentTime += Time.deltaTime;
+            if (!this.checklist[(int)InputCheck.Touch])
+                currentTime += Time.deltaTime;
             if (currentTime >= PecoInputCheckTimer.waitTime)
             {
                 // Throws if no listener is assigned when the time runs out.
@@ -86,8 +87,9 @@ public class PecoInputCheckTimer : MonoBehaviour {
     private void TouchStart()
     {
         this.checklist[(int)InputCheck.Touch] = true;
-        // Pausing while the mouse is held keeps a long press from counting as idle time.
-        this.Enable = false;
+        // The count restarts, and pauses while the mouse is held, so a long press does not count
+        // as idle time.
+        ResetTime();
     }
 
     private void TouchEnd()
