@@ -164,7 +164,8 @@ public class PecoNewsPanel : PecoPanel
 
     void WriteThiefNotify(PecoNotifyInfo info)
     {
-        string msg = PecoMessageData.GetData(info.MessageID).Message;
+        var messageData = PecoMessageData.GetData(info.MessageID);
+        string msg = messageData != null ? messageData.Message : string.Empty;
         WirteNotify(info.NPCName, msg);
     }
 
