@@ -102,6 +102,7 @@ public class PlayerControlManager : MonoSingleton<PlayerControlManager> {
 	
 	public void OnDestroy()
 	{
+		UnsubscribeEvent();
 		Destroy(gameObject);
 	}
 
@@ -200,13 +201,13 @@ public class PlayerControlManager : MonoSingleton<PlayerControlManager> {
 			// flat on the ground plane even when the camera pitches.
 			Vector3 direction = right * -move.joystickAxis.x - upward * -move.joystickAxis.y;
 			
-			// A repeated direction sends nothing and resets dtime to zero, so a held, unchanged
-			// stick never triggers a server report.
+			// A direction already reported sends nothing and resets dtime to zero, so a held
+			// stick pointing that way never triggers a server report.
 			if(oldDirection != direction)
 			{
-				// dtime only grows on frames where the direction changed, so the server is told
-				// about a change only after enough changed frames pass MoveSyncRate. The starting
-				// value of 1 lets the first change go out at once.
+				// dtime grows while the direction differs from the last one reported, so the
+				// server is told once MoveSyncRate passes. The starting value of 1 lets the first
+				// change go out at once.
 				dtime += Time.deltaTime;
 				
 				if(GameSetting.MoveSyncType == MoveSyncType.Normal && ClientNet.webSocket.LobbyIsCompleteEntry && dtime > ServerValueListData.MoveSyncRate)
@@ -220,7 +221,8 @@ public class PlayerControlManager : MonoSingleton<PlayerControlManager> {
 				}
 				
 				target.MoveByJoystick(direction);
-				oldDirection =  direction;
+				if(dtime == 0f || GameSetting.MoveSyncType != MoveSyncType.Normal || !ClientNet.webSocket.LobbyIsCompleteEntry)
+					oldDirection =  direction;
 			}
 			else
 			{
@@ -511,6 +513,8 @@ public class PlayerControlManager : MonoSingleton<PlayerControlManager> {
 		// 2014.12.04 전투 대기중 퀘스트 말풍선 출력 시 조이스틱이 출력되는 문제 수정
 		if (ChatObject.IsChatting && Application.loadedLevelName.Contains("Dungeon"))
 		{
+			if(IsControl)
+				return;
 			IsControl = true;
 			instance.SubscribeEvent();
 			return;
