@@ -378,9 +378,11 @@ public class PlayerHeros : MonoSingleton<PlayerHeros>
             else //해당 그룹이 -1이면 가장 마지막 그룹의 가장 마지막 스테이지를 클리어한 것을 찾는 것이므로 그룹비교의 의미가 없음. 
             {
                 if ( nGroup < stageNums[0] )
+                {
                     nGroup = stageNums[0];
-
-                if ( nStage < stageNums[1] )
+                    nStage = stageNums[1];
+                }
+                else if ( nGroup == stageNums[0] && nStage < stageNums[1] )
                     nStage = stageNums[1];
             }
         }
@@ -730,6 +732,7 @@ public class PlayerHeros : MonoSingleton<PlayerHeros>
                         {
                             EventManager.removeEventListener(e);
                             UpdateStaminaTimer();
+                            return;
                         }
 
                     }
@@ -2270,7 +2273,7 @@ public class PlayerHeros : MonoSingleton<PlayerHeros>
         {
             // With no party group, only the player takes damage.
             CStatus status = Player.Status;
-            int damage = ( int )( status.MaxHP * ( fRate ) );
+            int damage = ( int )( status.MaxHP * ( fRate / 100.0f ) );
             status.HP -= damage;
             if ( status.HP <= 0 )
                 status.HP = 1;
