@@ -199,9 +199,13 @@ public class PopAllyMonEvolution : MonoBehaviour
 			_info = EvolveData.GetGradeinfo(_hero.Status.CLASS, _hero.Status.GRADE);
 		}
 		
-		// Compares the undiscounted table price with gold, so during an "Evolve" hot time a player
-		// may be refused even though the shown discounted price is affordable.
-		if (_info.Price > PlayerHeros.Gold) {
+		// Compares the shown price, discounted during an "Evolve" hot time, with gold.
+		int price = _info.Price;
+		HotTimeData hotTimeData = ServerValueListData.GetHotTimeData("Evolve");
+		if (hotTimeData != null) {
+			price = Mathf.RoundToInt(price - (price * (hotTimeData.Value / 100.0f)));
+		}
+		if (price > PlayerHeros.Gold) {
 			popMsgBox.Pop(LocalizeManager.Translate("골드가 부족합니다."), popMsgBox.MT_OK_CANCEL, null, null);
 			return;
 		}
@@ -416,7 +420,7 @@ public class PopAllyMonEvolution : MonoBehaviour
 	
 	/// <summary>
 	/// Static check for red dots and buttons: needs a grade entry, all listed materials, the core
-	/// when CoreCount &gt; 0, and the undiscounted gold price.
+	/// when CoreCount &gt; 0, and the shown gold price.
 	/// </summary>
 	public static bool isEvolutionable(CActor actor) {
 		EvolveGradeInfo _info = null;
@@ -477,7 +481,11 @@ public class PopAllyMonEvolution : MonoBehaviour
 			
 		}
 		
-		if (_info.Price > PlayerHeros.Gold) {
+		int price = _info.Price;
+		HotTimeData hotTimeData = ServerValueListData.GetHotTimeData("Evolve");
+		if (hotTimeData != null)
+			price = Mathf.RoundToInt(price - (price * (hotTimeData.Value / 100.0f)));
+		if (price > PlayerHeros.Gold) {
 			return false;
 		}
 		
@@ -579,9 +587,11 @@ public class PopAllyMonEvolution : MonoBehaviour
 			}
 			_itemList.Add(itemInfo);
 			
-			// The core label index follows the icon count, so with 5 materials shown this index
-			// would be 5 and go beyond the 5-label array.
-			_needItemsLabel[_itemList.Count - 1].gameObject.SetActive(true);
+			// The core label index follows the icon count; with 5 materials shown no label is left
+			// in the 5-label array, so the core count is then not labelled.
+			int coreLabel = _itemList.Count - 1;
+			if (coreLabel < _needItemsLabel.Length)
+				_needItemsLabel[coreLabel].gameObject.SetActive(true);
 			
 			int itemhaveCount = 0;
 			
@@ -597,12 +607,14 @@ public class PopAllyMonEvolution : MonoBehaviour
 			
 			if (itemhaveCount < _info.CoreCount) {
 				_isOK = false;
-				_needItemsLabel[_itemList.Count-1].color = Color.red;
+				if (coreLabel < _needItemsLabel.Length)
+					_needItemsLabel[coreLabel].color = Color.red;
 			}
-			else
-				_needItemsLabel[_itemList.Count - 1].color = Color.white;
+			else if (coreLabel < _needItemsLabel.Length)
+				_needItemsLabel[coreLabel].color = Color.white;
 			
-			_needItemsLabel[_itemList.Count - 1].text = itemhaveCount.ToString() + "/" + _info.CoreCount.ToString();
+			if (coreLabel < _needItemsLabel.Length)
+				_needItemsLabel[coreLabel].text = itemhaveCount.ToString() + "/" + _info.CoreCount.ToString();
 		}
 
 		
