@@ -181,8 +181,9 @@ public class PopAllyMonInfo : MonoBehaviour
 			
 			MonsterAllyInfo data = MonsterAllyData.GetData(allyMon.Id);
 			
-			// Levels are not negative here, so the reinforce button always ends up disabled.
-			if (allyMon.LV >= 0) {
+			// Reinforce is disabled once the monster's exp fills the hero's level, its max level.
+			float fValue; int nMin, nMax;
+			if (UI_Utill.CaclMonsterExp(allyMon.EXP, out fValue, out nMin, out nMax) > PlayerHeros.Player.Status.LV) {
 				UI_Utill.ButtonEnable(_btnReinforce, false, new Color(0.296875f, 0.2890625f, 0.25390625f), new Color(0.59375f, 0.58984375f, 0.5390625f));
 			} else {
 				UI_Utill.ButtonEnable(_btnReinforce, true, Color.white, Color.black);

@@ -145,6 +145,8 @@ public class Bag
             // Sold from its details (as the compose result shows them): gone from the list and the server.
             var info = NGUIScene.AddChild("Prefabs/UI/Lobby/AllyMonList/PopAllyMonInfo", true).GetComponent<PopAllyMonInfo>();
             info.SetData(mon);
+            // Below the hero's level it may be reinforced from there too.
+            Assert.True(info._btnReinforce.isEnabled);
             info.OnClickFire();
             game.Popup.OnOK();
             game.Wait(() => PlayerAllyMonList.GetMon(mon.UID) == null, "the monster was never sold");
