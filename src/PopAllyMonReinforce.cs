@@ -312,6 +312,8 @@ public class PopAllyMonReinforce : MonoBehaviour
                
                 if (item.getCount() <= 0) {
                     NGUITools.Destroy(item.gameObject);
+                    _InvenItemUIList.RemoveAt(k);
+                    k--;
                 }
             }
         }
