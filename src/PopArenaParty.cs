@@ -137,7 +137,7 @@ public class PopArenaParty : PopParty {
 			formation = MonoSingleton<ArenaManager>.instance.MyAttackTeamInfo.formation;
 		}
 		else {
-			formation = MonoSingleton<ArenaManager>.instance.MyDefenceTeamInfo.formation = formation;
+			formation = MonoSingleton<ArenaManager>.instance.MyDefenceTeamInfo.formation;
 		}
 
 		SetFormation(formation);
