@@ -21,12 +21,22 @@ public class PopAttendance : MonoBehaviour
 				if (!data["reward_check"].b)
 				{
 					Pop();
+					return;
 				}
 			}
+			InvokeEndCallback();
 		}, true);
 	}
 
 	private static Action onEndCallback = null;
+
+	private static void InvokeEndCallback()
+	{
+		Action cb = onEndCallback;
+		onEndCallback = null;
+		if (cb != null)
+			cb();
+	}
 
 	public static void Pop() {
 		// Quest data is refreshed before the popup appears; its result is not checked.
@@ -58,6 +68,7 @@ public class PopAttendance : MonoBehaviour
 		BackKeyManager.Unsubscribe(BackKeyManager.BackKeyAction.ClosePopup, OnBtnClose);
 		// Closing the monthly popup chains into the VIP attendance check.
 		PopVipAttendance.LobbyPop();
+		InvokeEndCallback();
 	}
 
 	public void OnBtnClose()
