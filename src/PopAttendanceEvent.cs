@@ -168,6 +168,7 @@ public class PopAttendanceEvent : MonoBehaviour
         {
             if (0 != rcode)
             {
+                isSpinning = false;
                 On_BtnClose();
                 return;
             }
@@ -217,6 +218,7 @@ public class PopAttendanceEvent : MonoBehaviour
         {
             if (0 != rcode)
             {
+                isSpinning = false;
                 On_BtnClose();
                 return;
             }
