@@ -65,10 +65,14 @@ public class PopCoupon : MonoBehaviour{
 				}
 				labels[i].text = text.Substring( startPos , length );
 				startPos = pos +1;
-				// With no dash left, the last chunk has been written and the labels after it keep
-				// their old text.
+				// With no dash left, the last chunk has been written and the labels after it are
+				// cleared.
 				if( pos == -1)
+				{
+					for( int j = i + 1; j < labels.Length; j++ )
+						labels[j].text = string.Empty;
 					break;
+				}
 			}
 			else
 			{
