@@ -283,8 +283,9 @@ public class PopDungeonParty : PopParty
 				_bg3d = WorldmapScene.instance.m_PartyBg;
 			}
 
-			// _bg3d stays null if WorldmapScene.instance is null, and this line then throws.
-			_bg3d.gameObject.SetActive(true);
+			// _bg3d stays null if WorldmapScene.instance is null, and no backdrop is shown then.
+			if (_bg3d != null)
+				_bg3d.gameObject.SetActive(true);
 			_partyPanels = new Party_Panel[5];
 			for (int i = 0; i < 5; ++i)
 			{
