@@ -22,7 +22,11 @@ public class EffectTestSlot : MonoBehaviour
 	//-----------------------------------------------------
 	private void OnDestroy()
 	{
-
+		if (m_longClickRoutine != null)
+		{
+			Time.timeScale = m_fSavedScale;
+			m_longClickRoutine = null;
+		}
 	}
 
 	//-----------------------------------------------------
@@ -56,7 +60,15 @@ public class EffectTestSlot : MonoBehaviour
 		popEffectTest.SetSelected(this);
 
 		m_isLongClicked = true;
-		StartCoroutine(onLongClick());
+		if (m_longClickRoutine != null)
+		{
+			StopCoroutine(m_longClickRoutine);
+		}
+		else
+		{
+			m_fSavedScale = Time.timeScale;
+		}
+		m_longClickRoutine = StartCoroutine(onLongClick());
 	}
 
 	//-----------------------------------------------------
@@ -68,7 +80,6 @@ public class EffectTestSlot : MonoBehaviour
 	//-----------------------------------------------------
 	IEnumerator onLongClick()
 	{
-		float fScale = Time.timeScale;
 		Time.timeScale = 6.0f;
 
         int nUseCount = 0;
@@ -80,11 +91,14 @@ public class EffectTestSlot : MonoBehaviour
 			yield return new WaitForSeconds(1.0f);
 		}
 
-		Time.timeScale = fScale;
+		Time.timeScale = m_fSavedScale;
+		m_longClickRoutine = null;
 	}
 
 	//-----------------------------------------------------
 	private bool m_isLongClicked;
+	private Coroutine m_longClickRoutine;
+	private float m_fSavedScale;
 
 	//-----------------------------------------------------
 }
