@@ -222,6 +222,7 @@ public class PopEvent : MonoBehaviour
 			_dailyReward.gameObject.SetActive(false);
 			_levelUp.gameObject.SetActive(false);
 			_crystalReward.gameObject.SetActive(false);
+			_worldClear.gameObject.SetActive(false);
 			_labyrinthClear.gameObject.SetActive(true);
 
 			_labyrinthClear.setData();
