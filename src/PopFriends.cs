@@ -259,7 +259,7 @@ public class PopFriends : MonoBehaviour
         {
             return;
         }
-        else if (rcode != 0)
+        else if (rcode != 0 || _tabState != 1)
         {
             return;
         }

@@ -163,7 +163,7 @@ public class Town
     {
         game.Tap("LobbyMain", "OnClick_Friends");
         PopFriends pop = null;
-        game.Wait(() => (pop = Object.FindObjectOfType<PopFriends>()) != null, "the friends never opened");
+        game.Wait(() => (pop = Object.FindObjectOfType<PopFriends>()) != null && EngineLoop.Started(pop.gameObject), "the friends never opened");
         return pop;
     }
 
