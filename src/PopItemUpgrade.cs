@@ -38,13 +38,8 @@ public class PopItemUpgrade : MonoBehaviour
     ComposeItemInfo data = null;
     data = ComposeItemData.GetData(itm.Id);
 
-    // An item with neither a combine recipe nor a world map drop opens the drop-place view, and
-    // the caller gets null back.
-    if (data == null 
-      &&
-      WorldMapData.GetContains(itm)
-      .Count == 0
-      )
+    // An item with no combine recipe opens the drop-place view, and the caller gets null back.
+    if (data == null)
     {
       popPlaceDetect(itm);
       return null;
@@ -259,7 +254,10 @@ public class PopItemUpgrade : MonoBehaviour
     {
       if (_type == "upgrade")
       {
-        _itemUpgrade.SetUpgradeInfoData(last_ItemBase);
+        if (last is InvenItem)
+          _itemUpgrade.SetUpgradeItemData(last as InvenItem);
+        else
+          _itemUpgrade.SetUpgradeInfoData(last_ItemBase);
       }
       else
       {
@@ -554,7 +552,9 @@ public class PopItemUpgrade : MonoBehaviour
       _reinforceResult.SetAfterData(itmRecv, _reinforceItm);
 
       // Refreshes the upgrade panel with the new level, then hides it while the animation plays.
-      SetUpgradeData(_reinforceItm);
+      _reinforceResult.gameObject.SetActive(false);
+      _reinforceFail.gameObject.SetActive(false);
+      _itemUpgrade.SetUpgradeItemData(_reinforceItm);
       NGUITools.SetActive(_itemUpgrade.gameObject, false);
       NGUITools.SetActive(_reinforceAnim.gameObject, true);
       WaitPrgs.show(false, false);
