@@ -392,6 +392,7 @@ public class PopLeaderSkill : MonoBehaviour
 		case "Dark":	_toggleTab[5].value = true; break;
 		}
 
+		StopCoroutine("SetDataCo");
 		StartCoroutine("SetDataCo");
 	}
 	
