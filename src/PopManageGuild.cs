@@ -46,8 +46,7 @@ public class PopManageGuild : MonoBehaviour {
     public void onClickBan() {
         GuildManager.GuildBan(_userInfo,
             () => {
-                // The member list may not be open, so its refresh is skipped when absent; the
-                // other handlers below do not check.
+                // The member list may not be open, so its refresh is skipped when absent.
                 var guildMember = UI_Utill.GetComponentFromRoot<GuildMember>();
                 if (guildMember != null) {
                     // Passing -1 to setData is how the member list is refreshed after a change.
@@ -65,7 +64,9 @@ public class PopManageGuild : MonoBehaviour {
                 // leaves the cached member unchanged.
                 _userInfo.grade = "Master";
                 var guildMember = UI_Utill.GetComponentFromRoot<GuildMember>();
-                guildMember.setData(-1);
+                if (guildMember != null) {
+                    guildMember.setData(-1);
+                }
                 this.onClickClose();
             }
         );
@@ -84,7 +85,9 @@ public class PopManageGuild : MonoBehaviour {
                 () => {
                     _userInfo.grade = "ViceMaster";
                     var guildMember = UI_Utill.GetComponentFromRoot<GuildMember>();
-                    guildMember.setData(-1);
+                    if (guildMember != null) {
+                        guildMember.setData(-1);
+                    }
                     this.onClickClose();
                 }
             );
@@ -93,7 +96,9 @@ public class PopManageGuild : MonoBehaviour {
                 () => {
                     _userInfo.grade = "Normal";
                     var guildMember = UI_Utill.GetComponentFromRoot<GuildMember>();
-                    guildMember.setData(-1);
+                    if (guildMember != null) {
+                        guildMember.setData(-1);
+                    }
                     this.onClickClose();
                 }
             );
