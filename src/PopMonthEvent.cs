@@ -91,10 +91,10 @@ public class PopMonthEvent : MonoBehaviour
 
     public void SetData(JSONObject data)
     {
-        JSONObject rewardData = data["month_reward"];
+        JSONObject rewardData = data["month_reward"] ?? data;
         backupData = rewardData;
         int deptIdx = 0;
-        bool isRecive = data["reward_check"].b;
+        bool isRecive = data["reward_check"] == null || data["reward_check"].b;
 
         int day = 0;
         foreach (JSONObject node in rewardData.list)
