@@ -73,6 +73,8 @@ public class PopMyBagInfinite : MonoBehaviour
 			InvenItemInfo itemInfo;
 			itemInfo = _infiScroller._itemsPool[i].GetComponent<InvenItemInfo>();
 
+			if ( itemInfo.gameObject.activeSelf == false || itemInfo._invenItem == null )
+				continue;
 			if ( itemInfo._invenItem.UID == UID )
 			{
 				return itemInfo;
