@@ -818,8 +818,17 @@ public class PopParty : MonoBehaviour
     public virtual void UpdateLeaderSkillStat()
     {
         CActor pLeader = CheckLeaderSkill();
-        // Without a leader, effects that were applied earlier are not cleared here.
-        if (pLeader == null) return;
+        // Without a leader, effects that were applied earlier are cleared and stats recomputed.
+        if (pLeader == null)
+        {
+            ClearLeaderSkillEffect(pMembers);
+            foreach (CActor m in pMembers)
+            {
+                m.CalcLeaderEffect();
+            }
+            UpdateTotalStat();
+            return;
+        }
 
         // Effects are cleared before they are applied, so repeated refreshes do not stack the same
         // leader effect on a member.
