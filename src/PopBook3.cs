@@ -341,13 +341,14 @@ public class PopBook3 : Panel {
 			
 			float speed = 20f;
 			Vector3 rota = PlayerHeros.Player.ICamera.ScreenToViewportPoint(Input.mousePosition - _dragOrigin);
+			_dragOrigin = Input.mousePosition;
 			Transform ptransform = null;
 			
 			ptransform = _actor.transform;
 			
 			if (ptransform != null) {
 				// Horizontal drag in viewport units times 20 gives degrees; a drag across half the
-				// screen (0.5) turns the model 10 degrees, reapplied every frame while held.
+				// screen (0.5) turns the model 10 degrees.
 				ptransform.Rotate(Vector3.up, -rota.x * speed);
 			}
 		} else {

@@ -581,10 +581,9 @@ public class PopPartyManager : MonoBehaviour
         }
 
         float speed = 20f;
-        // The drag is measured from where the press began, not frame to frame. Holding the finger
-        // still off the origin keeps the model spinning every frame, at 20 degrees per viewport
-        // width.
+        // The drag is measured frame to frame, at 20 degrees per viewport width.
         Vector3 position = PlayerHeros.Player.ICamera.ScreenToViewportPoint(Input.mousePosition - _dragOrigin);
+        _dragOrigin = Input.mousePosition;
         Transform actor = null;
         actor = _actor.transform;
         if (actor != null)

@@ -394,6 +394,7 @@ public class PopPartyManagerOld : MonoBehaviour {
         // Drag distance in viewport units times 20, e.g. half a screen width turns the actor 10
         // degrees; dragging right turns it negatively.
         Vector3 pos = PlayerHeros.Player.ICamera.ScreenToViewportPoint(Input.mousePosition - _dragOrigin);
+        _dragOrigin = Input.mousePosition;
         
         Transform t = null;
 
