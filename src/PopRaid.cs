@@ -270,7 +270,7 @@ public class PopRaid : MonoBehaviour {
                     JSONObject countdata = data["guild_raid_count"];
 					// Expects guild_raid_count to be an array of per-raid entries; only the entry
 					// for this raid updates the counts.
-					for(int i=0; i<countdata.Count; i++){
+					for(int i=0; countdata != null && i<countdata.Count; i++){
 						string raidId = countdata[i]["raid_id"].str;
 						if(raidId == ID){
 							_nTryCount = (int)countdata[i]["count"].n;
