@@ -31,6 +31,7 @@ public class AttendanceEventItem : MonoBehaviour
 			break;
 		case "Material":
 			this.Icon.atlas = NGUIScene.GetAtlas("IconMaterial");
+			atlasName = "IconMaterial";
 			texName = MaterialData.GetData(_info.Reward.Id).Icon;
 			label = _info.Desc;
 			label = label.Replace(" ", "\n");

@@ -73,6 +73,7 @@ public class PopSelectedAttendanceEventItem : MonoBehaviour
 				// Material icons come from a separate atlas, both on Icon and through the texture
 				// lookup.
 				Icon.atlas = NGUIScene.GetAtlas("IconMaterial");
+				atlasName = "IconMaterial";
 				texture = MaterialData.GetData(info.Reward.Id).Icon;
 				break;
 			case "Friend":
