@@ -135,6 +135,7 @@ public class PopShopItem : MonoBehaviour {
 			
 			BtnItem item = go.GetComponent<BtnItem>();			
 			item.setData( _storeType, product_list[i] );
+			_InvenItemUIList.Add( item );
 		}
 	    _scrollGrid.Reposition();
 		yield return null;
