@@ -61,6 +61,8 @@ public class PopSummon : MonoBehaviour
     /// </summary>
     public static int free_equip_gacha_reset = -1;
     public static int free_monster_gacha_reset = -1;
+    static bool _equipTimerOn = false;
+    static bool _monsterTimerOn = false;
 
     public static void check(Action onRecv = null)
     {
@@ -93,10 +95,11 @@ public class PopSummon : MonoBehaviour
             // 무료 몬스터 가챠 시간.
             free_monster_gacha_reset = (int)data["free_monster_gacha_reset"].n;
         }
-        // Any nonzero value, including -1, adds a listener, so each call can add another and
-        // several listeners then subtract from the same counter each tick.
-        if (free_equip_gacha_reset != 0)
+        // Any nonzero value, including -1, adds a listener, but only while none is already
+        // running for that counter.
+        if (free_equip_gacha_reset != 0 && !_equipTimerOn)
         {
+            _equipTimerOn = true;
             MonoSingleton<PlayerHeros>.instance.startSecTimer();
             EventManager.addEventListener("SecTimer", (e) =>
             {
@@ -107,18 +110,21 @@ public class PopSummon : MonoBehaviour
                 {
                     // The listener removes itself once the counter reaches zero or less, so the
                     // value can end below zero.
+                    _equipTimerOn = false;
                     EventManager.removeEventListener(e);
                 }
             });
         }
-        if (free_monster_gacha_reset != 0)
+        if (free_monster_gacha_reset != 0 && !_monsterTimerOn)
         {
+            _monsterTimerOn = true;
             MonoSingleton<PlayerHeros>.instance.startSecTimer();
             EventManager.addEventListener("SecTimer", (e) =>
             {
                 free_monster_gacha_reset -= (int)e._data;
                 if (free_monster_gacha_reset <= 0)
                 {
+                    _monsterTimerOn = false;
                     EventManager.removeEventListener(e);
                 }
             });
