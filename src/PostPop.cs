@@ -240,6 +240,7 @@ public class PostPop : MonoBehaviour
 					else if (_noti.reward.reward_type == "Monster")
 					{
 						_rewardItem.gameObject.SetActive(false);
+						_rewardMonster.gameObject.SetActive(true);
 						_rewardMonster.SetMonsterData(_noti.reward.reward_id, null, string.Empty);
 						MonsterAllyInfo data = MonsterAllyData.GetData(_noti.reward.reward_id);
 						msg = data.Name;
@@ -497,15 +498,19 @@ public class PostPop : MonoBehaviour
     }
 	private void OnRecvFriendOK(int rcode, JSONObject data)
 	{
+		if (_selectedSlot == null){
+			return;
+		}
+
 		if (rcode == 0)
         {
             UserDefault newFriend = PlayerHeros.JsonToUserDefault(data["info"]);
             PlayerFriends.AddFriend(newFriend, true);
-        }
 
-        // 우편함 카운트가 어긋나지 않도록 알림 목록에서도 제거.
-        NotificationManager.RemoveNotification(_selectedSlot._noti.notification_id);
-		removeSlot(_selectedSlot._noti.notification_id);
+            // 우편함 카운트가 어긋나지 않도록 알림 목록에서도 제거.
+            NotificationManager.RemoveNotification(_selectedSlot._noti.notification_id);
+            removeSlot(_selectedSlot._noti.notification_id);
+        }
 	}
 	private void OnRecvReward(int rcode, JSONObject data)
 	{
