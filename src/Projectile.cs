@@ -39,12 +39,15 @@ public class Projectile : MonoBehaviour
     }
 
     from = pAttacker.GetDummy(dummyCount);
-    // A missing dummy triggers one reset and retry before giving up.
+    // A missing dummy triggers one reset and retry before falling back to the attacker's transform.
     if (from == null)
     {
       pAttacker.ResetDummys();
       from = pAttacker.GetDummy(dummyCount);
-      if ( from == null ) TELSAVAN.Log("from is null");
+      if ( from == null ) {
+        TELSAVAN.Log("from is null");
+        from = pAttacker.transform;
+      }
     }
 
     for (int i = 0; i < pTargets.Count; i++) {
@@ -110,7 +113,9 @@ public class Projectile : MonoBehaviour
       p = Mathf.Clamp01(t / shootTime);
 
       for (int i = 0; i < shotObjects.Count; i++) {
-        shotObjects[i].position = Vector3.Lerp(from.position, tos[i].position, p);
+        if (tos[i] != null) {
+          shotObjects[i].position = Vector3.Lerp(from.position, tos[i].position, p);
+        }
       }
 
       yield return null;
