@@ -321,7 +321,7 @@ public class QuestGoalSlot : MonoBehaviour
 		{
 			PlaceSlot.GoField(this._questInfo.Stage);
 		}
-		else if (this._questGoalOnGoing != null && this._questGoalOnGoing.clear_type == "DailyStageClear")
+		else if (this._questGoalOnGoing != null && (this._questGoalOnGoing.clear_type == "DailyStageClear" || this._questGoalOnGoing.clear_type == "DailySatgeClear"))
 		{
 			if (!LevelLimitData.IsOpen("WeekDungeon1", true))
 			{
@@ -329,7 +329,7 @@ public class QuestGoalSlot : MonoBehaviour
 			}
 			AutoFade.LoadLevelAdditive("Worldmap", Color.black, null);
 		}
-		else if (this._questGoalOnGoing != null && this._questGoalOnGoing.clear_type == "LabyrinthStageClear")
+		else if (this._questGoalOnGoing != null && (this._questGoalOnGoing.clear_type == "LabyrinthStageClear" || this._questGoalOnGoing.clear_type == "LabyrinthSatgeClear"))
 		{
 			// The quest pop-up is removed before moving to an NPC so it does not stay over the
 			// lobby.
