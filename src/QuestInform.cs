@@ -41,11 +41,12 @@ public class QuestInform : Panel
 	private void OnDestroy()
 	{
 		PlayerControlManager.ActivateJoystick(true);
-		// The callback is cleared after it runs so it fires at most once.
+		// The callback is cleared before it runs so it fires at most once.
 		if (QuestInform.onEndCallback != null)
 		{
-			QuestInform.onEndCallback();
+			Action callback = QuestInform.onEndCallback;
 			QuestInform.onEndCallback = null;
+			callback();
 		}
 	}
 	public void Text(string str, Color color)
