@@ -134,7 +134,7 @@ public class QuestManager
             {
                 QuestInfo showableQuestInfo = QuestData.GetData( quest_list[i].id );
 
-                if ( npcName.Length > 0 && showableQuestInfo.QuestNpc != npcName )
+                if ( showableQuestInfo == null || npcName.Length > 0 && showableQuestInfo.QuestNpc != npcName )
                     continue;
 
                 QuestInfo info = getUncompleteNext( showableQuestInfo );
@@ -260,7 +260,7 @@ public class QuestManager
             {
                 QuestInfo info = QuestData.GetData(quest_list[i].id);
 
-                if (npcName.Length > 0 && info.QuestNpc != npcName)
+                if (info == null || npcName.Length > 0 && info.QuestNpc != npcName)
                     continue;
 
                 QuestInfo nextInfo = getUncompleteNext(info);
@@ -275,7 +275,7 @@ public class QuestManager
 
             if (questInfo.state != "Complete")
             {
-                if (npcName.Length > 0 && questInfo.data.RewardNpc != npcName)
+                if (questInfo.data == null || npcName.Length > 0 && questInfo.data.RewardNpc != npcName)
                     continue;
 
                 if (questInfo.isComplete())
@@ -411,10 +411,10 @@ public class QuestManager
 
             questInfo.quest_list[ i ].data = quest;
 
-            for ( int j = 0; j < item.quest.Count; ++j )
+            for ( int j = 0; quest != null && j < item.quest.Count; ++j )
             {
                 QuestGoalOngoing goal = item.quest[ j ];
-                // quest is not checked for null here, so an id with no static data throws.
+                // Goals are resolved only when the quest has static data.
                 goal.data = quest.GetGoal( goal.clear_id );
 
                 if ( goal.data == null )
@@ -423,7 +423,7 @@ public class QuestManager
                 }
             }
 
-            for ( int j = 0; j < item.reward.Count; ++j )
+            for ( int j = 0; quest != null && j < item.reward.Count; ++j )
             {
                 QuestRewardOngoing reward = item.reward[ j ];
                 reward.data = quest.GetReward( reward.id );
