@@ -625,7 +625,7 @@ public class QuestPop : MonoBehaviour
                 pos.y = y;
                 addToScroll(_scrollViewDetail.gameObject, rewardTemplate.gameObject, pos);
 
-                if(( i % 3 == 0 ) && ( i != 0))
+                if( i % 3 == 2 )
                 {
                     y -=  rewardTemplate.localSize.y;
                 }
@@ -718,7 +718,7 @@ public class QuestPop : MonoBehaviour
                 pos.y = y;
                 addToScroll(_scrollViewDetail.gameObject, rewardTemplate.gameObject, pos);
 
-                if(( i % 3 == 0 ) && ( i != 0))
+                if( i % 3 == 2 )
                 {
                     y -=  rewardTemplate.localSize.y;
                 }
@@ -805,7 +805,7 @@ public class QuestPop : MonoBehaviour
                 pos.y = y;
                 addToScroll(_scrollViewDetail.gameObject, rewardTemplate.gameObject, pos);
 
-                if ((i % 3 == 0) && (i != 0))
+                if (i % 3 == 2)
                 {
                     y -= rewardTemplate.localSize.y;
                 }
