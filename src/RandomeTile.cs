@@ -579,8 +579,8 @@ public class RandomeTile : MonoBehaviour
 
         FieldItemDropData           itemDropData    = null;
         List<FieldItemDropData>     dataList        = null;
-        // SettleObject renames boxes to "box", so they fall through to box_data; Plant, Ore and
-        // Well rely on the instance names from ResourceDB.
+        // SettleObject renames boxes to "box", so they fall through to box_data, and wells to
+        // "Well"; Plant and Ore rely on the instance names from ResourceDB.
         if( kObj.name == "Plant" )
         {
             dataList = m_MapInfo.herb_data;
@@ -1011,6 +1011,7 @@ public class RandomeTile : MonoBehaviour
             else if (nWellCount > 0)
             {
 				obj = ResourceDB.GetInstance("Item_Well_01");
+				obj.name = "Well";
                 info.type = OBJECT_TYPE.OT_WELL;
                 --nWellCount;
                 info.dropKey = m_MapInfo.well_data[nWellCount].Key;
