@@ -549,8 +549,8 @@ public class RedDotMgr : MonoSingleton<RedDotMgr>
         return IS_SKILLUPGRADIBLE == 1;
     }
     /// <summary>
-    /// The hero's third skill slot is never counted. The index is not advanced on null or skipped
-    /// entries, so it counts only the non-null items checked so far.
+    /// The hero's third skill slot is never counted. The index follows each entry's slot position,
+    /// null entries included.
     /// </summary>
     public static bool isSkillUpgradible(CActor actor)
     {
@@ -558,9 +558,10 @@ public class RedDotMgr : MonoSingleton<RedDotMgr>
         {
             return false;
         }
-        int index = 0;
+        int index = -1;
         foreach (SkillItem item in actor.SkillItems)
         {
+            index += 1;
             if (item == null)
             {
                 continue;
@@ -575,8 +576,6 @@ public class RedDotMgr : MonoSingleton<RedDotMgr>
             {
                 return true;
             }
-
-            index += 1;
         }
         return false;
     }
