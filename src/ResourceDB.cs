@@ -244,7 +244,7 @@ public class ResourceDB : MonoSingleton<ResourceDB>
 		
 		LoadingMsg = string.Empty;
 		DataPrgs = 0;
-		IsLoadedAssets = true;		
+		IsLoadedAssets = wwwError == string.Empty;		
 		startDowndLoad = false;
 				
 				if(wwwError != string.Empty)
@@ -324,7 +324,7 @@ public class ResourceDB : MonoSingleton<ResourceDB>
 		// pop stays non-null afterwards, so it is not shown again.
 		while (!www.isDone)
 		{
-			fTime += Time.deltaTime;
+			fTime += 0.5f;
 			if(fTime >=10f && pop == null)
 			{
 								
@@ -1445,7 +1445,7 @@ public class ResourceDB : MonoSingleton<ResourceDB>
 	
 	void OnRetryDownloadOrLoadJsonData(object aData)
 	{
-		Action<string> callback = (Action<string>)aData;
+		Action<string> callback = aData as Action<string> ?? new Action<string>(On_LoadDataCompleted);
 		
 		StartCoroutine(DownloadAndSaveJsonData(callback));
 	}
