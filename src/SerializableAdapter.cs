@@ -28,6 +28,10 @@ public class SerializableAdapter : ISerializable
 		
 		foreach (PropertyInfo prop in propertyInfo)
 		{
+			if (!prop.CanWrite)
+			{
+				continue;
+			}
 			if (prop.PropertyType == typeof(int))
 			{
 				prop.SetValue(obj, info.GetInt32(prop.Name), null);
@@ -39,6 +43,22 @@ public class SerializableAdapter : ISerializable
 			else if (prop.PropertyType == typeof(string))
 			{
 				prop.SetValue(obj, info.GetString(prop.Name), null);
+			}
+			else if (prop.PropertyType == typeof(bool))
+			{
+				prop.SetValue(obj, info.GetBoolean(prop.Name), null);
+			}
+			else if (prop.PropertyType == typeof(float))
+			{
+				prop.SetValue(obj, info.GetSingle(prop.Name), null);
+			}
+			else if (prop.PropertyType == typeof(long))
+			{
+				prop.SetValue(obj, info.GetInt64(prop.Name), null);
+			}
+			else if (prop.PropertyType.IsEnum)
+			{
+				prop.SetValue(obj, info.GetValue(prop.Name, prop.PropertyType), null);
 			}
 		}
 	}
