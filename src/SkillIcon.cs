@@ -170,15 +170,15 @@ public class SkillIcon : MonoBehaviour {
         // Armor maps to passive skills and Weapon to active skills.
         if(skillType == "Leader") {
             _leaderInfo = LeaderSkillData.GetData(skillID);
-            this.SetLeaderSkill(_leaderInfo, _lv, owner);
+            this.SetLeaderSkill(_leaderInfo, _lv, owner, evtReciever);
         }
         else if(skillType == "Armor" || skillType == "Passive") {
             _passInfo = PassiveSkillData.GetData(skillID);
-            this.SetPassive(_passInfo, _lv, owner);
+            this.SetPassive(_passInfo, _lv, owner, evtReciever);
         }
         else if(skillType == "Weapon" || skillType == "Active") {
             _actInfo = ActiveSkillData.GetData(skillID);
-            this.SetActive(_actInfo, _lv, owner);
+            this.SetActive(_actInfo, _lv, owner, evtReciever);
         }
     }
 
