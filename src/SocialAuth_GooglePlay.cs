@@ -121,12 +121,16 @@ public class SocialAuth_GooglePlay : MonoBehaviour, SocialAuthInterface
     public void ChannelLogin(Action<int, object> onResult)
     {
         onLoginResultCallback = onResult;
-        // A new connect is started only when idle. Otherwise the stored callback waits for the
-        // next connected event.
+        // A new connect is started only when idle. When already connected the result is reported
+        // at once; while connecting the stored callback waits for the next connected event.
         if (GooglePlayConnection.state != GPConnectionState.STATE_CONNECTING
              && GooglePlayConnection.state != GPConnectionState.STATE_CONNECTED)
         {
             SA_Singleton<GooglePlayConnection>.instance.connect();
+        }
+        else if (GooglePlayConnection.state == GPConnectionState.STATE_CONNECTED)
+        {
+            OnPlayerConnected();
         }
     }
 
