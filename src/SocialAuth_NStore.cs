@@ -124,8 +124,7 @@ public class SocialAuth_NStore : MonoBehaviour, SocialAuthInterface {
 				string url = data.GetString("url");
 				string content = data.GetString("content");
 
-				// An empty body shows a message box but never calls the login callback, so the
-				// caller gets no result.
+				// An empty body shows a message box and reports login failure to the caller.
 				if( ! string.IsNullOrEmpty(content) ) {
 					// Replies for any other URL are ignored with no callback.
 					if(url == "https://apis.naver.com/nidlogin/nid/getUserProfile.xml") {
@@ -186,6 +185,9 @@ public class SocialAuth_NStore : MonoBehaviour, SocialAuthInterface {
 				else
 				{
 					popMsgBox.Pop("Naver 유저 정보를 가져 올 수 없습니다.", "MT_OK", null, null, null);
+					if(onLoginResultCallback != null) {
+						onLoginResultCallback(2, null);
+					}
 				}
 			}
 		});
