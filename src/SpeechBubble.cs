@@ -10,7 +10,8 @@ public class SpeechBubble : MonoBehaviour {
     public bool FarmMode = false;
 
     private int line = 1;
-    private float offset = 0.4f;
+    private const float baseOffset = 0.4f;
+    private float offset = baseOffset;
     public float duration = 5f;
     static GameObject chatSpeechs = null;
 
@@ -97,9 +98,9 @@ public class SpeechBubble : MonoBehaviour {
             one += word + " ";
         }
 
-        // The head offset scales with line count and compounds on each call. For example, 0.4 with
-        // three lines gives 0.6, and then 0.9 if called again.
-        offset *= line * 0.5f;
+        // The head offset scales with line count from the base value. For example, 0.4 with
+        // three lines gives 0.6, on every call.
+        offset = baseOffset * line * 0.5f;
 
 	    label.text = one;
         label.color = color;
