@@ -88,8 +88,11 @@ public class SweepSlot : MonoBehaviour
 			}else if(type=="stamina") {
 				itemUI = AddItem("stamina", GetGap("stamina",count));
 			}
-			// If the type matches no branch, itemUI still holds the previous entry's icon, and on
-			// the first entry it is null.
+			else {
+				continue;
+			}
+			// An entry whose type matches no branch is skipped above, so itemUI here is always
+			// the icon added for this entry.
 			GameObject go = NGUITools.AddChild(itemUI.gameObject, efftPrefab);
 			ItemEffect effect = go.GetComponent<ItemEffect>();
 			if (effect != null)
