@@ -24,7 +24,7 @@ public class TrapFlameWall : MonoBehaviour
 		{
 			InFlame = true;
 			// InFlame is set first because the coroutine loops only while it is true.
-			StartCoroutine (DamageFire());
+			StartCoroutine ("DamageFire");
 		}
 	}
 
@@ -36,8 +36,8 @@ public class TrapFlameWall : MonoBehaviour
 		if(InFlame == true && other.gameObject.CompareTag("Player"))
 		{
 			InFlame = false;	
-			// This string form does not stop a coroutine started by passing the IEnumerator, so
-			// clearing InFlame is what ends the loop on its next wake.
+			// The coroutine was started by name, so this string form stops the running loop
+			// at once rather than on its next wake.
 			StopCoroutine("DamageFire");
 		}
 	}
