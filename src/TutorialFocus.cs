@@ -150,6 +150,7 @@ public class TutorialFocus : Panel
         {
             // A copy left over from a previous focus is removed, so copies do not pile up when
             // SetFocus is called twice.
+            SetActiveOriginalObj(true);
             Destroy(m_FocusObject);
         }
 
@@ -240,6 +241,16 @@ public class TutorialFocus : Panel
         gameObject.SetActive(false);
         m_NoticeDot.SetActive(false);
 
+        // 元のオブジェクトを有効に
+        SetActiveOriginalObj(true);
+
+        PrgsEvent = string.Empty;
+        if (PrgsEventCallback != null)
+        {
+            PrgsEventCallback();
+            PrgsEventCallback = null;
+        }
+
         UIButtonLongClick target_btn = m_Original.GetComponentInChildren<UIButtonLongClick>();
         m_Original = null;
         if (target_btn != null)
@@ -260,7 +271,7 @@ public class TutorialFocus : Panel
             m_CurrentHand.SetActive(false);
             m_NoticeDot.SetActive(false);
 
-            UIButtonLongClick target_btn = m_Original.GetComponentInChildren<UIButtonLongClick>();
+            UIButtonLongClick target_btn = m_Original.GetComponentInChildren<UIButtonLongClick>(true);
 
             if (target_btn != null)
             {
@@ -329,6 +340,12 @@ public class TutorialFocus : Panel
             // The fallback is used once; the next focus must set it again.
             FocusObj = null;
 
+            SetActiveOriginalObj(true);
+            if (m_FocusObject != null)
+            {
+                Destroy(m_FocusObject);
+                m_FocusObject = null;
+            }
             m_Original = null;
 
             m_CurrentHand = m_Hand;
