@@ -15,8 +15,9 @@ public class EventImageView : MonoBehaviour
 		objPop.GetComponent<PopNotice>().ShowWebView(link_url);
 		if ( Owener != null )
 		{
-			Owener.GetComponent<EventPageWindow>().OnBtnClose();
+			GameObject owner = Owener;
 			Owener = null;
+			owner.GetComponent<EventPageWindow>().OnBtnClose();
 		}
 	}
 }
