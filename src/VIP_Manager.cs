@@ -20,6 +20,7 @@ public class VIP_Manager : MonoBehaviour {
     public static int crusade_count;
     public static int max_crusade_count;
     private static System.Action<ZEvent> bgt;
+    private static bool secTimerRegistered;
 
     /// <summary>
     /// -1 means no countdown has been received yet; any value of 0 or below makes GetVipInfo go to
@@ -92,10 +93,13 @@ public class VIP_Manager : MonoBehaviour {
 
         // Counts down by the seconds carried in each tick. For example, 3600 with ticks of 1
         // reaches zero after 3600 ticks. The listener then removes itself and refetches.
+        if (!secTimerRegistered) {
+        secTimerRegistered = true;
         EventManager.addEventListener("SecTimer", delegate (ZEvent e) {
             reset_prog_time -= (int)e._data;
             if (reset_prog_time <= 0) {
                 EventManager.removeEventListener(e);
+                secTimerRegistered = false;
 
                 // Uses the default isShowLvUpPop, so a level gained at the timed refresh still
                 // shows the popup.
@@ -103,6 +107,7 @@ public class VIP_Manager : MonoBehaviour {
             }
 
         });
+        }
 
         // The popup appears only when the level rises, never when it stays the same or drops.
         if (isShowLvUpPop && vip_lv > vipLv) {
