@@ -50,6 +50,7 @@ public class WebServer : MonoBehaviour
         public string url;
         public Dictionary<string, object> post;
         public Action<string> callback;
+        public float timeout;
     };
 
     /// <summary>
@@ -70,7 +71,7 @@ public class WebServer : MonoBehaviour
                 // A resend from the dialog starts again at retry_count 0 with the wait indicator
                 // shown. It gets the full set of automatic retries again and keeps the api_key
                 // already stored in its post dictionary.
-                StartCoroutine(PostCommonResponse(retry_data.url, retry_data.post, retry_data.callback, true, 0));
+                StartCoroutine(PostCommonResponse(retry_data.url, retry_data.post, retry_data.callback, true, 0, retry_data.timeout));
             }
             catch (Exception e)
             {
@@ -246,6 +247,7 @@ public class WebServer : MonoBehaviour
 				retry_data.url = url;
 				retry_data.post = post;
 				retry_data.callback = callback;
+				retry_data.timeout = fTimeOut;
 
                 // In this variant a timeout goes straight to the dialog, with no automatic retry.
                 // Only WWW errors use the retry count.
@@ -275,6 +277,8 @@ public class WebServer : MonoBehaviour
             retry_data.url = url;
             retry_data.post = post;
             retry_data.callback = callback;
+
+            retry_data.timeout = fTimeOut;
 
 			TELSAVAN.Log("WWW Error: " + www.error + " url : "+url + " retry : " + retry_count);
 
@@ -362,6 +366,7 @@ public class WebServer : MonoBehaviour
                 retry_data.url = url;
                 retry_data.post = post;
                 retry_data.callback = callback;
+                retry_data.timeout = fTimeOut;
 
                 // The indicator is hidden before the retry or the dialog, because the retry
                 // coroutine shows its own indicator.
@@ -407,6 +412,7 @@ public class WebServer : MonoBehaviour
             retry_data.url = url;
             retry_data.post = post;
             retry_data.callback = callback;
+            retry_data.timeout = fTimeOut;
 
             if (retry_count >= 6)
             {
@@ -489,6 +495,8 @@ public class WebServer : MonoBehaviour
             r.CookieContainer = cookieCont;
             r.BeginGetRequestStream(ar =>
             {
+                try
+                {
                 var s = r.EndGetRequestStream(ar);
                 {
                     s.Write(byte1, 0, byte1.Length);
@@ -557,6 +565,16 @@ public class WebServer : MonoBehaviour
 
 
                 }, null);
+                }
+                catch (Exception ex)
+                {
+                    TELSAVAN.LogError("Unable to send request for '" + r.RequestUri + "' Err: " + ex);
+
+                    if (gotResponse != null)
+                    {
+                        gotResponse(null);
+                    }
+                }
 
             }, null);
         }
@@ -582,7 +600,7 @@ public class WebServer : MonoBehaviour
 
         // Automatic retries always show the wait indicator, even when the original call passed
         // showProgress false.
-        StartCoroutine(PostCommonResponse(aRetryData.url, aRetryData.post, aRetryData.callback, true, retry_count));
+        StartCoroutine(PostCommonResponse(aRetryData.url, aRetryData.post, aRetryData.callback, true, retry_count, aRetryData.timeout));
     }
 
     public void popErrorMsgBox(int rcode, string message)
@@ -2980,9 +2998,11 @@ public class WebServer : MonoBehaviour
         string method = "/item_created";
         PostRqeust(method, Args, true, (string strJson) =>
         {
-            // The materials are taken out of the local inventory when any reply arrives, before
-            // the rcode is checked. They are matched by UID with the counts recorded when the
-            // request was built.
+            // The materials are taken out of the local inventory when a reply with rcode 0
+            // arrives, before On_Recv is called. They are matched by UID with the counts recorded
+            // when the request was built.
+            JSONObject replyJson = new JSONObject(strJson);
+            if ((int)replyJson["rcode"].n == 0)
             for (int i = 0; i < dataJsonArr.Count; ++i)
             {
                 string uid = dataJsonArr[i]["item_id"].str;
