@@ -76,6 +76,8 @@ public class WebSocket : MonoBehaviour
 		if (Wait_retry == true)
 		{
 			float cur_time = Time.realtimeSinceStartup;
+			if (last_wait_time < 0f)
+				last_wait_time = cur_time;
 			if (cur_time - last_wait_time > 120f)
 			{
 				Wait_retry = false;
@@ -203,7 +205,10 @@ public class WebSocket : MonoBehaviour
 
 			bool b = lobbyClient.connect(null, delegate(SimpleJson.JsonObject data)
 			{
-				RMessageQ.Enqueue(new RMessage("LobbyOnEntry", null));
+				lock (((ICollection)RMessageQ).SyncRoot)
+				{
+					RMessageQ.Enqueue(new RMessage("LobbyOnEntry", null));
+				}
 			});
 			if (b)
 			{
@@ -211,9 +216,9 @@ public class WebSocket : MonoBehaviour
 			}
 			else
 			{
-				Wait_retry = true;
-				last_wait_time = Time.realtimeSinceStartup;
+				last_wait_time = -1f;
 				lobbyClient = null;
+				Wait_retry = true;
 				TELSAVAN.DebugLog("connector can't Connect");
 			}
 		}
@@ -289,7 +294,7 @@ public class WebSocket : MonoBehaviour
 				if (rcode == 0)
 				{
 					JSONObject jsonNoti = new JSONObject(result["data"].ToString(), -2, false, false);
-					RMessageQ.Enqueue(new RMessage("Entry", jsonNoti["user"]));
+					lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("Entry", jsonNoti["user"]));
 					TELSAVAN.DebugLog("Lobby Entry =========" + jsonNoti.ToString());
 
 					// Setting channelName through the property raises _updateChannelName, and
@@ -389,7 +394,7 @@ public class WebSocket : MonoBehaviour
     {
         TELSAVAN.DebugLog(" !!Lobby Unusal Disconneted!! ");
         LobbyIsCompleteEntry = false;
-        RMessageQ.Enqueue(new RMessage("reConnect_lobby", null));
+        lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("reConnect_lobby", null));
     }
 
     void OnExit(object data)
@@ -431,7 +436,7 @@ public class WebSocket : MonoBehaviour
 			if (rcode == 0)
 			{
 				JSONObject jsonNoti = new JSONObject(result["data"].ToString(), -2, false, false);
-				RMessageQ.Enqueue(new RMessage("Entry", jsonNoti["plrs"]));
+				lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("Entry", jsonNoti["plrs"]));
 			}
 			else
 			{
@@ -447,7 +452,7 @@ public class WebSocket : MonoBehaviour
 		if (message.TryGetValue("data", out val))
 		{
 			JSONObject jsonNoti = new JSONObject(val.ToString(), -2, false, false);
-			RMessageQ.Enqueue(new RMessage("AddOtherPlayer", jsonNoti));
+			lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("AddOtherPlayer", jsonNoti));
 		}
 	}
 
@@ -458,7 +463,7 @@ public class WebSocket : MonoBehaviour
 		if (message.TryGetValue("data", out val))
 		{
 			JSONObject jsonNoti = new JSONObject(val.ToString(), -2, false, false);
-			RMessageQ.Enqueue(new RMessage("DelOtherPlayer", jsonNoti));
+			lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("DelOtherPlayer", jsonNoti));
 		}
 	}
 
@@ -496,8 +501,11 @@ public class WebSocket : MonoBehaviour
 			}
 			// Older moves for the same character are removed before the new one is added. This
 			// stops a backlog of stale positions from being replayed after a slow frame.
-			MsgDistinct(char_id);
-			RMoveQ.Enqueue(new RMessage(msg_type, jsonNoti, char_id));
+			lock (((ICollection)RMoveQ).SyncRoot)
+			{
+				MsgDistinct(char_id);
+				RMoveQ.Enqueue(new RMessage(msg_type, jsonNoti, char_id));
+			}
 		}
 	}
 
@@ -683,7 +691,7 @@ public class WebSocket : MonoBehaviour
 		if (message.TryGetValue("data", out val))
 		{
 			JSONObject jsonNoti = new JSONObject(val.ToString(), -2, false, false);
-			RMessageQ.Enqueue(new RMessage("Chat", jsonNoti));
+			lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("Chat", jsonNoti));
 		}
 	}
 
@@ -693,7 +701,7 @@ public class WebSocket : MonoBehaviour
 		if (message.TryGetValue("data", out val))
 		{
 			JSONObject jsonNoti = new JSONObject(val.ToString(), -2, false, false);
-			RMessageQ.Enqueue(new RMessage("Whisper_Chat", jsonNoti));
+			lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("Whisper_Chat", jsonNoti));
 		}
 	}
 
@@ -703,7 +711,7 @@ public class WebSocket : MonoBehaviour
 		if (message.TryGetValue("data", out val))
 		{
 			JSONObject jsonNoti = new JSONObject(val.ToString(), -2, false, false);
-			RMessageQ.Enqueue(new RMessage("SystemMsg", jsonNoti));
+			lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("SystemMsg", jsonNoti));
 		}
 	}
 
@@ -782,7 +790,7 @@ public class WebSocket : MonoBehaviour
 		if (message.TryGetValue("data", out val))
 		{
 			JSONObject jsonNoti = new JSONObject(val.ToString(), -2, false, false);
-			RMessageQ.Enqueue(new RMessage("GuildForceLeave", jsonNoti));
+			lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("GuildForceLeave", jsonNoti));
 		}
 	}
 
@@ -793,7 +801,7 @@ public class WebSocket : MonoBehaviour
 		if (message.TryGetValue("data", out val))
 		{
 			JSONObject jsonNoti = new JSONObject(val.ToString(), -2, false, false);
-			RMessageQ.Enqueue(new RMessage("ChannelMsg", jsonNoti));
+			lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("ChannelMsg", jsonNoti));
 		}
 	}
 
@@ -836,7 +844,7 @@ public class WebSocket : MonoBehaviour
 			jsonObj = new JSONObject(JSONObject.Type.OBJECT);
 			jsonObj.AddField("data", jsonArr);
 			jsonArr.Add(char_id);
-			RMessageQ.Enqueue(new RMessage("CharEquip", jsonObj));
+			lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage("CharEquip", jsonObj));
 		}
 	}
 
@@ -846,7 +854,7 @@ public class WebSocket : MonoBehaviour
 			return;
 
 		// Move messages from the network callbacks and the Update drain both go through this lock,
-		// but CharMove enqueues without taking it. Only the first movePerFrame (12) entries are
+		// and CharMove enqueues while holding it. Only the first movePerFrame (12) entries are
 		// taken each frame, and the rest wait for the next frame. For example, 30 queued moves are
 		// dispatched as 12, 12, then 6.
 		lock (((ICollection)RMoveQ).SyncRoot)
@@ -1066,7 +1074,7 @@ public class WebSocket : MonoBehaviour
 		lobbyClient.request(route, msg, delegate(SimpleJson.JsonObject result)
 		{
 			if (recvCallback != null)
-				RMessageQ.Enqueue(new RMessage(result, recvCallback));
+				lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage(result, recvCallback));
 		});
 	}
 
@@ -1086,7 +1094,7 @@ public class WebSocket : MonoBehaviour
 		lobbyClient.request(route, msg, delegate(SimpleJson.JsonObject result)
 		{
 			if (recvCallback != null)
-				RMessageQ.Enqueue(new RMessage(result, recvCallback));
+				lock (((ICollection)RMessageQ).SyncRoot) RMessageQ.Enqueue(new RMessage(result, recvCallback));
 		});
 	}
 }
