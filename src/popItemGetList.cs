@@ -736,7 +736,7 @@ public class popItemGetList : MonoBehaviour {
 
 		if (data.HasField("vip_info")){
 			int cnt = (int)data["vip_info"]["exp_crystal"].n;
-			itemUI = MakeIcon("vip_exp" ,GetGap("vip_exp", cnt));
+			itemUI = MakeIcon("vip_exp" ,GetGap("vipexp", cnt));
 			iconList.Add(itemUI);
 		}
 		
