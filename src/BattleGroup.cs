@@ -191,9 +191,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public void SetBattleGroup ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				pActor.SetBattleData (this, matchGroup);
 			}
@@ -201,9 +201,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public void StartBattle ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				pActor.BattleStart ();
 				pActor.BattleStand ();
@@ -212,9 +212,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public void EndBattle ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				pActor.BattleEnd ();
 			}
@@ -222,9 +222,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public void StartTurn ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				pActor.TurnOnStart ();
 			}
@@ -232,9 +232,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public void EndTurn ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				pActor.TurnOnEnd ();
 			}
@@ -253,9 +253,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public bool IsDieOfAllBattleMembers ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				return false;
 			}
@@ -264,9 +264,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public bool IsDieOfAllMatchMembers ()
 	{
-		CActor[] array = matchGroup.battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = matchGroup.battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				return false;
 			}
@@ -280,9 +280,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	/// </summary>
 	public bool IsOutOfAllMatchMembers ()
 	{
-		CActor[] array = matchGroup.battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor cActor = array [i];
+		CActor[] members = matchGroup.battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor cActor = members [i];
 			if (cActor != null && !cActor.IsOut) {
 				base.StartCoroutine (matchGroup.battleMembers [i].ZombiDie2 ());
 				return false;
@@ -300,9 +300,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public bool IsEndAttackPlayerGroup ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor) && pActor.IsTurnPrgs) {
 				return false;
 			}
@@ -311,9 +311,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public bool IsEndReactionMatchGroup ()
 	{
-		CActor[] array = matchGroup.battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = matchGroup.battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor) && pActor.IsHitReaction) {
 				return false;
 			}
@@ -322,9 +322,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public bool WaitForAllReady ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor actor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor actor = members [i];
 			if (IsValidBattleMember (actor) && !actor.IsAttackReady ()) {
 				return false;
 			}
@@ -333,9 +333,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public bool IsTurnReady ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor actor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor actor = members [i];
 			if (IsValidBattleMember (actor) && !actor.IsAttackReady ()) {
 				return false;
 			}
@@ -344,9 +344,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public void GoToBattlePos ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				pActor.GoToBattlePos ();
 			}
@@ -354,9 +354,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	protected void UpdateStatAmpEffects ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				pActor.StatAmp_OnEffect ();
 			}
@@ -368,17 +368,17 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	/// </summary>
 	protected void UpdateStateEffects ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor cActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor cActor = members [i];
 			if (IsValidBattleMember (cActor)) {
 				cActor.StateEffect_OnTurnEffect ();
 				cActor.StateEffect_OnTurnCount ();
 			}
 		}
-		array = matchGroup.battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor cActor = array [i];
+		members = matchGroup.battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor cActor = members [i];
 			if (IsValidBattleMember (cActor)) {
 				cActor.StateEffect_OnTurnEffect ();
 			}
@@ -386,9 +386,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	protected void UpdatePassiveEffects ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				pActor.PassiveEffect_OnTurnCount ();
 			}
@@ -396,9 +396,9 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	public void CheckPassiveEffect ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor pActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor pActor = members [i];
 			if (IsValidBattleMember (pActor)) {
 				pActor.CheckPassiveCondition ("Ally_Die");
 				pActor.CheckPassiveCondition ("Enemy_Die");
@@ -407,16 +407,16 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	protected void UpdateActionSkill ()
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor cActor = array [i];
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor cActor = members [i];
 			if (IsValidBattleMember (cActor)) {
 				cActor.SkillTurnCount ();
 			}
 		}
-		array = matchGroup.battleMembers;
-		for (int i = 0; i < array.Length; i++) {
-			CActor cActor = array [i];
+		members = matchGroup.battleMembers;
+		for (int i = 0; i < members.Length; i++) {
+			CActor cActor = members [i];
 			if (IsValidBattleMember (cActor)) {
 				cActor.SkillTurnCount ();
 			}
@@ -813,19 +813,19 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 						break;
 					}
 					if (queue.Count > useRange) {
-						int num = queue.Count - useRange;
-						for (int j = 0; j < num; j++) {
+						int excess = queue.Count - useRange;
+						for (int j = 0; j < excess; j++) {
 							queue.Dequeue ();
 						}
 						break;
 					}
 					if (queue.Count < useRange) {
-						int num2 = i + 1;
+						int next = i + 1;
 						// The loop only looks at the next (useRange - queued) slots. A dead or
 						// missing member inside that span is skipped but not replaced, so the
 						// window can come out short near dead members or at the end of the list.
-						int num3 = useRange - queue.Count + num2;
-						for (int k = num2; k < num3; k++) {
+						int end = useRange - queue.Count + next;
+						for (int k = next; k < end; k++) {
 							if (k < members.Count && IsValidBattleMember (members [k])) {
 								queue.Enqueue (members [k]);
 							}
@@ -859,19 +859,19 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	protected void GetBuffTargets (SkillItem _useSkill, CActor _attacker, CActor _target, System.Collections.Generic.List<CActor> buffs)
 	{
-		foreach (ActiveStateEffectInfo current in _useSkill.ActiveInfo.StateEffectList) {
-			StateEffectInfo data = StateEffectData.GetData (current.Id);
+		foreach (ActiveStateEffectInfo effectInfo in _useSkill.ActiveInfo.StateEffectList) {
+			StateEffectInfo data = StateEffectData.GetData (effectInfo.Id);
 			if (data != null) {
 				if (data.Type == "Buff") {
-					if (current.Range <= 1) {
+					if (effectInfo.Range <= 1) {
 						buffs.Add (_target);
-					} else if (current.Range >= 5) {
+					} else if (effectInfo.Range >= 5) {
 						for (int i = 0; i < entryMembers.Count; i++) {
 							if (IsValidBattleMember (entryMembers [i])) {
 								buffs.Add (entryMembers [i]);
 							}
 						}
-					} else if (current.Range > 1 && current.Range <= 4) {
+					} else if (effectInfo.Range > 1 && effectInfo.Range <= 4) {
 						// Heal and Cure with a range from 2 to 4 pick the allies with the highest
 						// AbsHP first, instead of a window around the target. If fewer allies are
 						// alive than the range, all of them are picked.
@@ -880,13 +880,13 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 							where m != null && !m.Status.IsDie
 							orderby m.Status.AbsHP descending
 							select m).ToList<CActor> ();
-							for (int j = 0; j < current.Range; j++) {
+							for (int j = 0; j < effectInfo.Range; j++) {
 								if (j < list.Count) {
 									buffs.Add (list [j]);
 								}
 							}
 						} else {
-							System.Collections.Generic.Queue<CActor> targetMembersInUseRange = GetTargetMembersInUseRange (current.Range, _attacker, _target);
+							System.Collections.Generic.Queue<CActor> targetMembersInUseRange = GetTargetMembersInUseRange (effectInfo.Range, _attacker, _target);
 							while (targetMembersInUseRange.Count > 0) {
 								buffs.Add (targetMembersInUseRange.Dequeue ());
 							}
@@ -905,20 +905,20 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	}
 	protected void GetDebuffTargets (SkillItem _useSkill, CActor _attacker, CActor _target, System.Collections.Generic.List<CActor> debuffs)
 	{
-		foreach (ActiveStateEffectInfo current in _useSkill.ActiveInfo.StateEffectList) {
-			StateEffectInfo data = StateEffectData.GetData (current.Id);
+		foreach (ActiveStateEffectInfo effectInfo in _useSkill.ActiveInfo.StateEffectList) {
+			StateEffectInfo data = StateEffectData.GetData (effectInfo.Id);
 			if (data != null) {
 				if (data.Type == "Debuff") {
-					if (current.Range <= 1) {
+					if (effectInfo.Range <= 1) {
 						debuffs.Add (_target);
-					} else if (current.Range >= 5) {
+					} else if (effectInfo.Range >= 5) {
 						for (int i = 0; i < matchGroup.entryMembers.Count; i++) {
 							if (IsValidBattleMember (matchGroup.entryMembers [i])) {
 								debuffs.Add (matchGroup.entryMembers [i]);
 							}
 						}
-					} else if (current.Range > 1 && current.Range < 5) {
-						System.Collections.Generic.Queue<CActor> targetMembersInUseRange = GetTargetMembersInUseRange (current.Range, _attacker, _target);
+					} else if (effectInfo.Range > 1 && effectInfo.Range < 5) {
+						System.Collections.Generic.Queue<CActor> targetMembersInUseRange = GetTargetMembersInUseRange (effectInfo.Range, _attacker, _target);
 						while (targetMembersInUseRange.Count > 0) {
 							debuffs.Add (targetMembersInUseRange.Dequeue ());
 						}
@@ -969,28 +969,28 @@ public class BattleGroup : UnityEngine.MonoBehaviour {
 	/// </summary>
 	protected void ShowHUStatus (bool active)
 	{
-		CActor[] array = battleMembers;
-		for (int i = 0; i < array.Length; i++) {
+		CActor[] members = battleMembers;
+		for (int i = 0; i < members.Length; i++) {
 			if (active) {
-				if (IsValidBattleMember (array [i])) {
-					array [i].ShowHUStatus (true);
+				if (IsValidBattleMember (members [i])) {
+					members [i].ShowHUStatus (true);
 				}
 			} else {
-				if (array[i] != null) {
-					array [i].ShowHUStatus (false);
+				if (members[i] != null) {
+					members [i].ShowHUStatus (false);
 				}
 			}
 
 		}
-		array = matchGroup.battleMembers;
-		for (int i = 0; i < array.Length; i++) {
+		members = matchGroup.battleMembers;
+		for (int i = 0; i < members.Length; i++) {
 			if (active) {
-				if (IsValidBattleMember (array [i])) {
-					array [i].ShowHUStatus (true);
+				if (IsValidBattleMember (members [i])) {
+					members [i].ShowHUStatus (true);
 				}
 			} else {
-				if (array[i] != null) {
-					array [i].ShowHUStatus (false);	
+				if (members[i] != null) {
+					members [i].ShowHUStatus (false);	
 				}
 			}
 

@@ -371,9 +371,9 @@ public class BattleManager : MonoBehaviour
     }
     
     /// <summary>
-    /// Marks the first num members, after sorting by class and then by MaxHP descending, as true.
+    /// Marks the first frontCount members, after sorting by class and then by MaxHP descending, as true.
     /// For example, Balance with 5 members gives 3 true and 2 false. An unlisted formation leaves
-    /// num at 0, so everyone is false. A member appearing twice makes Add throw.
+    /// frontCount at 0, so everyone is false. A member appearing twice makes Add throw.
     /// </summary>
     public static Dictionary<CActor, bool> MemberBattlePosInfo(FormationType fromation, CActor[] partyMembers)
     {
@@ -384,26 +384,26 @@ public class BattleManager : MonoBehaviour
         where m != null
         orderby m.Status.ClsType, m.Status.MaxHP descending
         select m).ToList();
-        int num = 0;
+        int frontCount = 0;
         switch (fromation)
         {
             case FormationType.Attack:
-                num = 1;
+                frontCount = 1;
                 break;
             case FormationType.Balance:
-                num = 3;
+                frontCount = 3;
                 break;
             case FormationType.Normal:
-                num = 2;
+                frontCount = 2;
                 break;
             case FormationType.Defence:
-                num = 4;
+                frontCount = 4;
                 break;
         }
 
         for (int i = 0; i < list.Count; i++)
         {
-            if (i < num)
+            if (i < frontCount)
             {
                 dictionary.Add(list[i], true);
             }

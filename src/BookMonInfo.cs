@@ -243,8 +243,8 @@ public class BookMonInfo : MonoBehaviour
 		for (int j = 0; j < skills.Count; j++)
 		{
 			SkillInfo skilldata = skills[j];
-			SkillIcon skillIcon2 = this._skillIcons[j];
-			skillIcon2.SetSkillItem(skilldata, 1, this.thisMon, base.gameObject);
+			SkillIcon skillIcon = this._skillIcons[j];
+			skillIcon.SetSkillItem(skilldata, 1, this.thisMon, base.gameObject);
 		}
 	}
 }

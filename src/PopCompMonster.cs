@@ -291,11 +291,11 @@ public class PopCompMonster : MonoBehaviour
 	/// </summary>
 	private void OnCompOK()
 	{
-		AllyMonster allyMonster = this._compSlot_l.GetAllyMonster();
-		AllyMonster allyMonster2 = this._compSlot_r.GetAllyMonster();
+		AllyMonster leftMonster = this._compSlot_l.GetAllyMonster();
+		AllyMonster rightMonster = this._compSlot_r.GetAllyMonster();
 		TELSAVAN.Log("[Compose] Start");
-		TELSAVAN.Log("[Compose] Slot_L = " + allyMonster.Id + " - " + allyMonster.LV);
-		TELSAVAN.Log("[Compose] Slot_R = " + allyMonster2.Id + " - " + allyMonster2.LV);
+		TELSAVAN.Log("[Compose] Slot_L = " + leftMonster.Id + " - " + leftMonster.LV);
+		TELSAVAN.Log("[Compose] Slot_R = " + rightMonster.Id + " - " + rightMonster.LV);
 		this._compSlot_l.gameObject.iMoveTo().Islocal(true).X(0f)
 			.EaseType(iTween.EaseType.easeInOutExpo)
 			.Time(1.2f)
@@ -495,14 +495,14 @@ public class PopCompMonster : MonoBehaviour
 
 	public void OnBtnHelp()
 	{
-		Transform transform = base.transform.Find("HelpPanel");
-		if (transform.gameObject.activeSelf)
+		Transform helpPanel = base.transform.Find("HelpPanel");
+		if (helpPanel.gameObject.activeSelf)
 		{
-			transform.gameObject.SetActive(false);
+			helpPanel.gameObject.SetActive(false);
 		}
 		else
 		{
-			transform.gameObject.SetActive(true);
+			helpPanel.gameObject.SetActive(true);
 		}
 	}
 

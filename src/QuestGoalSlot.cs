@@ -32,17 +32,17 @@ public class QuestGoalSlot : MonoBehaviour
 		{
 			// Material progress comes from the live inventory count, not from the goal's count, so
 			// it can exceed clear_count; with no such item it shows 0, e.g. "Ore (0/5) ".
-			MaterialInfo data2 = MaterialData.GetData(this._questGoalOnGoing.clear_id);
+			MaterialInfo materialInfo = MaterialData.GetData(this._questGoalOnGoing.clear_id);
 			MaterialItem materialItem = PlayerInventory.GetItemByID(this._questGoalOnGoing.clear_id, false) as MaterialItem;
 			if (materialItem == null)
 			{
-				label.text = data2.Name + " (0/" + this._questGoalOnGoing.clear_count + ") ";
+				label.text = materialInfo.Name + " (0/" + this._questGoalOnGoing.clear_count + ") ";
 			}
 			else
 			{
 				label.text = string.Concat(new object[]
 				{
-					data2.Name,
+					materialInfo.Name,
 					" (",
 					materialItem.Count,
 					"/",
@@ -53,10 +53,10 @@ public class QuestGoalSlot : MonoBehaviour
 		}
 		else if (this._questGoalOnGoing.clear_type == "Monster")
 		{
-			MonsterEnemyInfo data3 = MonsterEnemyData.GetData(this._questGoalOnGoing.clear_id);
+			MonsterEnemyInfo monsterInfo = MonsterEnemyData.GetData(this._questGoalOnGoing.clear_id);
 			// An unknown monster id leaves the label empty and returns early, so the button-hiding
 			// check at the end is skipped for this goal.
-			if (data3 == null)
+			if (monsterInfo == null)
 			{
 				TELSAVAN.LogError("MonsterEnemyData.GetData " + this._questGoalOnGoing.clear_id);
 				label.text = string.Empty;
@@ -64,7 +64,7 @@ public class QuestGoalSlot : MonoBehaviour
 			}
 			label.text = string.Concat(new object[]
 			{
-				data3.Name,
+				monsterInfo.Name,
 				" (",
 				this._questGoalOnGoing.count,
 				"/",
@@ -158,8 +158,8 @@ public class QuestGoalSlot : MonoBehaviour
 					") "
 				});
 			}
-			int[] array = WorldmapScene.GetOpenField(2);
-			if (!WorldmapScene.isCanGo(array[0] + "_" + array[1] + "_" + array[2]))
+			int[] openField = WorldmapScene.GetOpenField(2);
+			if (!WorldmapScene.isCanGo(openField[0] + "_" + openField[1] + "_" + openField[2]))
 			{
 				bDisableButton = true;
 			}
@@ -278,10 +278,10 @@ public class QuestGoalSlot : MonoBehaviour
 		}
 		else if (this._questGoal.ClearType == "Monster")
 		{
-			MonsterEnemyInfo data2 = MonsterEnemyData.GetData(this._questGoal.Id);
-			if (data2 != null)
+			MonsterEnemyInfo monsterInfo = MonsterEnemyData.GetData(this._questGoal.Id);
+			if (monsterInfo != null)
 			{
-				label.text = data2.Name + " (0/" + this._questGoal.Count + ") ";
+				label.text = monsterInfo.Name + " (0/" + this._questGoal.Count + ") ";
 			}
 		}
 		else
@@ -383,9 +383,9 @@ public class QuestGoalSlot : MonoBehaviour
 		}
 		else if (this._questGoalOnGoing != null && this._questGoalOnGoing.clear_type == "Facebook")
 		{
-			GameObject gameObject2 = NGUIScene.AddChild("Prefabs/UI/Option/GameOptionLobby", false);
-			GameOptionLobby component = gameObject2.GetComponent<GameOptionLobby>();
-			component.Init();
+			GameObject optionObj = NGUIScene.AddChild("Prefabs/UI/Option/GameOptionLobby", false);
+			GameOptionLobby option = optionObj.GetComponent<GameOptionLobby>();
+			option.Init();
 		}
 		else if (this._stageInfo != null)
 		{

@@ -90,8 +90,8 @@ public class QuestInform : Panel
 			}
 			else if (info.Reward[i].RewardType == "Accessory")
 			{
-				AccessoryInfo data2 = AccessoryData.GetData(info.Reward[i].Id);
-				component.SetData(data2.Id, "Accessory", info.Reward[i].Count, base.gameObject, "icon");
+				AccessoryInfo accessoryInfo = AccessoryData.GetData(info.Reward[i].Id);
+				component.SetData(accessoryInfo.Id, "Accessory", info.Reward[i].Count, base.gameObject, "icon");
 			}
 		}
 		this._grid.Reposition();

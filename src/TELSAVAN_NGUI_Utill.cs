@@ -83,13 +83,13 @@ public class TELSAVAN_NGUI_Utill
 		//现在使用中的Textures
 		Dictionary<int, Texture2D> usingTexture = GetUsingTexture();
 
-		UnityEngine.Object[] array = Resources.FindObjectsOfTypeAll(typeof(UIAtlas));
-		for (int i = 0; i < array.Length; i++)
+		UnityEngine.Object[] atlases = Resources.FindObjectsOfTypeAll(typeof(UIAtlas));
+		for (int i = 0; i < atlases.Length; i++)
 		{
-			UIAtlas uIAtlas = array[i] as UIAtlas;
-			TELSAVAN.Log(uIAtlas.name);
+			UIAtlas atlas = atlases[i] as UIAtlas;
+			TELSAVAN.Log(atlas.name);
 
-			Texture texture = uIAtlas.spriteMaterial.mainTexture;
+			Texture texture = atlas.spriteMaterial.mainTexture;
 			if (texture != null)
 			{
 				if (!(usingTexture.ContainsKey(texture.GetHashCode())))

@@ -50,16 +50,16 @@ public class TutorialChapter
 	/// </summary>
 	public void Prepare()
 	{
-		int num = 0;
-		foreach (TutorialConv current in this.Conversations)
+		int maxSubId = 0;
+		foreach (TutorialConv conv in this.Conversations)
 		{
-			if (current.sub_id > num)
+			if (conv.sub_id > maxSubId)
 			{
-				num = current.sub_id;
+				maxSubId = conv.sub_id;
 			}
 			else
 			{
-				current.sub_id = num;
+				conv.sub_id = maxSubId;
 			}
 		}
 	}

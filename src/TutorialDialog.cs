@@ -64,9 +64,9 @@ public class TutorialDialog : MonoBehaviour
 		{
 			return TutorialDialog.instance;
 		}
-		GameObject gameObject = NGUIScene.AddChild("Prefabs/UI/TutorialDialog", true);
-		TutorialDialog.instance = gameObject.GetComponent<TutorialDialog>();
-		gameObject.SetActive(false);
+		GameObject dialogObj = NGUIScene.AddChild("Prefabs/UI/TutorialDialog", true);
+		TutorialDialog.instance = dialogObj.GetComponent<TutorialDialog>();
+		dialogObj.SetActive(false);
 		return TutorialDialog.instance;
 	}
 
@@ -94,9 +94,9 @@ public class TutorialDialog : MonoBehaviour
 		this.m_ModelCam.depth = 0f;
 		this.m_DimmedMesh.SetActive(true);
 		// Cached speaker models are hidden, not destroyed, so they stay in dp_list for reuse.
-		foreach (CActor current in this.dp_list.Values)
+		foreach (CActor model in this.dp_list.Values)
 		{
-			current.gameObject.SetActive(false);
+			model.gameObject.SetActive(false);
 		}
 	}
 
@@ -178,17 +178,17 @@ public class TutorialDialog : MonoBehaviour
 
 	private void SetGuideDialog(GameObject obj, string name, string desc)
 	{
-		GameObject gameObject = UI_Utill.findGameObjectRecursively(obj, "Title");
-		if (gameObject)
+		GameObject titleObj = UI_Utill.findGameObjectRecursively(obj, "Title");
+		if (titleObj)
 		{
-			UILabel component = gameObject.GetComponent<UILabel>();
-			component.text = name;
+			UILabel titleLabel = titleObj.GetComponent<UILabel>();
+			titleLabel.text = name;
 		}
-		GameObject gameObject2 = UI_Utill.findGameObjectRecursively(obj, "Desc");
-		if (gameObject2)
+		GameObject descObj = UI_Utill.findGameObjectRecursively(obj, "Desc");
+		if (descObj)
 		{
-			UILabel component2 = gameObject2.GetComponent<UILabel>();
-			component2.text = desc;
+			UILabel descLabel = descObj.GetComponent<UILabel>();
+			descLabel.text = desc;
 		}
 	}
 
@@ -318,8 +318,8 @@ public class TutorialDialog : MonoBehaviour
 		CActor cActor = null;
 		if (!this.dp_list.ContainsKey(npcName))
 		{
-			GameObject gameObject = ResourceDB.GetInstance(npcName);
-			cActor = (gameObject.AddComponent<CNPC>() as CActor);
+			GameObject npcObj = ResourceDB.GetInstance(npcName);
+			cActor = (npcObj.AddComponent<CNPC>() as CActor);
 			cActor.Status = new CStatus();
 			cActor.Status.TYPE = "NPC";
 			cActor.Status.ID = npcName;
@@ -343,29 +343,29 @@ public class TutorialDialog : MonoBehaviour
 	{
 		string dp_type = conv.dp_type;
 		string location = conv.location;
-		string text = string.Empty;
+		string speakerName = string.Empty;
 		this.m_NPCTexture.gameObject.SetActive(false);
-		foreach (CActor current in this.dp_list.Values)
+		foreach (CActor model in this.dp_list.Values)
 		{
-			current.gameObject.SetActive(false);
+			model.gameObject.SetActive(false);
 		}
 		CActor cActor = null;
 		// The checks run in order: "system" and "peco" match anywhere in dp_type, while "npc" must
 		// match exactly. Any other value loads a battle model.
 		if (dp_type.Contains("system"))
 		{
-			text = string.Empty;
+			speakerName = string.Empty;
 		}
 		else if (dp_type.Contains("peco"))
 		{
-			text = conv.name;
+			speakerName = conv.name;
 			Texture mainTexture = Resources.Load("Textures/Scenario/" + dp_type) as Texture;
 			this.m_NPCTexture.mainTexture = mainTexture;
 			this.m_NPCTexture.gameObject.SetActive(true);
 		}
 		else if (dp_type == "npc")
 		{
-			text = conv.name;
+			speakerName = conv.name;
 			cActor = this.GetNPCModel(conv.name);
 		}
 		else
@@ -375,7 +375,7 @@ public class TutorialDialog : MonoBehaviour
 		if (cActor != null)
 		{
 			// A model's status name replaces any name taken from conv.name.
-			text = cActor.Status.NAME;
+			speakerName = cActor.Status.NAME;
 			this.m_PosCenter.transform.localScale = Vector3.one;
 			this.m_PosLeft.transform.localScale = Vector3.one;
 			this.m_PosRight.transform.localScale = Vector3.one;
@@ -421,27 +421,27 @@ public class TutorialDialog : MonoBehaviour
 				cActor.transform.rotation = this.m_PosRight.transform.rotation;
 			}
 		}
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(speakerName))
 		{
-			this.m_lblName.text = text;
+			this.m_lblName.text = speakerName;
 			this.m_NameBg.SetActive(true);
-			GameObject gameObject = base.transform.Find("Tuto/Sprite/Label_BG").gameObject;
-			GameObject gameObject2 = base.transform.Find("Tuto/Texture").gameObject;
+			GameObject nameBg = base.transform.Find("Tuto/Sprite/Label_BG").gameObject;
+			GameObject portrait = base.transform.Find("Tuto/Texture").gameObject;
 			// The name plate is reset to x 0 first, then moved to -1.15 or 1.15 when location is
 			// left or right.
-			gameObject.transform.position = new Vector3(0f, gameObject.transform.position.y, gameObject.transform.position.z);
-			gameObject2.transform.position = new Vector3(0f, gameObject2.transform.position.y, gameObject2.transform.position.z);
+			nameBg.transform.position = new Vector3(0f, nameBg.transform.position.y, nameBg.transform.position.z);
+			portrait.transform.position = new Vector3(0f, portrait.transform.position.y, portrait.transform.position.z);
 			if (!string.IsNullOrEmpty(location))
 			{
 				if (location == "left")
 				{
-					gameObject.transform.position = new Vector3(-1.15f, gameObject.transform.position.y, gameObject.transform.position.z);
-					gameObject2.transform.position = new Vector3(-1.15f, gameObject2.transform.position.y, gameObject2.transform.position.z);
+					nameBg.transform.position = new Vector3(-1.15f, nameBg.transform.position.y, nameBg.transform.position.z);
+					portrait.transform.position = new Vector3(-1.15f, portrait.transform.position.y, portrait.transform.position.z);
 				}
 				if (location == "right")
 				{
-					gameObject.transform.position = new Vector3(1.15f, gameObject.transform.position.y, gameObject.transform.position.z);
-					gameObject2.transform.position = new Vector3(1.15f, gameObject2.transform.position.y, gameObject2.transform.position.z);
+					nameBg.transform.position = new Vector3(1.15f, nameBg.transform.position.y, nameBg.transform.position.z);
+					portrait.transform.position = new Vector3(1.15f, portrait.transform.position.y, portrait.transform.position.z);
 				}
 			}
 		}
@@ -525,12 +525,12 @@ public class TutorialDialog : MonoBehaviour
 		this.bWait = true;
 		base.transform.Find("Tuto").gameObject.SetActive(false);
 		base.transform.Find("Scene").gameObject.SetActive(true);
-		UILabel component = base.transform.Find("Scene/Label").GetComponent<UILabel>();
+		UILabel sceneLabel = base.transform.Find("Scene/Label").GetComponent<UILabel>();
 		// The cut-scene text comes from the label's existing content, which is cleared and then
 		// typed out again.
-		string msg = component.text;
-		component.text = string.Empty;
-		base.StartCoroutine(this.setScenarioText(msg, component));
+		string msg = sceneLabel.text;
+		sceneLabel.text = string.Empty;
+		base.StartCoroutine(this.setScenarioText(msg, sceneLabel));
 	}
 
 	private IEnumerator setScenarioText(string msg, UILabel label)
