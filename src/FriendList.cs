@@ -18,7 +18,7 @@ public class FriendList : MonoBehaviour
 
 	List<PartyFriendSlot> _Friend_SlotList = new List<PartyFriendSlot>();
     List<CActor>          _sortActorList   = new List<CActor>();
-    bool                  _sortAccend      = true;
+    bool                  _sortDescending  = true;
 
     [HideInInspector]
     public PartyFriendSlot _selectedSlot;
@@ -48,12 +48,11 @@ public class FriendList : MonoBehaviour
     }
  
     /// <summary>
-    /// Levels compare descending when _sortAccend is true, so the highest level comes first despite
-    /// the flag's name.
+    /// Levels compare descending when _sortDescending is true, so the highest level comes first.
     /// </summary>
     int SortFunc(PartyFriendSlot a, PartyFriendSlot b)
     {
-        if(_sortAccend)
+        if(_sortDescending)
             return b.getLevel().CompareTo(a.getLevel());
         
         return a.getLevel().CompareTo(b.getLevel());

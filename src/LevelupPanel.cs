@@ -122,20 +122,20 @@ public class LevelupPanel : MonoBehaviour
 				break;
 			}
 
-			// Despite its name, hasAchievement is true when the id is absent from the loaded list,
-			// and only then is progress reported.
-			bool hasAchievement = true;
+			// isUnlisted is true when the id is absent from the loaded list, and only then is progress
+			// reported.
+			bool isUnlisted = true;
 
 			foreach(UnityEngine.SocialPlatforms.IAchievement achievement in callback)
 			{
 				if (achievement.id == achievementId)
 				{
-					hasAchievement = false;
+					isUnlisted = false;
 					break;
 				}
 			}
 
-			if (hasAchievement)
+			if (isUnlisted)
 			{
 				Social.ReportProgress(achievementId, 100.0, (bool success) =>
 				                      {

@@ -599,17 +599,15 @@ public class TutorialFocus : Panel
 
             //---------------------------------------------------
             // 対象物ドットにあわせて手を配置する
-            UIWidget handWidget2 = m_CurrentHand.GetComponent<UIWidget>();
-            // The names are swapped: handOffset2 holds the width, handXOffset2 the height. The
-            // result still adds half the width to x.
-            float handOffset2 = handWidget2.width / 2;
-            float handXOffset2 = handWidget2.height / 2;
+            UIWidget handWidget = m_CurrentHand.GetComponent<UIWidget>();
+            float handHalfWidth = handWidget.width / 2;
+            float handHalfHeight = handWidget.height / 2;
 
             m_CurrentHand.transform.position = m_NoticeDot.transform.position;
-            m_CurrentHand.transform.localPosition += new Vector3(handOffset2 + 20.0f, handXOffset2 + 20.0f, 0);
-            TweenPosition tween2 = m_CurrentHand.GetComponent<TweenPosition>();
-            tween2.from = m_CurrentHand.transform.localPosition;
-            tween2.to = tween2.from + new Vector3(0, +10, 0);
+            m_CurrentHand.transform.localPosition += new Vector3(handHalfWidth + 20.0f, handHalfHeight + 20.0f, 0);
+            TweenPosition handTween = m_CurrentHand.GetComponent<TweenPosition>();
+            handTween.from = m_CurrentHand.transform.localPosition;
+            handTween.to = handTween.from + new Vector3(0, +10, 0);
         }
     }
 
@@ -627,12 +625,12 @@ public class TutorialFocus : Panel
         m_NoticeDot.transform.position = tPos;
 
         // 対象物右下に手を配置する
-        UIWidget widget2 = m_CurrentHand.GetComponent<UIWidget>();
-        float handOffset = widget2.width / 2;
-        float handXOffset = widget2.height / 2;
+        UIWidget handWidget = m_CurrentHand.GetComponent<UIWidget>();
+        float handHalfWidth = handWidget.width / 2;
+        float handHalfHeight = handWidget.height / 2;
 
         m_CurrentHand.transform.position = m_NoticeDot.transform.position;
-        m_CurrentHand.transform.localPosition += new Vector3(handOffset + 20.0f, handXOffset + 20.0f, 0);
+        m_CurrentHand.transform.localPosition += new Vector3(handHalfWidth + 20.0f, handHalfHeight + 20.0f, 0);
         TweenPosition tween = m_CurrentHand.GetComponent<TweenPosition>();
         tween.from = m_CurrentHand.transform.localPosition;
         tween.to = tween.from + new Vector3(0, +10, 0);
