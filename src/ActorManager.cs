@@ -100,7 +100,7 @@ public class ActorManager : MonoSingleton<ActorManager>
             obj.name = obj.name.Replace("(Clone)", string.Empty);
         }
 
-        CMonster monster = obj.AddComponent<CMonster>() as CMonster;
+        CMonster monster = obj.AddComponent<CMonster>();
         monster.Status = new CStatus();
 
         monster.Status.TYPE = "Monster";
@@ -157,7 +157,7 @@ public class ActorManager : MonoSingleton<ActorManager>
             obj.name = obj.name.Replace("(Clone)", string.Empty);
         }
 
-        CMonster monster = obj.AddComponent<CMonster>() as CMonster;
+        CMonster monster = obj.AddComponent<CMonster>();
         monster.Status = new CStatus();
 
         monster.Status.TYPE = "Monster";

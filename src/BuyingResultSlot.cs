@@ -35,7 +35,7 @@ public class BuyingResultSlot : MonoBehaviour {
         _labelRatio.gameObject.SetActive(false);
         _arrow.gameObject.SetActive(false);
         _gold.gameObject.SetActive(false);
-		GameObject efftPrefab = (GameObject)Resources.Load("Prefabs/_Effects/EF_Icon", typeof(GameObject)) as GameObject;
+		GameObject efftPrefab = (GameObject)Resources.Load("Prefabs/_Effects/EF_Icon", typeof(GameObject));
 		UI_Utill.setRenderQ(efftPrefab, 4000);
 		// The "count" field is read as a float and truncated; if it is missing, the indexer yields
 		// null and this throws before anything is shown.

@@ -2550,7 +2550,7 @@ public class CActor : MonoBehaviour {
     }
 
     public string CurExecuteState () {
-        System.Reflection.MethodInfo exeState = (System.Reflection.MethodInfo)executeState.Method;
+        System.Reflection.MethodInfo exeState = executeState.Method;
         return exeState.Name;
     }
     

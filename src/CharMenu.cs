@@ -27,7 +27,7 @@ public class CharMenu : Panel {
 		if( pnlCharMenu == null )
 		{
 			GameObject obj = NGUIScene.AddChild ("Prefabs/CharMenu", true);
-			pnlCharMenu = obj.GetComponent<CharMenu>() as CharMenu;
+			pnlCharMenu = obj.GetComponent<CharMenu>();
 		}
 		
 		pnlCharMenu.Open();

@@ -568,7 +568,7 @@ public class ChatObject : Panel
 
 		if (Application.loadedLevelName.Contains("Dungeon") == false)
 		{
-			LobbyMain.instance.HideItem((int)prevLobbyBagState);
+			LobbyMain.instance.HideItem(prevLobbyBagState);
 		}
 	}
 

@@ -27,7 +27,7 @@ public class DelayedCallStub : MonoBehaviour
 		if (_nframeCount >= nCount)
 		{
 			DestroyImmediate(this);
-			func((T)data);
+			func(data);
 		}
 	}
 	public IEnumerator FrameCountCall(Action func, int nCount)
@@ -46,7 +46,7 @@ public class DelayedCallStub : MonoBehaviour
 	{
 		yield return new WaitForFixedUpdate();
 		DestroyImmediate(this);
-		func((T)data);
+		func(data);
 	}
 	public IEnumerator OnTime(Action func)
 	{
@@ -61,7 +61,7 @@ public class DelayedCallStub : MonoBehaviour
 	{
 		yield return new WaitForSeconds(fsec);
 		DestroyImmediate(this);
-		func((T)data);
+		func(data);
 	}
 	public IEnumerator OnTime(float fsec, Action func)
 	{

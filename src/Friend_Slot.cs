@@ -139,11 +139,11 @@ public class Friend_Slot : MonoBehaviour
         if (totalSec < 60) totalSec = 60;
         // Example: 5000 s gives 83 min, shown as 1 hour 23 min; 90000 s gives 25 hours, shown as 1
         // day.
-        int totalMin = (int)(totalSec / 60);
+        int totalMin = totalSec / 60;
 
-        int hour = (int)(totalMin / 60);
-        int min = (int)(totalMin % 60);
-        int day = (int)(hour / 24);
+        int hour = totalMin / 60;
+        int min = totalMin % 60;
+        int day = hour / 24;
         if (day > 0)
         {
             _lblLastConnect.text = LocalizeManager.Translate("마지막 접속 : {0}일전", day);

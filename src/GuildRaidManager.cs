@@ -112,7 +112,7 @@ public class GuildRaidManager : MonoSingleton<GuildRaidManager>
         // IsDefined is case-sensitive, so Parse's ignore-case option has no effect here.
         if (System.Enum.IsDefined(typeof(FormationType), formation_str))
         {
-            return (FormationType)(int)System.Enum.Parse(typeof(FormationType), formation_str, true);
+            return (FormationType)System.Enum.Parse(typeof(FormationType), formation_str, true);
         }
 
         TELSAVAN.LogError("wrong formation = " + formation_str);

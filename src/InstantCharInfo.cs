@@ -31,7 +31,7 @@ public class InstantCharInfo : MonoBehaviour
             // This overload loads the PartyManager prefab, while the CActor overload loads the
             // AllyMonList one. Whichever runs first decides which prefab the shared instance uses.
             GameObject obj = NGUIScene.AddChild("Prefabs/UI/lobby/PartyManager/InstantCharInfo");
-            _inst = obj.GetComponent<InstantCharInfo>() as InstantCharInfo;
+            _inst = obj.GetComponent<InstantCharInfo>();
         }
         _inst.gameObject.SetActive(true);
 
@@ -102,7 +102,7 @@ public class InstantCharInfo : MonoBehaviour
         if (_inst == null)
         {
             GameObject obj = NGUIScene.AddChild("Prefabs/UI/lobby/AllyMonList/InstantCharInfo");
-            _inst = obj.GetComponent<InstantCharInfo>() as InstantCharInfo;
+            _inst = obj.GetComponent<InstantCharInfo>();
         }
         _inst.gameObject.SetActive(true);
         _inst.SetData(actor);

@@ -125,7 +125,7 @@ public class ItemInfo : MonoBehaviour
             {
                 // The replacement comes from PlayerInventory for this equiper. If there is none,
                 // the sale stops with a message and nothing is sent to the server.
-                _replaceItem = PlayerInventory.GetReplaceItem(_invItem as EquipItem, equiper) as EquipItem;
+                _replaceItem = PlayerInventory.GetReplaceItem(_invItem as EquipItem, equiper);
                 if (_replaceItem == null)
                 {
                     popMsgBox.Pop(LocalizeManager.Translate("교체할 장비가 없습니다."), "MT_OK", null, null, null);

@@ -432,7 +432,7 @@ public class ItemUpgrade : MonoBehaviour {
 
 		_descUpgrade.text = LocalizeManager.Translate("[ff6511]성공확률: {0}%[-]", ugradeInfo.Rate);
 		// The cast assumes an EquipItem; any other InvenItem throws a null reference here.
-		int upgradePoint = ((item as EquipItem) as EquipItem).UpgradePoint;
+		int upgradePoint = (item as EquipItem).UpgradePoint;
 		if(upgradePoint > 0)
 			_descUpgrade.text = _descUpgrade.text + LocalizeManager.Translate(" + {0}%", upgradePoint);
 	}

@@ -147,7 +147,7 @@ public class LobbyScene : Scene
         }
         PlayerHeros.Player.SetLobbyMoveSpeed();
 
-        m_lobbyManager = gameObject.AddComponent<LobbyManager>() as LobbyManager;
+        m_lobbyManager = gameObject.AddComponent<LobbyManager>();
 
         GameObject LobbyNPCs = new GameObject("LobbyNPCs");
         CreateLobbyNPCs(LobbyNPCs);
@@ -381,7 +381,7 @@ public class LobbyScene : Scene
         if (m_LobbyNPCList.ContainsKey(npcName) == false)
         { return; }
 
-        CNPC npc = m_LobbyNPCList[npcName] as CNPC;
+        CNPC npc = m_LobbyNPCList[npcName];
         PlayerHeros.Player.OpenDialog(npc, type);
     }
 
@@ -465,7 +465,7 @@ public class LobbyScene : Scene
             return null;
         }
 
-        return m_LobbyNPCList[name] as CNPC;
+        return m_LobbyNPCList[name];
     }
 
     public static void GoNpc(string npcName)

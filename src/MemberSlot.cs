@@ -135,7 +135,7 @@ public class MemberSlot : MonoBehaviour
 
         int hour = totalSec / 3600;
         int min = (totalSec % 3600) / 60;
-        int day = (int)(hour / 24);
+        int day = hour / 24;
 
         if (lastConnect)
         {

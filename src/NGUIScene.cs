@@ -123,7 +123,7 @@ public class NGUIScene
             GameObject prefab = (GameObject)Resources.Load(prefabPath, typeof(GameObject));
             if (prefab != null)
             {
-                ret = NGUITools.AddChild(guiRoot, prefab) as GameObject;
+                ret = NGUITools.AddChild(guiRoot, prefab);
             }
             else
             {

@@ -865,7 +865,7 @@ public class PlayerHeros : MonoSingleton<PlayerHeros>
 
         if ( char_info.HasField( "guild_name" ) )
         {
-            userDefault.GuildName = ( string )char_info["guild_name"].str;
+            userDefault.GuildName = char_info["guild_name"].str;
         }
 
         userDefault.ATK = ( int )char_info["attack"].n;
@@ -1034,7 +1034,7 @@ public class PlayerHeros : MonoSingleton<PlayerHeros>
 
         if ( char_info.HasField( "guild_name" ) )
         {
-            userDefault.GuildName = ( string )char_info["guild_name"].str;
+            userDefault.GuildName = char_info["guild_name"].str;
         }
 
         if ( char_info.HasField( "costume_body_view" ) )

@@ -116,7 +116,7 @@ public class PopBook3 : Panel {
 			while (true) {
 				// Assigning _actor here enables dragging in Update only after the focus animation
 				// has begun.
-				_actor = showsMonster as CActor;
+				_actor = showsMonster;
 				animTime += Time.deltaTime;
 
 				if (animTime >= aniLen) {

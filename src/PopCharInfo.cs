@@ -12,7 +12,7 @@ public class PopCharInfo : MonoBehaviour
     public static void pop(CActor actor)
     {
         GameObject obj = NGUIScene.AddChild("Prefabs/UI/lobby/PartyManager/PopCharInfo");
-        PopCharInfo popCharInfo = obj.GetComponent<PopCharInfo>() as PopCharInfo;
+        PopCharInfo popCharInfo = obj.GetComponent<PopCharInfo>();
         popCharInfo.gameObject.SetActive(true);
         popCharInfo.SetData(actor);
     }

@@ -178,7 +178,7 @@ public class PopItemReinforce : MonoBehaviour
 			// Materials past the five labels get no icon or count and do not affect _isOK.
 			if (itemCnt < _needItemsLabel.Length)
 			{
-				_Material itm = (_Material)info.MaterialList[itemCnt];
+				_Material itm = info.MaterialList[itemCnt];
 
 				info2 = MaterialData.GetData(itm.Id);
 				// A material with no data entry is skipped and never marks the popup as short.
@@ -258,7 +258,7 @@ public class PopItemReinforce : MonoBehaviour
 
                 for (int i = 0; i < info.MaterialList.Count; i++)
                 {
-                    _Material itm = (_Material)info.MaterialList[i];
+                    _Material itm = info.MaterialList[i];
 
 					int getMaterialCnt = itm.Count;
 					PlayerInventory.RemoveMaterialItemByID(itm.Id, getMaterialCnt);

@@ -673,7 +673,7 @@ public class PopParty : MonoBehaviour
         {
             TELSAVAN.Log("몬스터추가 OK");
 
-            PopParty p_Panel = (PopParty)UI_Utill.GetComponentFromRoot<PopParty>(false);
+            PopParty p_Panel = UI_Utill.GetComponentFromRoot<PopParty>(false);
             // The order matters: the panel is added first, then the total stat is updated, then
             // onFinish runs with the slot index, and finally the formation and leader skill are
             // refreshed.
@@ -692,7 +692,7 @@ public class PopParty : MonoBehaviour
         {
             TELSAVAN.Log("몬스터삭제 OK");
 
-            PopParty p_Panel = (PopParty)UI_Utill.GetComponentFromRoot<PopParty>(false);
+            PopParty p_Panel = UI_Utill.GetComponentFromRoot<PopParty>(false);
             // The mirror of the add path: onFinish receives false along with the slot index the
             // actor held.
             p_Panel.RemoveParty(actor);

@@ -81,7 +81,7 @@ public class PopProductInfo : MonoBehaviour {
     /// </summary>
     void setProductSlot(int index)
     {
-        GameObject go = (GameObject)Resources.Load("Prefabs/UI/lobby/Shop/ProductSlot", typeof(GameObject)) as GameObject;
+        GameObject go = (GameObject)Resources.Load("Prefabs/UI/lobby/Shop/ProductSlot", typeof(GameObject));
         go = NGUITools.AddChild(_scrollGridList.gameObject, go);
         ProductSlot slot = go.GetComponent<ProductSlot>();
         string txt = string.Empty;

@@ -68,7 +68,7 @@ public class PopRecommendFriend : MonoBehaviour
 
 	private static void On_AddFriend(int rcode, JSONObject data)
 	{
-		int idx = (int)rcode;
+		int idx = rcode;
 		switch (idx)
 		{
 		// Only result code 0 shows the confirmation; every other code is silently ignored.

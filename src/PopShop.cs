@@ -127,7 +127,7 @@ public class PopShop : MonoBehaviour {
         UI_Tweener.TweenAlpha(_sprMarkMain.gameObject, 0.7f, 0, 1.0f); 
 
         _gridProduct.gameObject.SetActive(true);
-        GameObject slot = (GameObject)Resources.Load("Prefabs/UI/lobby/Shop/BtnMain", typeof(GameObject)) as GameObject;
+        GameObject slot = (GameObject)Resources.Load("Prefabs/UI/lobby/Shop/BtnMain", typeof(GameObject));
         GameObject go = NGUITools.AddChild(_gridProduct.gameObject, slot); 
         
         BtnMain btn = go.GetComponent<BtnMain>();
@@ -356,7 +356,7 @@ public class PopShop : MonoBehaviour {
 
     void SetStarterPackProduct()
     {
-        GameObject slot = (GameObject)Resources.Load("Prefabs/UI/lobby/Shop/BtnProduct", typeof(GameObject)) as GameObject;
+        GameObject slot = (GameObject)Resources.Load("Prefabs/UI/lobby/Shop/BtnProduct", typeof(GameObject));
         
         ProductInfo info = ProductData.GetProduct("ProductStartPackage");
 		GameObject  go = NGUITools.AddChild(_gridProduct.gameObject, slot);
@@ -366,7 +366,7 @@ public class PopShop : MonoBehaviour {
     }
     void SetOneDayProduct(JSONObject data)
     {
-        GameObject slot = (GameObject)Resources.Load("Prefabs/UI/lobby/Shop/BtnProduct", typeof(GameObject)) as GameObject;
+        GameObject slot = (GameObject)Resources.Load("Prefabs/UI/lobby/Shop/BtnProduct", typeof(GameObject));
         
         //한정권 종류
         JSONObject package_array = data["one_day_package"];
@@ -406,7 +406,7 @@ public class PopShop : MonoBehaviour {
         _gridProduct.gameObject.SetActive(true);
 
 		int debugIndex = 0;
-        GameObject slot = (GameObject)Resources.Load("Prefabs/UI/lobby/Shop/BtnProduct", typeof(GameObject)) as GameObject;
+        GameObject slot = (GameObject)Resources.Load("Prefabs/UI/lobby/Shop/BtnProduct", typeof(GameObject));
         for (int i = 0; i < info.PriceInfo.Count; i++)
         {
             

@@ -144,6 +144,6 @@ public class SerializableAdapter : ISerializable
 		BinaryFormatter binaryDeserializer = new BinaryFormatter();
 
 		memStream.Position = 0;
-		return ((SerializableAdapter)binaryDeserializer.Deserialize(memStream)).Obj as object;
+		return ((SerializableAdapter)binaryDeserializer.Deserialize(memStream)).Obj;
 	}
 }

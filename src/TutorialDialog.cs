@@ -319,7 +319,7 @@ public class TutorialDialog : MonoBehaviour
 		if (!this.dp_list.ContainsKey(npcName))
 		{
 			GameObject npcObj = ResourceDB.GetInstance(npcName);
-			cActor = (npcObj.AddComponent<CNPC>() as CActor);
+			cActor = npcObj.AddComponent<CNPC>();
 			cActor.Status = new CStatus();
 			cActor.Status.TYPE = "NPC";
 			cActor.Status.ID = npcName;

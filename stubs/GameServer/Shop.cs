@@ -279,7 +279,7 @@ public sealed partial class Server
             drawn.Add(new JsonObject
             {
                 ["id"] = (string)row["Id"], ["item_id"] = (string)got["item_id"], ["type"] = t, ["count"] = 1, ["key"] = i + 1,
-                ["grade"] = t == "Monster" ? (string)null : (string)row["Grade"] ?? "Normal",
+                ["grade"] = t == "Monster" ? null : (string)row["Grade"] ?? "Normal",
             });
         }
         return drawn;
