@@ -504,7 +504,7 @@ public class ChatObject : Panel
 			// Saves the lobby hide flags so On_CloseEnd can restore them, then hides the bag
 			// items.
 			prevLobbyBagState = lobbyMain._hideItemFlag;
-			lobbyMain.HideItem(15);
+			lobbyMain.HideItem((int)LobbyMain.HideType.LOBBY_HEAD_ONLY);
 
 			// Without a guild, the view is forced to all chat and old guild messages are thrown
 			// away.

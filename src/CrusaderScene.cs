@@ -79,8 +79,8 @@ public class CrusaderScene : MonoBehaviour
 		
 		LobbyMain panel = (LobbyMain)NGUIScene.GetPanel("LobbyMain");
 		panel.Open();
-		// Passes a mask with all low 28 bits set, not one named ITEM value.
-		panel.HideItem(0x0FFFFFFF);
+		// Passes HIDE_ALL, the mask with all low 28 bits set.
+		panel.HideItem((int)LobbyMain.HideType.HIDE_ALL);
 
 		// Server data is requested only after the map finishes its own init and calls this back.
 		m_CrusadeMap.On_EndInitData = On_EndInitData;

@@ -76,7 +76,7 @@ public class DungeonInfoDialog : MonoBehaviour
 		LobbyMain aLobbyMain = (LobbyMain)NGUIScene.GetPanel("LobbyMain");
 		if (aLobbyMain != null)
 		{
-			aLobbyMain.HideItem(494);
+			aLobbyMain.HideItem((int)LobbyMain.HideType.WORLD_HEAD_ONLY);
 		}
 		// Close destroys the dialog rather than hiding it, so each open needs a fresh SetData.
 		Destroy(gameObject);

@@ -73,7 +73,7 @@ public class GuildRaidScene : MonoBehaviour
         var pnl_InfinityMap = (LobbyMain)NGUIScene.GetPanel("LobbyMain");
         pnl_InfinityMap.Open();
         // The mask hides the lobby items it covers so that panel serves as the map view.
-        pnl_InfinityMap.HideItem(0x0FFFFFFF);
+        pnl_InfinityMap.HideItem((int)LobbyMain.HideType.HIDE_ALL);
 
         LobbyMain.instance.head_info.gameObject.SetActive(false);
 

@@ -86,7 +86,7 @@ public class LabyrinthScene : Scene
         if (pnl_InfinityMap != null)
         {
             pnl_InfinityMap.Open();
-            pnl_InfinityMap.HideItem(0x0FFFFFFF);
+            pnl_InfinityMap.HideItem((int)LobbyMain.HideType.HIDE_ALL);
         }
 
         labyrinthMap = (LabyrinthMap)NGUIScene.GetPanel("LabyrinthMap");

@@ -126,7 +126,7 @@ public class LobbyScene : Scene
         if (m_lobbyMain != null)
         {
             m_lobbyMain.Open();
-            m_lobbyMain.HideItem(0);
+            m_lobbyMain.HideItem((int)LobbyMain.HideType.SHOW_ALL);
             m_lobbyMain.CreateMiniMapRenderrer();
         }
         PlayerSpawn();

@@ -170,7 +170,7 @@ public class LotteryUnit : MonoBehaviour
         if (lobby != null)
         {
             lobby.Open();
-            lobby.HideItem(15);
+            lobby.HideItem((int)LobbyMain.HideType.LOBBY_HEAD_ONLY);
         }
     }
 

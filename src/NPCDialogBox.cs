@@ -433,7 +433,7 @@ public class NPCDialogBox : Panel
 		LobbyMain LobbyUI = (LobbyMain)NGUIScene.GetPanel("LobbyMain");
 		if (LobbyUI != null) {
 			LobbyUI.Open();
-			LobbyUI.HideItem(15);
+			LobbyUI.HideItem((int)LobbyMain.HideType.LOBBY_HEAD_ONLY);
 		}
 
         CNPC.SequenceNPC = npc;

@@ -56,7 +56,7 @@ public class PopBook3 : Panel {
 		PlayerControlManager.ActivateJoystick(false);
 		
 		if(LobbyMain.instance != null) {
-			LobbyMain.instance.HideItem(15);
+			LobbyMain.instance.HideItem((int)LobbyMain.HideType.LOBBY_HEAD_ONLY);
 		}
 		
 		bookMonList.SetData();
@@ -180,7 +180,7 @@ public class PopBook3 : Panel {
 		// The lobby items stay hidden while an NPC dialog box is still open.
 		if(UI_Utill.GetComponentFromRoot<NPCDialogBox>(false) == null) {
 			if(LobbyMain.instance != null) {
-				LobbyMain.instance.HideItem(0);
+				LobbyMain.instance.HideItem((int)LobbyMain.HideType.SHOW_ALL);
 			}
 		}
 		instance = null;

@@ -474,7 +474,7 @@ public class PopCompMonster : MonoBehaviour
 		if (lobbyMain != null)
 		{
 			lobbyMain.Open();
-			lobbyMain.HideItem(15);
+			lobbyMain.HideItem((int)LobbyMain.HideType.LOBBY_HEAD_ONLY);
 		}
 		base.gameObject.SetActive(true);
 		this.ResetComp();

@@ -103,7 +103,7 @@ public class PopDungeonParty : PopParty
 		{
 			// Hides lobby items while the popup is open; OnDestroy shows them again with a
 			// different mask.
-			lobby.HideItem(0xFFFFFFF);
+			lobby.HideItem((int)LobbyMain.HideType.HIDE_ALL);
 		}
 		
 		TELSAVAN.Log(CurPartyType);
@@ -160,7 +160,7 @@ public class PopDungeonParty : PopParty
 		LobbyMain lobby = (LobbyMain)NGUIScene.GetPanel("LobbyMain");
 		if (lobby != null)
 		{
-			lobby.HideItem(494);
+			lobby.HideItem((int)LobbyMain.HideType.WORLD_HEAD_ONLY);
 		}
 		
 		// Clears temporary players and deactivates the members when the popup closes.

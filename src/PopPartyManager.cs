@@ -133,7 +133,7 @@ public class PopPartyManager : MonoBehaviour
     {
         LobbyMain lobbyMain = UI_Utill.GetComponentFromRoot<LobbyMain>();
         if (lobbyMain != null)
-            lobbyMain.HideItem(15); //hidemenu
+            lobbyMain.HideItem((int)LobbyMain.HideType.LOBBY_HEAD_ONLY); //hidemenu
 
         OnClick_TabTrain();
         if (Application.loadedLevelName == "Lobby")
@@ -153,12 +153,12 @@ public class PopPartyManager : MonoBehaviour
         LobbyMain lobbyMain = UI_Utill.GetComponentFromRoot<LobbyMain>();
         if (lobbyMain != null)
         {
-            // 494 shows the menu on the world map, and 0 shows it elsewhere. 15 in Start hides it.
-            // These are HideItem codes.
+            // WORLD_HEAD_ONLY shows the menu on the world map, and SHOW_ALL shows it elsewhere.
+            // LOBBY_HEAD_ONLY in Start hides it.
             if (Application.loadedLevelName == "Worldmap")
-                lobbyMain.HideItem(494); //showmenu
+                lobbyMain.HideItem((int)LobbyMain.HideType.WORLD_HEAD_ONLY); //showmenu
             else
-                lobbyMain.HideItem(0);  // 0은 보여줌
+                lobbyMain.HideItem((int)LobbyMain.HideType.SHOW_ALL);  // 0은 보여줌
         }
         if (Application.loadedLevelName == "Lobby")
         {

@@ -225,7 +225,7 @@ public class PopShop : MonoBehaviour {
             if (Lobby != null)
             {
                 Lobby.Open();
-                Lobby.HideItem(0);
+                Lobby.HideItem((int)LobbyMain.HideType.SHOW_ALL);
             }
         }
     }

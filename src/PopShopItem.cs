@@ -229,7 +229,7 @@ public class PopShopItem : MonoBehaviour {
 				LobbyMain lobbyMain = (LobbyMain)NGUIScene.GetPanel("LobbyMain");
 				if (lobbyMain != null)
 				{   lobbyMain.Open();
-					lobbyMain.HideItem(0); }
+					lobbyMain.HideItem((int)LobbyMain.HideType.SHOW_ALL); }
 				});}
 		else
 

@@ -82,9 +82,9 @@ public class WeeklymapScene : Scene
 		if (lobby != null)
 		{
 			lobby.Open();
-			// Hides item 494, then deactivates the lobby so only the weekly popup shows over this
-			// scene.
-			lobby.HideItem(494);
+			// Hides the WORLD_HEAD_ONLY items, then deactivates the lobby so only the weekly popup
+			// shows over this scene.
+			lobby.HideItem((int)LobbyMain.HideType.WORLD_HEAD_ONLY);
 			lobby.gameObject.SetActive(false);
 		}
 		// The popup is created only when the server returns code 0; on any other code nothing is

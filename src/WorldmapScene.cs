@@ -241,7 +241,7 @@ public class WorldmapScene : Scene
         }
 
         lm.Open();
-        lm.HideItem(494);
+        lm.HideItem((int)LobbyMain.HideType.WORLD_HEAD_ONLY);
 
         m_PartyBg.gameObject.SetActive(false);
 
