@@ -54,81 +54,81 @@ public class CharInfo : MonoBehaviour
 
 		if (weapon != null)
 		{
-			NGUITools.SetActive(_attachedItems[0].gameObject, true);
-			_attachedItems[0].SetData(weapon, null, curTabName);
+			NGUITools.SetActive(_attachedItems[(int)UI_Utill.Slot.Weapon].gameObject, true);
+			_attachedItems[(int)UI_Utill.Slot.Weapon].SetData(weapon, null, curTabName);
 		}
 		else if (_actor != null)
 		{
-			_attachedItems[0].SetEmpty();
-			_attachedItems[0].SetPlusMark("Weapon", _actor.Status.CLASS, _actor.Status.LV);
+			_attachedItems[(int)UI_Utill.Slot.Weapon].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.Weapon].SetPlusMark("Weapon", _actor.Status.CLASS, _actor.Status.LV);
 		} else
-			_attachedItems[0].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.Weapon].SetEmpty();
 		
 		if (armor != null)
 		{
-			NGUITools.SetActive(_attachedItems[1].gameObject, true);
-			_attachedItems[1].SetData(armor, null, curTabName);
+			NGUITools.SetActive(_attachedItems[(int)UI_Utill.Slot.Armor].gameObject, true);
+			_attachedItems[(int)UI_Utill.Slot.Armor].SetData(armor, null, curTabName);
 		}
 		else if (_actor != null)
 		{
-			_attachedItems[1].SetEmpty();
-			_attachedItems[1].SetPlusMark("Armor", _actor.Status.CLASS, _actor.Status.LV);
+			_attachedItems[(int)UI_Utill.Slot.Armor].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.Armor].SetPlusMark("Armor", _actor.Status.CLASS, _actor.Status.LV);
 		} else
-			_attachedItems[1].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.Armor].SetEmpty();
 		
 		if (earring != null)
 		{
-			NGUITools.SetActive(_attachedItems[2].gameObject, true);
-			_attachedItems[2].SetData(earring, null, curTabName);
+			NGUITools.SetActive(_attachedItems[(int)UI_Utill.Slot.EarRing].gameObject, true);
+			_attachedItems[(int)UI_Utill.Slot.EarRing].SetData(earring, null, curTabName);
 		}
 		else if (_actor != null)
 		{
-			_attachedItems[2].SetEmpty();
-			_attachedItems[2].SetPlusMark("Earring", _actor.Status.CLASS, _actor.Status.LV);
+			_attachedItems[(int)UI_Utill.Slot.EarRing].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.EarRing].SetPlusMark("Earring", _actor.Status.CLASS, _actor.Status.LV);
 		}
 		else
-			_attachedItems[2].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.EarRing].SetEmpty();
 			
 		if (necklace != null)
 		{
-			NGUITools.SetActive(_attachedItems[3].gameObject, true);
-			_attachedItems[3].SetData(necklace, null, curTabName);
+			NGUITools.SetActive(_attachedItems[(int)UI_Utill.Slot.Necklace].gameObject, true);
+			_attachedItems[(int)UI_Utill.Slot.Necklace].SetData(necklace, null, curTabName);
 		}
 		else if (_actor != null)
 		{
-			_attachedItems[3].SetEmpty();
-			_attachedItems[3].SetPlusMark("Necklace", _actor.Status.CLASS, _actor.Status.LV);
+			_attachedItems[(int)UI_Utill.Slot.Necklace].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.Necklace].SetPlusMark("Necklace", _actor.Status.CLASS, _actor.Status.LV);
 		}
 		else
-			_attachedItems[3].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.Necklace].SetEmpty();
 		
 
 		if (bracelet != null)
 		{
-			NGUITools.SetActive(_attachedItems[4].gameObject, true);
-			_attachedItems[4].SetData(bracelet, null, curTabName);
+			NGUITools.SetActive(_attachedItems[(int)UI_Utill.Slot.BreReace].gameObject, true);
+			_attachedItems[(int)UI_Utill.Slot.BreReace].SetData(bracelet, null, curTabName);
 		}
 		else if (_actor != null)
 		{
-			_attachedItems[4].SetEmpty();
-			_attachedItems[4].SetPlusMark("Bracelet", _actor.Status.CLASS, _actor.Status.LV);
+			_attachedItems[(int)UI_Utill.Slot.BreReace].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.BreReace].SetPlusMark("Bracelet", _actor.Status.CLASS, _actor.Status.LV);
 		}
 		else
-			_attachedItems[4].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.BreReace].SetEmpty();
 		
 
 		if (ring != null)
 		{
-			NGUITools.SetActive(_attachedItems[5].gameObject, true);
-			_attachedItems[5].SetData(ring, null, curTabName);
+			NGUITools.SetActive(_attachedItems[(int)UI_Utill.Slot.Ring].gameObject, true);
+			_attachedItems[(int)UI_Utill.Slot.Ring].SetData(ring, null, curTabName);
 		}
 		else if (_actor != null)
 		{
-			_attachedItems[5].SetEmpty();
-			_attachedItems[5].SetPlusMark("Ring", _actor.Status.CLASS, _actor.Status.LV);
+			_attachedItems[(int)UI_Utill.Slot.Ring].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.Ring].SetPlusMark("Ring", _actor.Status.CLASS, _actor.Status.LV);
 		}
 		else
-			_attachedItems[5].SetEmpty();
+			_attachedItems[(int)UI_Utill.Slot.Ring].SetEmpty();
 
 		// The "can't equip" mark is hidden for every actor but the player's hero, including owned
 		// monsters.
