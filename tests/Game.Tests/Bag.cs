@@ -1,4 +1,4 @@
-// The bag, the party manager and the ally monsters (issue 12), each through the game's own screens from the lobby.
+// The bag, the party manager and the ally monsters, each through the game's own screens from the lobby.
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;

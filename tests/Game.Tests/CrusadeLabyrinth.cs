@@ -1,4 +1,4 @@
-// The crusade and the labyrinth (issue 16), each reached from the lobby through the game's own screens.
+// The crusade and the labyrinth, each reached from the lobby through the game's own screens.
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;

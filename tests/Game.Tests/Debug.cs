@@ -1,4 +1,4 @@
-// The debug chat commands and the effect scenes (issue 19, jobs 3 and 4): the "/dbg" commands that an operator
+// The debug chat commands and the effect scenes: the "/dbg" commands that an operator
 // account types in the lobby chat, and the effect test and effect tool scenes a developer opens by themselves.
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// The world map, its stages and the dungeon run (issues 13 and 34), each through the game's own screens from the lobby.
+// The world map, its stages and the dungeon run, each through the game's own screens from the lobby.
 using System.Net;
 using System.Text.Json.Nodes;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// The farm (issue 18): entered from the lobby, seeds planted, grown at once for crystals, harvested, farm skills,
+// The farm: entered from the lobby, seeds planted, grown at once for crystals, harvested, farm skills,
 // more plots, and the friends' side on a second account's farm.
 using UnityEngine;
 using Xunit;

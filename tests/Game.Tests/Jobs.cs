@@ -1,4 +1,4 @@
-// The jobs of the start (issue 7), each through the game's own code as the program runs it.
+// The jobs of the start, each through the game's own code as the program runs it.
 using UnityEngine;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// The options (issue 19): sound and push choices kept across starts, coupons, logout, retiring the account, and
+// The options: sound and push choices kept across starts, coupons, logout, retiring the account, and
 // the reminders scheduled when the game pauses; each through the game's own option popups.
 using System.Text.Json.Nodes;
 using UnityEngine;

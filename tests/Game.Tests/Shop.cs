@@ -1,4 +1,4 @@
-// The shop, summons, roulette, events and rewards (issue 14), each from the lobby through the game's own screens.
+// The shop, summons, roulette, events and rewards, each from the lobby through the game's own screens.
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;

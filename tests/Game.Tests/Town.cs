@@ -1,5 +1,5 @@
-// The lobby town (issue 10): channels, chat, whispers and notices, friends, mail and notices, NPCs; Peco and the VIP
-// popup's walk (issue 33). The other player is a second account of the same server: made by an earlier start, then
+// The lobby town: channels, chat, whispers and notices, friends, mail and notices, NPCs; Peco and the VIP
+// popup's walk. The other player is a second account of the same server: made by an earlier start, then
 // in the lobby socket by hand.
 using System.Net;
 using System.Net.Sockets;

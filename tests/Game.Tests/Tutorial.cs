@@ -1,4 +1,4 @@
-// The tutorial (issue 13): a new character whose tutorial is not done goes through its chapters into the lobby.
+// The tutorial: a new character whose tutorial is not done goes through its chapters into the lobby.
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
