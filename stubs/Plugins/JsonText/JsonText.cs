@@ -157,8 +157,8 @@ static class JsonText
 				return;
 			case IEnumerable list:
 				sb.Append('[');
-				bool f1 = true;
-				foreach (object o in list) { if (!f1) sb.Append(','); f1 = false; Write(sb, o); }
+				bool firstItem = true;
+				foreach (object o in list) { if (!firstItem) sb.Append(','); firstItem = false; Write(sb, o); }
 				sb.Append(']');
 				return;
 		}
