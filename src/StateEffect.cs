@@ -410,7 +410,7 @@ public class Buff_Cure : CStateEffect
 		int CRIDG = 150 + castActor.Status.CRIDG;
 
 		// 스테이터스의 치확 정도
-		float CRIratio = castActor.Status.CRI / 100;
+		float CRIratio = castActor.Status.CRI;
 
 		// 치확와 치명 정도가 주어지면 치명적중이 토르(true)로 나오는 형태
 		if (CRIratio >= Utils.RandomRange(1, 100))
