@@ -56,9 +56,9 @@ public class Friend_Slot : MonoBehaviour
     public void OnClickInvite()
     {
         onClick();
-        // Uses the user-data id, so this only works on rows filled through the UserDefault
-        // overload.
-        ClientNet.webServer.REQ_FriendRequest(_userInfo.CharId, On_AddFriend);
+        // Both overloads set the actor (the user-data one through OnActor), so its id serves
+        // every row.
+        ClientNet.webServer.REQ_FriendRequest(_actor.Status.CHARID, On_AddFriend);
     }
 
     private void On_AddFriend(int rcode, JSONObject data)
