@@ -65,8 +65,8 @@ public class LotteryUnit : MonoBehaviour
         _friendInfo = ProductData.GetProduct("ProductGachaMonsterNormal");
         _crystalInfo = ProductData.GetProduct("ProductGachaMonsterRare");
         UILabel lbl = UI_Utill.findGameObjectRecursively(_btnNormal.gameObject, "Price").GetComponent<UILabel>();
-        // Ticket checks here look up the equipment ticket IDs, the same ones LotteryItem uses.
-        if (PlayerInventory.GetItemByID("Ticket_Equip_Normal") == null)
+        // Ticket checks look up the monster tickets, named as LotteryItem's equipment ones are.
+        if (PlayerInventory.GetItemByID("Ticket_Monster_Normal") == null)
         {
             lbl.text = _friendInfo.PriceInfo[0].Price.ToString();
         }
@@ -76,7 +76,7 @@ public class LotteryUnit : MonoBehaviour
             _friendTicket = true;
         }
         lbl = UI_Utill.findGameObjectRecursively(_btnRare.gameObject, "Price").GetComponent<UILabel>();
-        if (PlayerInventory.GetItemByID("Ticket_Equip_Rare") == null)
+        if (PlayerInventory.GetItemByID("Ticket_Monster_Rare") == null)
         {
             lbl.text = _crystalInfo.PriceInfo[0].Price.ToString();
         }
