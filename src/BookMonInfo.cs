@@ -42,6 +42,7 @@ public class BookMonInfo : MonoBehaviour
 	public void SetData(CActor _actor)
 	{
 		this.thisMon = _actor;
+		this.monInfo = MonsterAllyData.GetData(_actor.Status.ID);
 		this.SetBasicData();
 		this.SetStat();
 		this.setSkillSlot(this.thisMon.SkillItems);
@@ -70,8 +71,7 @@ public class BookMonInfo : MonoBehaviour
 			UI_Utill.setTexture(this._sprAttr, "iconRune", UI_Utill.getAttrTextureName(this.thisMon, "rune"), true);
 			this._labelName.text = this.thisMon.Status.NAME;
 			this._labelType.text = UI_Utill.translateClass(this.thisMon.Status.CLASS);
-			// Attribute and description are read from monInfo even on the actor path, so monInfo
-			// must already be set.
+			// Attribute and description come from the actor's ally table entry.
 			this._labelAttr.text = UI_Utill.translateAttr(this.monInfo.Attr);
 			this._labelDesc.text = this.monInfo.Desc;
 		}
