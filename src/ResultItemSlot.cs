@@ -109,12 +109,21 @@ public class ResultItemSlot : MonoBehaviour {
         if(m_Data != null)
         {
             if(m_Data.type == "Monster") {
-                // Monsters look up the ally list by UID; everything else opens the item tooltip,
-                // lifted by half its height so it sits above the touch point.
+                // Monsters look up the ally list by UID and skills open the skill tooltip;
+                // everything else opens the item tooltip, lifted by half its height so it sits
+                // above the touch point.
                 InstantCharInfo.pop(PlayerAllyMonList.GetMon(m_Data.UID, false).Actor);
+            } else if(m_Data.type == "Active") {
+                InstantSkillInfo.pop(ActiveSkillData.GetData(m_Data.Id), 1, null, this);
+            } else if(m_Data.type == "Passive") {
+                InstantSkillInfo.pop(PassiveSkillData.GetData(m_Data.Id), 1, null, this);
             } else {
                 var itemInfo = InstantItemInfo.pop();
-                itemInfo.SetData(PlayerInventory.GetItemByUID(m_Data.UID), m_Data.type, null);
+                // Materials are shown from their table entry, as they hold no inventory UID here.
+                if(m_Data.type == "Material")
+                    itemInfo.SetData(MaterialData.GetData(m_Data.Id), m_Data.type, null);
+                else
+                    itemInfo.SetData(PlayerInventory.GetItemByUID(m_Data.UID), m_Data.type, null);
                 var height = itemInfo._sprBg.height / 2;
                 itemInfo.transform.localPosition = Vector3.zero + new Vector3(0f, height, 0f);
             }
