@@ -125,11 +125,12 @@ public class GuildRank : MonoBehaviour {
 
 			_scrollObjs.Add(slot);
 
-			// After My Guild Rank, the slot with the player's guild name gets selected. Otherwise
-			// the first slot received is selected when nothing is.
+			// After My Guild Rank, the slot with the player's guild name gets selected, on whichever
+			// page it arrives. Otherwise the first slot received is selected when nothing is.
 			if (_isClickedMyGuild) {
 				if (info.guild_name == GuildManager._myGuildInfo.guild_name) {
 					SetSelected(slot);
+					_isClickedMyGuild = false;
 				}
 
 			} else if (_selectedSlot == null) {
@@ -152,7 +153,6 @@ public class GuildRank : MonoBehaviour {
 			_scrollObjs.Sort(SortFunc);
 		}
 
-		_isClickedMyGuild = false;
 		_scrollGridList.Reposition();
 	}
 
