@@ -204,6 +204,7 @@ public class GuildRank : MonoBehaviour {
 		}
 
 		_isClickedMyGuild = true;
+		_isLastPage = false;
 		removeAllSlot();
 		SetGuildRank(true);
 
@@ -219,6 +220,7 @@ public class GuildRank : MonoBehaviour {
 			return;
 		}
 
+		_isLastPage = false;
 		removeAllSlot();
 		SetGuildRank(true);
 	}
