@@ -96,9 +96,8 @@ public class PopLevelUp : MonoBehaviour {
 
         // max friend
         PopLevelUp.LevelupBenefit benefit = LevelupBenefit.NONE;
-        // Unlike max stamina, there is no check for a missing field here, so an absent
-        // "max_friend" shows a change to -1 and stores -1 whenever the current value differs.
-        if(PlayerHeros.MaxFriend != max_friend) {
+        // As with max stamina, an absent "max_friend" (left at -1) changes nothing.
+        if(max_friend > 0 && PlayerHeros.MaxFriend != max_friend) {
             benefit = PopLevelUp.LevelupBenefit.FRIEND;
             popup.SetBenfit(benefit, PlayerHeros.MaxFriend, max_friend);
             PlayerHeros.MaxFriend = max_friend;
