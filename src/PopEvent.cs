@@ -130,8 +130,7 @@ public class PopEvent : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Public so it can be called without a toggle; unlike other tabs it leaves _worldClear as is
-	/// and shows _labyrinthClear.
+	/// Public so it can be called without a toggle.
 	/// </summary>
 	public void setDailyReward()
 	{
@@ -143,7 +142,8 @@ public class PopEvent : MonoBehaviour
 		_dailyReward.gameObject.SetActive(true);
 		_levelUp.gameObject.SetActive(false);
 		_crystalReward.gameObject.SetActive(false);
-		_labyrinthClear.gameObject.SetActive(true);
+		_worldClear.gameObject.SetActive(false);
+		_labyrinthClear.gameObject.SetActive(false);
 
 		_dailyReward.setData();
 	}
