@@ -101,8 +101,8 @@ public class LabyrinthClearSlot : MonoBehaviour
 	}
 
 	/// <summary>
-	/// setData runs after the hiding and sets the button and markers again from the stage's clear
-	/// state.
+	/// setData runs after the hiding and sets the markers again from the stage's clear state; the
+	/// reward button is hidden once more afterwards.
 	/// </summary>
 	public void setDimmed(StageClearEventInfo evtData)
 	{
@@ -112,6 +112,7 @@ public class LabyrinthClearSlot : MonoBehaviour
 		this._sprComplete.gameObject.SetActive(false);
 
 		this.setData(evtData);
+		this._btnReward.gameObject.SetActive(false);
 	}
 
 	public void onClickReward()

@@ -98,7 +98,7 @@ public class WorldClearSlot : MonoBehaviour
 
     /// <summary>
     /// The states hidden here are set again by setData, which shows either the button or the
-    /// progress mark.
+    /// progress mark; the reward button is hidden once more afterwards.
     /// </summary>
     public void setDimmed(StageClearEventInfo evtData)
     {
@@ -107,6 +107,7 @@ public class WorldClearSlot : MonoBehaviour
         _sprComplete.gameObject.SetActive(false);
 
         setData(evtData);
+        _btnReward.gameObject.SetActive(false);
     }
 
     /// <summary>
