@@ -268,12 +268,14 @@ public class InstantAllyMonInfo : MonoBehaviour {
 		if( _gridSkill == null )
 			return;
 		
-		// Only children carrying SkillIcon are destroyed. Destroy is deferred, so the old icons
-		// still exist when Reposition runs below.
-		for( int i=0; i<_gridSkill.transform.childCount; ++i	) {
+		// Only children carrying SkillIcon are destroyed. Destroy is deferred, so the old icons are
+		// detached first (from the last child back) to leave the grid before Reposition runs below.
+		for( int i=_gridSkill.transform.childCount-1; i>=0; --i	) {
 			var slot = _gridSkill.transform.GetChild(i).gameObject.GetComponent<SkillIcon>();
-			if( slot != null )
+			if( slot != null ) {
+				slot.transform.parent = null;
 				Destroy(slot.gameObject);
+			}
 		}
 		
 		var prefab = (GameObject)Resources.Load( "Prefabs/UI/etc/SkillIcon" , typeof( GameObject ) );
