@@ -42,11 +42,10 @@ public class InstantAllyMonInfo : MonoBehaviour {
 		}
 		_inst.gameObject.SetActive(true);
 
-		// If both are set, the table info is applied last and overwrites the name, class and stat
-		// labels from the actor.
+		// The live actor is preferred; table info is shown only when there is no actor.
 		if (monUI._allyActor != null)
 			_inst.SetData( monUI._allyActor );
-		if (monUI._monAllyInfo != null)
+		else if (monUI._monAllyInfo != null)
 			_inst.SetData( monUI._monAllyInfo );
 		
 		setPos(monUI);
@@ -236,6 +235,11 @@ public class InstantAllyMonInfo : MonoBehaviour {
 
 		if (_allyMonInfo == null)
 			return;
+
+		// Table info shows no level or skills, so the last actor's are cleared.
+		_labelLevelCost.text = string.Empty;
+		if( _gridSkill != null )
+			_gridSkill.gameObject.SetActive(false);
 		
 		_charIcon.SetMonsterAllyInfo( info, this.gameObject, "icon"); //icon
 		
@@ -254,6 +258,11 @@ public class InstantAllyMonInfo : MonoBehaviour {
 		
 		if (_enemyMonInfo == null)
 			return;
+
+		// Table info shows no level or skills, so the last actor's are cleared.
+		_labelLevelCost.text = string.Empty;
+		if( _gridSkill != null )
+			_gridSkill.gameObject.SetActive(false);
 		
 		_charIcon.SetMonsterEnemyInfo( info, this.gameObject, "icon"); //icon
 		
@@ -267,6 +276,7 @@ public class InstantAllyMonInfo : MonoBehaviour {
 	public void setSkillSlot( CActor actor) {
 		if( _gridSkill == null )
 			return;
+		_gridSkill.gameObject.SetActive(true);
 		
 		// Only children carrying SkillIcon are destroyed. Destroy is deferred, so the old icons are
 		// detached first (from the last child back) to leave the grid before Reposition runs below.
