@@ -13,7 +13,7 @@ public class PartySlot : MonoBehaviour {
 	private TurnGauge turnGauge;
 
 	private UIProgressBar prgsHP;
-	private UISprite sprGrade;
+	public UISprite sprGrade;
 
 	[HideInInspector]
 	public bool IsActivate;
