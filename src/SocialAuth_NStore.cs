@@ -70,13 +70,16 @@ public class SocialAuth_NStore : MonoBehaviour, SocialAuthInterface {
 	public void ChannelExitGame(Action<int, object> onResult) {}
 
 	/// <summary>
-	/// Only the callback is stored; this file never invokes it, so a reply must arrive by another
-	/// path.
+	/// returnFromeNaver handles no logout message, so success is reported once it is called.
 	/// </summary>
 	public void ChannelLogout(Action<int, object> onResult) {
 		onLogoutResultCallback = onResult;
 
 		PlatformServiceInst.NativeCall("LogoutNStore", new object[]{});
+
+		if(onLogoutResultCallback != null) {
+			onLogoutResultCallback(0, null);
+		}
 	}
 
 	/// <summary>
