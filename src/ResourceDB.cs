@@ -572,7 +572,7 @@ public class ResourceDB : MonoSingleton<ResourceDB>
 		return (Texture2D)assetBundleManager.GetAssetData(assetName, assetsToBundle[assetName], typeof(Texture2D));
 	}
 
-	public static void GetTextureDataRef(string assetName, Texture2D txtr)
+	public static void GetTextureDataRef(string assetName, ref Texture2D txtr)
 	{
 
 		if(!IsPreparedAssets(assetName))
