@@ -174,9 +174,15 @@ public class Shop
         {
             InLobby(game, "tamer");
             int allies = PlayerAllyMonList.AllyMonList.Count;
+            // An equipment summon ticket pays for no monster: the normal summon still asks for friendship points.
+            PlayerInventory.AddItem(new MaterialItem("ticket", PlayerHeros.Player.Status.CHARID, ItemCategory.Material, "Ticket", "Ticket_Equip_Normal"));
             game.Tap("LobbyMain", "OnClick_SummonMonster");
             game.Wait(() => Object.FindObjectOfType<LotteryUnit>() != null, "no monster summon popup");
             Settle(game);
+            game.Tap("LotteryUnit", "OnClickNomal");
+            game.Wait(() => game.Popup != null, "no message box");
+            Assert.Equal(LocalizeManager.Translate("우정 포인트가 부족합니다."), game.Popup._msg.text);
+            game.Popup.gameObject.SendMessage("OnOK");
             game.Tap("LotteryUnit", "OnClickFree");
             game.Wait(() => Application.loadedLevelName == "GachaEffect", "no summon effect scene");
             Settle(game);
